@@ -1,0 +1,458 @@
+using Oscilloscope.Data.ChartData;
+using Oscilloscope.Gui;
+using OxyPlot;
+using System;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Numerics;
+
+namespace Oscilloscope.Data.CalculatedSignals
+{
+    /// <summary>
+    /// Computes breaker switching times from a set of charts and exposes them in milliseconds with
+    /// the selected output relay delay subtracted.
+    /// </summary>
+    public class CalculationCircuitBreakingTime : ViewModelBase
+    {
+        #region Modes
+
+        public enum DiscretType
+        {
+            O,
+            SO,
+
+        }
+
+        public class DiscretSetpointType
+        {
+            public DiscretType Type { get; set; }
+
+            public string Name { get; set; }
+        }
+
+        #endregion
+
+        #region Field VM
+
+        private DiscretSetpointType mSelectedDiscretTypes;
+
+        private ObservableCollection<DiscretSetpointType> mDiscretTypesList;
+
+        private SignaCircuitBreakinglList mSignaCircuitBreakinglList;
+
+
+        #endregion
+
+        #region VM
+
+        /// <summary>
+        /// Тип контакта
+        /// </summary>
+        public DiscretSetpointType SelectedDiscretTypes
+        {
+            get => mSelectedDiscretTypes;
+
+            set
+            {
+                if (Set(ref mSelectedDiscretTypes, value))
+                {
+                    // The relay delay is kept in seconds: 8 ms for ordinary (O) contacts and 3 ms
+                    // for fast (SO) contacts.
+                    if (mSelectedDiscretTypes.Type == DiscretType.O)
+                        mOutputRelayTime = 0.008;
+                    if (mSelectedDiscretTypes.Type == DiscretType.SO)
+                        mOutputRelayTime = 0.003;
+                    // Every *_Text value depends on mOutputRelayTime, so all six are re-raised
+                    // whenever the contact type changes.
+                    RaisePropertyChanged("TurnOnTime_1VV_Text");
+                    RaisePropertyChanged("TurnOnTime_2VV_Text");
+                    RaisePropertyChanged("TurnOnTime_SV_Text");
+                    RaisePropertyChanged("TurnOffTime_1VV_Text");
+                    RaisePropertyChanged("TurnOffTime_2VV_Text");
+                    RaisePropertyChanged("TurnOffTime_SV_Text");
+                }
+            }
+
+        }
+    
+        /// <summary>
+        /// Список типов коммутируемых ключей
+        /// </summary>
+        public ObservableCollection<DiscretSetpointType> DiscretTypesList => mDiscretTypesList;
+
+        // Время сигнализации включения 1 в/в
+        public double TurnOnTime_1VV => mTurnOnTime_1VV;
+        /// <summary>
+        /// NaN has to be tested on its own because NaN &lt;= x is false. Example: 0.0457 s with the
+        /// SO delay gives (0.0457 - 0.003) * 1000 = 42.7 ms. Times not above the delay, including
+        /// negative ones, show "-".
+        /// </summary>
+        public string TurnOnTime_1VV_Text => (mTurnOnTime_1VV <= mOutputRelayTime || double.NaN.Equals(mTurnOnTime_1VV)) ? "-" : Math.Round((mTurnOnTime_1VV - mOutputRelayTime) * 1000, 3).ToString();
+
+        // Время сигнализации включения 2 в/в
+        public double TurnOnTime_2VV => mTurnOnTime_2VV;
+        public string TurnOnTime_2VV_Text => (mTurnOnTime_2VV <= mOutputRelayTime || double.NaN.Equals(mTurnOnTime_2VV)) ? "-" : Math.Round((mTurnOnTime_2VV - mOutputRelayTime) * 1000, 3).ToString();
+
+        // Время сигнализации включения с.в
+        public double TurnOnTime_SV => mTurnOnTime_SV;
+        public string TurnOnTime_SV_Text => (mTurnOnTime_SV <= mOutputRelayTime || double.NaN.Equals(mTurnOnTime_SV)) ? "-" : Math.Round((mTurnOnTime_SV - mOutputRelayTime) * 1000, 3).ToString();
+
+        // Время сигнализации отключения 1 в/в
+        public double TurnOffTime_1VV => mTurnOffTime_1VV;
+        public string TurnOffTime_1VV_Text => (mTurnOffTime_1VV <= mOutputRelayTime || double.NaN.Equals(mTurnOffTime_1VV)) ? "-" : Math.Round((mTurnOffTime_1VV - mOutputRelayTime) * 1000, 3).ToString();
+
+        // Время сигнализации отключения 2 в/в
+        public double TurnOffTime_2VV => mTurnOffTime_2VV;
+        public string TurnOffTime_2VV_Text => (mTurnOffTime_2VV <= mOutputRelayTime || double.NaN.Equals(mTurnOffTime_2VV)) ? "-" : Math.Round((mTurnOffTime_2VV - mOutputRelayTime) * 1000, 3).ToString();
+
+        // Время сигнализации отключения с.в
+        public double TurnOffTime_SV => mTurnOffTime_SV;
+        public string TurnOffTime_SV_Text => (mTurnOffTime_SV <= mOutputRelayTime || double.NaN.Equals(mTurnOffTime_SV)) ? "-" : Math.Round((mTurnOffTime_SV - mOutputRelayTime) * 1000, 3).ToString();
+
+        #endregion
+
+        #region Feild
+
+        /// <summary>
+        /// Same value as the SO delay, which the constructor selects by default.
+        /// </summary>
+        private double mOutputRelayTime = 0.003;
+
+        private double mTurnOnTime_1VV = Double.NaN;
+
+        private double mTurnOnTime_2VV = Double.NaN;
+
+        private double mTurnOnTime_SV = Double.NaN;
+
+        private double mTurnOffTime_1VV = Double.NaN;
+
+        private double mTurnOffTime_2VV = Double.NaN;
+
+        private double mTurnOffTime_SV = Double.NaN;
+
+        #endregion
+
+        #region Constructor
+
+        public CalculationCircuitBreakingTime()
+        {
+            mDiscretTypesList = new ObservableCollection<DiscretSetpointType>
+            {
+                new DiscretSetpointType
+                {
+                    Type = DiscretType.O,
+                    Name = "Обычные реле (O)"
+                }, 
+                new DiscretSetpointType
+                {
+                    Type = DiscretType.SO,
+                    Name = "Быстрые реле (S)"
+                }
+
+            };
+
+            // Index 1 is the SO entry, so the setter sets the 3 ms delay.
+            SelectedDiscretTypes = DiscretTypesList[1];
+
+        }
+
+        #endregion
+
+        #region Public
+
+        public void CalculateCircuitBreakingTime(ObservableCollection<ChartViewModel> chartViewModels)
+        {
+            // Starts from an empty set on every call, so charts from a previous run are never
+            // merged into this one.
+            mSignaCircuitBreakinglList = SetSignalNull();
+
+            // Charts are matched only by SignalFunctionType; charts of any other function are
+            // ignored.
+            FindSignaCircuitBreaking(ref chartViewModels);
+
+            // For switching on, the CLOSED contact is the one that appears and the OPEN contact is
+            // the one that drops. Switching off uses the reverse pair.
+            mTurnOnTime_1VV = CalculateTime(mSignaCircuitBreakinglList.V_COMM_ON_1VV, mSignaCircuitBreakinglList.RDI_CB_CLOSED_1VV, mSignaCircuitBreakinglList.RDI_CB_OPEN_1VV);
+            mTurnOnTime_2VV = CalculateTime(mSignaCircuitBreakinglList.V_COMM_ON_2VV, mSignaCircuitBreakinglList.RDI_CB_CLOSED_2VV, mSignaCircuitBreakinglList.RDI_CB_OPEN_2VV);
+            mTurnOnTime_SV = CalculateTime(mSignaCircuitBreakinglList.V_COMM_ON_SV, mSignaCircuitBreakinglList.RDI_CB_CLOSED_SV, mSignaCircuitBreakinglList.RDI_CB_OPEN_SV);
+
+            // These assignments raise no change notification. Bound *_Text values refresh only
+            // when SelectedDiscretTypes changes.
+            mTurnOffTime_1VV = CalculateTime(mSignaCircuitBreakinglList.V_COMM_OFF_1VV, mSignaCircuitBreakinglList.RDI_CB_OPEN_1VV, mSignaCircuitBreakinglList.RDI_CB_CLOSED_1VV);
+            mTurnOffTime_2VV = CalculateTime(mSignaCircuitBreakinglList.V_COMM_OFF_2VV, mSignaCircuitBreakinglList.RDI_CB_OPEN_2VV, mSignaCircuitBreakinglList.RDI_CB_CLOSED_2VV);
+            mTurnOffTime_SV = CalculateTime(mSignaCircuitBreakinglList.V_COMM_OFF_SV, mSignaCircuitBreakinglList.RDI_CB_OPEN_SV, mSignaCircuitBreakinglList.RDI_CB_CLOSED_SV);
+  
+        }
+
+        #endregion
+
+        #region Privat
+
+        private void FindSignaCircuitBreaking(ref ObservableCollection<ChartViewModel> chartViewModels)
+        {
+            foreach (ChartViewModel chartViewModel in chartViewModels.Where(cv => true))
+            {
+                switch (chartViewModel.SignalFunctionType)
+                {
+                    case Common.SignalFunctionType.RDI_CB_CLOSED_1VV:
+                        // The first chart of each function becomes the target. Later charts of the
+                        // same function are ORed into it, and that modifies the chart object held
+                        // in the caller's collection.
+                        if (mSignaCircuitBreakinglList.RDI_CB_CLOSED_1VV == null)
+                        {
+                            mSignaCircuitBreakinglList.RDI_CB_CLOSED_1VV = chartViewModel;
+                        }
+                        else
+                        {
+                            // ref works here because mSignaCircuitBreakinglList is a field, so the
+                            // struct member is passed directly and not a copy.
+                            MergingSignals(ref mSignaCircuitBreakinglList.RDI_CB_CLOSED_1VV, chartViewModel);
+                        }
+                        break;
+
+                    case Common.SignalFunctionType.RDI_CB_CLOSED_2VV:
+                        if (mSignaCircuitBreakinglList.RDI_CB_CLOSED_2VV == null)
+                        {
+                            mSignaCircuitBreakinglList.RDI_CB_CLOSED_2VV = chartViewModel;
+                        }
+                        else
+                        {
+                            MergingSignals(ref mSignaCircuitBreakinglList.RDI_CB_CLOSED_2VV, chartViewModel);
+                        }
+                        break;
+
+                    case Common.SignalFunctionType.RDI_CB_CLOSED_SV:
+                        if (mSignaCircuitBreakinglList.RDI_CB_CLOSED_SV == null)
+                        {
+                            mSignaCircuitBreakinglList.RDI_CB_CLOSED_SV = chartViewModel;
+                        }
+                        else
+                        {
+                            MergingSignals(ref mSignaCircuitBreakinglList.RDI_CB_CLOSED_SV, chartViewModel);
+                        }
+                        break;
+
+                    case Common.SignalFunctionType.RDI_CB_OPEN_1VV:
+                        if (mSignaCircuitBreakinglList.RDI_CB_OPEN_1VV == null)
+                        {
+                            mSignaCircuitBreakinglList.RDI_CB_OPEN_1VV = chartViewModel;
+                        }
+                        else
+                        {
+                            MergingSignals(ref mSignaCircuitBreakinglList.RDI_CB_OPEN_1VV, chartViewModel);
+                        }
+                        break;
+
+                    case Common.SignalFunctionType.RDI_CB_OPEN_2VV:
+                        if (mSignaCircuitBreakinglList.RDI_CB_OPEN_2VV == null)
+                        {
+                            mSignaCircuitBreakinglList.RDI_CB_OPEN_2VV = chartViewModel;
+                        }
+                        else
+                        {
+                            MergingSignals(ref mSignaCircuitBreakinglList.RDI_CB_OPEN_2VV, chartViewModel);
+                        }
+                        break;
+
+                    case Common.SignalFunctionType.RDI_CB_OPEN_SV:
+                        if (mSignaCircuitBreakinglList.RDI_CB_OPEN_SV == null)
+                        {
+                            mSignaCircuitBreakinglList.RDI_CB_OPEN_SV = chartViewModel;
+                        }
+                        else
+                        {
+                            MergingSignals(ref mSignaCircuitBreakinglList.RDI_CB_OPEN_SV, chartViewModel);
+                        }
+                        break;
+
+                    case Common.SignalFunctionType.V_COMM_ON_1VV:
+                        if (mSignaCircuitBreakinglList.V_COMM_ON_1VV == null)
+                        {
+                            mSignaCircuitBreakinglList.V_COMM_ON_1VV = chartViewModel;
+                        }
+                        else
+                        {
+                            MergingSignals(ref mSignaCircuitBreakinglList.V_COMM_ON_1VV, chartViewModel);
+                        }
+                        break;
+
+                    case Common.SignalFunctionType.V_COMM_ON_2VV:
+                        if (mSignaCircuitBreakinglList.V_COMM_ON_2VV == null)
+                        {
+                            mSignaCircuitBreakinglList.V_COMM_ON_2VV = chartViewModel;
+                        }
+                        else
+                        {
+                            MergingSignals(ref mSignaCircuitBreakinglList.V_COMM_ON_2VV, chartViewModel);
+                        }
+                        break;
+
+                    case Common.SignalFunctionType.V_COMM_ON_SV:
+                        if (mSignaCircuitBreakinglList.V_COMM_ON_SV == null)
+                        {
+                            mSignaCircuitBreakinglList.V_COMM_ON_SV = chartViewModel;
+                        }
+                        else
+                        {
+                            MergingSignals(ref mSignaCircuitBreakinglList.V_COMM_ON_SV, chartViewModel);
+                        }
+                        break;
+
+                    case Common.SignalFunctionType.V_COMM_OFF_1VV:
+                        if (mSignaCircuitBreakinglList.V_COMM_OFF_1VV == null)
+                        {
+                            mSignaCircuitBreakinglList.V_COMM_OFF_1VV = chartViewModel;
+                        }
+                        else
+                        {
+                           MergingSignals(ref mSignaCircuitBreakinglList.V_COMM_OFF_1VV, chartViewModel);
+                        }
+                        break;
+
+                    case Common.SignalFunctionType.V_COMM_OFF_2VV:
+                        if (mSignaCircuitBreakinglList.V_COMM_OFF_2VV == null)
+                        {
+                            mSignaCircuitBreakinglList.V_COMM_OFF_2VV = chartViewModel;
+                        }
+                        else
+                        {
+                            MergingSignals(ref mSignaCircuitBreakinglList.V_COMM_OFF_2VV, chartViewModel);
+                        }
+                        break;
+
+                    case Common.SignalFunctionType.V_COMM_OFF_SV:
+                        if (mSignaCircuitBreakinglList.V_COMM_OFF_SV == null)
+                        {
+                            mSignaCircuitBreakinglList.V_COMM_OFF_SV = chartViewModel;
+                        }
+                        else
+                        {
+                            MergingSignals(ref mSignaCircuitBreakinglList.V_COMM_OFF_SV, chartViewModel);
+                        }
+                        break;
+
+                }
+            }
+        }
+
+        private struct SignaCircuitBreakinglList
+        {
+            public ChartViewModel RDI_CB_CLOSED_1VV;
+            public ChartViewModel RDI_CB_CLOSED_2VV;
+            public ChartViewModel RDI_CB_CLOSED_SV;
+            public ChartViewModel RDI_CB_OPEN_1VV;
+            public ChartViewModel RDI_CB_OPEN_2VV;
+            public ChartViewModel RDI_CB_OPEN_SV;
+            public ChartViewModel V_COMM_ON_1VV;
+            public ChartViewModel V_COMM_ON_2VV;
+            public ChartViewModel V_COMM_ON_SV;
+            public ChartViewModel V_COMM_OFF_1VV;
+            public ChartViewModel V_COMM_OFF_2VV;
+            public ChartViewModel V_COMM_OFF_SV;
+        }
+
+        private SignaCircuitBreakinglList SetSignalNull()
+        {
+            SignaCircuitBreakinglList signaCircuitBreakinglList;
+
+            signaCircuitBreakinglList.RDI_CB_CLOSED_1VV = null;
+            signaCircuitBreakinglList.RDI_CB_CLOSED_2VV = null;
+            signaCircuitBreakinglList.RDI_CB_CLOSED_SV = null;
+            signaCircuitBreakinglList.RDI_CB_OPEN_1VV = null;
+            signaCircuitBreakinglList.RDI_CB_OPEN_2VV = null;
+            signaCircuitBreakinglList.RDI_CB_OPEN_SV = null;
+            signaCircuitBreakinglList.V_COMM_ON_1VV = null;
+            signaCircuitBreakinglList.V_COMM_ON_2VV = null;
+            signaCircuitBreakinglList.V_COMM_ON_SV = null;
+            signaCircuitBreakinglList.V_COMM_OFF_1VV = null;
+            signaCircuitBreakinglList.V_COMM_OFF_2VV = null;
+            signaCircuitBreakinglList.V_COMM_OFF_SV = null;
+
+            return signaCircuitBreakinglList;
+        }
+
+        /// <summary>
+        /// Sample-by-sample maximum of two signals, which acts as a logical OR for 0/1 discrete
+        /// signals. The result is written into oneSignal in place.
+        /// </summary>
+        private void MergingSignals(ref ChartViewModel oneSignal, ChartViewModel twoSignal)
+        {
+            // Создаем новые списки
+            DataPoint[] points = new DataPoint[oneSignal.ChartOne.ComplexValues.Length];
+            Complex[] complexes = new Complex[oneSignal.ChartOne.ComplexValues.Length];
+
+            for (int i = 0; i < oneSignal.ChartOne.ComplexValues.Length; i++)
+            {
+                double x = oneSignal.ChartOne.ComplexValues[i].Point.X;
+                double yOne = oneSignal.ChartOne.ComplexValues[i].Point.Y;
+                // Samples are paired by index, so twoSignal must have at least as many samples as
+                // oneSignal, on the same time base. X always comes from oneSignal.
+                double yTwo = twoSignal.ChartOne.ComplexValues[i].Point.Y;
+                double y = Math.Max(yOne, yTwo);
+                points[i] = new DataPoint(x, y);
+                complexes[i] = new Complex(x, y);
+                oneSignal.ChartOne.ComplexValues[i] = new DataPointComplex(points[i], complexes[i]);
+            }
+
+        }
+
+        /// <summary>
+        /// Returns the switching time in seconds, or NaN if any of the three signals is missing.
+        /// </summary>
+        private double CalculateTime(ChartViewModel command, ChartViewModel rise, ChartViewModel fall)
+        {
+
+            if (command == null || rise == null || fall == null) 
+            {
+                return double.NaN;
+            }
+
+            double commandStartTime = 0;
+            int indexCommandStartTime = 0;
+            // The first sample at or above 0.5 counts as the command. If none is found, the search
+            // below starts at index 0 and the command time is 0.
+            for (int i = 0; i < command.ChartOne.Points.Length; i++) // Нахождение момента подачи команды
+            {
+                if (command.ChartOne.Points[i].Y >= 0.5)
+                {
+                    indexCommandStartTime = i;
+                    commandStartTime = command.ChartOne.Points[i].X;
+                    break;
+                }
+            }
+
+            double riseEndTime = 0;
+            // The command's sample index is reused on another chart, so all charts are assumed to
+            // share sample indexing.
+            for (int i = indexCommandStartTime; i < rise.ChartOne.Points.Length; i++) // Нахождение момента появления сигнала
+            {
+                if (rise.ChartOne.Points[i].Y >= 0.5)
+                {
+                    // Stays 0 if the signal never rises after the command.
+                    riseEndTime = rise.ChartOne.Points[i].X;
+                    break;
+                }
+            }
+
+            double fallEndTime = 0;
+            for (int i = indexCommandStartTime; i < fall.ChartOne.Points.Length; i++) // Нахождение момента пропадания сигнала
+            {
+                // The <= 0.5 threshold means a signal already low at the command index is found at
+                // once.
+                if (fall.ChartOne.Points[i].Y <= 0.5)
+                {
+                    fallEndTime = fall.ChartOne.Points[i].X;
+                    break;
+                }
+            }
+
+            // Averages the appearance of one contact and the disappearance of the other. Example:
+            // command 0.100 s, closed 0.150 s, open dropped 0.146 s gives (0.150 + 0.146) / 2 -
+            // 0.100 = 0.048 s. If neither contact is found, the result is -commandStartTime, which
+            // is shown as "-".
+            return (fallEndTime + riseEndTime) / 2 - commandStartTime;
+        }
+
+        #endregion
+    }
+}

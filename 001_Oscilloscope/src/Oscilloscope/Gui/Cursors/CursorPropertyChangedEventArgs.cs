@@ -1,0 +1,13 @@
+using System;
+
+namespace Oscilloscope.Gui.Cursors
+{
+    public sealed class CursorPropertyChangedEventArgs : EventArgs
+    {
+        /// <summary>
+        /// Stays NaN unless the sender assigns a value.
+        /// </summary>
+        public double NewValue = Double.NaN;
+        public bool IsMoving = false;
+    }
+}

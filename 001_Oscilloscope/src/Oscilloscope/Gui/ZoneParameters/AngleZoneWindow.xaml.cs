@@ -1,0 +1,31 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Oscilloscope.Gui.ZoneParameters
+{
+    /// <summary>
+    /// Логика взаимодействия для AngleZoneWindow.xaml
+    /// </summary>
+    public partial class AngleZoneWindow : Window
+    {
+        public AngleZoneWindow()
+        {
+            InitializeComponent();
+        }
+
+        private void ApplyButton_Click(object sender, RoutedEventArgs e)
+        {
+            // The cast gives null for any DataContext that is not an AngleZoneViewModel, and the
+            // call then throws.
+            var zoneSetpoints = DataContext as AngleZoneViewModel;
+            zoneSetpoints.ApplyObject();
+        }
+
+        private void CancelButton_Click(object sender, RoutedEventArgs e)
+        {
+            // Same DataContext requirement as Apply.
+            var zoneSetpoints = DataContext as AngleZoneViewModel;
+            zoneSetpoints.CancelObject();
+        }
+    }
+}

@@ -1,0 +1,80 @@
+namespace Oscilloscope.Data.CalculatedSignals.Current
+{
+    using ChartData;
+
+    using System;
+    using System.Collections.Generic;
+    using System.Numerics;
+
+    using Oscilloscope.Data.Properties;
+
+    /// <summary>
+    /// PositiveSequenceCurrent formula calculator
+    /// </summary>
+    public class PositiveSequenceCurrentFormula : CalculatedSignalFormula
+    {
+        private readonly string[] CorrectNameInputValue = { "Ia", "Ib", "Ic" };
+
+        private readonly string mSectionName;
+        private readonly bool mConjugate;
+
+        private readonly string mFormulaImageLatex;
+
+        public PositiveSequenceCurrentFormula(string sectionName = null, bool conjugate = false)
+        {
+            mSectionName = sectionName;
+            mConjugate = conjugate;
+
+            mUnit = Resources.PositiveSequenceCurrentFormulaUnit;
+            mFriendlyName = Resources.PositiveSequenceCurrentFormulaFriendlyName;
+            mShortName = Resources.PositiveSequenceCurrentFormulaShortName;
+            mFormulaImageName = Resources.PositiveSequenceCurrentFormulaImageName;
+            mFormulaImageLatex = @"{\mathop I\limits^ \cdot  _1} = \frac{1}{3}({\mathop I\limits^ \cdot  _a} + a \cdot {\mathop I\limits^ \cdot  _b} + {a^2} \cdot {\mathop I\limits^ \cdot  _c})";
+        }
+
+        /// <summary>
+        /// Calculates a formula.
+        /// </summary>
+        public override DataPointComplex Calculate(Dictionary<string, DataPointComplex> values)
+        {
+            // With a section name, inputs are looked up as "Section.Ia"; without one, as plain
+            // "Ia".
+            string correctN = mSectionName;
+            if (string.IsNullOrEmpty(correctN))
+                correctN = string.Empty;
+            else
+                correctN = correctN + @".";
+
+            if (!IsInputDataCorrect(correctN, values, CorrectNameInputValue))
+            {
+                mErorInputValue = true;
+                return null;
+            }
+            else
+            {
+                mErorInputValue = false;
+            }
+
+            Complex complexX1 = values[correctN + "Ia"].A1;
+            Complex complexX2 = values[correctN + "Ib"].A1;
+            Complex complexX0 = values[correctN + "Ic"].A1;
+            // Conjugating all three inputs reverses their phase rotation, which matters when the
+            // phasors follow the opposite angle convention.
+            if (mConjugate)
+            {
+                complexX1 = Complex.Conjugate(complexX1);
+                complexX2 = Complex.Conjugate(complexX2);
+                complexX0 = Complex.Conjugate(complexX0);
+            }
+
+            // Rotating Ib by +120 degrees and Ic by +240 degrees (a and a^2) aligns a balanced
+            // positive-sequence set with Ia, so the three add up.
+            Complex dataX2 = complexX2 * Complex.FromPolarCoordinates(1, 2.0 * Math.PI / 3);
+            Complex dataX0 = complexX0 * Complex.FromPolarCoordinates(1, 4.0 * Math.PI / 3);
+            Complex target = complexX1 + dataX2 + dataX0;
+
+            // For a balanced set with Ia = 1 at 0 degrees the result is 1 at 0 degrees.
+            return MakeDataPointComplex(0.0, target / 3);
+        }
+    }
+}

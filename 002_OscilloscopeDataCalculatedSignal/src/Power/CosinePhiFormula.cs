@@ -1,0 +1,77 @@
+using System;
+using System.Collections.Generic;
+using ChartData;
+
+namespace Oscilloscope.Data.CalculatedSignals.Power
+{
+    /// <summary>
+    /// Power factor, P / sqrt(P² + Q²), computed from fundamental three-phase P and Q.
+    /// </summary>
+    public class CosinePhiFormula : CalculatedSignalFormula
+    {
+        // Коректные имена для проверки входных значений
+        private readonly string[] CorrectNameInputValue = new string[]
+            {
+                HarmonicNumberKey,
+                "Ia",
+                "Ib",
+                "Ic",
+                "Ua",
+                "Ub",
+                "Uc"
+            };
+
+        /// <summary>
+        /// Формула на Latex
+        /// </summary>
+        private readonly string mFormulaImageLatex;
+
+        /// <summary>
+        /// Имя секции
+        /// </summary>
+        private readonly string mSectionName;
+
+        public CosinePhiFormula(string sectionName = null)
+        {
+            mSectionName = sectionName;
+            mShowRms = false;
+            mShowA1 = false;
+            mUnit = Properties.Resources.CosinePhiFormulaUnit;
+            mFriendlyName = Properties.Resources.CosinePhiFormulaFrendlyName;
+            mShortName = Properties.Resources.CosinePhiFormulaShortName;
+            mFormulaImageName = Properties.Resources.CosinePhiFormulaImageName;
+            mFormulaImageLatex = "\\cos (\\varphi ) = \\frac{{{P_\\sum }}}{{\\sqrt {{P_\\sum }^2 + {Q_\\sum }^2} }}";
+        }
+
+        /// <summary>
+        /// Вычисление значения
+        /// </summary>
+        /// <param name="values">Ассоциативный массив DataPointComplex, отражающий разнообразные значения по голове, секции и т.п.</param>
+        /// <returns>Результат вычисления формулы</returns>
+        public override DataPointComplex Calculate(Dictionary<string, DataPointComplex> values)
+        {
+            string sectionName = mSectionName;
+            if (string.IsNullOrEmpty(sectionName))
+                sectionName = string.Empty;
+            else
+                sectionName += ".";
+
+            if (!IsInputDataCorrect(sectionName, values, CorrectNameInputValue))
+            {
+                mErorInputValue = true;
+                return null;
+            }
+            mErorInputValue = false;
+
+            // The inner formulas take no section name, so they check unprefixed keys. If that
+            // check fails they return null, and Point.Y then throws.
+            var aP = new PowerFormula(false);
+            var aQ = new PowerFormula(true);
+            double P = aP.Calculate(values).Point.Y;
+            double Q = aQ.Calculate(values).Point.Y;
+            // When P = Q = 0 this evaluates 0/0 and gives NaN. Example: P = 3, Q = 4 gives 0.6.
+            double cosPhi = P / Math.Sqrt(P * P + Q * Q);
+            return MakeDataPointComplex(0.0, cosPhi);
+        }
+    }
+}
