@@ -2,7 +2,7 @@ using Oscilloscope.Common;
 using Oscilloscope.Data.CalculatedSignals.Voltage;
 using System;
 using System.Collections.Generic;
-using static Oscilloscope.ChartData;
+using static Oscilloscope.Data.ChartData;
 using Oscilloscope.Data.Properties;
 
 namespace Oscilloscope.Data.CalculatedSignals.Angle
@@ -97,7 +97,7 @@ namespace Oscilloscope.Data.CalculatedSignals.Angle
             }
 
             double result = 0;
-            sum += value;
+            if (xLimitIndex >= mCountPointPeriod - 1) sum += value;
             // One less than in the angle formula because the current value is already in sum; from
             // here on, subtracting the sample L positions back keeps exactly L values summed.
             if (xLimitIndex >= mCountPointPeriod + mL - 1)

@@ -2,7 +2,7 @@ using Oscilloscope.Common;
 using Oscilloscope.Data.CalculatedSignals.Voltage;
 using System;
 using System.Collections.Generic;
-using static Oscilloscope.ChartData;
+using static Oscilloscope.Data.ChartData;
 using Oscilloscope.Data.Properties;
 
 namespace Oscilloscope.Data.CalculatedSignals.Angle

@@ -3,7 +3,7 @@ namespace Oscilloscope.Data.CalculatedSignals.Common
     using System;
     using System.Collections.Generic;
 
-    using ChartData;
+    using static ChartData;
 
     using Oscilloscope.Common;
     using Oscilloscope.Data.Properties;
@@ -20,7 +20,7 @@ namespace Oscilloscope.Data.CalculatedSignals.Common
         private readonly int mCountPointPeriod;
         private readonly double mFrequency;
 
-        private int xLimitIndex;
+        private int xLimitIndex = -1;
 
         public const string FimsKey = "FimsKey";
         private int mL = 1;

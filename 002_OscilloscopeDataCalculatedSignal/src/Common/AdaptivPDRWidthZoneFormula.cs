@@ -3,7 +3,7 @@ namespace Oscilloscope.Data.CalculatedSignals.Common
     using System;
     using System.Collections.Generic;
 
-    using ChartData;
+    using static ChartData;
 
     using Oscilloscope.Common;
     using Oscilloscope.Data.Properties;

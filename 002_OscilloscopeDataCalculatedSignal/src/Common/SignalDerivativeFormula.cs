@@ -1,6 +1,6 @@
 namespace Oscilloscope.Data.CalculatedSignals.Common
 {
-    using ChartData;
+    using static ChartData;
 
     using Oscilloscope.Data.Properties;
 
@@ -19,7 +19,7 @@ namespace Oscilloscope.Data.CalculatedSignals.Common
         private readonly double mFrequency;
 
         private double mPointMemory;
-        private int xLimitIndex;
+        private int xLimitIndex = -1;
 
         private readonly string mFormulaImageLatex;
 

@@ -3,7 +3,7 @@ namespace Oscilloscope.Data.CalculatedSignals.Current
     using System.Collections.Generic;
     using System.Numerics;
 
-    using ChartData;
+    using static ChartData;
 
     using OxyPlot;
 
@@ -24,7 +24,7 @@ namespace Oscilloscope.Data.CalculatedSignals.Current
         private int mCountPointPeriod;
         private int mPointCount;
         private DataPoint[] mPoints;
-        private int mIteration;
+        private int mIteration = -1;
 
         private double[, ,] mCoefficientDFT;
 

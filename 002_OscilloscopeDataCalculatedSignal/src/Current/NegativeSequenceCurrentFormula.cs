@@ -1,6 +1,6 @@
 namespace Oscilloscope.Data.CalculatedSignals.Current
 {
-    using ChartData;
+    using static ChartData;
 
     using System;
     using System.Collections.Generic;

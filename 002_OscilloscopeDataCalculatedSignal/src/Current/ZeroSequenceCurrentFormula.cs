@@ -2,7 +2,7 @@ namespace Oscilloscope.Data.CalculatedSignals.Current
 {
     using System.Collections.Generic;
 
-    using ChartData;
+    using static ChartData;
 
     using Oscilloscope.Data.Properties;
 

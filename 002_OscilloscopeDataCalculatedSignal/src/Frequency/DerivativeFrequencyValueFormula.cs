@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using ChartData;
+using static Oscilloscope.Data.ChartData;
 using Oscilloscope.Common;
 
 namespace Oscilloscope.Data.CalculatedSignals.Frequency
@@ -45,7 +45,7 @@ namespace Oscilloscope.Data.CalculatedSignals.Frequency
         /// <summary>
         /// Индекс предела
         /// </summary>
-        private int xLimitIndex;
+        private int xLimitIndex = -1;
 
         /// <summary>
         /// Формула на Latex

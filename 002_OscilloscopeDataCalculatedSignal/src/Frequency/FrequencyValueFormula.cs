@@ -3,7 +3,7 @@ namespace Oscilloscope.Data.CalculatedSignals.Frequency
     using System;
     using System.Collections.Generic;
 
-    using ChartData;
+    using static ChartData;
 
     using Oscilloscope.Common;
     using Oscilloscope.Data.Properties;
@@ -20,7 +20,7 @@ namespace Oscilloscope.Data.CalculatedSignals.Frequency
         private readonly double mFrequency;
 
         private double mPointMemory;
-        private int xLimitIndex;
+        private int xLimitIndex = -1;
 
         private readonly string mFormulaImageLatex;
 

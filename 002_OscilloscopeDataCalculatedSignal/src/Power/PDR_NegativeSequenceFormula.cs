@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using ChartData;
+using static Oscilloscope.Data.ChartData;
 using Oscilloscope.Data.CalculatedSignals.Current;
 using Oscilloscope.Data.CalculatedSignals.Voltage;
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Numerics;
-using ChartData;
+using static Oscilloscope.Data.ChartData;
 using Oscilloscope.Common;
 using Oscilloscope.Data.CalculatedSignals.Voltage;
 

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using ChartData;
+using static Oscilloscope.Data.ChartData;
 using Oscilloscope.Data.CalculatedSignals.Current;
 using Oscilloscope.Data.CalculatedSignals.Voltage;
 

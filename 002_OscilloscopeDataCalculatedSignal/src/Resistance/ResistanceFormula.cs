@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Numerics;
 
-using ChartData;
+using static Oscilloscope.Data.ChartData;
 using Oscilloscope.Data.CalculatedSignals.Current;
 using Oscilloscope.Data.CalculatedSignals.Voltage;
 

@@ -24,11 +24,11 @@ namespace Oscilloscope.Data.CalculatedSignals.Voltage
         {
             mSectionName = sectionName;
             mConjugate = conjugate;
-            mUnit = Resources.PositiveSequenceVoltageFormulaUnit;
-            mFriendlyName = Resources.PositiveSequenceVoltageFormulaFriendlyName;
-            mShortName = Resources.PositiveSequenceVoltageFormulaShortName;
-            mFormulaImageName = Resources.PositiveSequenceVoltageFormulaImageName;
-            mFormulaImageLatex = @"{\mathop U\limits^ \cdot  _1} = \frac{1}{3}({\mathop U\limits^ \cdot  _a} + a \cdot {\mathop U\limits^ \cdot  _b} + {a^2} \cdot {\mathop U\limits^ \cdot  _c})";
+            mUnit = Resources.NegativeSequenceVoltageFormulaUnit;
+            mFriendlyName = Resources.NegativeSequenceVoltageFormulaFriendlyName;
+            mShortName = Resources.NegativeSequenceVoltageFormulaShortName;
+            mFormulaImageName = Resources.NegativeSequenceVoltageFormulaImageName;
+            mFormulaImageLatex = @"{\mathop U\limits^ \cdot  _2} = \frac{1}{3}({\mathop U\limits^ \cdot  _{ab}} - a \cdot {\mathop U\limits^ \cdot  _{bc}})";
         }
 
         public override ChartData.DataPointComplex Calculate(Dictionary<string, ChartData.DataPointComplex> values)

@@ -19,7 +19,7 @@ namespace Oscilloscope.Data.CalculatedSignals.Voltage
         private int mCountPointPeriod;
         private int mPointCount;
         private DataPoint[] mPoints;
-        private int mIteration;
+        private int mIteration = -1;
         private double[,,] mCoefficientDFT;
         private readonly string[] CorrectNameInputValue = { "Ua", "Ub", "Uc" };
 

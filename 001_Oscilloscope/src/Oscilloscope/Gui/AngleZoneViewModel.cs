@@ -1,7 +1,5 @@
 using Oscilloscope.Common;
 using Oscilloscope.Data;
-using Oscilloscope.Gui.ChartComponents.Binding;
-using Oscilloscope.Gui.ZoneComponents.Zone;
 using Oscilloscope.Gui.ZoneParameters;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -318,7 +316,11 @@ namespace Oscilloscope.Gui
             get { return mIsActivateWithoutDelay; }
             set
             {
-                SetWithButton(ref mIsActivateWithoutDelay, value);
+                if (SetWithButton(ref mIsActivateWithoutDelay, value))
+                {
+                    RaisePropertyChanged(nameof(VisibilityFromZoneThreshold));
+                    RaisePropertyChanged(nameof(VisibilityFromZoneAlgorithms_Calculated));
+                }
             }
         }
 
@@ -508,7 +510,7 @@ namespace Oscilloscope.Gui
             // Collects voltage channels and leaves out the Van phase. Both buses' phase selections
             // are searched in this one list.
             foreach (ChartViewModel cvm in mFileViewModel.ChartViews.Where(
-                cvm => cvm.ChartOne.ChartType == Data.ChartData.EChartType.Channel &&
+                cvm => cvm.ChartOne.ChartType == Data.ChartData.EChartType.Analog &&
                 cvm.ChartOne.UnitType == UnitType.Voltage &&
                 cvm.ElectricPhase != ElectricPhase.Van))
             {
@@ -558,7 +560,7 @@ namespace Oscilloscope.Gui
                 {
                     // Uses the same zero-based bus to one-based section mapping as
                     // FindPhaseVoltage. Only channel charts are kept, and the result can be empty.
-                    if (cvm.ChartOne.ChartType == Data.ChartData.EChartType.Channel &&
+                    if (cvm.ChartOne.ChartType == Data.ChartData.EChartType.Analog &&
                         cvm.SignalFunctionType == specificSignal &&
                         cvm.SectionNumber == bus + 1)
                     {

@@ -1,5 +1,7 @@
 using System.Linq;
+using System.Reflection;
 using System.Windows;
+using SelbeNex.Helpers;
 
 namespace Oscilloscope.Gui
 {
@@ -10,6 +12,13 @@ namespace Oscilloscope.Gui
 	{
 		private void App_OnStartup(object sender, StartupEventArgs e)
 		{
+			// Read by the windows from their construction on, so set before any of them.
+			var settings = new UserSettings();
+			settings.Load();
+			Singleton.Instance.Settings = settings;
+			Singleton.Instance.AppVersion = Assembly.GetExecutingAssembly().GetName().Version;
+			Singleton.Instance.AppName = Oscilloscope.Gui.Properties.Resources.ApplicationName;
+
 			// Only the first argument counts; a blank or whitespace one opens the window without a
 			// file.
 			string firstArg = e.Args?.FirstOrDefault();
@@ -26,6 +35,12 @@ namespace Oscilloscope.Gui
 			}
 
 			wnd.Show();
+		}
+
+		private void App_OnExit(object sender, ExitEventArgs e)
+		{
+			// Keeps what the About window changed, such as the update notices.
+			Singleton.Instance.Settings.Save();
 		}
 	}
 }

@@ -400,7 +400,7 @@ namespace Oscilloscope.Gui
           {
             _sectionNumber = 1;
           }
-          ChartOne.Location = _location;
+          ChartOne.Location = (LocationType)Enum.Parse(typeof(LocationType), _location.Trim());
           ChartOne.SectionNumber = _sectionNumber;
         }
       }
@@ -413,9 +413,9 @@ namespace Oscilloscope.Gui
       CreatePlotModel(userBarsForDiscrete, chartIndex, chartColorIndex, chartStyleIndex);
       Model.Updated += PlotModel0_Updated;
 
-      // With NoInsert, the model is built but the instance is not added to the parent's lists and
+      // With None, the model is built but the instance is not added to the parent's lists and
       // does not subscribe to the parent's events.
-      if (insertPosition == FileViewModel.ChartInsertPosition.NoInsert)
+      if (insertPosition == FileViewModel.ChartInsertPosition.None)
       {
         return;
       }
@@ -473,7 +473,7 @@ namespace Oscilloscope.Gui
     /// <summary>
     /// Модель представления для линейного графика - OxyPlot.PlotModel.
     /// </summary>
-    public PlotModel Model { get; private set; }
+    public SafePlotModel Model { get; private set; }
 
     /// <summary>
     /// Первый сигнал из массива сигналов.
@@ -760,6 +760,20 @@ namespace Oscilloscope.Gui
         RaisePropertyChanged("PhaseName");
       }
     }
+
+    /// <summary>
+    /// Фаза канала.
+    /// </summary>
+    public ElectricPhase ElectricPhase => OscConstants.TestPhase(_phaseName);
+
+    /// <summary>
+    /// Функция канала: член SignalFunctionType, имя которого (самое длинное) входит в имя канала.
+    /// </summary>
+    public SignalFunctionType SignalFunctionType =>
+      Enum.GetValues<SignalFunctionType>()
+        .Where(t => t != SignalFunctionType.None && ChartOne?.ChartNameOriginal?.IndexOf(t.ToString(), StringComparison.OrdinalIgnoreCase) >= 0)
+        .OrderByDescending(t => t.ToString().Length)
+        .FirstOrDefault();
 
     /// <summary>
     /// Местоположение источника сигнала - свойство для элемента TextBox.
@@ -1619,7 +1633,7 @@ namespace Oscilloscope.Gui
         return;
       }
       //Создание Модели для графика.
-      Model = new PlotModel
+      Model = new SafePlotModel
       {
         //Задание свойств оси X.
         PlotMargins = new OxyThickness(0, double.NaN, double.NaN, double.NaN),
@@ -1662,7 +1676,8 @@ namespace Oscilloscope.Gui
         MinimumPadding = ANALOG_PADDING,
         MaximumPadding = ANALOG_PADDING,
         TickStyle = TickStyle.None,
-        ZeroGridlineStyle = LineStyle.Solid,
+        ExtraGridlines = new[] { 0.0 },
+        ExtraGridlineStyle = LineStyle.Solid,
         StringFormat = "",
       };
       Model.Axes.Add(axisY);
@@ -1720,9 +1735,9 @@ namespace Oscilloscope.Gui
         else if (ch.ChartType == ChartData.EChartType.Analog)
         {
           var phaseColor = OscConstants.PhaseNameToPhaseColor(_phaseName);
-          if (!Colors.Transparent.Equals(phaseColor))
+          if (phaseColor != OxyColors.Transparent)
           {
-            mSeriesColor = OxyConverter.ColorToOxyColor(phaseColor);
+            mSeriesColor = phaseColor;
           }
         }
         // A color already stored on the signal wins. Otherwise the color picked here is stored

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
+using System.Numerics;
 using System.Windows;
 using Oscilloscope.Common;
 using Oscilloscope.Data;
@@ -70,9 +71,9 @@ namespace Oscilloscope.Gui
 		/// <returns></returns>
 		protected override IEnumerable<ChartViewModel> GetChannels()
 		{
-			// Only Track charts count as channels. The result is null with no file loaded, and the
+			// Only analog charts count as channels. The result is null with no file loaded, and the
 			// channel submenu then gets no items.
-			return this.mFileViewModel?.ChartViews.Where(cvm => cvm.ChartOne.ChartType == ChartData.EChartType.Track);
+			return this.mFileViewModel?.ChartViews.Where(cvm => cvm.ChartOne.ChartType == ChartData.EChartType.Analog);
 		}
 
 		/// <summary>
@@ -258,9 +259,9 @@ namespace Oscilloscope.Gui
 							}
 
 							// CountPointPeriod gives the samples per period; isPersent picks
-							// percent or absolute values.
+							// percent or absolute values. Harmonics beyond the axis labels are left out.
 							columns.Items.AddRange(FreqPointsBuilder.BuildFreqPoints(
-								dataPoints, pointIndex, this.DataSource.Data.CountPointPeriod, isPersent));
+								dataPoints, pointIndex, this.DataSource.Data.CountPointPeriod, isPersent).Take(this.mHarmonicCount + 1));
 							if (this.FrequencyValuesVisible)
 							{
 								columns.LabelFormatString = "{0:F2}";
@@ -270,14 +271,14 @@ namespace Oscilloscope.Gui
 
 							// A1 of the complex value at the chosen point. An index outside
 							// ComplexValues falls back to a zero complex value.
-							Complex angle = (pointIndex >= 0 && pointIndex < cvm.ChartOne.ComplexValues.Length) ? cvm.ChartOne.ComplexValues[pointIndex].A1 : Complex.FromReIm(0.0, 0.0);
+							Complex angle = (pointIndex >= 0 && pointIndex < cvm.ChartOne.ComplexValues.Length) ? cvm.ChartOne.ComplexValues[pointIndex].A1 : Complex.Zero;
 							ToolChartLegendItem legendListItem = new ToolChartLegendItem(cvm,
 								ToolChartLegendItem.ChartColorType.Frequency, this.mModel, null, columns);
 							legendListItem.Title = columns.Title;
 							legendListItem.Unit = cvm.ChartOne.Unit;
 							legendListItem.Value = cvm.A1; // Величина сигнала
 							// Radians to degrees, e.g. π/2 gives 90.
-							legendListItem.Angle = angle.Argument * 180 / Math.PI;
+							legendListItem.Angle = angle.Phase * 180 / Math.PI;
 							legendListItem.StrokeOxyColor = columns.FillColor;
 							this.mLegendItemList.Add(legendListItem);
 						}

@@ -1,6 +1,7 @@
 using Microsoft.Win32;
 using Oscilloscope.Data;
 using Oscilloscope.Data.CfgFileFormat;
+using Oscilloscope.Data.ComtradeFileFormat;
 using Oscilloscope.Gui.CalculatedSignals;
 using OxyPlot.Wpf;
 using System;
@@ -304,7 +305,7 @@ namespace Oscilloscope.Gui
             // The wait cursor covers the whole batch, and the previous override is restored
             // afterwards.
             Cursor storedCursor = Mouse.OverrideCursor;
-            Mouse.OverrideCursor = Cursors.Wait;
+            Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
             foreach (var filePath in fileNames)
             {
                 // A missing file is reported and skipped, and the rest of the batch still loads.
@@ -346,9 +347,9 @@ namespace Oscilloscope.Gui
             {
                 foreach (var chart in ToolCharts)
                 {
-                    // A change of signal properties only redraws. Any other change type also
-                    // recalculates.
-                    chart.Update(fileViewModel, (e.ChangeType != SignalChangedEventArgs.ChangeTypes.Properties));
+                    // A change of the values at the cursor only redraws. Any other change type
+                    // also rebuilds the menus.
+                    chart.Update(fileViewModel, (e.ChangeType != SignalChangeType.SignalConverted));
                 }
             }
         }
@@ -721,7 +722,7 @@ namespace Oscilloscope.Gui
             else
             {
                 Cursor storedCursor = Mouse.OverrideCursor;
-                Mouse.OverrideCursor = Cursors.Wait;
+                Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
                 
                 List<string> results = new List<string> { "" };
                 results[0] = "T;";
@@ -757,7 +758,7 @@ namespace Oscilloscope.Gui
                 {
                     Process p = new Process();
                     // Opens the written CSV in Excel, which must be reachable as "excel.exe".
-                    p.StartInfo = new ProcessStartInfo("excel.exe", $"\"{filePath}\"");
+                    p.StartInfo = new ProcessStartInfo("excel.exe", $"\"{filePath}\"") { UseShellExecute = true };
                     p.Start();
                 }
                 
@@ -791,7 +792,7 @@ namespace Oscilloscope.Gui
                 }
                 else
                 {
-                    FileData fileData = null;
+                    FileDataModel fileData = null;
 
                     try
                     {

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Oscilloscope.Common;
-using Oscilloscope.Data.ChartData;
+using static Oscilloscope.Data.ChartData;
 using Oscilloscope.Gui.ZoneParameters;
 
 namespace Oscilloscope.Gui
@@ -328,8 +328,8 @@ namespace Oscilloscope.Gui
             mParameters.IsAdaptiveCurrentThresholdUpperBorder = IsAdaptiveCurrentThresholdUpperBorder;
             mParameters.NominalCurrent = NominalCurrent;
 
-            // This is called only after every field is copied, so IsChanged, which both buttons
-            // bind to, reads false when queried.
+            // This is called only after every field is copied, so IsChanged reads false and
+            // IsApply and IsCancel, which the buttons bind to, turn false.
             UpdateButton();
         }
 
@@ -343,7 +343,7 @@ namespace Oscilloscope.Gui
             // list is empty and the selection stays null.
             ObservableCollection<ChartViewModel> VoltagesForMaxSensAngle = new ObservableCollection<ChartViewModel>();
             foreach (ChartViewModel chartViewModel in mFileViewModel.ChartViews
-                .Where(cvm =>cvm.ChartOne.ChartType == EChartType.CHANNELS
+                .Where(cvm =>cvm.ChartOne.ChartType == EChartType.Analog
                     &&cvm.ChartOne.UnitType == UnitType.VOLT 
                     && cvm.ElectricPhase != Oscilloscope.Common.ElectricPhase.NONE))
             {
@@ -361,7 +361,7 @@ namespace Oscilloscope.Gui
             // Same filter as for voltages, but for amperes. Each call returns a new collection.
             ObservableCollection<ChartViewModel> CurrentsForMaxSensAngle = new ObservableCollection<ChartViewModel>();
             foreach (ChartViewModel chartViewModel in mFileViewModel.ChartViews
-                .Where(cvm => cvm.ChartOne.ChartType == EChartType.CHANNELS
+                .Where(cvm => cvm.ChartOne.ChartType == EChartType.Analog
                     && cvm.ChartOne.UnitType == UnitType.AMPERE
                     && cvm.ElectricPhase != Oscilloscope.Common.ElectricPhase.NONE))
             {

@@ -34,5 +34,15 @@ namespace Oscilloscope.Gui
             }
             BaseAttachMethod.Invoke(this, new[] { plotView });
         }
+
+        /// <summary>
+        /// Колесо мыши над моделью; вызывается представлением через HandleMouseWheel.
+        /// </summary>
+        public event System.EventHandler<OxyMouseWheelEventArgs> MouseWheel;
+
+        public void HandleMouseWheel(object sender, OxyMouseWheelEventArgs e)
+        {
+            MouseWheel?.Invoke(this, e);
+        }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using Oscilloscope.Data;
 
 namespace Oscilloscope.Gui
@@ -10,7 +11,24 @@ namespace Oscilloscope.Gui
     {
         Changed = 0,
         Added = 1,
-        Removed = 2
+        Removed = 2,
+        /// <summary>
+        /// The values at the cursor changed (a cursor moved): readouts and tool panes are redrawn.
+        /// </summary>
+        SignalConverted = 3
     }
 
+    public class SignalChangedEventArgs : EventArgs
+    {
+        public SignalChangedEventArgs(SignalChangeType changeType, ChartViewModel chart = null, string propertyName = null)
+        {
+            ChangeType = changeType;
+            Chart = chart;
+            PropertyName = propertyName;
+        }
+
+        public SignalChangeType ChangeType { get; }
+        public ChartViewModel Chart { get; }
+        public string PropertyName { get; }
+    }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Numerics;
 using Oscilloscope.Data;
 using Oscilloscope.Common;
 using OxyPlot;
@@ -92,6 +93,13 @@ namespace Oscilloscope.Gui
 
 		private bool mVectorLabelsVisible;
 
+		/// <summary>
+		/// Индекс точки и X, в которой строится диаграмма вместо курсора (отчёт БАВР); -1 - по курсору.
+		/// </summary>
+		public int PointIndexUseForFABT { get; set; } = -1;
+
+		public double XUseForFABT { get; set; } = Double.NaN;
+
 		#endregion
 
 		#region Menu
@@ -112,8 +120,8 @@ namespace Oscilloscope.Gui
 
 		#region Constructor
 
-		public VectorChartViewModel(string title = "Векторная диаграмма", string iconName = "document-vector")
-			: base(title, iconName, true, true)
+		public VectorChartViewModel(string caption = "Векторная диаграмма", string iconSource = "document-vector")
+			: base(caption, iconSource, true, true)
 		{
 			mItemChannels.MenuItems = new ObservableCollection<ContextMenuItemModel>();
 			mItemAngles.MenuItems = new ObservableCollection<ContextMenuItemModel>();
@@ -151,7 +159,7 @@ namespace Oscilloscope.Gui
 		{
 			// An index outside the stored values gives a zero vector rather than throwing.
 			return ((ind < 0) || (ind >= cv.ChartOne.ComplexValues.Length))
-				? Complex.FromReIm(0, 0) : cv.ChartOne.ComplexValues[ind].A1;
+				? Complex.Zero : cv.ChartOne.ComplexValues[ind].A1;
 		}
 
 		protected override ObservableCollection<DiscreteSignalState> GetDiscreteSignalList()
@@ -180,6 +188,7 @@ namespace Oscilloscope.Gui
 
 			if (channelViewModels != null)
 			{
+				mItemAbsAngle.IsChecked = (mFileViewModel.ChartZero == null);
 				mItemAngles.MenuItems.Add(mItemAbsAngle);
 
 				foreach (var chartViewModel in channelViewModels)
@@ -351,7 +360,7 @@ namespace Oscilloscope.Gui
 
 		protected override PlotModel PrepareModel(int pointIndex, double x)
 		{
-			var plotModel = new PlotModel
+			var plotModel = new SafePlotModel
 			{
 				LegendOrientation = LegendOrientation.Vertical,
 				LegendPosition = LegendPosition.BottomCenter,
@@ -569,6 +578,12 @@ namespace Oscilloscope.Gui
 		protected override int ProcessSection(ChartListSection section, int sectionIndex, double x)
 		{
 			int pointIndex = -1;
+			if (PointIndexUseForFABT >= 0)
+			{
+				x = XUseForFABT;
+				if (section.XValueIndex < 0)
+					section.XValueIndex = PointIndexUseForFABT;
+			}
 			// Works only when x is at least 0.02 or the section already has an index. Otherwise
 			// nothing is drawn and -1 is returned.
 			if ((x >= 0.02) || (section.XValueIndex >= 0))
@@ -593,7 +608,7 @@ namespace Oscilloscope.Gui
 						pointIndex = closestPointIndex;
 					}
 
-					zeroAngle = GetComplexValue(cvm, closestPointIndex).Argument;
+					zeroAngle = GetComplexValue(cvm, closestPointIndex).Phase;
 				}
 
 				// Reset to 0 so each one ends as the largest magnitude of its kind at this
@@ -624,7 +639,7 @@ namespace Oscilloscope.Gui
 					// so the axis maxima below use the unrotated value.
 					if (zeroAngle != 0)
 					{
-						rotated = Complex.FromMagnitudeArgument(rotated.Magnitude, rotated.Argument - zeroAngle);
+						rotated = Complex.FromPolarCoordinates(rotated.Magnitude, rotated.Phase - zeroAngle);
 					}
 
 					var vectorSeries = BuildVectorSeries(chartViewModel, rotated);
@@ -689,7 +704,7 @@ namespace Oscilloscope.Gui
 						item.Value = OscMath.ComplexToValue(decart);
 						// Degrees relative to the reference, folded into [-180, 180]. Example:
 						// argument 170°, reference -100° gives 270, which becomes -90.
-						item.Angle = ((decart.Argument - zeroAngle) * 180) / Math.PI;
+						item.Angle = ((decart.Phase - zeroAngle) * 180) / Math.PI;
 
 						if (item.Angle > 180) { item.Angle -= 360; }
 						if (item.Angle < -180) { item.Angle += 360; }
@@ -700,6 +715,8 @@ namespace Oscilloscope.Gui
 						mLegendItemList.Add(item);
 					}
 				}
+
+				AddAngleZone(closestPointIndex, x, zeroAngle, ref uChart);
 
 				// Only one pair of axes is shown, chosen by priority voltage, then current, then
 				// calculated. Series bound to hidden axes still plot against those axes' ranges.
@@ -830,6 +847,15 @@ namespace Oscilloscope.Gui
 				}
 			}
 
+			// The list follows the shown document: the states of its charts marked for the list.
+			var discreteCharts = GetDiscreteChannels()?.Where(c => c.DisplayOnDiscreteChart).ToList() ?? new List<ChartViewModel>();
+			foreach (var ds in mDiscreteSignalList.Where(d => !discreteCharts.Contains(d.ChartView)).ToList())
+				mDiscreteSignalList.Remove(ds);
+			foreach (var chart in discreteCharts.Where(c => mDiscreteSignalList.All(d => d.ChartView != c)))
+				mDiscreteSignalList.Add(new DiscreteSignalState(chart));
+			DiscreteSignalListVisible = (mDiscreteSignalList.Count > 0);
+			DiscreteSignalListHeight = DiscreteSignalListVisible ? GridHeight - 73 : 0;
+
 			if (pointIndex >= 0)
 			{
 				foreach (var ds in mDiscreteSignalList)
@@ -845,6 +871,54 @@ namespace Oscilloscope.Gui
 				: LIST_HEADER_HEIGHT;
 		}
 
+		/// <summary>
+		/// Угловой сектор зоны (по параметрам угловой зоны документа): границы сектора от U1
+		/// второй секции и U1 обеих секций; угол между U1 секций выводится в подписи легенды.
+		/// </summary>
+		private void AddAngleZone(int pointIndex, double x, double zeroAngle, ref bool uChart)
+		{
+			var zone = mFileViewModel?.AngleZoneParameters;
+			LegendLabelText = null;
+			if (zone == null || !zone.IsVisibleForVectorChart || zone.UsedUa_1BS == null || zone.UsedUb_1BS == null
+				|| zone.UsedUc_1BS == null || zone.UsedUa_2BS == null || zone.UsedUb_2BS == null || zone.UsedUc_2BS == null)
+				return;
+			if (pointIndex < 0)
+				pointIndex = OscMath.GetClosestPointIndex(zone.UsedUa_1BS.ChartOne.Points, x);
+			if (pointIndex < 0)
+				return;
+			Complex u1 = PositiveSequence(zone.UsedUa_1BS, zone.UsedUb_1BS, zone.UsedUc_1BS, pointIndex);
+			Complex u2 = PositiveSequence(zone.UsedUa_2BS, zone.UsedUb_2BS, zone.UsedUc_2BS, pointIndex);
+			double uMax = Math.Max(u1.Magnitude, u2.Magnitude);
+			mAxisUMax = zone.IsChangeScaleForVectorChart ? uMax : Math.Max(mAxisUMax, uMax);
+			uChart = true;
+
+			double angle1 = OscMath.Deg2Rad(zone.CalculateAngleThreshold_1BS(mFileViewModel, pointIndex));
+			double angle2 = OscMath.Deg2Rad(zone.CalculateAngleThreshold_2BS(mFileViewModel, pointIndex));
+			AddZoneRay(Complex.FromPolarCoordinates(10 * uMax, u2.Phase + angle1 - zeroAngle), OxyColors.Red, LineStyle.Dash);
+			AddZoneRay(Complex.FromPolarCoordinates(10 * uMax, u2.Phase + angle2 - zeroAngle), OxyColors.Red, LineStyle.Dash);
+			AddZoneRay(Complex.FromPolarCoordinates(u1.Magnitude, u1.Phase - zeroAngle), OxyColors.Black, LineStyle.Solid);
+			AddZoneRay(Complex.FromPolarCoordinates(u2.Magnitude, u2.Phase - zeroAngle), OxyColors.Gray, LineStyle.Solid);
+
+			LegendLabelText = AngleUStraightBetweenLabelText;
+			LegendValue = OscMath.Rad2Deg(OscMath.CalcVectorAngle(u1, u2, true));
+			LegendUnit = "°";
+		}
+
+		private void AddZoneRay(Complex end, OxyColor color, LineStyle lineStyle)
+		{
+			var ray = new LineSeries { Color = color, LineStyle = lineStyle, YAxisKey = mLinearAxis1.Key, XAxisKey = mLinearAxis2.Key };
+			ray.Points.Add(new DataPoint(0, 0));
+			ray.Points.Add(new DataPoint(end.Imaginary, end.Real));
+			mModel.Series.Add(ray);
+		}
+
+		private static Complex PositiveSequence(ChartViewModel a, ChartViewModel b, ChartViewModel c, int pointIndex)
+		{
+			var rotation = Complex.FromPolarCoordinates(1, 2 * Math.PI / 3);
+			return (a.ChartOne.ComplexValues[pointIndex].A1 + rotation * b.ChartOne.ComplexValues[pointIndex].A1
+				+ rotation * rotation * c.ChartOne.ComplexValues[pointIndex].A1) / 3;
+		}
+
 		private static LineSeries BuildVectorSeries(ChartViewModel chartViewModel, Complex decart)
 		{
 			var rtnVal = new LineSeries();
@@ -854,7 +928,7 @@ namespace Oscilloscope.Gui
 			// X takes the imaginary part and Y the real part, so Re runs up the vertical axis and
 			// Im along the horizontal one. Because the Im axes are reversed, a vector with
 			// argument +90° points left. Angles therefore grow counterclockwise from straight up.
-			rtnVal.Points.Add(new DataPoint(decart.Im, decart.Re));
+			rtnVal.Points.Add(new DataPoint(decart.Imaginary, decart.Real));
 
 			var plotModel = chartViewModel.Model;
 

@@ -21,14 +21,15 @@ namespace SelbeNex.Controls
 		{
 			InitializeComponent();
 
-			// The markup binds to this control's own properties.
-			this.DataContext = this;
 			HeaderText = appText.AppUpdateText;
 			ButtonText = appText.InstallText;
 			// The text says the app closes before installation, which matches the Shutdown in
 			// btnInstall_Click.
 			MessageText = string.Format(appText.UpdateAvailableText, newVersion);
 			mInstallerPath = installerPath;
+			// The markup binds to this control's own properties, which raise no change notification,
+			// so they are set first.
+			this.DataContext = this;
 		}
 
 		private void btnClose_Click(object sender, RoutedEventArgs e)
@@ -57,7 +58,7 @@ namespace SelbeNex.Controls
 		{
 			try
 			{
-				System.Diagnostics.Process.Start(mInstallerPath);
+				System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(mInstallerPath) { UseShellExecute = true });
 				// The app shuts down only after the installer has started. A start failure keeps
 				// the app open silently.
 				Application.Current.Shutdown();

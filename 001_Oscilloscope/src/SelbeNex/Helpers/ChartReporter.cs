@@ -121,41 +121,13 @@ namespace SelbeNex.Helpers
 					Delimiter = ";"
 				};
 
-				Task.Run(async () => {
+				Task.Run(() => {
 
 					try
 					{
-						using (var textWriter = new StreamWriter(fileName, false, csvConfig.Encoding))
-						using (var writer = new CsvWriter(textWriter, csvConfig))
-						{
-							writer.WriteField("N");
-							writer.WriteField("Time (s)");
-							foreach (var item in chartData)
-							{
-								writer.WriteField($"{item.ChartName} ({item.Unit})");
-							}
-							writer.NextRecord();
-
-							// The first series sets the row count and the time column. Every other
-							// series needs at least as many points. An empty list throws here and
-							// is reported through the catch.
-							for (int i = 0; i < chartData[0].Points.Length; i++)
-							{
-								await Application.Current.Dispatcher.InvokeAsync(() => {
-									// For example, i = 250 of 1000 points gives 25. The last row
-									// gives 99, never 100.
-									progressWindow.Progress = (int)((double)i / chartData[0].Points.Length * 100);
-								});
-
-								writer.WriteField(i + 1);
-								writer.WriteField(chartData[0].Points[i].X);
-								for (int j = 0; j < chartData.Count; j++)
-								{
-									writer.WriteField(chartData[j].Points[i].Y);
-								}
-								writer.NextRecord();
-							}
-						}
+						ChartDataFile.WriteCsv(fileName, chartData, csvConfig, p => Application.Current.Dispatcher.Invoke(() => {
+							progressWindow.Progress = p;
+						}));
 
 						res = true;
 
@@ -190,42 +162,13 @@ namespace SelbeNex.Helpers
 			{
 				var progressWindow = new ProgressWindow(owner, "Создание файла", 0, 100);
 
-				Task.Run(async () => {
+				Task.Run(() => {
 
 					try
 					{
-						using (var workbook = new XLWorkbook())
-						using (var stream = new FileStream(fileName, FileMode.Create, FileAccess.Write))
-						{
-							// Cells are 1-based. Row 1 holds the headers and data starts at row 2.
-							// Series columns start at column 3, after N and time.
-							var worksheet = workbook.Worksheets.Add("Comtrade");
-
-							worksheet.Cell(1, 1).Value = "N";
-							worksheet.Cell(1, 2).Value = "Time (s)";
-							for (int i = 0; i < chartData.Count; i++)
-							{
-								worksheet.Cell(1, i + 3).Value = $"{chartData[i].ChartName} ({chartData[i].Unit})";
-							}
-
-							for (int i = 0; i < chartData[0].Points.Length; i++)
-							{
-								await Application.Current.Dispatcher.InvokeAsync(() => {
-									progressWindow.Progress = (int)((double)i / chartData[0].Points.Length * 100);
-								});
-								
-								worksheet.Cell(i + 2, 1).Value = i + 1;
-								worksheet.Cell(i + 2, 2).Value = chartData[0].Points[i].X;
-								for (int j = 0; j < chartData.Count; j++)
-								{
-									worksheet.Cell(i + 2, j + 3).Value = chartData[j].Points[i].Y;
-								}
-							}
-
-							// The whole workbook is built in memory and written only here. A
-							// failure earlier leaves the file created but empty.
-							workbook.SaveAs(stream);
-						}
+						ChartDataFile.WriteExcel(fileName, chartData, p => Application.Current.Dispatcher.Invoke(() => {
+							progressWindow.Progress = p;
+						}));
 
 						res = true;
 

@@ -16,6 +16,10 @@ namespace SelbeNex.Helpers
 
 		[XmlElement] public bool CheckAppUpdates = true;
 		[XmlElement] public string Language = "ru-RU";
+		/// <summary>
+		/// Folder holding the installers (setup_v1.2-b3.exe) the update check looks for.
+		/// </summary>
+		[XmlElement] public string UpdateFolder = "";
 
 		/// <summary>
 		/// XmlSerializer calls this constructor too, so deserializing also ensures the folder

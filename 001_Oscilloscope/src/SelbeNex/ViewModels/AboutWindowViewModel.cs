@@ -151,6 +151,10 @@ namespace SelbeNex.ViewModels
 		public string AppNameText => Singleton.Instance.AppName;
 		public string CompanyText => mAppText.LlcApsText;
 		public string NotifyUpdatesText => mAppText.NotifyAboutUpdatesText;
+		/// <summary>
+		/// The installers folder the update check reads; the window links to it once an update is found there.
+		/// </summary>
+		public string UpdateFolder => mSettings.UpdateFolder;
 		public bool CheckUpdatesAutomatically
 		{
 			get => mSettings.CheckAppUpdates;
@@ -193,11 +197,12 @@ namespace SelbeNex.ViewModels
 				}
 
 				var target = Singleton.Instance.IsProVersion ? UpdateTarget.SelbeNexPro : UpdateTarget.SelbeNex;
-				mNotifier = new UpdateNotifier(target, version);
+				mNotifier = new UpdateNotifier(target, version, mSettings.UpdateFolder);
 				mNotifier.UpdateStatus += Notifier_UpdateStatus;
 				VersionText = $"v{version.ValviTro()}";
 			}
-			catch (System.Deployment.Application.InvalidDeploymentException)
+			// Thrown when the program has no assembly file to date (a single-file publish).
+			catch (ArgumentException)
 			{
 				VersionText = "Version: not installed";
 			}
@@ -220,7 +225,7 @@ namespace SelbeNex.ViewModels
 		{
 			try
 			{
-				Process.Start(InstallerPath);
+				Process.Start(new ProcessStartInfo(InstallerPath) { UseShellExecute = true });
 				Application.Current.Shutdown();
 			}
 			catch{ }
@@ -232,7 +237,7 @@ namespace SelbeNex.ViewModels
 			// Any parameter that is not a string is ignored.
 			if (o is string link)
 			{
-				Process.Start(link);
+				Process.Start(new ProcessStartInfo(link) { UseShellExecute = true });
 			}
 		}
 

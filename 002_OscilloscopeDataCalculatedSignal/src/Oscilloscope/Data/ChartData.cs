@@ -34,6 +34,8 @@ namespace Oscilloscope.Data
         private DataPointComplex[]   mComplexValues;
         private DataPoint[]          mA1Points;
         private DataPoint[]          mA2Points;
+        private DataPoint[]          mRmsPoints;
+        private DataPoint[]          mImPoints;
         private bool                 mComplexValuesAreSet;
         private string               mChartName;
         protected string             mPhysicalQuantity;
@@ -53,6 +55,8 @@ namespace Oscilloscope.Data
         protected double          mA2Max = double.NaN; //    максимальное значение второй гармоники по оси Y
         protected double          mImMin = double.NaN; // минимальная мнимая часть гармоники
         protected double          mImMax = double.NaN; //  максимальная мнимая часть гармоники
+        protected double          mRmsMin = double.NaN; //    минимальное действующее значение
+        protected double          mRmsMax = double.NaN; //    максимальное действующее значение
         internal double DataMin; // Минимальное значение данных - для базовых гармоник
         internal double DataMax; // Максимальное значение данных - для базовых гармоник
         
@@ -206,6 +210,55 @@ namespace Oscilloscope.Data
                             mA2Points[i] = new DataPoint(ComplexValues[i].Point.X, ComplexValues[i].A2.Magnitude);
                     }
                 return mA2Points;
+            }
+        }
+
+        /// <summary>
+        /// Действующее значение за период, оканчивающийся точкой (амплитудное, если arms == false);
+        /// NaN, пока окно не заполнено.
+        /// </summary>
+        public DataPoint[] RmsPoints
+        {
+            get
+            {
+                if (mRmsPoints == null)
+                    if (Points != null && Points.Length > 0)
+                    {
+                        int lenght = Points.Length;
+                        mRmsPoints = new DataPoint[lenght];
+                        for (int i = 0; i < lenght; i++)
+                        {
+                            double rms = double.NaN;
+                            if (CountPointPeriod > 0 && i >= CountPointPeriod - 1)
+                            {
+                                double sum = 0;
+                                for (int k = i - CountPointPeriod + 1; k <= i; k++)
+                                    sum += Points[k].Y * Points[k].Y;
+                                rms = Math.Sqrt(sum / CountPointPeriod) * (arms ? 1 : OscMath.SQRT2);
+                            }
+                            mRmsPoints[i] = new DataPoint(Points[i].X, rms);
+                        }
+                    }
+                return mRmsPoints;
+            }
+        }
+
+        /// <summary>
+        /// Мнимая часть первой гармоники
+        /// </summary>
+        public DataPoint[] ImPoints
+        {
+            get
+            {
+                if (mImPoints == null)
+                    if (ComplexValues != null && ComplexValues.Length > 0)
+                    {
+                        int lenght = ComplexValues.Length;
+                        mImPoints = new DataPoint[lenght];
+                        for (int i = 0; i < lenght; i++)
+                            mImPoints[i] = new DataPoint(ComplexValues[i].Point.X, ComplexValues[i].A1.Imaginary);
+                    }
+                return mImPoints;
             }
         }
 
@@ -391,6 +444,106 @@ namespace Oscilloscope.Data
             }
         }
 
+        /// <summary>
+        /// Минимальное действующее значение
+        /// </summary>
+        public double RmsMin
+        {
+            get
+            {
+                if (Double.IsNaN(mRmsMin))
+                    if (RmsPoints != null && RmsPoints.Length > 0)
+                    {
+                        mRmsMin = Double.MaxValue;
+                        mRmsMax = Double.MinValue;
+                        foreach (DataPoint point in RmsPoints)
+                        {
+                            if (point.Y < mRmsMin)
+                                mRmsMin = point.Y;
+                            if (point.Y > mRmsMax)
+                                mRmsMax = point.Y;
+                        }
+                    }
+
+                return mRmsMin;
+            }
+        }
+
+        /// <summary>
+        /// Максимальное действующее значение
+        /// </summary>
+        public double RmsMax
+        {
+            get
+            {
+                if (Double.IsNaN(mRmsMax))
+                    if (RmsPoints != null && RmsPoints.Length > 0)
+                    {
+                        mRmsMin = Double.MaxValue;
+                        mRmsMax = Double.MinValue;
+                        foreach (DataPoint point in RmsPoints)
+                        {
+                            if (point.Y < mRmsMin)
+                                mRmsMin = point.Y;
+                            if (point.Y > mRmsMax)
+                                mRmsMax = point.Y;
+                        }
+                    }
+
+                return mRmsMax;
+            }
+        }
+
+        /// <summary>
+        /// Минимальная мнимая часть гармоники
+        /// </summary>
+        public double ImMin
+        {
+            get
+            {
+                if (Double.IsNaN(mImMin))
+                    if (ImPoints != null && ImPoints.Length > 0)
+                    {
+                        mImMin = Double.MaxValue;
+                        mImMax = Double.MinValue;
+                        foreach (DataPoint point in ImPoints)
+                        {
+                            if (point.Y < mImMin)
+                                mImMin = point.Y;
+                            if (point.Y > mImMax)
+                                mImMax = point.Y;
+                        }
+                    }
+
+                return mImMin;
+            }
+        }
+
+        /// <summary>
+        /// Максимальная мнимая часть гармоники
+        /// </summary>
+        public double ImMax
+        {
+            get
+            {
+                if (Double.IsNaN(mImMax))
+                    if (ImPoints != null && ImPoints.Length > 0)
+                    {
+                        mImMin = Double.MaxValue;
+                        mImMax = Double.MinValue;
+                        foreach (DataPoint point in ImPoints)
+                        {
+                            if (point.Y < mImMin)
+                                mImMin = point.Y;
+                            if (point.Y > mImMax)
+                                mImMax = point.Y;
+                        }
+                    }
+
+                return mImMax;
+            }
+        }
+
         public LocationType Location;
         public string OriginalUnit;
         /// <summary>
@@ -494,6 +647,10 @@ namespace Oscilloscope.Data
             mComplexValues = null;
             mA1Points = null;
             mA2Points = null;
+            mRmsPoints = null;
+            mImPoints = null;
+            mRmsMin = Double.NaN;
+            mRmsMax = Double.NaN;
             mComplexValuesAreSet = false;
             mXMin = Double.NaN;
             mXMax = Double.NaN;
@@ -586,6 +743,10 @@ namespace Oscilloscope.Data
             mA2Max = Double.NaN;
             mImMin = Double.NaN;
             mImMax = Double.NaN;
+            mRmsPoints = null;
+            mImPoints = null;
+            mRmsMin = Double.NaN;
+            mRmsMax = Double.NaN;
         }
 
         public class DataPointComplex

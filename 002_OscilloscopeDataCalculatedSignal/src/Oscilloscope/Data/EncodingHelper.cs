@@ -7,6 +7,9 @@ namespace Oscilloscope.Data
 {
     internal static class EncodingHelper
     {
+        // windows-1251, the fallback below, needs the code-page provider on .NET.
+        static EncodingHelper() => Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+
         internal static Encoding DetectFileEncoding(String filePath)
         {
             string charset;

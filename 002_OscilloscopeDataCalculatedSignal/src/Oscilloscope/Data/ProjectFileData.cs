@@ -41,6 +41,7 @@ namespace Oscilloscope.Data
         public double CursorThickness; 
         public Boolean  MarkersVisible;
         public Boolean  VectorOnlyDirection;
+        public Boolean  VectorAxesVisible;
         public Boolean   VectorLabelsVisible;
         public Boolean   FrequencyValuesVisible;
         public Boolean UseBarsForDiscrete;

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
+using System.Numerics;
 using System.Text.RegularExpressions;
 using System.Windows;
 using Aga.Controls.Tree;
@@ -353,7 +355,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
         /// </summary>
         private static bool GetLu(FormulaItem fi)
         {
-            return fi.InputGroups[0].InputFields[1].FloatValue.Re != 0;
+            return fi.InputGroups[0].InputFields[1].FloatValue.Real != 0;
         }
 
         #endregion VALUE
@@ -376,7 +378,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
             //signal
             var input1AInitialize = new[]
             {
-                new InputValueField("X", mFileViewModel, FILTER_ANALOG)
+                new InputValueField(CalculatedSignalFormula.XKey, mFileViewModel, FILTER_ANALOG)
                 {
                     FriendlyLabel = "Сигнал"
                 }
@@ -475,7 +477,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
 
             // The numeric parameters use the invariant culture, so a decimal point is expected.
             // The defaults are kп = 0.1 and Fмч = 0 degrees.
-            var inputKFMInitialize = new InputValueField("kp", null)
+            var inputKFMInitialize = new InputValueField(CalculatedSignalFormula.kpKey, null)
             {
                 CultureInformation = mCultureInformation,
                 IsNumeric = true,
@@ -483,7 +485,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
                 FriendlyLabel = "kп"
             };
 
-            var inputFmInitialize = new InputValueField("Fm", null)
+            var inputFmInitialize = new InputValueField(CalculatedSignalFormula.dFiKey, null)
             {
                 CultureInformation = inputKFMInitialize.CultureInformation,
                 IsNumeric = true,
@@ -491,7 +493,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
                 FriendlyLabel = "Fмч (град.)"
             };
 
-            var inputLInitialize = new InputValueField("L", null)
+            var inputLInitialize = new InputValueField(CalculatedSignalFormula.LKey, null)
             {
                 LabelWidth = 100,
                 IsNumeric = true,
@@ -499,7 +501,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
                 FriendlyLabel = "L (мс)"
             };
 
-            var inputK1Initialize = new InputValueField("K", null)
+            var inputK1Initialize = new InputValueField(AngleSignalFormula.KcorrKey, null)
             {
                 LabelWidth = 100,
                 IsNumeric = true,
@@ -539,7 +541,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
             // This single instance is shared by both section groups and by the
             // TriggerInputValueField of most formulas, so one pick applies to all of them. The
             // values are strings so the triggers can compare SelectedItem as string.
-            mSectionNumber = new InputValueField("SectionNumber", null)
+            mSectionNumber = new InputValueField(CalculatedSignalFormula.SectionNumberKey, null)
             {
                 CultureInformation = mCultureInformation,
                 FriendlyLabel = "Секция шин",
@@ -549,7 +551,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
 
             // This is shared by three groups, so the used-value choice is common to the
             // derivative, averaging and angle formulas.
-            mUseValue = new InputValueField("UseValue", null)
+            mUseValue = new InputValueField(CalculatedSignalFormula.UseValueKey, null)
             {
                 CultureInformation = mCultureInformation,
                 FriendlyLabel = "X",
@@ -577,7 +579,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
                 }
             };
 
-            mAngleSignalsValue = new InputValueField("AngleSignalsValue", null)
+            mAngleSignalsValue = new InputValueField(AngleSignalFormula.AngleSignalsValueKey, null)
             {
                 CultureInformation = mCultureInformation,
                 FriendlyLabel = "Угол наклона для",
@@ -590,7 +592,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
             };
 
             // The label "№" is what TriggerSectionNumberAndHarmonic uses to recognise this field.
-            mHarmonicNumber = new InputValueField("HarmonicNumber", null)
+            mHarmonicNumber = new InputValueField(CalculatedSignalFormula.HarmonicNumberKey, null)
             {
                 CultureInformation = mCultureInformation,
                 FriendlyLabel = "№",
@@ -603,21 +605,21 @@ namespace Oscilloscope.Gui.CalculatedSignals
             };
 
             // These names are compared literally in TriggerLineVoltageAndSectionNumber.
-            mLineVoltageName = new InputValueField("LineVoltageName", null)
+            mLineVoltageName = new InputValueField(LineVoltageFormula.PhaseLineVoltageKey, null)
             {
                 CultureInformation = mCultureInformation,
                 FriendlyLabel = "Напряжение",
                 LabelWidth = 70.0,
                 ValueList = new object[]
                 {
-                    new NameGroup("Uab", 1, 1),
-                    new NameGroup("Ubc", 2, 1),
-                    new NameGroup("Uca", 3, 1)
+                    new NameGroup("Uab", (int)ElectricPhase.PHASE_A_B, 1),
+                    new NameGroup("Ubc", (int)ElectricPhase.PHASE_B_C, 1),
+                    new NameGroup("Uca", (int)ElectricPhase.PHASE_C_A, 1)
                 }
             };
 
             // These names are compared literally in TriggerPhasePDRAndSectionNumber.
-            mPhasePowerPDR = new InputValueField("PhasePowerPDR", null)
+            mPhasePowerPDR = new InputValueField(PDR_PhaseFormula.PhasePDRKey, null)
             {
                 CultureInformation = mCultureInformation,
                 FriendlyLabel = "Фаза",
@@ -630,7 +632,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
                 }
             };
 
-            mResistanceName = new InputValueField("ResistanceName", null)
+            mResistanceName = new InputValueField(ResistanceFormula.ResistanceNameKey, null)
             {
                 CultureInformation = mCultureInformation,
                 FriendlyLabel = "Сопротивление",
@@ -1096,7 +1098,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
 
             //собственно расчетные формулы-методики (не группы!)
             var formulaStraightSequentialCurrent = new FormulaItem(212, null, "iicon",
-                new StraightSequenceCurrentFormula(),
+                new PositiveSequenceCurrentFormula(),
                 new[]
                 {
                     new InputValueGroup(gSectionNumberGroup),
@@ -1115,7 +1117,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
             };
 
             var formulaReverseSequentialCurrent = new FormulaItem(213, null, "iicon",
-                new ReversedSequenceCurrentFormula(),
+                new NegativeSequenceCurrentFormula(),
                 new[]
                 {
                     new InputValueGroup(gSectionNumberGroup),
@@ -1188,7 +1190,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
             };
 
             var formulaCalculatedPhaseB = new FormulaItem(217, null, "iicon",
-                new CalculatedPhaseBCurrentFormula(),
+                new CalculatedPhaseBCurrentFormula(mFileViewModel.Data.PointCount, mFileViewModel.Data.CountPointPeriod, mFileViewModel.Data.CoefficientDFT),
                 new[]
                 {
                     new InputValueGroup(gSectionNumberUsinusGroup),
@@ -1208,7 +1210,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
             };
 
             var formulaDifferential = new FormulaItem(218, null, "iicon",
-                new DifferentialCurrentFormula(),
+                new DifferentialCurrentFormula(mFileViewModel.Data.PointCount, mFileViewModel.Data.CountPointPeriod, mFileViewModel.Data.CoefficientDFT),
                 new[]
                 {
                     new InputValueGroup(gSectionNumberUsinusGroup),
@@ -1228,7 +1230,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
             };
 
             var formulaStraightSequentialVoltage = new FormulaItem(231, null, "uicon",
-                new StraightSequenceVoltageFormula(),
+                new PositiveSequenceVoltageFormula(),
                 new[]
                 {
                     new InputValueGroup(gSectionNumberGroup),
@@ -1247,7 +1249,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
             };
 
             var formulaReverseSequentialVoltage = new FormulaItem(232, null, "uicon",
-                new ReversedSequenceVoltageFormula(),
+                new NegativeSequenceVoltageFormula(),
                 new[]
                 {
                     new InputValueGroup(gSectionNumberGroup),
@@ -1285,7 +1287,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
             };
 
             var formulaU0Calc = new FormulaItem(234, null, "uicon",
-                new ThreeZeroSequenceVoltageFormula(),
+                new ThreeZeroSequenceVoltageFormula(mFileViewModel.Data.PointCount, mFileViewModel.Data.CountPointPeriod, mFileViewModel.Data.CoefficientDFT),
                 new[]
                 {
                     new InputValueGroup(gSectionNumberUsinusGroup),
@@ -1325,9 +1327,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
             // This formula is built with the file's point count, points per period and frequency,
             // so it is tied to the file open when the model is created.
             var formulaStraightAngleDerivativeSequentialVoltage = new FormulaItem(236, null, "uicon",
-                new AngleStraightSequenceVoltageDerivativeFormula(
-                    null,
-                    false,
+                new AnglePositiveSequenceVoltageDerivativeFormula(
                     mFileViewModel.Data.PointCount,
                     mFileViewModel.Data.CountPointPeriod,
                     mFileViewModel.Data.Frequency),
@@ -1385,7 +1385,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
             // The name follows both the line-voltage choice and the section choice. Group 0 is the
             // sinusoid group, as GetLu requires.
             var formulaLineVoltage = new FormulaItem(239, null, "uicon",
-                new LineVoltageFormula(false, null, false, 1),
+                new LineVoltageFormula(mFileViewModel.Data.PointCount, mFileViewModel.Data.CountPointPeriod, mFileViewModel.Data.CoefficientDFT),
                 new[]
                 {
                     new InputValueGroup(gSectionNumberUsinusGroup),
@@ -1409,7 +1409,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
             // The four power items share the section and harmonic groups, so the harmonic trigger
             // sees both fields.
             var formulaPowerFull = new FormulaItem(251, null, "picon",
-                new PowerFormula(),
+                new PowerFormula(false),
                 new[]
                 {
                     new InputValueGroup(gSectionNumberGroup),
@@ -1497,7 +1497,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
             };
 
             var formulaStraightSequencePower = new FormulaItem(255, null, "picon",
-                new StraightSequencePowerFormula(),
+                new PositiveSequencePowerFormula(),
                 new[]
                 {
                     new InputValueGroup(gSectionNumberGroup),
@@ -1519,7 +1519,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
             // The PDR formulas take the voltages of both bus sections at once, and the section
             // pick only renames the item.
             var formulaStraghtSequence = new FormulaItem(256, null, "picon",
-                new PDR_StraightSequenceFormula(),
+                new PDR_PositiveSequenceFormula(),
                 new[]
                 {
                     new InputValueGroup(gSectionNumberGroup),
@@ -1541,7 +1541,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
             };
 
             var formulaReverseSequence = new FormulaItem(257, null, "picon",
-                new PDR_ReverseSequenceFormula(),
+                new PDR_NegativeSequenceFormula(),
                 new[]
                 {
                     new InputValueGroup(gSectionNumberGroup),
@@ -1563,7 +1563,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
             };
 
             var formulaPhaceSequence = new FormulaItem(258, null, "picon",
-                new PDR_PhaseFormula(),
+                new PDR_PhaseFormula(mFileViewModel.Data.PointCount, mFileViewModel.Data.CountPointPeriod, mFileViewModel.Data.CoefficientDFT),
                 new[]
                 {
                     new InputValueGroup(gSectionNumberGroup),
@@ -1587,7 +1587,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
             };
 
             var formulaFreqValue = new FormulaItem(271, null, "freqicon",
-                new FrequencyValueFormula(null,
+                new FrequencyValueFormula(
                     mFileViewModel.Data.PointCount,
                     mFileViewModel.Data.CountPointPeriod,
                     mFileViewModel.Data.Frequency),
@@ -1605,7 +1605,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
             };
 
             var formulaDerivativeFreqValue = new FormulaItem(272, null, "freqicon",
-                new DerivativeFrequencyValueFormula(null,
+                new DerivativeFrequencyValueFormula(
                     mFileViewModel.Data.PointCount,
                     mFileViewModel.Data.CountPointPeriod,
                     mFileViewModel.Data.Frequency),
@@ -1637,7 +1637,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
             };
 
             var formulaSignalDerivative = new FormulaItem(282, null, "ficon",
-                new SignalDerivativeFormula(null,
+                new SignalDerivativeFormula(
                     mFileViewModel.Data.PointCount,
                     mFileViewModel.Data.CountPointPeriod,
                     mFileViewModel.Data.Frequency),
@@ -1892,6 +1892,10 @@ namespace Oscilloscope.Gui.CalculatedSignals
                     return;
 
                 mSelectedValue = value;
+                // A newly selected item starts from its defaults: name, section and the channels
+                // found for it.
+                if (SelectedFormula != null && SelectedFormula.ClearOnSelect)
+                    SelectedFormula.Clear(false);
                 RaisePropertyChanged(nameof(SelectedValue));
                 // SelectedFormula is derived from the selection, so it is announced together with
                 // it.
@@ -1918,6 +1922,18 @@ namespace Oscilloscope.Gui.CalculatedSignals
             // produces a signal. Selecting it and adding builds or replaces a user formula item
             // instead of adding a chart signal.
             var isUserFormula = ReferenceEquals(SelectedFormula, mUserFormulaNode);
+
+            // A group node adds nothing; a blank name or an input left empty is refused.
+            if (SelectedFormula?.InputGroups == null)
+                return;
+            var missing = string.IsNullOrWhiteSpace(SelectedFormula.NameText) ? SelectedFormula.NameLabelText :
+                SelectedFormula.InputGroups.Where(g => g.IsVisible == Visibility.Visible && g.InputFields != null).SelectMany(g => g.InputFields)
+                    .FirstOrDefault(f => f.IsChartListVisible ? f.SelectedValue == null : f.IsTextVisible && !f.ShowButton && string.IsNullOrWhiteSpace(f.Text))?.FriendlyLabel;
+            if (missing != null)
+            {
+                MessageBox.Show(string.Format("Не задано значение поля \"{0}\".", missing.TrimEnd(':')), "Расчетные сигналы", MessageBoxButton.OK, MessageBoxImage.Stop, MessageBoxResult.OK);
+                return;
+            }
 
             if (isUserFormula)
             {
@@ -2017,8 +2033,8 @@ namespace Oscilloscope.Gui.CalculatedSignals
             // findex is used again below to overwrite mUserFormulaNode.Children at the same
             // position. This relies on the user formula list and the user node's children being
             // kept in the same order. Names are matched exactly and case-sensitively. On a match
-            // only the formula text in the list is replaced, and the stored unit keeps its earlier
-            // value. When addtolist is false, findex stays -1 and the new item is always appended.
+            // the formula text and unit in the list are replaced. When addtolist is false, findex
+            // stays -1 and the new item is always appended.
             var findex = -1;
             //добавление в список пользовательских формул
             if (addtolist)
@@ -2027,7 +2043,10 @@ namespace Oscilloscope.Gui.CalculatedSignals
                 findex = mUserFormulaList.FindIndex(r => r.Name.Equals(fnname));
                 //если есть - заменяем
                 if (findex >= 0)
+                {
                     mUserFormulaList[findex].Formula = fnstring;
+                    mUserFormulaList[findex].Unit = unit;
+                }
                 //если нет - создаём
                 else
                     mUserFormulaList.Add(new UserFormulaData(fnname, fnstring, unit));

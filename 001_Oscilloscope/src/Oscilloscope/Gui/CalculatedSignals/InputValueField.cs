@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Numerics;
 using System.Windows;
 using System.Windows.Input;
 
@@ -37,7 +38,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
                     // Purely real values are shown as the real part alone, so Complex(50, 0)
                     // displays as "50". The complex format is used only when the imaginary part is
                     // nonzero.
-                    stringValue = FloatValue.Im == 0 ? FloatValue.Re.ToString(cultureInfo) : FloatValue.ToString(null, cultureInfo, true);
+                    stringValue = FloatValue.Imaginary == 0 ? FloatValue.Real.ToString(cultureInfo) : FloatValue.ToString(cultureInfo);
                 }
                 StringValue = stringValue;
             }
@@ -286,12 +287,12 @@ namespace Oscilloscope.Gui.CalculatedSignals
                     {
                         // Numeric text is rewritten in its parsed form. For example, "2.50"
                         // becomes "2.5" under the invariant culture, and "abc" becomes "0".
-                        mText = newValue.Im == 0 ? newValue.Re.ToString(_cultureInformation) : newValue.ToString(null, _cultureInformation, true);
+                        mText = newValue.Imaginary == 0 ? newValue.Real.ToString(_cultureInformation) : newValue.ToString(_cultureInformation);
                     }
 
                     // The checkbox follows the real part: any nonzero real part checks it, and
                     // zero unchecks it.
-                    mIsCheckBoxChecked = newValue.Re == 0 ? false : true;
+                    mIsCheckBoxChecked = newValue.Real == 0 ? false : true;
                     RaisePropertyChanged("Text");
                     RaisePropertyChanged("FloatValue");
                     RaisePropertyChanged("IsCheckBoxChecked");
@@ -319,7 +320,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
                     Complex newValue = FloatValue;
                     if (IsNumeric)
                     {
-                        mText = newValue.Im == 0 ? newValue.Re.ToString(_cultureInformation) : newValue.ToString(null, _cultureInformation, true);
+                        mText = newValue.Imaginary == 0 ? newValue.Real.ToString(_cultureInformation) : newValue.ToString(_cultureInformation);
                     }
                     mDefaultText = mText;
                     RaisePropertyChanged("DefaultText");
@@ -640,7 +641,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
                     double fValue;
                     // If complex parsing fails, the text is retried as a plain double.
                     // double.TryParse leaves 0 on failure, so empty or unparseable text yields 0.
-                    if (!Complex.TryParse(mText, ref value, _cultureInformation, null, null))
+                    if (!Complex.TryParse(mText, NumberStyles.Float, _cultureInformation, out value))
                     {
                         double.TryParse(mText, NumberStyles.Float, _cultureInformation, out fValue);
                         value = fValue;
@@ -652,7 +653,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
             {
                 // The text is written without parsing back, so the checkbox state is not updated
                 // here.
-                mText = value.Im == 0 ? value.Re.ToString(_cultureInformation) : value.ToString(null, _cultureInformation, true);
+                mText = value.Imaginary == 0 ? value.Real.ToString(_cultureInformation) : value.ToString(_cultureInformation);
                 RaisePropertyChanged("Text");
                 RaisePropertyChanged("FloatValue");
             }
@@ -668,7 +669,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
                 Complex value = new Complex();
                 // Only the default text is parsed here; the checkbox and selection are ignored,
                 // unlike in FloatValue.
-                if (!Complex.TryParse(mDefaultText, ref value, _cultureInformation, null, null))
+                if (!Complex.TryParse(mDefaultText, NumberStyles.Float, _cultureInformation, out value))
                 {
                     double fValue;
                     double.TryParse(mDefaultText, NumberStyles.Float, _cultureInformation, out fValue);
@@ -680,9 +681,9 @@ namespace Oscilloscope.Gui.CalculatedSignals
             {
                 // Setting the default overwrites the current text and syncs the checkbox in the
                 // same way the Text setter does.
-                mDefaultText = value.Im == 0 ? value.Re.ToString(_cultureInformation) : value.ToString(null, _cultureInformation, true);
+                mDefaultText = value.Imaginary == 0 ? value.Real.ToString(_cultureInformation) : value.ToString(_cultureInformation);
                 mText = mDefaultText;
-                mIsCheckBoxChecked = value.Re == 0 ? false : true;
+                mIsCheckBoxChecked = value.Real == 0 ? false : true;
                 RaisePropertyChanged("DefaultText");
                 RaisePropertyChanged("DefaultFloatValue");
                 RaisePropertyChanged("Text");

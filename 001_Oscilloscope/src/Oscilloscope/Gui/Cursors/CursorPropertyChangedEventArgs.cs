@@ -2,7 +2,7 @@ using System;
 
 namespace Oscilloscope.Gui.Cursors
 {
-    public sealed class CursorPropertyChangedEventArgs : EventArgs
+    public sealed class CursorXPropertyChangedEventArgs : EventArgs
     {
         /// <summary>
         /// Stays NaN unless the sender assigns a value.

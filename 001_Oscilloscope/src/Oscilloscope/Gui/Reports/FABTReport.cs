@@ -70,7 +70,7 @@ namespace Oscilloscope.Gui.Reports
         public void ReportFABT(ApplicationTextViewModel appText, FileViewModel fileViewModel)
         {
             // The wait cursor is cleared on both the success path and the error path.
-            Mouse.OverrideCursor = Cursors.Wait;
+            Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
             try
             {
                 mFileViewModel = fileViewModel;
@@ -209,7 +209,7 @@ namespace Oscilloscope.Gui.Reports
                             new ItemsTableField("Угол", nameof(ItemTable.AngleDisplay), null, Alignment.Center) { Width = 40 },
                         };
 
-                        using (VectorChartViewModel vectorChartModel = new VectorChartViewModel { IsLegendListViewVisible = false, LabelsVisible = true })
+                        using (VectorChartViewModel vectorChartModel = new VectorChartViewModel { IsLegendListViewVisible = false, VectorLabelsVisible = true })
                         {
                             // собираем сигналы напряжений прямой последовательности
                             var chartListSections = new List<ToolChartViewModel.ChartListSection>(1);
@@ -256,6 +256,7 @@ namespace Oscilloscope.Gui.Reports
                                 if (calculateSignals.emergencyTimePerUlin - 5 * calculateSignals.beforeEmergencyTime > calculateSignals.beforeEmergencyTime)
                                     calculateSignals.beforeEmergencyPointIndex = calculateSignals.emergencyPointIndexPerUlin - 5 * mCountPointPeriod;
                             }
+                            calculateSignals.beforeEmergencyTime = mChartDataReference.ComplexValues[calculateSignals.beforeEmergencyPointIndex].Point.X;
 
                             // Switching detection needs HealthySection and operationPointIndex
                             // from FindEmergencySection.
@@ -282,7 +283,7 @@ namespace Oscilloscope.Gui.Reports
                              */
                             report.AddParagraph(string.Format("Срабатывание БАВР произошло в {0}. При этом в доаварийном режиме ({1:F3} мс от начала осциллограммы) были следующие параметры:",
                                     mFileData.StartTime.AddMilliseconds(calculateSignals.operationFABTTime).ToString("dd/MM/yyyy HH:mm:ss.FFFFFF"),
-                                    calculateSignals.beforeEmergencyTime * 1000));
+                                    calculateSignals.beforeEmergencyTime));
 
                             // The table reads values at beforeEmergencyPointIndex and the
                             // pre-fault angle set just above.
@@ -432,7 +433,7 @@ namespace Oscilloscope.Gui.Reports
                                 report.AddParagraph(string.Format("Время от начала аварии до момента срабатывания БАВР составило: _____________ {0}.",
                                     "мс"));
                                 report.AddParagraph(string.Format("Время от подачи команды до включения СВ составило: {0:F3} {1}.",
-                                    mFileViewModel.CircuitBreakingTime.TurnOnTime_SV * 1000,
+                                    mFileViewModel.CircuitBreakingTime.TurnOnTime_SV,
                                     "мс"));
                             }
 
@@ -668,15 +669,10 @@ namespace Oscilloscope.Gui.Reports
                                     {
                                         report.AddPlot((PlotModel)chartView.Model, 
                                             string.Format("{0}, Визир 1 Y: {1:F3} {2}, СКЗ: {3:F3} {4}, A1: {5:F3} {6}",
-                                            chartView.Channel, chartView.Cursor1ValueYDisplay, chartView.Cursor1ValueYUnit, chartView.RmsDisplay, chartView.RmsUnit, chartView.A1Display, chartView.A1Unit),
+                                            chartView.Channel, chartView.CursorXYValueYDisplay, chartView.CursorXYValueYUnit, chartView.RmsDisplay, chartView.RmsUnit, chartView.A1Display, chartView.A1Unit),
                                             800, 200);
                                     }
                                 }
-
-                                // This restores secondary values when primary was forced before
-                                // the calculations.
-                                if (!mFileViewModel.TransformationRatioChecked)
-                                    mFileViewModel.SetChartCoeff(ChartViewModel.TransformationCoefficients.Secondary);
                             }
                         }
 
@@ -694,6 +690,13 @@ namespace Oscilloscope.Gui.Reports
                 Mouse.OverrideCursor = null;
                 MessageBox.Show("Ошибка! " + ex.Message, "Ошибка", MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
+            }
+            finally
+            {
+                // The values shown before primary was forced come back on every path (after the
+                // plots are rendered), as the unchecked ratio box sets them.
+                if (mFileViewModel?.IndexStartTimeOscilloscope >= 0 && !mFileViewModel.TransformationRatioChecked)
+                    mFileViewModel.SetChartCoeff(ChartViewModel.TransformationCoefficients.None);
             }
 
             Mouse.OverrideCursor = null;
@@ -1004,9 +1007,9 @@ namespace Oscilloscope.Gui.Reports
             itemTable.SetPointIndex(calculateSignals.beforeEmergencyPointIndex);
             itemsTableRows.Add(new ItemsTableRow(itemTable));
 
-            if (reportSignals.PDRA[0] != null &&
-                reportSignals.PDRB[0] != null &&
-                reportSignals.PDRC[0] != null)
+            if (reportSignals.PDRA[1] != null &&
+                reportSignals.PDRB[1] != null &&
+                reportSignals.PDRC[1] != null)
             {
                 itemTable = new ItemTable
                 {
@@ -1236,9 +1239,9 @@ namespace Oscilloscope.Gui.Reports
                 // This is the change in fundamental magnitude between neighbouring samples,
                 // relative to the largest A1Max of the three line voltages, per millisecond of
                 // sample step. The step is taken from Uab for all three voltages.
-                v = (chartDataVAB.ComplexValues[i].A1.Magnitude - chartDataVAB.ComplexValues[i - 1].A1.Magnitude) / div2max / (chartDataVAB.ComplexValues[1].Point.X * 1000);
-                u = (chartDataVBC.ComplexValues[i].A1.Magnitude - chartDataVBC.ComplexValues[i - 1].A1.Magnitude) / div2max / (chartDataVAB.ComplexValues[1].Point.X * 1000); ;
-                w = (chartDataVCA.ComplexValues[i].A1.Magnitude - chartDataVCA.ComplexValues[i - 1].A1.Magnitude) / div2max / (chartDataVAB.ComplexValues[1].Point.X * 1000); ;
+                v = (chartDataVAB.ComplexValues[i].A1.Magnitude - chartDataVAB.ComplexValues[i - 1].A1.Magnitude) / div2max / (chartDataVAB.ComplexValues[1].Point.X);
+                u = (chartDataVBC.ComplexValues[i].A1.Magnitude - chartDataVBC.ComplexValues[i - 1].A1.Magnitude) / div2max / (chartDataVAB.ComplexValues[1].Point.X); ;
+                w = (chartDataVCA.ComplexValues[i].A1.Magnitude - chartDataVCA.ComplexValues[i - 1].A1.Magnitude) / div2max / (chartDataVAB.ComplexValues[1].Point.X); ;
 
                 // The fault starts where any line voltage changes by more than 0.3 % of that
                 // maximum per millisecond. For example, a 0.2 kV step over 0.5 ms against 100 kV
@@ -2155,7 +2158,8 @@ namespace Oscilloscope.Gui.Reports
             formulaInputs.Add("2.Ua", new CalculatedSignalData.FormulaInputValue(reportSignals.Ua[1].ChartOne, null));
             formulaInputs.Add("2.Ub", new CalculatedSignalData.FormulaInputValue(reportSignals.Ub[1].ChartOne, null));
             formulaInputs.Add("2.Uc", new CalculatedSignalData.FormulaInputValue(reportSignals.Uc[1].ChartOne, null));
-            formulaInputs.Add("SectionNumberKey", new CalculatedSignalData.FormulaInputValue(null, bus));
+            formulaInputs.Add("SectionNumberKey", new CalculatedSignalData.FormulaInputValue(null, bus + 1));
+            formulaInputs.Add(Oscilloscope.Data.CalculatedSignals.Power.PDR_PhaseFormula.PhasePDRKey, new CalculatedSignalData.FormulaInputValue(null, (int)phase));
 
             var formula = new Oscilloscope.Data.CalculatedSignals.Power.PDR_PhaseFormula(mFileData.PointCount, mCountPointPeriod, mFileData.CoefficientDFT, phase);
             var calculatedSignalData = new CalculatedSignalData(string.Format("PDRph{0} {1}B", phase, bus + 1), mChartReference.ChartOne.arms, mChartReference.ChartOne.Frequency, formula, formulaInputs,
@@ -2184,7 +2188,7 @@ namespace Oscilloscope.Gui.Reports
             formulaInputs.Add("2.Ua", new CalculatedSignalData.FormulaInputValue(reportSignals.Ua[1].ChartOne, null));
             formulaInputs.Add("2.Ub", new CalculatedSignalData.FormulaInputValue(reportSignals.Ub[1].ChartOne, null));
             formulaInputs.Add("2.Uc", new CalculatedSignalData.FormulaInputValue(reportSignals.Uc[1].ChartOne, null));
-            formulaInputs.Add("SectionNumberKey", new CalculatedSignalData.FormulaInputValue(null, bus));
+            formulaInputs.Add("SectionNumberKey", new CalculatedSignalData.FormulaInputValue(null, bus + 1));
 
             var formula = new Oscilloscope.Data.CalculatedSignals.Power.PDR_PositiveSequenceFormula();
             var calculatedSignalData = new CalculatedSignalData(string.Format("PDR1 {0}B", bus + 1), mChartReference.ChartOne.arms, mChartReference.ChartOne.Frequency, formula, formulaInputs,

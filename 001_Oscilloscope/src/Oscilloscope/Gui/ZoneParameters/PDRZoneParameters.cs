@@ -81,7 +81,7 @@ namespace Oscilloscope.Gui.ZoneParameters
                 && UsedCurrentForMaxSensAngle != null && pointIndex > countPointPeriod)
             {
                 int pointIndexCalc;
-                if (x > TimeLagAdaptiveMaximumSensitivityAngle + 1 / Frequency)
+                if (x > TimeLagAdaptiveMaximumSensitivityAngle + 1.0 / Frequency)
                 {
                     // Example: x = 250, lag 200, step 1 gives index 50, the phases one lag
                     // earlier.
@@ -172,10 +172,10 @@ namespace Oscilloscope.Gui.ZoneParameters
                 {
                     if (pointIndex - pointIndexTimeLag >= countPointPeriod)
                     {
-                        // UsedVoltageForMaxSensAngle must be set here; it supplies the step for
-                        // the window end, 100 units before x. If that end is not after the start,
-                        // the loop does not run and the lagged sample stands.
-                        int pointIndexAngle =(int)((x - 100) / UsedVoltageForMaxSensAngle.ChartOne.Points[1].X);
+                        // The window ends 100 units before x, in steps of the current channel.
+                        // If that end is not after the start, the loop does not run and the
+                        // lagged sample stands.
+                        int pointIndexAngle =(int)((x - 100) / UsedCurrentForAdaptiveCurrentZone.ChartOne.Points[1].X);
                         threshold = UsedCurrentForAdaptiveCurrentZone.ChartOne.ComplexValues[pointIndex - pointIndexTimeLag].A1.Magnitude;
 
                         for (int i = pointIndex - pointIndexTimeLag; i < pointIndexAngle; i++)

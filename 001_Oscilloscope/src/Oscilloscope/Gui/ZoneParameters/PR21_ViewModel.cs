@@ -1,6 +1,3 @@
-using Oscilloscope.Data.Functions.Common;
-using Oscilloscope.Gui.GeneralSettings;
-
 namespace Oscilloscope.Gui.ZoneParameters
 {
     /// <summary>

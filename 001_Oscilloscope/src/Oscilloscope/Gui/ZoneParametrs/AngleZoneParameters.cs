@@ -569,7 +569,7 @@ namespace Oscilloscope.Gui.ZoneParametrs
                 // The new signal takes its arms and frequency from phase A of the first
                 // substation.
                 res = new ChartViewModel(mFileViewModel, new CalculatedSignalData("TwoSignalsAngle",
-                    UsedUa_1BS.ChartOne.arms, UsedUa_1BS.ChartOne.Frequency, formula, mSourceSignals, mFileViewModel.Data.CountPointPeriod, null));
+                    UsedUa_1BS.ChartOne.arms, UsedUa_1BS.ChartOne.Frequency, formula, mSourceSignals, mFileViewModel.Data.CoefficientDFT, mFileViewModel.Data.CountPointPeriod));
             }
 
             return res;

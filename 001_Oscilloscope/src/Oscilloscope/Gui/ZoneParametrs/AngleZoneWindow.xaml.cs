@@ -15,12 +15,12 @@ namespace Oscilloscope.Gui.ZoneParametrs
         /// </summary>
         private void AngleZoneApply_Click(object sender, RoutedEventArgs e)
         {
-            (DataContext as AngleZoneViewModel).AngleZoneApply();
+            (DataContext as AngleZoneViewModel).ApplyObject();
         }
 
         private void AngleZoneCancel_Click(object sender, RoutedEventArgs e)
         {
-            (DataContext as AngleZoneViewModel).AngleZoneCancel();
+            (DataContext as AngleZoneViewModel).CancelObject();
         }
     }
 }

@@ -1,8 +1,6 @@
 using System.Windows;
-using MicrosoftOfficeHelper.Excel;
 using OxyPlot;
 using OxyPlot.Series;
-using Oscilloscope.Extension;
 
 namespace Oscilloscope.Gui.ZoneParametrs
 {

@@ -35,11 +35,12 @@ namespace Microsoft.Office.Interop.Excel
 
         /// <summary>
         /// DispId 0 is the default member, which allows cells[row, column] indexing. Both indexes
-        /// are optional VARIANTs.
+        /// are optional VARIANTs. The result is dynamic, as with embedded interop types, so
+        /// rows[1].EntireRow.Font reaches Excel late-bound.
         /// </summary>
         [IndexerName("_Default")]
         [DispId(0)]
-        object this[[In] [Optional] [MarshalAs(UnmanagedType.Struct)] object RowIndex, [In] [Optional] [MarshalAs(UnmanagedType.Struct)] object ColumnIndex]
+        dynamic this[[In] [Optional] [MarshalAs(UnmanagedType.Struct)] object RowIndex, [In] [Optional] [MarshalAs(UnmanagedType.Struct)] object ColumnIndex]
         {
             [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall)]
             [DispId(0)]
@@ -133,5 +134,44 @@ namespace Microsoft.Office.Interop.Excel
             [In] [Optional] [MarshalAs(UnmanagedType.Struct)] object TextCodepage,
             [In] [Optional] [MarshalAs(UnmanagedType.Struct)] object TextVisualLayout,
             [In] [Optional] [MarshalAs(UnmanagedType.Struct)] object Local);
+    }
+
+    [ComImport]
+    [Guid("000208DA-0000-0000-C000-000000000046")]
+    public interface Workbook
+    {
+    }
+
+    [ComImport]
+    [Guid("000208D8-0000-0000-C000-000000000046")]
+    public interface Worksheet : _Worksheet
+    {
+    }
+
+    /// <summary>
+    /// Excel's application object; new Application() creates it by COM through its CoClass.
+    /// </summary>
+    [ComImport]
+    [Guid("000208D5-0000-0000-C000-000000000046")]
+    [CoClass(typeof(ApplicationClass))]
+    public interface Application
+    {
+        [DispId(572)]
+        Workbooks Workbooks { get; }
+
+        [DispId(307)]
+        object ActiveSheet { get; }
+
+        [DispId(343)]
+        bool DisplayAlerts { get; set; }
+
+        [DispId(558)]
+        bool Visible { get; set; }
+    }
+
+    [ComImport]
+    [Guid("00024500-0000-0000-C000-000000000046")]
+    public class ApplicationClass
+    {
     }
 }

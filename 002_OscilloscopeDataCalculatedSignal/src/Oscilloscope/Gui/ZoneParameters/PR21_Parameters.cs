@@ -349,12 +349,12 @@ namespace Oscilloscope.Gui.ZoneParameters
 
         /// <summary>
         /// Polar counterpart drawn on the unit circle. The second coordinate is in degrees, and
-        /// ReLoad_Threshold is used without the transformation ratio.
+        /// ReLoad_Threshold is scaled by the transformation ratio as in LoadZoneXY_Area.
         /// </summary>
         public AreaSeries LoadPolar_Area(double axisZMax)
         {
             // коэффициент масштабирования оси Z ПГС блока полярной диаграммы
-            double polarLoadL1 = ReLoad_Threshold / axisZMax;
+            double polarLoadL1 = ReLoad_Threshold * (TransformationRatioChecked ? 1 : ResistorTransformationCoefficient) / axisZMax;
             AreaSeries polarLoadArea = new AreaSeries();
             double fiLoad = Fi5_Threshold;
 
@@ -371,8 +371,8 @@ namespace Oscilloscope.Gui.ZoneParameters
                 }
                 // точка пересечения горизонтали
                 polarLoadArea.Points.Add(new DataPoint(1, OscMath.Rad2Deg(Math.Atan(-1 / polarLoadL1))));
-                // точка пересечения границы отсечки с окружностью
-                polarLoadArea.Points.Add(new DataPoint(polarLoadL1 * Math.Tan(OscMath.Deg2Rad(fiLoad)), fiLoad));
+                // точка пересечения границы отсечки R = ReLoad с лучом Fi5
+                polarLoadArea.Points.Add(new DataPoint(polarLoadL1 / Math.Cos(OscMath.Deg2Rad(fiLoad)), fiLoad));
                 // Repeats the first point to close the outline.
                 polarLoadArea.Points.Add(new DataPoint(1, fiLoad));
             }

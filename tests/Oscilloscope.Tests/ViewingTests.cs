@@ -1,0 +1,40 @@
+using Oscilloscope.Common;
+using OxyPlot;
+using Xunit;
+
+namespace Oscilloscope.Tests
+{
+    public class ViewingTests
+    {
+        [Theory]
+        [InlineData(12345, "В", 12.345, "кВ")]
+        [InlineData(-2500000, "A", -2.5, "MA")]
+        [InlineData(230, "В", 230, "В")]
+        public void ReadoutTakesKiloAndMegaPrefixes(double value, string unit, double shown, string shownUnit)
+        {
+            Assert.Equal(shown, OscConstants.GetMultipleUnit(value, ref unit), 9);
+            Assert.Equal(shownUnit, unit);
+        }
+
+        [Theory]
+        [InlineData(2.2, 2)]
+        [InlineData(2.3, 3)]
+        [InlineData(-5, 0)]
+        [InlineData(99, 4)]
+        public void CursorSnapsToClosestPoint(double x, int index)
+        {
+            var points = new[] { new DataPoint(0, 0), new DataPoint(1, 0), new DataPoint(2, 0), new DataPoint(2.5, 0), new DataPoint(3, 0) };
+            Assert.Equal(index, OscMath.GetClosestPointIndex(points, x));
+        }
+
+        [Fact]
+        public void PhaseColourFollowsPhaseName()
+        {
+            Assert.Equal(OscConstants.PhaseNameToPhaseColor("A"), OscConstants.PhaseNameToPhaseColor("а"));
+            Assert.NotEqual(OscConstants.PhaseNameToPhaseColor("A"), OscConstants.PhaseNameToPhaseColor("B"));
+            Assert.NotEqual(OscConstants.PhaseNameToPhaseColor("B"), OscConstants.PhaseNameToPhaseColor("C"));
+            Assert.NotEqual(OxyColors.Transparent, OscConstants.PhaseNameToPhaseColor("C"));
+            Assert.Equal(OxyColors.Transparent, OscConstants.PhaseNameToPhaseColor("NotDefined"));
+        }
+    }
+}
