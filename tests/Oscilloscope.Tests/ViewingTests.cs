@@ -1,5 +1,7 @@
+using System.Globalization;
 using Oscilloscope.Common;
 using OxyPlot;
+using ReportingHelper;
 using Xunit;
 
 namespace Oscilloscope.Tests
@@ -35,6 +37,26 @@ namespace Oscilloscope.Tests
             Assert.NotEqual(OscConstants.PhaseNameToPhaseColor("B"), OscConstants.PhaseNameToPhaseColor("C"));
             Assert.NotEqual(OxyColors.Transparent, OscConstants.PhaseNameToPhaseColor("C"));
             Assert.Equal(OxyColors.Transparent, OscConstants.PhaseNameToPhaseColor("NotDefined"));
+        }
+    
+        [Fact]
+        public void ChartSavedAsCsvHoldsTimeAndValues()
+        {
+            string path = Path.GetTempFileName();
+            try
+            {
+                CsvFileReporter.WriteCsvFile(path, new[] { new DataPoint(0, 1.5), new DataPoint(0.25, -2) }, "Ua 1СШ", "кВ");
+                var lines = File.ReadAllLines(path);
+                Assert.Equal("t, мс;Ua 1СШ, кВ", lines[0]);
+                Assert.Equal(3, lines.Length);
+                var last = lines[2].Split(';');
+                Assert.Equal(0.25, double.Parse(last[0], CultureInfo.CurrentCulture));
+                Assert.Equal(-2, double.Parse(last[1], CultureInfo.CurrentCulture));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
     }
 }

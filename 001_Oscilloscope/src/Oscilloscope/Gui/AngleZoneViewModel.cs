@@ -178,6 +178,8 @@ namespace Oscilloscope.Gui
             mParameters.UsedUa_2BS = UsedUa_2BS;
             mParameters.UsedUb_2BS = UsedUb_2BS;
             mParameters.UsedUc_2BS = UsedUc_2BS;
+            // Applied settings are shown as the sector on the vector chart.
+            mParameters.IsVisibleForVectorChart = true;
 
             // Only the six phase voltage choices request recalculation of the derived signals.
             // Thresholds, modes, the algorithm and the angle reference signals do not. The flag is
@@ -532,8 +534,8 @@ namespace Oscilloscope.Gui
             foreach (ChartViewModel cvm in chartViewModels.Where(cvm =>
                 {
                     if (cvm.ElectricPhase == electricPhase &&
-                        cvm.Location == LocationType.Bus &&
-                        cvm.SectionNumber == bus + 1)
+                        cvm.ChartOne.Location == LocationType.Bus &&
+                        cvm.ChartOne.SectionNumber == bus + 1)
                     {
                         return true;
                     }
@@ -562,7 +564,7 @@ namespace Oscilloscope.Gui
                     // FindPhaseVoltage. Only channel charts are kept, and the result can be empty.
                     if (cvm.ChartOne.ChartType == Data.ChartData.EChartType.Analog &&
                         cvm.SignalFunctionType == specificSignal &&
-                        cvm.SectionNumber == bus + 1)
+                        cvm.ChartOne.SectionNumber == bus + 1)
                     {
                         return true;
                     }

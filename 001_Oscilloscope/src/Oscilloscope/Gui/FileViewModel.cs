@@ -5,6 +5,7 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Numerics;
 using System.Text;
 using System.Windows;
 using System.Windows.Input;
@@ -18,7 +19,7 @@ using Oscilloscope.Data;
 using Oscilloscope.Data.CalculatedSignals;
 using Oscilloscope.Data.CalculatedSignals.Power;
 using Oscilloscope.Data.CalculatedSignals.Voltage;
-using Oscilloscope.Data.CfgFileFormat;
+using Oscilloscope.Data.ComtradeFileFormat;
 using Oscilloscope.Gui.CalculatedSignals;
 using Oscilloscope.Gui.Cursors;
 using MicrosoftOfficeHelper.Word;
@@ -196,11 +197,11 @@ namespace Oscilloscope.Gui
 				Complex c = mChart.ChartOne.ComplexValues[pointIndex].A1;
 				if (mChartZero != null)
 				{
-					double m = c.Magnitude, a = c.Argument;
+					double m = c.Magnitude, a = c.Phase;
 					c = mChartZero.ChartOne.ComplexValues[pointIndex].A1;
 					// The phase is made relative to mChartZero and the magnitude is kept. For
 					// example, a chart at 30° and a zero chart at 10° give a 20° row.
-					c = Complex.FromMagnitudeArgument(m, a - c.Argument);
+					c = Complex.FromPolarCoordinates(m, a - c.Phase);
 				}
 				// Both values start from the same magnitude. The transformation ratio is then
 				// applied to only one of them, chosen by ProvidesSecondary. Example with ratio 100
@@ -211,7 +212,7 @@ namespace Oscilloscope.Gui
 				else
 					SecondaryValue *= TransformationRatio;
 				// Stored in degrees; an argument of π/2 gives 90.
-				Angle = c.Argument * 180 / Math.PI;
+				Angle = c.Phase * 180 / Math.PI;
 			}
 		}
 
@@ -365,11 +366,12 @@ namespace Oscilloscope.Gui
 		/// <summary>
 		/// Контейнер загруженного файла.
 		/// </summary>
-		public FileData Data
+		public FileDataModel Data
 		{
 			get;
 			internal set;
 		}
+		public FileDataModel FileData => Data;
 		public ObservableCollection<ChartViewModel> ChartViews
 		{
 			get;
@@ -456,11 +458,40 @@ namespace Oscilloscope.Gui
 		public event EventHandler ModelClosed;
 
 		public bool IsTransformationRatio { get; set; }
+		/// <summary>
+		/// Primary values shown (the ratio applied), as last set through SetChartCoeff.
+		/// </summary>
+		public bool TransformationRatioChecked => IsTransformationRatio;
+		public bool IsProVersion => SelbeNex.Helpers.Singleton.Instance.IsProVersion;
+		/// <summary>
+		/// Sample index of the oscillogram start found by AnalyzeOscilStart; -1 while not found.
+		/// </summary>
+		public int IndexStartTimeOscilloscope { get; private set; } = -1;
+		public ZoneParameters.PDRZoneParameters PDRParameters { get; } = new ZoneParameters.PDRZoneParameters();
+		public ZoneParameters.AngleZoneParameters AngleZoneParameters { get; } = new ZoneParameters.AngleZoneParameters();
+		public ZoneParameters.PR21_Parameters PR21_Parameters { get; } = new ZoneParameters.PR21_Parameters();
+		public ZoneParametrs.PR21_Parametrs PR21_Parametrs { get; } = new ZoneParametrs.PR21_Parametrs();
+		private CalculationCircuitBreakingTime mCircuitBreakingTime;
+		/// <summary>
+		/// Breaker switching times from the discrete signals, computed on first use.
+		/// </summary>
+		public CalculationCircuitBreakingTime CircuitBreakingTime
+		{
+			get
+			{
+				if (mCircuitBreakingTime == null)
+				{
+					mCircuitBreakingTime = new CalculationCircuitBreakingTime();
+					mCircuitBreakingTime.CalculateCircuitBreakingTime(ChartViews);
+				}
+				return mCircuitBreakingTime;
+			}
+		}
 		public ChartViewModel ChartZero;
 		public event EventHandler SignalEditColor;
 		public event EventHandler<SignalChangedEventArgs> SignalChanged;
 
-		public FileViewModel(FileData fileData, Window parentWindow, bool extendedMode = false, bool copySource = false)
+		public FileViewModel(FileDataModel fileData, Window parentWindow, bool extendedMode = false, bool copySource = false)
 		{
 			ParentWindow = parentWindow;
 			ExtendedMode = extendedMode;
@@ -600,10 +631,7 @@ namespace Oscilloscope.Gui
 			int i = 0;
 			foreach (var c in Data.ChartData)
 			{
-				if (c.Unit.Length >= 1)
-				{
-					SetInternationalSystemUnits(c);
-				}
+				// Units are already SI: ChartData.InitChartData converted them when the record was read.
 				var m0 = new ChartViewModel(this, c, mUseBarsForDiscrete, i++);
 				m0.Model.Updated += PlotModel0_Updated;
 				m0.PropertyChanged += ChartViewModel_PropertyChanged;
@@ -625,8 +653,8 @@ namespace Oscilloscope.Gui
 				case 'µ':
 					for (int i = 0; i < chartData.Points.Length; i++)
 					{
-						chartData.Points[i].Y *= Math.Pow(CHART_HEIGHT_STEP, -6);
-						chartData.PointsOriginal[i].Y *= Math.Pow(CHART_HEIGHT_STEP, -6);
+						chartData.Points[i] = new DataPoint(chartData.Points[i].X, chartData.Points[i].Y * Math.Pow(CHART_HEIGHT_STEP, -6));
+						chartData.PointsOriginal[i] = new DataPoint(chartData.PointsOriginal[i].X, chartData.PointsOriginal[i].Y * Math.Pow(CHART_HEIGHT_STEP, -6));
 					}
 					chartData.Unit = chartData.Unit.Remove(0, 1);
 					chartData.OriginalUnit = chartData.OriginalUnit.Remove(0, 1);
@@ -639,8 +667,8 @@ namespace Oscilloscope.Gui
 					{
 						for (int i = 0; i < chartData.Points.Length; i++)
 						{
-							chartData.Points[i].Y *= Math.Pow(CHART_HEIGHT_STEP, -6);
-							chartData.PointsOriginal[i].Y *= Math.Pow(CHART_HEIGHT_STEP, -6);
+							chartData.Points[i] = new DataPoint(chartData.Points[i].X, chartData.Points[i].Y * Math.Pow(CHART_HEIGHT_STEP, -6));
+							chartData.PointsOriginal[i] = new DataPoint(chartData.PointsOriginal[i].X, chartData.PointsOriginal[i].Y * Math.Pow(CHART_HEIGHT_STEP, -6));
 						}
 						chartData.Unit = chartData.Unit.Remove(0, 2);
 						chartData.OriginalUnit = chartData.OriginalUnit.Remove(0, 2);
@@ -649,8 +677,8 @@ namespace Oscilloscope.Gui
 					{
 						for (int i = 0; i < chartData.Points.Length; i++)
 						{
-							chartData.Points[i].Y *= Math.Pow(CHART_HEIGHT_STEP, -3);
-							chartData.PointsOriginal[i].Y *= Math.Pow(CHART_HEIGHT_STEP, -3);
+							chartData.Points[i] = new DataPoint(chartData.Points[i].X, chartData.Points[i].Y * Math.Pow(CHART_HEIGHT_STEP, -3));
+							chartData.PointsOriginal[i] = new DataPoint(chartData.PointsOriginal[i].X, chartData.PointsOriginal[i].Y * Math.Pow(CHART_HEIGHT_STEP, -3));
 						}
 						chartData.Unit = chartData.Unit.Remove(0, 1);
 						chartData.OriginalUnit = chartData.OriginalUnit.Remove(0, 1);
@@ -659,8 +687,8 @@ namespace Oscilloscope.Gui
 				case 'm':
 					for (int i = 0; i < chartData.Points.Length; i++)
 					{
-						chartData.Points[i].Y *= Math.Pow(CHART_HEIGHT_STEP, -3);
-						chartData.PointsOriginal[i].Y *= Math.Pow(CHART_HEIGHT_STEP, -3);
+						chartData.Points[i] = new DataPoint(chartData.Points[i].X, chartData.Points[i].Y * Math.Pow(CHART_HEIGHT_STEP, -3));
+						chartData.PointsOriginal[i] = new DataPoint(chartData.PointsOriginal[i].X, chartData.PointsOriginal[i].Y * Math.Pow(CHART_HEIGHT_STEP, -3));
 					}
 					chartData.Unit = chartData.Unit.Remove(0, 1);
 					chartData.OriginalUnit = chartData.OriginalUnit.Remove(0, 1);
@@ -669,8 +697,8 @@ namespace Oscilloscope.Gui
 				case 'к':
 					for (int i = 0; i < chartData.Points.Length; i++)
 					{
-						chartData.Points[i].Y *= Math.Pow(CHART_HEIGHT_STEP, 3);
-						chartData.PointsOriginal[i].Y *= Math.Pow(CHART_HEIGHT_STEP, 3);
+						chartData.Points[i] = new DataPoint(chartData.Points[i].X, chartData.Points[i].Y * Math.Pow(CHART_HEIGHT_STEP, 3));
+						chartData.PointsOriginal[i] = new DataPoint(chartData.PointsOriginal[i].X, chartData.PointsOriginal[i].Y * Math.Pow(CHART_HEIGHT_STEP, 3));
 					}
 					chartData.Unit = chartData.Unit.Remove(0, 1);
 					chartData.OriginalUnit = chartData.OriginalUnit.Remove(0, 1);
@@ -679,8 +707,8 @@ namespace Oscilloscope.Gui
 				case 'М':
 					for (int i = 0; i < chartData.Points.Length; i++)
 					{
-						chartData.Points[i].Y *= Math.Pow(CHART_HEIGHT_STEP, 6);
-						chartData.PointsOriginal[i].Y *= Math.Pow(CHART_HEIGHT_STEP, 6);
+						chartData.Points[i] = new DataPoint(chartData.Points[i].X, chartData.Points[i].Y * Math.Pow(CHART_HEIGHT_STEP, 6));
+						chartData.PointsOriginal[i] = new DataPoint(chartData.PointsOriginal[i].X, chartData.PointsOriginal[i].Y * Math.Pow(CHART_HEIGHT_STEP, 6));
 					}
 					chartData.Unit = chartData.Unit.Remove(0, 1);
 					chartData.OriginalUnit = chartData.OriginalUnit.Remove(0, 1);
@@ -689,8 +717,8 @@ namespace Oscilloscope.Gui
 				case 'Г':
 					for (int i = 0; i < chartData.Points.Length; i++)
 					{
-						chartData.Points[i].Y *= Math.Pow(CHART_HEIGHT_STEP, 9);
-						chartData.PointsOriginal[i].Y *= Math.Pow(CHART_HEIGHT_STEP, 9);
+						chartData.Points[i] = new DataPoint(chartData.Points[i].X, chartData.Points[i].Y * Math.Pow(CHART_HEIGHT_STEP, 9));
+						chartData.PointsOriginal[i] = new DataPoint(chartData.PointsOriginal[i].X, chartData.PointsOriginal[i].Y * Math.Pow(CHART_HEIGHT_STEP, 9));
 					}
 					chartData.Unit = chartData.Unit.Remove(0, 1);
 					chartData.OriginalUnit = chartData.OriginalUnit.Remove(0, 1);
@@ -859,7 +887,7 @@ namespace Oscilloscope.Gui
 					CursorLast = CursorType.X;
 			}
 
-			if (SignalChanged!=null) SignalChanged(this, new SignalChangedEventArgs(SignalChangeType.Changed));
+			if (SignalChanged!=null) SignalChanged(this, new SignalChangedEventArgs(SignalChangeType.SignalConverted));
 		}
 		/// <summary>
 		/// An element counts as visible if its top-left or bottom-right corner lies inside the
@@ -1110,7 +1138,6 @@ namespace Oscilloscope.Gui
 					{
 						chv.Model.MouseDown += Model_MouseDown;
 						chv.Model.KeyDown += Model_KeyDown;
-						chv.Model.MouseWheel += Model_MouseWheel;
 					}
 				}
 				var handler = SignalChanged;
@@ -1235,7 +1262,7 @@ namespace Oscilloscope.Gui
 		{
 			bool result = false;
 			var pm = cv.Model;
-			if (cv.ChartOne.ChartType != ChartData.EChartType.Binary && pm.Series.Count > 0)
+			if (cv.ChartOne.ChartType != ChartData.EChartType.Discrete && pm.Series.Count > 0)
 			{
 				if (pm.Series[0] is LineSeries lines)
 				{
@@ -1329,7 +1356,7 @@ namespace Oscilloscope.Gui
 			foreach (var c in ChartViews)
 			{
 				var pm = c.Model;
-				if (refreshAnnotations && c.ChartOne.ChartType == ChartData.EChartType.Binary)
+				if (refreshAnnotations && c.ChartOne.ChartType == ChartData.EChartType.Discrete)
 					c.ModifyPlotModel(mUseBarsForDiscrete, -1, -1, -1);
 				for (int i = 0; i < pm.Series.Count; i++)
 				{
@@ -1339,7 +1366,7 @@ namespace Oscilloscope.Gui
 						// gives 6×, exactly 0.5 gives 3×, anything else 1×. With StrokeThickness
 						// 1.5 this gives 9, 4.5 and 1.5. A StrokeThickness ≤ 0 leaves all series
 						// unchanged.
-						if (mUseBarsForDiscrete && c.ChartOne.ChartType == ChartData.EChartType.Binary && c.ChartOne.DiscretePoints != null && i < c.ChartOne.DiscretePoints.Length)
+						if (mUseBarsForDiscrete && c.ChartOne.ChartType == ChartData.EChartType.Discrete && c.ChartOne.DiscretePoints != null && i < c.ChartOne.DiscretePoints.Length)
 						{
 							var w = 1.0;
 							var p = c.ChartOne.DiscretePoints[i];
@@ -1405,6 +1432,8 @@ namespace Oscilloscope.Gui
 			var oldCursor = Mouse.OverrideCursor;
 			Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
 
+			if (index == ChartViewModel.TransformationCoefficients.TransformationRatio || index == ChartViewModel.TransformationCoefficients.None)
+				IsTransformationRatio = index == ChartViewModel.TransformationCoefficients.TransformationRatio;
 			// Every chart gets the new coefficient before any chart is recalculated, so no
 			// recalculation sees a mix of old and new coefficients.
 			foreach (var c in ChartViews)
@@ -1507,7 +1536,7 @@ namespace Oscilloscope.Gui
 				// each new one gets the next colour.
 				if (chartColorIndex == PLOT_COLOR_INDEX_SEQUENCE)
 					chartColorIndex = CalculatedChartViews.Count();
-				var chart = new ChartViewModel(this, new CalculatedSignalData(fi.NameText, isArms, frequency, fi.Formula, fi.InputFields, Data.CountPointPeriod, ChartViews.FirstOrDefault()?.ChartOne.Points, CopySourcePoints || fi.CopySourcePoints),
+				var chart = new ChartViewModel(this, new CalculatedSignalData(fi.NameText, isArms, frequency, fi.Formula, fi.InputFields, Data.CoefficientDFT, Data.CountPointPeriod, ChartViews.FirstOrDefault()?.ChartOne.Points, CopySourcePoints || fi.CopySourcePoints),
 					chartColorIndex: chartColorIndex, insertPosition: insertPosition);
 				chart.PropertyChanged += ChartViewModel_PropertyChanged;
 
@@ -1606,6 +1635,7 @@ namespace Oscilloscope.Gui
 		{
 			int i;
 			var x = AnalyzeCursorInit(out i, true);
+			IndexStartTimeOscilloscope = i;
 			// SetXAxis takes a length, so from a minimum of 0 the view ends at the start moment.
 			// Example: a start at 1500 ms shows 0–1500. The view is never shorter than 1000, which
 			// is also what happens when no start is found.
@@ -1647,13 +1677,13 @@ namespace Oscilloscope.Gui
 				{
 					switch (OscConstants.TestPhase(c.PhaseName))
 					{
-						case OscConstants.ElectricPhase.A: sn.Ua = c; break;
-						case OscConstants.ElectricPhase.B: sn.Ub = c; break;
-						case OscConstants.ElectricPhase.C: sn.Uc = c; break;
-						case OscConstants.ElectricPhase.AB: sn.Uab = c; break;
-						case OscConstants.ElectricPhase.BC: sn.Ubc = c; break;
-						case OscConstants.ElectricPhase.CA: sn.Uca = c; break;
-						case OscConstants.ElectricPhase.N: sn.Un = c; break;
+						case ElectricPhase.A: sn.Ua = c; break;
+						case ElectricPhase.B: sn.Ub = c; break;
+						case ElectricPhase.C: sn.Uc = c; break;
+						case ElectricPhase.AB: sn.Uab = c; break;
+						case ElectricPhase.BC: sn.Ubc = c; break;
+						case ElectricPhase.CA: sn.Uca = c; break;
+						case ElectricPhase.N: sn.Un = c; break;
 						default: break;
 					}
 				}
@@ -1662,10 +1692,10 @@ namespace Oscilloscope.Gui
 				{
 					switch (OscConstants.TestPhase(c.PhaseName))
 					{
-						case OscConstants.ElectricPhase.A: sn.Ia = c; break;
-						case OscConstants.ElectricPhase.B: sn.Ib = c; break;
-						case OscConstants.ElectricPhase.C: sn.Ic = c; break;
-						case OscConstants.ElectricPhase.N: sn.In = c; break;
+						case ElectricPhase.A: sn.Ia = c; break;
+						case ElectricPhase.B: sn.Ib = c; break;
+						case ElectricPhase.C: sn.Ic = c; break;
+						case ElectricPhase.N: sn.In = c; break;
 						default: break;
 					}
 				}
@@ -1702,13 +1732,13 @@ namespace Oscilloscope.Gui
 				{
 					switch (OscConstants.TestPhase(a.PhaseName))
 					{
-						case OscConstants.ElectricPhase.A: sn.Ua = a; break;
-						case OscConstants.ElectricPhase.B: sn.Ub = a; break;
-						case OscConstants.ElectricPhase.C: sn.Uc = a; break;
-						case OscConstants.ElectricPhase.AB: sn.Uab = a; break;
-						case OscConstants.ElectricPhase.BC: sn.Ubc = a; break;
-						case OscConstants.ElectricPhase.CA: sn.Uca = a; break;
-						case OscConstants.ElectricPhase.N: sn.Un = a; break;
+						case ElectricPhase.A: sn.Ua = a; break;
+						case ElectricPhase.B: sn.Ub = a; break;
+						case ElectricPhase.C: sn.Uc = a; break;
+						case ElectricPhase.AB: sn.Uab = a; break;
+						case ElectricPhase.BC: sn.Ubc = a; break;
+						case ElectricPhase.CA: sn.Uca = a; break;
+						case ElectricPhase.N: sn.Un = a; break;
 						default: break;
 					}
 				}
@@ -1717,10 +1747,10 @@ namespace Oscilloscope.Gui
 				{
 					switch (OscConstants.TestPhase(a.PhaseName))
 					{
-						case OscConstants.ElectricPhase.A: sn.Ia = a; break;
-						case OscConstants.ElectricPhase.B: sn.Ib = a; break;
-						case OscConstants.ElectricPhase.C: sn.Ic = a; break;
-						case OscConstants.ElectricPhase.N: sn.In = a; break;
+						case ElectricPhase.A: sn.Ia = a; break;
+						case ElectricPhase.B: sn.Ib = a; break;
+						case ElectricPhase.C: sn.Ic = a; break;
+						case ElectricPhase.N: sn.In = a; break;
 						default: break;
 					}
 				}
@@ -1807,8 +1837,8 @@ namespace Oscilloscope.Gui
 			var aolst = new List<ToolChartViewModel.ChartListSection>(3);
 			var aallst = new List<ToolChartViewModel.ChartListSection>(3);
 			var inputs = new Dictionary<string, CalculatedSignalData.FormulaInputValue>(3);
-			var slszf = new LineVoltageFormula();
-			var ssqf = new StraightSequenceVoltageFormula();
+			var slszf = new LineVoltageFormula(Data.PointCount, Data.CountPointPeriod, Data.CoefficientDFT);
+			var ssqf = new PositiveSequenceVoltageFormula();
 
 			// The same vector chart is reused for both plots; ChartModels is swapped before each
 			// AddPlot.
@@ -1826,30 +1856,30 @@ namespace Oscilloscope.Gui
 						var calc_all = new List<ChartViewModel>(3);
 
 						inputs.Clear();
-						inputs.Add("Ua", new CalculatedSignalData.FormulaInputValue(chartData: snitem.Ua.ChartOne, complexValue: null));
-						inputs.Add("Ub", new CalculatedSignalData.FormulaInputValue(chartData: snitem.Ub.ChartOne, complexValue: null));
-						inputs.Add("Uc", new CalculatedSignalData.FormulaInputValue(chartData: snitem.Uc.ChartOne, complexValue: null));
+						inputs.Add("Ua", new CalculatedSignalData.FormulaInputValue(cd: snitem.Ua.ChartOne, v: null));
+						inputs.Add("Ub", new CalculatedSignalData.FormulaInputValue(cd: snitem.Ub.ChartOne, v: null));
+						inputs.Add("Uc", new CalculatedSignalData.FormulaInputValue(cd: snitem.Uc.ChartOne, v: null));
 						calc_list.Add(new ChartViewModel(this,
-							new CalculatedSignalData(caption + " 3U0", snitem.Ua.ChartOne.arms, snitem.Ua.ChartOne.Frequency, ssqf, inputs, Data.CountPointPeriod, null, false),
+							new CalculatedSignalData(caption + " 3U0", snitem.Ua.ChartOne.arms, snitem.Ua.ChartOne.Frequency, ssqf, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
 							chartColorIndex: PLOT_COLOR_INDEX_DEFAULT, insertPosition: ChartInsertPosition.None));
 
 						// Line voltages pair the phases as (Ua, Ub), (Ub, Uc), (Uc, Ua), passed as
-						// Uo and Ut.
+						// Ua and Ub of LineVoltageFormula, which gives Ua − Ub.
 						inputs.Clear();
-						inputs.Add("Uo", new CalculatedSignalData.FormulaInputValue(chartData: snitem.Ua.ChartOne, complexValue: null));
-						inputs.Add("Ut", new CalculatedSignalData.FormulaInputValue(chartData: snitem.Ub.ChartOne, complexValue: null));
+						inputs.Add("Ua", new CalculatedSignalData.FormulaInputValue(cd: snitem.Ua.ChartOne, v: null));
+						inputs.Add("Ub", new CalculatedSignalData.FormulaInputValue(cd: snitem.Ub.ChartOne, v: null));
 						calc_all.Add(new ChartViewModel(this,
-							new CalculatedSignalData(caption + " Uab", snitem.Ua.ChartOne.arms, snitem.Ua.ChartOne.Frequency, slszf, inputs, Data.CountPointPeriod, null, false),
+							new CalculatedSignalData(caption + " Uab", snitem.Ua.ChartOne.arms, snitem.Ua.ChartOne.Frequency, slszf, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
 							chartColorIndex: PLOT_COLOR_INDEX_DEFAULT, insertPosition: ChartInsertPosition.None));
-						inputs["Uo"] = new CalculatedSignalData.FormulaInputValue(chartData: snitem.Ub.ChartOne, complexValue: null);
-						inputs["Ut"] = new CalculatedSignalData.FormulaInputValue(chartData: snitem.Uc.ChartOne, complexValue: null);
+						inputs["Ua"] = new CalculatedSignalData.FormulaInputValue(cd: snitem.Ub.ChartOne, v: null);
+						inputs["Ub"] = new CalculatedSignalData.FormulaInputValue(cd: snitem.Uc.ChartOne, v: null);
 						calc_all.Add(new ChartViewModel(this,
-							new CalculatedSignalData(caption + " Ubc", snitem.Ub.ChartOne.arms, snitem.Ub.ChartOne.Frequency, slszf, inputs, Data.CountPointPeriod, null, false),
+							new CalculatedSignalData(caption + " Ubc", snitem.Ub.ChartOne.arms, snitem.Ub.ChartOne.Frequency, slszf, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
 							chartColorIndex: PLOT_COLOR_INDEX_DEFAULT, insertPosition: ChartInsertPosition.None));
-						inputs["Uo"] = new CalculatedSignalData.FormulaInputValue(chartData: snitem.Uc.ChartOne, complexValue: null);
-						inputs["Ut"] = new CalculatedSignalData.FormulaInputValue(chartData: snitem.Ua.ChartOne, complexValue: null);
+						inputs["Ua"] = new CalculatedSignalData.FormulaInputValue(cd: snitem.Uc.ChartOne, v: null);
+						inputs["Ub"] = new CalculatedSignalData.FormulaInputValue(cd: snitem.Ua.ChartOne, v: null);
 						calc_all.Add(new ChartViewModel(this,
-							new CalculatedSignalData(caption + " Uca", snitem.Ua.ChartOne.arms, snitem.Ua.ChartOne.Frequency, slszf, inputs, Data.CountPointPeriod, null, false),
+							new CalculatedSignalData(caption + " Uca", snitem.Ua.ChartOne.arms, snitem.Ua.ChartOne.Frequency, slszf, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
 							chartColorIndex: PLOT_COLOR_INDEX_DEFAULT, insertPosition: ChartInsertPosition.None));
 
 						aolst.Add(new ToolChartViewModel.ChartListSection(calc_list, snitem.PointIndex, null));
@@ -1879,16 +1909,16 @@ namespace Oscilloscope.Gui
 			var lst = FindSectionVoltageAndCurrent(pointIndex: pointIndex);
 			if (lst.Count <= 1 || lst[0].Ua == null || lst[0].Ub == null || lst[0].Uc == null || lst[1].Ua == null || lst[1].Ub == null || lst[1].Uc == null)
 				return;
-			StraightSequenceVoltageFormula formula = new StraightSequenceVoltageFormula();
+			PositiveSequenceVoltageFormula formula = new PositiveSequenceVoltageFormula();
 			var inputs = new Dictionary<string, CalculatedSignalData.FormulaInputValue>(3);
-			inputs.Add("Ua", new CalculatedSignalData.FormulaInputValue(chartData: lst[0].Ua.ChartOne, complexValue: null));
-			inputs.Add("Ub", new CalculatedSignalData.FormulaInputValue(chartData: lst[0].Ub.ChartOne, complexValue: null));
-			inputs.Add("Uc", new CalculatedSignalData.FormulaInputValue(chartData: lst[0].Uc.ChartOne, complexValue: null));
-			var usq0 = new CalculatedSignalData("Напряжение прямой последовательности первой секции шин", lst[0].Ua.ChartOne.arms, lst[0].Ua.ChartOne.Frequency, formula, inputs, Data.CountPointPeriod, null, false);
-			inputs["Ua"] = new CalculatedSignalData.FormulaInputValue(chartData: lst[1].Ua.ChartOne, complexValue: null);
-			inputs["Ub"] = new CalculatedSignalData.FormulaInputValue(chartData: lst[1].Ub.ChartOne, complexValue: null);
-			inputs["Uc"] = new CalculatedSignalData.FormulaInputValue(chartData: lst[1].Uc.ChartOne, complexValue: null);
-			var usq1 = new CalculatedSignalData("Напряжение прямой последовательности второй секции шин", lst[1].Ua.ChartOne.arms, lst[1].Ua.ChartOne.Frequency, formula, inputs, Data.CountPointPeriod, null, false);
+			inputs.Add("Ua", new CalculatedSignalData.FormulaInputValue(cd: lst[0].Ua.ChartOne, v: null));
+			inputs.Add("Ub", new CalculatedSignalData.FormulaInputValue(cd: lst[0].Ub.ChartOne, v: null));
+			inputs.Add("Uc", new CalculatedSignalData.FormulaInputValue(cd: lst[0].Uc.ChartOne, v: null));
+			var usq0 = new CalculatedSignalData("Напряжение прямой последовательности первой секции шин", lst[0].Ua.ChartOne.arms, lst[0].Ua.ChartOne.Frequency, formula, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false);
+			inputs["Ua"] = new CalculatedSignalData.FormulaInputValue(cd: lst[1].Ua.ChartOne, v: null);
+			inputs["Ub"] = new CalculatedSignalData.FormulaInputValue(cd: lst[1].Ub.ChartOne, v: null);
+			inputs["Uc"] = new CalculatedSignalData.FormulaInputValue(cd: lst[1].Uc.ChartOne, v: null);
+			var usq1 = new CalculatedSignalData("Напряжение прямой последовательности второй секции шин", lst[1].Ua.ChartOne.arms, lst[1].Ua.ChartOne.Frequency, formula, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false);
 			aAngleUStraightBetween = OscMath.CalcVectorAngle(usq0.ComplexValues[pointIndex].A1, usq1.ComplexValues[pointIndex].A1, true) * 180 / Math.PI;
 
 		}
@@ -1945,56 +1975,56 @@ namespace Oscilloscope.Gui
 					// before "2". temp[0] becomes the section that sorts first, and every "first
 					// section" row uses it.
 					temp.AddRange(lstPusk); temp.Sort(CompareSectionNumberAndPointIndex);
-					var slszf = new LineVoltageFormula(useSemiperimetrFormula: false);
+					var slszf = new LineVoltageFormula(Data.PointCount, Data.CountPointPeriod, Data.CoefficientDFT);
 					slszf.UsePointValues = true;
-					var ssqf = new StraightSequenceVoltageFormula();
-					var psf = new PDR_StraightSequenceFormula();
+					var ssqf = new PositiveSequenceVoltageFormula();
+					var psf = new PDR_PositiveSequenceFormula();
 
 					var inputs = new Dictionary<string, CalculatedSignalData.FormulaInputValue>(3);
-					inputs.Add("Ua", new CalculatedSignalData.FormulaInputValue(chartData: temp[0].Ua.ChartOne, complexValue: null));
-					inputs.Add("Ub", new CalculatedSignalData.FormulaInputValue(chartData: temp[0].Ub.ChartOne, complexValue: null));
-					inputs.Add("Uc", new CalculatedSignalData.FormulaInputValue(chartData: temp[0].Uc.ChartOne, complexValue: null));
+					inputs.Add("Ua", new CalculatedSignalData.FormulaInputValue(cd: temp[0].Ua.ChartOne, v: null));
+					inputs.Add("Ub", new CalculatedSignalData.FormulaInputValue(cd: temp[0].Ub.ChartOne, v: null));
+					inputs.Add("Uc", new CalculatedSignalData.FormulaInputValue(cd: temp[0].Uc.ChartOne, v: null));
 					var usq0 = new ChartViewModel(this,
-						new CalculatedSignalData("Напряжение прямой последовательности первой секции шин", temp[0].Ua.ChartOne.arms, temp[0].Ua.ChartOne.Frequency, ssqf, inputs, Data.CountPointPeriod, null, false),
+						new CalculatedSignalData("Напряжение прямой последовательности первой секции шин", temp[0].Ua.ChartOne.arms, temp[0].Ua.ChartOne.Frequency, ssqf, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
 						false, -1, 0, 0, ChartInsertPosition.None);
-					inputs["Ua"] = new CalculatedSignalData.FormulaInputValue(chartData: temp[1].Ua.ChartOne, complexValue: null);
-					inputs["Ub"] = new CalculatedSignalData.FormulaInputValue(chartData: temp[1].Ub.ChartOne, complexValue: null);
-					inputs["Uc"] = new CalculatedSignalData.FormulaInputValue(chartData: temp[1].Uc.ChartOne, complexValue: null);
+					inputs["Ua"] = new CalculatedSignalData.FormulaInputValue(cd: temp[1].Ua.ChartOne, v: null);
+					inputs["Ub"] = new CalculatedSignalData.FormulaInputValue(cd: temp[1].Ub.ChartOne, v: null);
+					inputs["Uc"] = new CalculatedSignalData.FormulaInputValue(cd: temp[1].Uc.ChartOne, v: null);
 					var usq1 = new ChartViewModel(this,
-						new CalculatedSignalData("Напряжение прямой последовательности второй секции шин", temp[1].Ua.ChartOne.arms, temp[1].Ua.ChartOne.Frequency, ssqf, inputs, Data.CountPointPeriod, null, false),
+						new CalculatedSignalData("Напряжение прямой последовательности второй секции шин", temp[1].Ua.ChartOne.arms, temp[1].Ua.ChartOne.Frequency, ssqf, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
 						false, -1, 1, 1, ChartInsertPosition.None);
 
 					inputs.Clear();
-					inputs.Add("Uo", new CalculatedSignalData.FormulaInputValue(chartData: temp[0].Ua.ChartOne, complexValue: null));
-					inputs.Add("Ut", new CalculatedSignalData.FormulaInputValue(chartData: temp[0].Ub.ChartOne, complexValue: null));
+					inputs.Add("Ua", new CalculatedSignalData.FormulaInputValue(cd: temp[0].Ua.ChartOne, v: null));
+					inputs.Add("Ub", new CalculatedSignalData.FormulaInputValue(cd: temp[0].Ub.ChartOne, v: null));
 					var uab0 = new ChartViewModel(this,
-						new CalculatedSignalData("U1ab", temp[0].Ua.ChartOne.arms, temp[0].Ua.ChartOne.Frequency, slszf, inputs, Data.CountPointPeriod, null, false),
+						new CalculatedSignalData("U1ab", temp[0].Ua.ChartOne.arms, temp[0].Ua.ChartOne.Frequency, slszf, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
 						chartColorIndex: PLOT_COLOR_INDEX_DEFAULT, insertPosition: ChartInsertPosition.None);
-					inputs["Uo"] = new CalculatedSignalData.FormulaInputValue(chartData: temp[0].Ub.ChartOne, complexValue: null);
-					inputs["Ut"] = new CalculatedSignalData.FormulaInputValue(chartData: temp[0].Uc.ChartOne, complexValue: null);
+					inputs["Ua"] = new CalculatedSignalData.FormulaInputValue(cd: temp[0].Ub.ChartOne, v: null);
+					inputs["Ub"] = new CalculatedSignalData.FormulaInputValue(cd: temp[0].Uc.ChartOne, v: null);
 					var ubc0 = new ChartViewModel(this,
-						new CalculatedSignalData("U1bc", temp[0].Ub.ChartOne.arms, temp[0].Ub.ChartOne.Frequency, slszf, inputs, Data.CountPointPeriod, null, false),
+						new CalculatedSignalData("U1bc", temp[0].Ub.ChartOne.arms, temp[0].Ub.ChartOne.Frequency, slszf, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
 						chartColorIndex: PLOT_COLOR_INDEX_DEFAULT, insertPosition: ChartInsertPosition.None);
-					inputs["Uo"] = new CalculatedSignalData.FormulaInputValue(chartData: temp[0].Uc.ChartOne, complexValue: null);
-					inputs["Ut"] = new CalculatedSignalData.FormulaInputValue(chartData: temp[0].Ua.ChartOne, complexValue: null);
+					inputs["Ua"] = new CalculatedSignalData.FormulaInputValue(cd: temp[0].Uc.ChartOne, v: null);
+					inputs["Ub"] = new CalculatedSignalData.FormulaInputValue(cd: temp[0].Ua.ChartOne, v: null);
 					var uca0 = new ChartViewModel(this,
-						new CalculatedSignalData("U1ca", temp[0].Ua.ChartOne.arms, temp[0].Ua.ChartOne.Frequency, slszf, inputs, Data.CountPointPeriod, null, false),
+						new CalculatedSignalData("U1ca", temp[0].Ua.ChartOne.arms, temp[0].Ua.ChartOne.Frequency, slszf, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
 						chartColorIndex: PLOT_COLOR_INDEX_DEFAULT, insertPosition: ChartInsertPosition.None);
 
-					inputs["Uo"] = new CalculatedSignalData.FormulaInputValue(chartData: temp[1].Ua.ChartOne, complexValue: null);
-					inputs["Ut"] = new CalculatedSignalData.FormulaInputValue(chartData: temp[1].Ub.ChartOne, complexValue: null);
+					inputs["Ua"] = new CalculatedSignalData.FormulaInputValue(cd: temp[1].Ua.ChartOne, v: null);
+					inputs["Ub"] = new CalculatedSignalData.FormulaInputValue(cd: temp[1].Ub.ChartOne, v: null);
 					var uab1 = new ChartViewModel(this,
-						new CalculatedSignalData("U2ab", temp[1].Ua.ChartOne.arms, temp[1].Ua.ChartOne.Frequency, slszf, inputs, Data.CountPointPeriod, null, false),
+						new CalculatedSignalData("U2ab", temp[1].Ua.ChartOne.arms, temp[1].Ua.ChartOne.Frequency, slszf, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
 						chartColorIndex: PLOT_COLOR_INDEX_DEFAULT, insertPosition: ChartInsertPosition.None);
-					inputs["Uo"] = new CalculatedSignalData.FormulaInputValue(chartData: temp[1].Ub.ChartOne, complexValue: null);
-					inputs["Ut"] = new CalculatedSignalData.FormulaInputValue(chartData: temp[1].Uc.ChartOne, complexValue: null);
+					inputs["Ua"] = new CalculatedSignalData.FormulaInputValue(cd: temp[1].Ub.ChartOne, v: null);
+					inputs["Ub"] = new CalculatedSignalData.FormulaInputValue(cd: temp[1].Uc.ChartOne, v: null);
 					var ubc1 = new ChartViewModel(this,
-						new CalculatedSignalData("U2bc", temp[1].Ub.ChartOne.arms, temp[1].Ub.ChartOne.Frequency, slszf, inputs, Data.CountPointPeriod, null, false),
+						new CalculatedSignalData("U2bc", temp[1].Ub.ChartOne.arms, temp[1].Ub.ChartOne.Frequency, slszf, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
 						chartColorIndex: PLOT_COLOR_INDEX_DEFAULT, insertPosition: ChartInsertPosition.None);
-					inputs["Uo"] = new CalculatedSignalData.FormulaInputValue(chartData: temp[1].Uc.ChartOne, complexValue: null);
-					inputs["Ut"] = new CalculatedSignalData.FormulaInputValue(chartData: temp[1].Ua.ChartOne, complexValue: null);
+					inputs["Ua"] = new CalculatedSignalData.FormulaInputValue(cd: temp[1].Uc.ChartOne, v: null);
+					inputs["Ub"] = new CalculatedSignalData.FormulaInputValue(cd: temp[1].Ua.ChartOne, v: null);
 					var uca1 = new ChartViewModel(this,
-						new CalculatedSignalData("U2ca", temp[1].Ua.ChartOne.arms, temp[1].Ua.ChartOne.Frequency, slszf, inputs, Data.CountPointPeriod, null, false),
+						new CalculatedSignalData("U2ca", temp[1].Ua.ChartOne.arms, temp[1].Ua.ChartOne.Frequency, slszf, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
 						chartColorIndex: PLOT_COLOR_INDEX_DEFAULT, insertPosition: ChartInsertPosition.None);
 
 					ChartViewModel pdr0 = null, pdr1 = null;
@@ -2003,25 +2033,27 @@ namespace Oscilloscope.Gui
 					if (temp[0].Ia != null && temp[0].Ib != null && temp[0].Ic != null && temp[1].Ia != null && temp[1].Ib != null && temp[1].Ic != null)
 					{
 						inputs.Clear();
-						// Both PDR signals use the same inputs and differ only in the
-						// SectionNumber constant, 1 or 2.
-						inputs.Add("SectionNumber", new CalculatedSignalData.FormulaInputValue(chartData: null, complexValue: 1));
-						inputs.Add("1.Ua", new CalculatedSignalData.FormulaInputValue(chartData: temp[0].Ua.ChartOne, complexValue: null));
-						inputs.Add("1.Ub", new CalculatedSignalData.FormulaInputValue(chartData: temp[0].Ub.ChartOne, complexValue: null));
-						inputs.Add("1.Uc", new CalculatedSignalData.FormulaInputValue(chartData: temp[0].Uc.ChartOne, complexValue: null));
-						inputs.Add("2.Ua", new CalculatedSignalData.FormulaInputValue(chartData: temp[1].Ua.ChartOne, complexValue: null));
-						inputs.Add("2.Ub", new CalculatedSignalData.FormulaInputValue(chartData: temp[1].Ub.ChartOne, complexValue: null));
-						inputs.Add("2.Uc", new CalculatedSignalData.FormulaInputValue(chartData: temp[1].Uc.ChartOne, complexValue: null));
-						inputs.Add("1.Ia", new CalculatedSignalData.FormulaInputValue(chartData: temp[0].Ia.ChartOne, complexValue: null));
-						inputs.Add("1.Ib", new CalculatedSignalData.FormulaInputValue(chartData: temp[0].Ib.ChartOne, complexValue: null));
-						inputs.Add("1.Ic", new CalculatedSignalData.FormulaInputValue(chartData: temp[0].Ic.ChartOne, complexValue: null));
-						inputs.Add("2.Ia", new CalculatedSignalData.FormulaInputValue(chartData: temp[1].Ia.ChartOne, complexValue: null));
-						inputs.Add("2.Ib", new CalculatedSignalData.FormulaInputValue(chartData: temp[1].Ib.ChartOne, complexValue: null));
-						inputs.Add("2.Ic", new CalculatedSignalData.FormulaInputValue(chartData: temp[1].Ic.ChartOne, complexValue: null));
-						pdr0 = new ChartViewModel(this, new CalculatedSignalData("PDR1", temp[0].Ua.ChartOne.arms, temp[0].Ua.ChartOne.Frequency, psf, inputs, Data.CountPointPeriod, null, false),
+						// Both PDR signals use the voltages of both sections and differ in the
+						// section number, 1 or 2, and in the currents, those of their own section.
+						inputs.Add(CalculatedSignalFormula.SectionNumberKey, new CalculatedSignalData.FormulaInputValue(cd: null, v: 1));
+						inputs.Add(CalculatedSignalFormula.kpKey, new CalculatedSignalData.FormulaInputValue(cd: null, v: 0.1));
+						inputs.Add(CalculatedSignalFormula.dFiKey, new CalculatedSignalData.FormulaInputValue(cd: null, v: 0));
+						inputs.Add("1.Ua", new CalculatedSignalData.FormulaInputValue(cd: temp[0].Ua.ChartOne, v: null));
+						inputs.Add("1.Ub", new CalculatedSignalData.FormulaInputValue(cd: temp[0].Ub.ChartOne, v: null));
+						inputs.Add("1.Uc", new CalculatedSignalData.FormulaInputValue(cd: temp[0].Uc.ChartOne, v: null));
+						inputs.Add("2.Ua", new CalculatedSignalData.FormulaInputValue(cd: temp[1].Ua.ChartOne, v: null));
+						inputs.Add("2.Ub", new CalculatedSignalData.FormulaInputValue(cd: temp[1].Ub.ChartOne, v: null));
+						inputs.Add("2.Uc", new CalculatedSignalData.FormulaInputValue(cd: temp[1].Uc.ChartOne, v: null));
+						inputs.Add("Ia", new CalculatedSignalData.FormulaInputValue(cd: temp[0].Ia.ChartOne, v: null));
+						inputs.Add("Ib", new CalculatedSignalData.FormulaInputValue(cd: temp[0].Ib.ChartOne, v: null));
+						inputs.Add("Ic", new CalculatedSignalData.FormulaInputValue(cd: temp[0].Ic.ChartOne, v: null));
+						pdr0 = new ChartViewModel(this, new CalculatedSignalData("PDR1", temp[0].Ua.ChartOne.arms, temp[0].Ua.ChartOne.Frequency, psf, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
 							chartColorIndex: PLOT_COLOR_INDEX_DEFAULT, insertPosition: ChartInsertPosition.None);
-						inputs["SectionNumber"] = new CalculatedSignalData.FormulaInputValue(chartData: null, complexValue: 2);
-						pdr1 = new ChartViewModel(this, new CalculatedSignalData("PDR2", temp[0].Ua.ChartOne.arms, temp[0].Ua.ChartOne.Frequency, psf, inputs, Data.CountPointPeriod, null, false),
+						inputs["Ia"] = new CalculatedSignalData.FormulaInputValue(cd: temp[1].Ia.ChartOne, v: null);
+						inputs["Ib"] = new CalculatedSignalData.FormulaInputValue(cd: temp[1].Ib.ChartOne, v: null);
+						inputs["Ic"] = new CalculatedSignalData.FormulaInputValue(cd: temp[1].Ic.ChartOne, v: null);
+						inputs[CalculatedSignalFormula.SectionNumberKey] = new CalculatedSignalData.FormulaInputValue(cd: null, v: 2);
+						pdr1 = new ChartViewModel(this, new CalculatedSignalData("PDR2", temp[0].Ua.ChartOne.arms, temp[0].Ua.ChartOne.Frequency, psf, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
 							chartColorIndex: PLOT_COLOR_INDEX_DEFAULT, insertPosition: ChartInsertPosition.None);
 					}
 
@@ -2274,18 +2306,18 @@ namespace Oscilloscope.Gui
 					report.AddParagraph(string.Format("Пуск БАВР произошел в {0:dd/MM/yyyy HH:mm:ss.FFFFFF}.", Data.StartTime.AddMilliseconds(lst[0].X)));
 					report.AddParagraph("");
 
-					var ssqf = new StraightSequenceVoltageFormula();
-					var psf = new StraightSequencePowerFormula();
+					var ssqf = new PositiveSequenceVoltageFormula();
+					var psf = new PositiveSequencePowerFormula();
 					var inputs = new Dictionary<string, CalculatedSignalData.FormulaInputValue>(7);
-					inputs.Add("Ua", new CalculatedSignalData.FormulaInputValue(chartData: lst[0].Ua.ChartOne, complexValue: null));
-					inputs.Add("Ub", new CalculatedSignalData.FormulaInputValue(chartData: lst[0].Ub.ChartOne, complexValue: null));
-					inputs.Add("Uc", new CalculatedSignalData.FormulaInputValue(chartData: lst[0].Uc.ChartOne, complexValue: null));
-					inputs.Add("Ia", new CalculatedSignalData.FormulaInputValue(chartData: lst[0].Ia.ChartOne, complexValue: null));
-					inputs.Add("Ib", new CalculatedSignalData.FormulaInputValue(chartData: lst[0].Ib.ChartOne, complexValue: null));
-					inputs.Add("Ic", new CalculatedSignalData.FormulaInputValue(chartData: lst[0].Ic.ChartOne, complexValue: null));
+					inputs.Add("Ua", new CalculatedSignalData.FormulaInputValue(cd: lst[0].Ua.ChartOne, v: null));
+					inputs.Add("Ub", new CalculatedSignalData.FormulaInputValue(cd: lst[0].Ub.ChartOne, v: null));
+					inputs.Add("Uc", new CalculatedSignalData.FormulaInputValue(cd: lst[0].Uc.ChartOne, v: null));
+					inputs.Add("Ia", new CalculatedSignalData.FormulaInputValue(cd: lst[0].Ia.ChartOne, v: null));
+					inputs.Add("Ib", new CalculatedSignalData.FormulaInputValue(cd: lst[0].Ib.ChartOne, v: null));
+					inputs.Add("Ic", new CalculatedSignalData.FormulaInputValue(cd: lst[0].Ic.ChartOne, v: null));
 
-					var usq = new CalculatedSignalData("Напряжение прямой последовательности", lst[0].Ua.ChartOne.arms, lst[0].Ua.ChartOne.Frequency, ssqf, inputs, Data.CountPointPeriod, null, false);
-					var psqd = new CalculatedSignalData("Мощность прямой последовательности", lst[0].Ua.ChartOne.arms, lst[0].Ua.ChartOne.Frequency, psf, inputs, Data.CountPointPeriod, null, false);
+					var usq = new CalculatedSignalData("Напряжение прямой последовательности", lst[0].Ua.ChartOne.arms, lst[0].Ua.ChartOne.Frequency, ssqf, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false);
+					var psqd = new CalculatedSignalData("Мощность прямой последовательности", lst[0].Ua.ChartOne.arms, lst[0].Ua.ChartOne.Frequency, psf, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false);
 
 					var pdrc = new ChartViewModel(this, usq, false, -1, 0, 0, ChartInsertPosition.None);
 
@@ -2320,9 +2352,9 @@ namespace Oscilloscope.Gui
 								indRng = i;
 							}
 						}
-						var angleMu1 = usq.ComplexValues[indM].A1.Argument * 180 / Math.PI;
-						var angleMm = psqd.ComplexValues[indRng].A1.Argument * 180 / Math.PI;
-						inputs.Add("Fm", new CalculatedSignalData.FormulaInputValue(chartData: null, complexValue: angleMm));
+						var angleMu1 = usq.ComplexValues[indM].A1.Phase * 180 / Math.PI;
+						var angleMm = psqd.ComplexValues[indRng].A1.Phase * 180 / Math.PI;
+						inputs.Add("Fm", new CalculatedSignalData.FormulaInputValue(cd: null, v: angleMm));
 
 						lasll.Add(new ToolChartViewModel.ChartListSection(pArr, indM, null));
 						report.AddParagraph(string.Format("Угол вектора напряжения прямой последовательности: {0:F3}° в {1:dd/MM/yyyy HH:mm:ss.FFFFFF}.",

@@ -7,6 +7,7 @@ using System.Windows.Data;
 using System.Windows.Input;
 using Oscilloscope.Gui.Reports;
 using Oscilloscope.Gui.ZoneParameters;
+using OxyPlot.Wpf;
 using SelbeNex.Controls;
 using SelbeNex.Helpers;
 using SelbeNex.ViewModels;
@@ -62,6 +63,20 @@ namespace Oscilloscope.Gui
 			e.Handled = mModel.ProcessMouseWheel(e, this);
 		}
 
+		/// <summary>
+		/// The wheel over a tool pane goes to its model (the vector diagram zooms).
+		/// </summary>
+		private void ToolPlot_MouseWheel(object sender, MouseWheelEventArgs e)
+		{
+			var view = (PlotView)sender;
+			if (view.Model is SafePlotModel model)
+			{
+				var args = e.ToMouseWheelEventArgs(view);
+				model.HandleMouseWheel(view, args);
+				e.Handled = args.Handled;
+			}
+		}
+
 		private void Viewport_Loaded(object sender, RoutedEventArgs e)
 		{
 			var viewport = (FrameworkElement)sender;
@@ -105,7 +120,7 @@ namespace Oscilloscope.Gui
 		private void SaveProjectAs_Click(object sender, RoutedEventArgs e) => mModel.SaveProject(null, true);
 
 		private void ExportData_Click(object sender, RoutedEventArgs e) =>
-			WithDocument(d => ChartReporter.ExportCharts(this, null, d.Data.ChartData.ToList()));
+			WithDocument(d => ChartReporter.ExportCharts(this, null, d.Data.ChartData));
 
 		private void ExportCharts_Click(object sender, RoutedEventArgs e) => WithDocument(d => d.ExportCharts());
 

@@ -327,6 +327,8 @@ namespace Oscilloscope.Gui
             mParameters.IsAdaptiveCurrentThresholdLowBorder = IsAdaptiveCurrentThresholdLowBorder;
             mParameters.IsAdaptiveCurrentThresholdUpperBorder = IsAdaptiveCurrentThresholdUpperBorder;
             mParameters.NominalCurrent = NominalCurrent;
+            // Applied settings are shown as the zone on the vector chart.
+            mParameters.IsVisibleForVectorChart = true;
 
             // This is called only after every field is copied, so IsChanged reads false and
             // IsApply and IsCancel, which the buttons bind to, turn false.

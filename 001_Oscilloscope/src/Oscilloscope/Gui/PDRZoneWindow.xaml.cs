@@ -29,6 +29,10 @@ namespace Oscilloscope.Gui
         private void ApplyButton_Click(object sender, RoutedEventArgs e)
         {
             (DataContext as PDRZoneViewModel).ApplyObject();
+            // The tool panes redraw the zone with the applied settings.
+            if (Owner?.DataContext is MainWindowModel model)
+                foreach (var chart in model.ToolCharts)
+                    chart.Update();
         }
 
         /// <summary>

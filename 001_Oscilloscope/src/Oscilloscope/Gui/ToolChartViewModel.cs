@@ -55,7 +55,7 @@ namespace Oscilloscope.Gui
             // Builds a pack URI to images/<iconName>.png in the application resources. A result
             // that is not an ImageSource leaves IconSource null.
             IconSource =
-                ISC.ConvertFromInvariantString("pack://application:,,/images/" + iconName + ".png")
+                ISC.ConvertFromInvariantString("pack://application:,,,/images/" + iconName + ".png")
                 as ImageSource; 
             
             mIsLegendListViewVisible = isLegendListViewVisible;

@@ -344,13 +344,13 @@ namespace Oscilloscope.Gui
 		private static bool IsCurrentChart(ChartViewModel chartViewModel)
 		{
 			return OscConstants.GetUnitType(chartViewModel.ChartOne.Unit)
-				== OscConstants.UnitType.Current;
+				== UnitType.Current;
 		}
 
 		private static bool IsVoltageChart(ChartViewModel chartViewModel)
 		{
 			return OscConstants.GetUnitType(chartViewModel.ChartOne.Unit)
-				== OscConstants.UnitType.Voltage;
+				== UnitType.Voltage;
 		}
 
 		private static bool IsCalculatedChart(ChartViewModel chartViewModel)

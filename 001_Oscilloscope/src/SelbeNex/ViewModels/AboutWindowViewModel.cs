@@ -160,7 +160,11 @@ namespace SelbeNex.ViewModels
 			get => mSettings.CheckAppUpdates;
 			// Passing this by ref only works while CheckAppUpdates stays a field of UserSettings,
 			// not a property.
-			set => Set(ref mSettings.CheckAppUpdates, value);
+			set
+			{
+				if (Set(ref mSettings.CheckAppUpdates, value))
+					mSettings.Save();
+			}
 		}
 		public Visibility UpdateButtonVisibility { get; set; } = Visibility.Collapsed;
 		/// <summary>

@@ -1,4 +1,5 @@
-using Oscilloscope.Data.ChartData;
+using static Oscilloscope.Data.ChartData;
+using Oscilloscope.Common;
 using Oscilloscope.Gui;
 using OxyPlot;
 using System;
@@ -194,7 +195,7 @@ namespace Oscilloscope.Data.CalculatedSignals
             {
                 switch (chartViewModel.SignalFunctionType)
                 {
-                    case Common.SignalFunctionType.RDI_CB_CLOSED_1VV:
+                    case SignalFunctionType.RDI_CB_CLOSED_1VV:
                         // The first chart of each function becomes the target. Later charts of the
                         // same function are ORed into it, and that modifies the chart object held
                         // in the caller's collection.
@@ -210,7 +211,7 @@ namespace Oscilloscope.Data.CalculatedSignals
                         }
                         break;
 
-                    case Common.SignalFunctionType.RDI_CB_CLOSED_2VV:
+                    case SignalFunctionType.RDI_CB_CLOSED_2VV:
                         if (mSignaCircuitBreakinglList.RDI_CB_CLOSED_2VV == null)
                         {
                             mSignaCircuitBreakinglList.RDI_CB_CLOSED_2VV = chartViewModel;
@@ -221,7 +222,7 @@ namespace Oscilloscope.Data.CalculatedSignals
                         }
                         break;
 
-                    case Common.SignalFunctionType.RDI_CB_CLOSED_SV:
+                    case SignalFunctionType.RDI_CB_CLOSED_SV:
                         if (mSignaCircuitBreakinglList.RDI_CB_CLOSED_SV == null)
                         {
                             mSignaCircuitBreakinglList.RDI_CB_CLOSED_SV = chartViewModel;
@@ -232,7 +233,7 @@ namespace Oscilloscope.Data.CalculatedSignals
                         }
                         break;
 
-                    case Common.SignalFunctionType.RDI_CB_OPEN_1VV:
+                    case SignalFunctionType.RDI_CB_OPEN_1VV:
                         if (mSignaCircuitBreakinglList.RDI_CB_OPEN_1VV == null)
                         {
                             mSignaCircuitBreakinglList.RDI_CB_OPEN_1VV = chartViewModel;
@@ -243,7 +244,7 @@ namespace Oscilloscope.Data.CalculatedSignals
                         }
                         break;
 
-                    case Common.SignalFunctionType.RDI_CB_OPEN_2VV:
+                    case SignalFunctionType.RDI_CB_OPEN_2VV:
                         if (mSignaCircuitBreakinglList.RDI_CB_OPEN_2VV == null)
                         {
                             mSignaCircuitBreakinglList.RDI_CB_OPEN_2VV = chartViewModel;
@@ -254,7 +255,7 @@ namespace Oscilloscope.Data.CalculatedSignals
                         }
                         break;
 
-                    case Common.SignalFunctionType.RDI_CB_OPEN_SV:
+                    case SignalFunctionType.RDI_CB_OPEN_SV:
                         if (mSignaCircuitBreakinglList.RDI_CB_OPEN_SV == null)
                         {
                             mSignaCircuitBreakinglList.RDI_CB_OPEN_SV = chartViewModel;
@@ -265,7 +266,7 @@ namespace Oscilloscope.Data.CalculatedSignals
                         }
                         break;
 
-                    case Common.SignalFunctionType.V_COMM_ON_1VV:
+                    case SignalFunctionType.V_COMM_ON_1VV:
                         if (mSignaCircuitBreakinglList.V_COMM_ON_1VV == null)
                         {
                             mSignaCircuitBreakinglList.V_COMM_ON_1VV = chartViewModel;
@@ -276,7 +277,7 @@ namespace Oscilloscope.Data.CalculatedSignals
                         }
                         break;
 
-                    case Common.SignalFunctionType.V_COMM_ON_2VV:
+                    case SignalFunctionType.V_COMM_ON_2VV:
                         if (mSignaCircuitBreakinglList.V_COMM_ON_2VV == null)
                         {
                             mSignaCircuitBreakinglList.V_COMM_ON_2VV = chartViewModel;
@@ -287,7 +288,7 @@ namespace Oscilloscope.Data.CalculatedSignals
                         }
                         break;
 
-                    case Common.SignalFunctionType.V_COMM_ON_SV:
+                    case SignalFunctionType.V_COMM_ON_SV:
                         if (mSignaCircuitBreakinglList.V_COMM_ON_SV == null)
                         {
                             mSignaCircuitBreakinglList.V_COMM_ON_SV = chartViewModel;
@@ -298,7 +299,7 @@ namespace Oscilloscope.Data.CalculatedSignals
                         }
                         break;
 
-                    case Common.SignalFunctionType.V_COMM_OFF_1VV:
+                    case SignalFunctionType.V_COMM_OFF_1VV:
                         if (mSignaCircuitBreakinglList.V_COMM_OFF_1VV == null)
                         {
                             mSignaCircuitBreakinglList.V_COMM_OFF_1VV = chartViewModel;
@@ -309,7 +310,7 @@ namespace Oscilloscope.Data.CalculatedSignals
                         }
                         break;
 
-                    case Common.SignalFunctionType.V_COMM_OFF_2VV:
+                    case SignalFunctionType.V_COMM_OFF_2VV:
                         if (mSignaCircuitBreakinglList.V_COMM_OFF_2VV == null)
                         {
                             mSignaCircuitBreakinglList.V_COMM_OFF_2VV = chartViewModel;
@@ -320,7 +321,7 @@ namespace Oscilloscope.Data.CalculatedSignals
                         }
                         break;
 
-                    case Common.SignalFunctionType.V_COMM_OFF_SV:
+                    case SignalFunctionType.V_COMM_OFF_SV:
                         if (mSignaCircuitBreakinglList.V_COMM_OFF_SV == null)
                         {
                             mSignaCircuitBreakinglList.V_COMM_OFF_SV = chartViewModel;

@@ -1503,8 +1503,8 @@ namespace Oscilloscope.Gui.Reports
             // SectionNumber is 1-based and bus is 0-based. When several charts share a phase, the
             // last one enumerated wins.
             var busVoltages = mFileViewModel.ChartViews.Where(cvm =>
-                cvm.SectionNumber == bus + 1 &&
-                cvm.Location == LocationType.Bus &&
+                cvm.SectionNumber == (bus + 1).ToString() &&
+                Enum.Parse<LocationType>(cvm.Location, true) == LocationType.Bus &&
                 cvm.ChartOne.ChartType == ChartData.EChartType.Analog &&
                 cvm.ChartOne.UnitType == UnitType.Voltage &&
                 cvm.ElectricPhase != ElectricPhase.None);
@@ -1520,8 +1520,8 @@ namespace Oscilloscope.Gui.Reports
                 // Если на шинах напряжений нет, берём видимые напряжения присоединений
                 var lineVoltages = mFileViewModel.ChartViews.Where(cvm =>
                     cvm.IsVisible &&
-                    cvm.SectionNumber == bus + 1 &&
-                    cvm.Location == LocationType.Line &&
+                    cvm.SectionNumber == (bus + 1).ToString() &&
+                    Enum.Parse<LocationType>(cvm.Location, true) == LocationType.Line &&
                     cvm.ChartOne.ChartType == ChartData.EChartType.Analog &&
                     cvm.ChartOne.UnitType == UnitType.Voltage &&
                     cvm.ElectricPhase != ElectricPhase.None);
@@ -1574,7 +1574,7 @@ namespace Oscilloscope.Gui.Reports
             // Currents are not filtered by location, so any current chart of the section can fill
             // a phase slot, and the last one wins.
             var currents = mFileViewModel.ChartViews.Where(cvm =>
-                cvm.SectionNumber == bus + 1 &&
+                cvm.SectionNumber == (bus + 1).ToString() &&
                 cvm.ChartOne.ChartType == ChartData.EChartType.Analog &&
                 cvm.ChartOne.UnitType == UnitType.Current &&
                 cvm.ElectricPhase != ElectricPhase.None);
@@ -1603,7 +1603,7 @@ namespace Oscilloscope.Gui.Reports
         private void FindSignalAdaptiveThreshold(ReportSignals reportSignals, int bus)
         {
             var thresholds = mFileViewModel.ChartViews.Where(cvm =>
-                cvm.SectionNumber == bus + 1 &&
+                cvm.SectionNumber == (bus + 1).ToString() &&
                 cvm.ChartOne.ChartType == ChartData.EChartType.Analog &&
                 (cvm.ChartOne.UnitType == UnitType.Current || cvm.ChartOne.UnitType == UnitType.Angle));
             foreach (ChartViewModel chartView in thresholds)
@@ -1661,7 +1661,7 @@ namespace Oscilloscope.Gui.Reports
         private void FindSignalDiscret(ReportSignals reportSignals, int bus)
         {
             var discretes = mFileViewModel.ChartViews.Where(cvm =>
-                cvm.SectionNumber == bus + 1 &&
+                cvm.SectionNumber == (bus + 1).ToString() &&
                 cvm.ChartOne.ChartType == ChartData.EChartType.Discrete);
             foreach (ChartViewModel chartView in discretes)
             {

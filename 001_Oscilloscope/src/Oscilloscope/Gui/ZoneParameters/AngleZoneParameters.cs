@@ -481,10 +481,11 @@ namespace Oscilloscope.Gui.ZoneParameters
                 mSourceSignals.Add("1.X", new CalculatedSignalData.FormulaInputValue(UsedUa_1BS.ChartOne));
                 mSourceSignals.Add("2.X", new CalculatedSignalData.FormulaInputValue(UsedUa_2BS.ChartOne));
                 TwoSignalsAngleFormula formula = new TwoSignalsAngleFormula();
-                // Channel parameters and frequency come from phase A of the first end.
+                // Channel parameters and frequency come from phase A of the first end. The chart is
+                // only calculated, not added to the record's strips.
                 var calcData = new CalculatedSignalData("TwoSignalsAngle", UsedUa_1BS.ChartOne.arms, UsedUa_1BS.ChartOne.Frequency,
                     formula, mSourceSignals, fileViewModel.FileData.CoefficientDFT, fileViewModel.FileData.CountPointPeriod);
-                twoSignalsAngle = new ChartViewModel(fileViewModel, calcData);
+                twoSignalsAngle = new ChartViewModel(fileViewModel, calcData, insertPosition: FileViewModel.ChartInsertPosition.None);
             }
             return twoSignalsAngle;
         }

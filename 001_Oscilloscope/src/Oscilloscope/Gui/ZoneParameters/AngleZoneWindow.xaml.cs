@@ -19,6 +19,10 @@ namespace Oscilloscope.Gui.ZoneParameters
             // call then throws.
             var zoneSetpoints = DataContext as AngleZoneViewModel;
             zoneSetpoints.ApplyObject();
+            // The tool panes redraw the zone with the applied settings.
+            if (Owner?.DataContext is MainWindowModel model)
+                foreach (var chart in model.ToolCharts)
+                    chart.Update();
         }
 
         private void CancelButton_Click(object sender, RoutedEventArgs e)

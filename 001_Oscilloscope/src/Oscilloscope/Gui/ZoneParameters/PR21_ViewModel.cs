@@ -79,9 +79,9 @@ namespace Oscilloscope.Gui.ZoneParameters
             this.mIsInitialization = false;
         }
         /// <summary>
-        /// Copies only the eleven edited values; visibility flags, TransformationRatioChecked and
-        /// ResistorTransformationCoefficient are left untouched. UpdateButton runs after the copy,
-        /// once the values match again.
+        /// Copies the eleven edited values and turns the zone on for the hodograph;
+        /// TransformationRatioChecked and ResistorTransformationCoefficient are left untouched.
+        /// UpdateButton runs after the copy, once the values match again.
         /// </summary>
         public override void ApplyObject()
         {
@@ -96,6 +96,8 @@ namespace Oscilloscope.Gui.ZoneParameters
             mParameters.IsActivateLoadCutOff = this.IsActivateLoadCutOff;
             mParameters.Fi5_Threshold = this.Fi5_Threshold;
             mParameters.ReLoad_Threshold = this.ReLoad_Threshold;
+            // Applied settings are shown as the zone on the hodograph.
+            mParameters.IsVisibleForComplexChart = true;
 
             UpdateButton();
         }

@@ -19,6 +19,10 @@ namespace Oscilloscope.Gui.ZoneParameters
         private void ApplyButton_Click(object sender, RoutedEventArgs e)
         {
             (this.DataContext as PR21_ViewModel).ApplyObject();
+            // The tool panes redraw the zone with the applied settings.
+            if (Owner?.DataContext is MainWindowModel model)
+                foreach (var chart in model.ToolCharts)
+                    chart.Update();
         }
         /// <summary>
         /// Discards edits by reloading the stored parameters.
