@@ -77,6 +77,11 @@ namespace Oscilloscope.Gui
 			}
 		}
 
+		private void ToolPane_SizeChanged(object sender, SizeChangedEventArgs e)
+		{
+			((ToolChartViewModel)((FrameworkElement)sender).DataContext).GridHeight = e.NewSize.Height;
+		}
+
 		private void Viewport_Loaded(object sender, RoutedEventArgs e)
 		{
 			var viewport = (FrameworkElement)sender;

@@ -717,6 +717,7 @@ namespace Oscilloscope.Gui
 				}
 
 				AddAngleZone(closestPointIndex, x, zeroAngle, ref uChart);
+				AddPDRZone(closestPointIndex, x, zeroAngle, ref iChart);
 
 				// Only one pair of axes is shown, chosen by priority voltage, then current, then
 				// calculated. Series bound to hidden axes still plot against those axes' ranges.
@@ -894,22 +895,58 @@ namespace Oscilloscope.Gui
 
 			double angle1 = OscMath.Deg2Rad(zone.CalculateAngleThreshold_1BS(mFileViewModel, pointIndex));
 			double angle2 = OscMath.Deg2Rad(zone.CalculateAngleThreshold_2BS(mFileViewModel, pointIndex));
-			AddZoneRay(Complex.FromPolarCoordinates(10 * uMax, u2.Phase + angle1 - zeroAngle), OxyColors.Red, LineStyle.Dash);
-			AddZoneRay(Complex.FromPolarCoordinates(10 * uMax, u2.Phase + angle2 - zeroAngle), OxyColors.Red, LineStyle.Dash);
-			AddZoneRay(Complex.FromPolarCoordinates(u1.Magnitude, u1.Phase - zeroAngle), OxyColors.Black, LineStyle.Solid);
-			AddZoneRay(Complex.FromPolarCoordinates(u2.Magnitude, u2.Phase - zeroAngle), OxyColors.Gray, LineStyle.Solid);
+			AddZoneLine(OxyColors.Red, LineStyle.Dash, mLinearAxis1, true, Complex.FromPolarCoordinates(10 * uMax, u2.Phase + angle1 - zeroAngle));
+			AddZoneLine(OxyColors.Red, LineStyle.Dash, mLinearAxis1, true, Complex.FromPolarCoordinates(10 * uMax, u2.Phase + angle2 - zeroAngle));
+			AddZoneLine(OxyColors.Black, LineStyle.Solid, mLinearAxis1, true, Complex.FromPolarCoordinates(u1.Magnitude, u1.Phase - zeroAngle));
+			AddZoneLine(OxyColors.Gray, LineStyle.Solid, mLinearAxis1, true, Complex.FromPolarCoordinates(u2.Magnitude, u2.Phase - zeroAngle));
 
 			LegendLabelText = AngleUStraightBetweenLabelText;
 			LegendValue = OscMath.Rad2Deg(OscMath.CalcVectorAngle(u1, u2, true));
 			LegendUnit = "°";
 		}
 
-		private void AddZoneRay(Complex end, OxyColor color, LineStyle lineStyle)
+		/// <summary>
+		/// Зона ПДР (по параметрам зоны ПДР документа) на осях токов: линия максимальной
+		/// чувствительности от напряжения, границы зоны ±(90° − поправка ширины) от неё и уставка
+		/// по току; с адаптивными поправками, если они включены, и тогда же, по выбору, обычная зона.
+		/// </summary>
+		private void AddPDRZone(int pointIndex, double x, double zeroAngle, ref bool iChart)
 		{
-			var ray = new LineSeries { Color = color, LineStyle = lineStyle, YAxisKey = mLinearAxis1.Key, XAxisKey = mLinearAxis2.Key };
-			ray.Points.Add(new DataPoint(0, 0));
-			ray.Points.Add(new DataPoint(end.Imaginary, end.Real));
-			mModel.Series.Add(ray);
+			var zone = mFileViewModel?.PDRParameters;
+			if (zone == null || !zone.IsVisibleForVectorChart || zone.UsedVoltageForMaxSensAngle == null || pointIndex < 0)
+				return;
+			double uAngle = GetComplexValue(zone.UsedVoltageForMaxSensAngle, pointIndex).Phase - zeroAngle;
+			double baseThreshold = mFileViewModel.TransformationRatioChecked ? zone.PrimaryCurrentThreshold : zone.SecondaryCurrentThreshold;
+			var variants = !zone.IsActivatedAdaptivePDR ? new[] { false } : zone.IsDisplayStandardAndAdaptivePDR ? new[] { true, false } : new[] { true };
+			foreach (bool adaptive in variants)
+			{
+				double maxSens = uAngle + OscMath.Deg2Rad(zone.MaximumSensitivityAngleThreshold
+					+ (adaptive ? zone.CalculateMaxSensAngleCorrect(mFileViewModel, x, pointIndex) : 0));
+				double halfWidth = OscMath.Deg2Rad(90 - (adaptive ? zone.CalculateAngleWidthCorrect(mFileViewModel, pointIndex) : 0));
+				double threshold = adaptive ? zone.CalculateAdaptiveCurrentThreshold(mFileViewModel, x, pointIndex) : baseThreshold;
+				double length = 10 * Math.Max(mAxisIMax, threshold);
+				var color = adaptive ? OxyColors.Green : OxyColors.Gray;
+				AddZoneLine(color, LineStyle.Dot, mLinearAxis3, true, Complex.FromPolarCoordinates(length, maxSens));
+				AddZoneLine(color, LineStyle.Dash, mLinearAxis3, true, Complex.FromPolarCoordinates(length, maxSens + halfWidth));
+				AddZoneLine(color, LineStyle.Dash, mLinearAxis3, true, Complex.FromPolarCoordinates(length, maxSens - halfWidth));
+				AddZoneLine(color, LineStyle.Dash, mLinearAxis3, false,
+					Enumerable.Range(0, 73).Select(i => Complex.FromPolarCoordinates(threshold, i * Math.PI / 36)).ToArray());
+				mAxisIMax = Math.Max(mAxisIMax, threshold);
+			}
+			iChart = true;
+		}
+
+		/// <summary>
+		/// Ломаная зоны на паре осей напряжений или токов (от начала координат, если fromOrigin).
+		/// </summary>
+		private void AddZoneLine(OxyColor color, LineStyle lineStyle, LinearAxis reAxis, bool fromOrigin, params Complex[] points)
+		{
+			var line = new LineSeries { Color = color, LineStyle = lineStyle, YAxisKey = reAxis.Key,
+				XAxisKey = reAxis == mLinearAxis1 ? mLinearAxis2.Key : mLinearAxis4.Key };
+			if (fromOrigin)
+				line.Points.Add(new DataPoint(0, 0));
+			line.Points.AddRange(points.Select(p => new DataPoint(p.Imaginary, p.Real)));
+			mModel.Series.Add(line);
 		}
 
 		private static Complex PositiveSequence(ChartViewModel a, ChartViewModel b, ChartViewModel c, int pointIndex)
