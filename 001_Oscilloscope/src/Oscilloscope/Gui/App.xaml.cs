@@ -36,11 +36,5 @@ namespace Oscilloscope.Gui
 
 			wnd.Show();
 		}
-
-		private void App_OnExit(object sender, ExitEventArgs e)
-		{
-			// Keeps what the About window changed, such as the update notices.
-			Singleton.Instance.Settings.Save();
-		}
 	}
 }

@@ -100,10 +100,6 @@ namespace Oscilloscope.Gui
 			{
 				AddZones(charts[0]);
 			}
-			if (Double.IsNaN(x) && section.XValueIndex < 0)
-			{
-				return pointIndex;
-			}
 			foreach (var cvm in charts)
 			{
 				var values = cvm.ChartOne.ComplexValues;
@@ -111,7 +107,7 @@ namespace Oscilloscope.Gui
 				{
 					continue;
 				}
-				if (pointIndex < 0)
+				if (pointIndex < 0 && (section.XValueIndex >= 0 || !Double.IsNaN(x)))
 				{
 					pointIndex = section.XValueIndex >= 0 ? section.XValueIndex : OscMath.GetClosestPointIndex(cvm.ChartOne.Points, x);
 				}
@@ -129,7 +125,7 @@ namespace Oscilloscope.Gui
 				}
 				mModel.Series.Add(trajectory);
 
-				Complex cursorValue = pointIndex < values.Length ? values[pointIndex].A1 : new Complex(Double.NaN, Double.NaN);
+				Complex cursorValue = pointIndex >= 0 && pointIndex < values.Length ? values[pointIndex].A1 : new Complex(Double.NaN, Double.NaN);
 				var cursorPoint = new LineSeries
 				{
 					MarkerType = MarkerType.Circle,
