@@ -132,7 +132,7 @@ namespace Oscilloscope.Tests
             var path = Path.Combine(mDir, "data.csv");
             ChartDataFile.WriteCsv(path, TwoChannels(), new CsvConfiguration(CultureInfo.InvariantCulture) { Encoding = Encoding.UTF8, Delimiter = ";" }, p => { });
 
-            Assert.Equal(new[] { "N;Time (s);Ua (кВ);Ia (А)", "1;0;1.5;-3", "2;0.001;2.5;4.25" }, File.ReadAllLines(path));
+            Assert.Equal(new[] { "N;Time (ms);Ua (кВ);Ia (А)", "1;0;1.5;-3", "2;0.001;2.5;4.25" }, File.ReadAllLines(path));
         }
 
         [Fact]
@@ -143,7 +143,7 @@ namespace Oscilloscope.Tests
 
             using var workbook = new XLWorkbook(path);
             var sheet = workbook.Worksheet("Comtrade");
-            Assert.Equal(new[] { "N", "Time (s)", "Ua (кВ)", "Ia (А)" }, Enumerable.Range(1, 4).Select(c => sheet.Cell(1, c).GetString()));
+            Assert.Equal(new[] { "N", "Time (ms)", "Ua (кВ)", "Ia (А)" }, Enumerable.Range(1, 4).Select(c => sheet.Cell(1, c).GetString()));
             Assert.Equal(new[] { 2, 0.001, 2.5, 4.25 }, Enumerable.Range(1, 4).Select(c => sheet.Cell(3, c).GetDouble()));
         }
 

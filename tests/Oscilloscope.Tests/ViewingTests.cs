@@ -1,5 +1,6 @@
 using System.Globalization;
 using Oscilloscope.Common;
+using Oscilloscope.Data;
 using OxyPlot;
 using ReportingHelper;
 using Xunit;
@@ -38,7 +39,30 @@ namespace Oscilloscope.Tests
             Assert.NotEqual(OxyColors.Transparent, OscConstants.PhaseNameToPhaseColor("C"));
             Assert.Equal(OxyColors.Transparent, OscConstants.PhaseNameToPhaseColor("NotDefined"));
         }
-    
+
+        [Fact]
+        public void ProjectSavedAndLoadedKeepsFilesFormulasAndSettings()
+        {
+            string path = Path.GetTempFileName();
+            try
+            {
+                var project = new ProjectFileData { VectorAxesVisible = true, StrokeThickness = 1.5, ThemeColor = unchecked((int)0xFF563412), Mode = 2 };
+                project.DataFiles.Add(@"C:\records\fault.cfg");
+                project.UserFormulas.Add(new UserFormulaData("dU", "Ua-Ub", "В"));
+                project.Save(path);
+
+                var loaded = ProjectFileData.Load(path);
+                Assert.Equal(project.DataFiles, loaded.DataFiles);
+                Assert.Equal(("dU", "Ua-Ub", "В"), (loaded.UserFormulas[0].Name, loaded.UserFormulas[0].Formula, loaded.UserFormulas[0].Unit));
+                Assert.True(loaded.VectorAxesVisible);
+                Assert.Equal((1.5, project.ThemeColor, 2), (loaded.StrokeThickness, loaded.ThemeColor, loaded.Mode));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
         [Fact]
         public void ChartSavedAsCsvHoldsTimeAndValues()
         {

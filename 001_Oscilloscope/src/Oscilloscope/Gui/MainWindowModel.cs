@@ -435,12 +435,7 @@ namespace Oscilloscope.Gui
 
             if (!string.IsNullOrWhiteSpace(filePath) && File.Exists(filePath))
             {
-                ProjectFileData projectFile = null;
-                XmlSerializer xmlSerializer = new XmlSerializer(typeof(ProjectFileData));
-                using (StreamReader sr = new StreamReader(filePath))
-                {
-                    projectFile = xmlSerializer.Deserialize(sr) as ProjectFileData;
-                }
+                ProjectFileData projectFile = ProjectFileData.Load(filePath);
 
                 if (projectFile != null)
                 {
@@ -574,11 +569,7 @@ namespace Oscilloscope.Gui
                 // back correctly.
                 projectFile.ThemeColor = (int)(mDocumentProperties.ThemeColor.R | (mDocumentProperties.ThemeColor.G << 8) | (mDocumentProperties.ThemeColor.B << 16) | (mDocumentProperties.ThemeColor.A << 24));
 
-                var xmlSerializer = new XmlSerializer(typeof(ProjectFileData));
-                using (TextWriter writer = new StreamWriter(filePath))
-                {
-                    xmlSerializer.Serialize(writer, projectFile);
-                }
+                projectFile.Save(filePath);
 
                 if (mDockManager != null)
                 {

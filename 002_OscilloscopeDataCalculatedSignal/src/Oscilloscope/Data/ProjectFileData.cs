@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Xml.Serialization;
 
 namespace Oscilloscope.Data
@@ -60,5 +61,26 @@ namespace Oscilloscope.Data
         /// </summary>
         public List<String>          DataFiles = new List<String>();
         public List<UserFormulaData> UserFormulas = new List<UserFormulaData>();
+
+        public void Save(string filePath)
+        {
+            var xmlSerializer = new XmlSerializer(typeof(ProjectFileData));
+            using (TextWriter writer = new StreamWriter(filePath))
+            {
+                xmlSerializer.Serialize(writer, this);
+            }
+        }
+
+        /// <summary>
+        /// Read and XML errors are not caught here.
+        /// </summary>
+        public static ProjectFileData Load(string filePath)
+        {
+            XmlSerializer xmlSerializer = new XmlSerializer(typeof(ProjectFileData));
+            using (StreamReader sr = new StreamReader(filePath))
+            {
+                return xmlSerializer.Deserialize(sr) as ProjectFileData;
+            }
+        }
     }
 }

@@ -20,7 +20,7 @@ namespace SelbeNex.Helpers
             using (var writer = new CsvWriter(textWriter, csvConfig))
             {
                 writer.WriteField("N");
-                writer.WriteField("Time (s)");
+                writer.WriteField("Time (ms)");
                 foreach (var item in chartData)
                 {
                     writer.WriteField($"{item.ChartName} ({item.Unit})");
@@ -56,7 +56,7 @@ namespace SelbeNex.Helpers
                 var worksheet = workbook.Worksheets.Add("Comtrade");
 
                 worksheet.Cell(1, 1).Value = "N";
-                worksheet.Cell(1, 2).Value = "Time (s)";
+                worksheet.Cell(1, 2).Value = "Time (ms)";
                 for (int i = 0; i < chartData.Count; i++)
                 {
                     worksheet.Cell(1, i + 3).Value = $"{chartData[i].ChartName} ({chartData[i].Unit})";
