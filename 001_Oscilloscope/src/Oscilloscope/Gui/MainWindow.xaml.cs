@@ -77,6 +77,14 @@ namespace Oscilloscope.Gui
 			}
 		}
 
+		/// <summary>
+		/// The vector diagram keeps its axes to the plot's height-to-width ratio.
+		/// </summary>
+		private void ToolPlot_SizeChanged(object sender, SizeChangedEventArgs e)
+		{
+			((ToolChartViewModel)((FrameworkElement)sender).DataContext).SetRatio();
+		}
+
 		private void ToolPane_SizeChanged(object sender, SizeChangedEventArgs e)
 		{
 			((ToolChartViewModel)((FrameworkElement)sender).DataContext).GridHeight = e.NewSize.Height;
@@ -130,8 +138,6 @@ namespace Oscilloscope.Gui
 		private void ExportCharts_Click(object sender, RoutedEventArgs e) => WithDocument(d => d.ExportCharts());
 
 		private void CloseDocument_Click(object sender, RoutedEventArgs e) => WithDocument(d => d.CloseCommand.Execute(null));
-
-		private void Exit_Click(object sender, RoutedEventArgs e) => Close();
 
 		private void DocumentProperties_Click(object sender, RoutedEventArgs e)
 		{
