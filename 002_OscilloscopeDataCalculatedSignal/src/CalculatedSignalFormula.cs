@@ -38,11 +38,9 @@ namespace Oscilloscope.Data.CalculatedSignals
         public string Unit => mUnit;
         public string FriendlyName => mFriendlyName;
         public string ShortName => mShortName;
-        public string FormulaImageName => mFormulaImageName;
         public bool ShowRms => mShowRms;
         public bool ShowA1 => mShowA1;
         public bool DisplayOnVectorChart => mDisplayOnVectorChart;
-        public bool UseComplexChartFormula => mUseComplexChartFormula;
         public virtual bool UseCalculatePoint => false;
         public virtual Func<double, double> DerivativeModifier => null;
 

@@ -114,7 +114,7 @@ namespace Oscilloscope.Tests
             string cfg = "Подстанция,2\r\n2,1A,1D\r\n1,Ia,,,A,0.5,1,0,-32767,32767\r\n1,Пуск,0\r\n50\r\n0\r\n0,4\r\n" +
                          "03/05/97,10:20:30.5\r\n03/05/97,10:20:30.5\r\nASCII\r\n";
             var data = CfgDataReader.LoadFromFile(Write("r1991", cfg, Encoding.GetEncoding(1251),
-                "1,0,10,0\r\n2,500,20,0\r\n3,1000,30,1\r\n4,1500,40,1\r\n"));
+                "1,0,10,0\r\n2,500,20,0\r\n3,1000,30,1\r\n4,1500,40,1\r\n\x1A"));
 
             Assert.Equal(new DateTime(1997, 3, 5, 10, 20, 30, 500), data.StartTime);
             Assert.Equal(40, data.CountPointPeriod);

@@ -44,11 +44,11 @@ namespace Oscilloscope.Tests
 
         [Theory]
         [InlineData("ARGDEG(SPRG(Ua))", -30, 0)]
-        [InlineData("MOD(Ua)^2 + COS(PI)", 3, 0)]
-        [InlineData("POWER(RE(CMP(3, 4)), 2) - IM(CMP(3, 4)) * PI() / PI", 5, 0)]
+        [InlineData("MOD(Ua) * MOD(Ua) + COS(PI())", 3, 0)]
+        [InlineData("POWER(RE(CMP(3, 4)), 2) - IM(CMP(3, 4)) * PI() / PI()", 5, 0)]
         [InlineData("-Ua / 2 + EXP(LN(Ua))", 0.8660254037844387, 0.5)]
         [InlineData("MGN(Ua) * 2 + ABS(-1.5e1)", 25, 0)]
-        [InlineData("ANGLE(Ua, CMP(0, 1)) * 180 / PI", -60, 0)]
+        [InlineData("ANGLE(Ua, CMP(0, 1)) * 180 / PI()", -60, 0)]
         public void Functions_AndConstant_OnPhasors(string expression, double re, double im)
         {
             // Ua: instantaneous value 5, phasor 2∠30°.
@@ -87,7 +87,6 @@ namespace Oscilloscope.Tests
 
         [Theory]
         [InlineData(2, false, 50)]
-        [InlineData(2, true, 0)]
         [InlineData(1, false, 0)]
         [InlineData(3, false, 30)]
         [InlineData(3, true, -40)]

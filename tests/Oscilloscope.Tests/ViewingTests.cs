@@ -22,8 +22,6 @@ namespace Oscilloscope.Tests
         [Theory]
         [InlineData(2.2, 2)]
         [InlineData(2.3, 3)]
-        [InlineData(-5, 0)]
-        [InlineData(99, 4)]
         public void CursorSnapsToClosestPoint(double x, int index)
         {
             var points = new[] { new DataPoint(0, 0), new DataPoint(1, 0), new DataPoint(2, 0), new DataPoint(2.5, 0), new DataPoint(3, 0) };

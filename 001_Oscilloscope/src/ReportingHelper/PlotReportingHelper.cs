@@ -25,6 +25,9 @@ namespace ReportingHelper
 		{
 			var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".png");
 			PngExporter.Export(model, path, width, height, OxyColors.White);
+			// A model shown in a view is laid out again at the view's size, so its mouse mapping
+			// is not left at the picture's.
+			model.InvalidatePlot(false);
 			return path;
 		}
 	}

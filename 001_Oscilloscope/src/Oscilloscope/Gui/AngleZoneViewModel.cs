@@ -123,6 +123,11 @@ namespace Oscilloscope.Gui
         }
 
         /// <summary>
+        /// Apply also puts a sector not yet shown on the vector chart, with the values as they stand.
+        /// </summary>
+        public override bool IsApply => base.IsApply || !mParameters.IsVisibleForVectorChart;
+
+        /// <summary>
         /// 이전 상태의 객체로 현재 객체의 내용을 변경하여 주는 역할을 합니다.
         /// (취소 이벤트)
         /// </summary>

@@ -1040,6 +1040,8 @@ namespace Oscilloscope.Gui
         }
         mShowRms = value;
         RaisePropertyChanged("RmsVisible");
+        // The readings and units are NaN and empty while hidden, so they are read again.
+        UpdateAllValues();
       }
     }
 
@@ -1060,6 +1062,8 @@ namespace Oscilloscope.Gui
         }
         mShowA1 = value;
         RaisePropertyChanged("A1Visible");
+        // The readings and units are NaN and empty while hidden, so they are read again.
+        UpdateAllValues();
       }
     }
 
@@ -1583,8 +1587,8 @@ namespace Oscilloscope.Gui
       // The caches are marked stale before notifying, so bindings that read back get fresh values.
       ResetValues();
       // The indices refer to positions in IGNORABLE_PROPERTIES: 1 to 9 are the cursor, RMS and A1
-      // values with their display and unit forms, and 34 is "X". Reordering that array changes
-      // what gets refreshed here.
+      // values with their display and unit forms, 34 is "X" and 35 "ComplexValueXY", which the
+      // A1 reading above refreshes. Reordering that array changes what gets refreshed here.
       RaisePropertyChanged(IGNORABLE_PROPERTIES[1]);
       RaisePropertyChanged(IGNORABLE_PROPERTIES[2]);
       RaisePropertyChanged(IGNORABLE_PROPERTIES[3]);
@@ -1595,6 +1599,7 @@ namespace Oscilloscope.Gui
       RaisePropertyChanged(IGNORABLE_PROPERTIES[8]);
       RaisePropertyChanged(IGNORABLE_PROPERTIES[9]);
       RaisePropertyChanged(IGNORABLE_PROPERTIES[34]);
+      RaisePropertyChanged(IGNORABLE_PROPERTIES[35]);
     }
 
     /// <summary>

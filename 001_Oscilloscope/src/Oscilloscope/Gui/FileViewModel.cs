@@ -770,6 +770,8 @@ namespace Oscilloscope.Gui
 				}
 				if (!e.Handled) return;
 				MoveCursor();
+				// The reset path does not notify, so the readouts are told of the removed cursor here.
+				MCursorXY_CursorXPropertyChanged(null, null);
 				return;
 			}
 			var axe = model.Axes[0];
@@ -967,7 +969,7 @@ namespace Oscilloscope.Gui
 				}
 				result = true;
 			}
-			// The reset path clears all annotations of every model, not only the cursors. It then
+			// The reset path removes the cursor lines of every model (setpoint lines stay). It then
 			// redraws each cursor at its previous X unless that X is NaN. CursorType.All comes
 			// here with both X values unchanged.
 			if (onReset)
@@ -975,7 +977,6 @@ namespace Oscilloscope.Gui
 				foreach (var c in ChartViews)
 				{
 					var m = c.Model;
-					m.Annotations.Clear();
 					m.InvalidatePlot(false);
 				}
 				mCursorXY.ResetCursor();
@@ -1449,12 +1450,12 @@ namespace Oscilloscope.Gui
 			var oldCursor = Mouse.OverrideCursor;
 			Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
 
-			string path = Path.GetFileNameWithoutExtension(Data.FilePath) + ".Charts.docx";
+			string path = Path.ChangeExtension(Data.FilePath, ".Charts.docx");
 			string errMsg = null;
 			using (WordDocumentHelper helper = new WordDocumentHelper(false))
 			{
 				// An empty result from CreateDocument means failure, and LastError holds the
-				// message. The path has a file name only, no directory.
+				// message. The document is written beside the record.
 				if (string.IsNullOrWhiteSpace(helper.CreateDocument(path, "Осциллограмма " + Data.StationName)))
 				{
 					errMsg = helper.LastError;
@@ -1500,6 +1501,8 @@ namespace Oscilloscope.Gui
 			}
 			if (!string.IsNullOrEmpty(errMsg))
 				MessageBox.Show(errMsg, "Экспорт диаграмм", MessageBoxButton.OK, MessageBoxImage.Error);
+			else
+				MessageBox.Show("Диаграммы сохранены в файл " + path, "Экспорт диаграмм", MessageBoxButton.OK, MessageBoxImage.Information);
 
 			Mouse.OverrideCursor = oldCursor;
 		}
@@ -1826,8 +1829,10 @@ namespace Oscilloscope.Gui
 				report.AddHeader(1, "Анализ ПУСК БАВР");
 				report.AddHeader(2, fileName);
 				AnalyzeSection(report, lst);
-				WordDocumentReporter.CreateReport(report, style, true, fileName, "Анализ ПУСК БАВР");
+				WordDocumentReporter.CreateReport(report, style, true, Path.ChangeExtension(Data.FilePath, null), "Анализ ПУСК БАВР");
 			}
+			else
+				MessageBox.Show("Не найдены сигналы пуска БАВР", "Анализ ПУСК БАВР");
 
 			Mouse.OverrideCursor = oldCursor;
 		}
@@ -1860,7 +1865,7 @@ namespace Oscilloscope.Gui
 						inputs.Add("Ub", new CalculatedSignalData.FormulaInputValue(cd: snitem.Ub.ChartOne, v: null));
 						inputs.Add("Uc", new CalculatedSignalData.FormulaInputValue(cd: snitem.Uc.ChartOne, v: null));
 						calc_list.Add(new ChartViewModel(this,
-							new CalculatedSignalData(caption + " 3U0", snitem.Ua.ChartOne.arms, snitem.Ua.ChartOne.Frequency, ssqf, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
+							new CalculatedSignalData(caption + " U1", snitem.Ua.ChartOne.arms, snitem.Ua.ChartOne.Frequency, ssqf, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
 							chartColorIndex: PLOT_COLOR_INDEX_DEFAULT, insertPosition: ChartInsertPosition.None));
 
 						// Line voltages pair the phases as (Ua, Ub), (Ub, Uc), (Uc, Ua), passed as
@@ -2283,13 +2288,16 @@ namespace Oscilloscope.Gui
 			if (pointIndex >= 0)
 			{
 				var lst = FindSignalValue(false, new[] { "БАВР", "ПУСК" }, testSectionNumber: true);
+				bool found = lst.Count > 0 && lst[0].Ua != null && lst[0].Ub != null && lst[0].Uc != null && lst[0].Ia != null && lst[0].Ic != null;
 				if (lst.Count > 0 && lst[0].Ib == null)
 				{
 					MessageBox.Show("Требуется ток по фазе B", "Продупреждение");
 				}
-				// PointIndex 0 is excluded. A missing phase-B current was already reported above,
-				// and the report is skipped in that case.
-				if (lst.Count > 0 && lst[0].PointIndex > 0 && lst[0].Ib != null)
+				else if (!found)
+					MessageBox.Show("Требуются пуск БАВР, напряжения фаз A, B, C и токи фаз A, C секции", "Продупреждение");
+				// PointIndex 0 is excluded. Missing channels were already reported above, and the
+				// report is skipped in that case.
+				if (found && lst[0].PointIndex > 0 && lst[0].Ib != null)
 				{
 					// Starts the search 100 ms before the start sample, one sample more, clamped
 					// at 0. Example: ResolutionX 0.5 ms and start index 1000 give 1000 − 200 − 1 =
@@ -2362,10 +2370,12 @@ namespace Oscilloscope.Gui
 							Data.StartTime.AddMilliseconds(usq.ComplexValues[indM].Point.X)));
 						plotModel.ChartModels = lasll;
 						report.AddPlot(plotModel.Model, "Векторная диаграмма напряжения прямой последовательности", REPORT_PLOT_WIDTH_DEFAULT, REPORT_PLOT_HEIGHT_DEFAULT);
-						WordDocumentReporter.CreateReport(report, style, true, fileName, "Анализ φмч");
+						WordDocumentReporter.CreateReport(report, style, true, Path.ChangeExtension(Data.FilePath, null), "Анализ φмч");
 					}
 				}
 			}
+			else
+				MessageBox.Show("Не найден пуск осциллографа", "Продупреждение");
 
 			Mouse.OverrideCursor = oldCursor;
 		}

@@ -50,6 +50,8 @@ namespace Oscilloscope.Gui
 				{
 					this.mFrequencyValuesVisible = value;
 					RaisePropertyChanged("FrequencyValuesVisible");
+					// The pane redraws with it, also when set from the document properties.
+					RaisePropertyChanged("Model");
 				}
 			}
 		}
@@ -140,6 +142,8 @@ namespace Oscilloscope.Gui
 			valueOfQuantities.IsExclusive = true;
 			// IntValue 0 means absolute and 1 means percent; the handler tests IntValue > 0.
 			valueOfQuantities.IntValue = 0;
+			// Checked before its handler is attached, so the rebuilt menu keeps showing the absolute choice.
+			valueOfQuantities.IsChecked = !this.isPersent;
 			valueOfQuantities.PropertyChanged += ItemFrequencyValuesOfQuantities_PropertyChanged;
 			itemTrackCollection.MenuItems.Add(valueOfQuantities);
 
@@ -237,7 +241,8 @@ namespace Oscilloscope.Gui
 						LineSeries ls = plotModel.Series[0] as LineSeries;
 						if (ls != null)
 						{
-							DataPoint[] dataPoints = ls.Points.ToArray();
+							// The channel's samples, not the line, which shows A1, RMS or Im when the strip is switched to them.
+							DataPoint[] dataPoints = cvm.ChartOne.Points;
 
 							if (pointIndex < 0)
 							{

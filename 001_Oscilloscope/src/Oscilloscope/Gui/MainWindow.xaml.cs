@@ -96,6 +96,15 @@ namespace Oscilloscope.Gui
 			((FileViewModel)viewport.DataContext).mViewport = viewport;
 		}
 
+		/// <summary>
+		/// The tabs share one document view, so the viewport passes to each document shown in it.
+		/// </summary>
+		private void Viewport_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+		{
+			if (e.NewValue is FileViewModel document)
+				document.mViewport = (FrameworkElement)sender;
+		}
+
 		private void TextPanel_SizeChanged(object sender, SizeChangedEventArgs e)
 		{
 			((ChartViewModel)((FrameworkElement)sender).DataContext).ParentFileViewModel.SetTextPanelMaxWidth(e.NewSize.Width);

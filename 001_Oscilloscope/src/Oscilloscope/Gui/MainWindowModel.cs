@@ -164,6 +164,9 @@ namespace Oscilloscope.Gui
                     {
                         chart.DataSource = _activeDocument;
                     }
+                    // The ratio check box follows the selected document.
+                    if (_activeDocument != null)
+                        TransformationRatioChecked = _activeDocument.IsTransformationRatio;
                     ActiveDocumentChanged?.Invoke(this, EventArgs.Empty);
                 }
             }
@@ -779,7 +782,15 @@ namespace Oscilloscope.Gui
                 // to the CFG reader.
                 if (PROJECT_FILE_EXTENSION.Equals(fileExtension, StringComparison.InvariantCultureIgnoreCase))
                 {
-                    isSucceeded = LoadProject(filePath);
+                    // LoadProject leaves read and XML errors to its caller.
+                    try
+                    {
+                        isSucceeded = LoadProject(filePath);
+                    }
+                    catch (Exception ex)
+                    {
+                        ErrorMessage(Properties.Resources.CfgParserErrorMessage, ex);
+                    }
                 }
                 else
                 {

@@ -260,6 +260,11 @@ namespace Oscilloscope.Gui
             }
         }
 
+        /// <summary>
+        /// Apply also puts a zone not yet shown on the vector chart, with the values as they stand.
+        /// </summary>
+        public override bool IsApply => base.IsApply || !mParameters.IsVisibleForVectorChart;
+
         #endregion Properties
 
         #region Methods

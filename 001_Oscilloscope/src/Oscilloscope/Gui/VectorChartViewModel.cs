@@ -68,6 +68,8 @@ namespace Oscilloscope.Gui
 				{
 					mVectorAxesVisible = value;
 					RaisePropertyChanged(nameof(VectorAxesVisible));
+					// The pane redraws with it, also when set from the document properties.
+					RaisePropertyChanged(nameof(Model));
 				}
 			}
 		}
@@ -87,6 +89,7 @@ namespace Oscilloscope.Gui
 				{
 					mVectorLabelsVisible = value;
 					RaisePropertyChanged(nameof(VectorLabelsVisible));
+					RaisePropertyChanged(nameof(Model));
 				}
 			}
 		}
@@ -584,18 +587,19 @@ namespace Oscilloscope.Gui
 				if (section.XValueIndex < 0)
 					section.XValueIndex = PointIndexUseForFABT;
 			}
-			// Works only when x is at least 0.02 or the section already has an index. Otherwise
+			// Works only when x is at least 20 ms or the section already has an index. Otherwise
 			// nothing is drawn and -1 is returned.
-			if ((x >= 0.02) || (section.XValueIndex >= 0))
+			if ((x >= 20) || (section.XValueIndex >= 0))
 			{
 				int closestPointIndex = section.XValueIndex;
 
 				double zeroAngle = 0;
-				// A reference chart set on the section takes precedence over the file-wide one.
+				// A reference chart set on the section takes precedence over the file-wide one (none
+				// for a report's diagram, which has no document).
 				ChartViewModel cvm = section.ChartZero;
 				if (cvm == null)
 				{
-					cvm = mFileViewModel.ChartZero;
+					cvm = mFileViewModel?.ChartZero;
 				}
 
 				if (cvm != null)

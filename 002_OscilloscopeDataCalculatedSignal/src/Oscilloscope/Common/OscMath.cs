@@ -32,9 +32,7 @@ namespace Oscilloscope.Common
         /// </summary>
         public static Complex CalcFourier(DataPoint[] points, int index, int countPointPeriod, int harmonic, double[,,] coefficientDFT)
         {
-            if (coefficientDFT == null || points == null || countPointPeriod <= 0 || index < countPointPeriod - 1 ||
-                index >= points.Length || harmonic < 1 || harmonic > coefficientDFT.GetLength(0) ||
-                coefficientDFT.GetLength(1) < countPointPeriod)
+            if (coefficientDFT == null || countPointPeriod <= 0 || index < countPointPeriod - 1)
                 return new Complex(double.NaN, double.NaN);
             double re = 0, im = 0;
             int start = index - countPointPeriod + 1;

@@ -451,20 +451,7 @@ namespace Oscilloscope.Data
         {
             get
             {
-                if (Double.IsNaN(mRmsMin))
-                    if (RmsPoints != null && RmsPoints.Length > 0)
-                    {
-                        mRmsMin = Double.MaxValue;
-                        mRmsMax = Double.MinValue;
-                        foreach (DataPoint point in RmsPoints)
-                        {
-                            if (point.Y < mRmsMin)
-                                mRmsMin = point.Y;
-                            if (point.Y > mRmsMax)
-                                mRmsMax = point.Y;
-                        }
-                    }
-
+                SetMinMax(RmsPoints, ref mRmsMin, ref mRmsMax);
                 return mRmsMin;
             }
         }
@@ -476,20 +463,7 @@ namespace Oscilloscope.Data
         {
             get
             {
-                if (Double.IsNaN(mRmsMax))
-                    if (RmsPoints != null && RmsPoints.Length > 0)
-                    {
-                        mRmsMin = Double.MaxValue;
-                        mRmsMax = Double.MinValue;
-                        foreach (DataPoint point in RmsPoints)
-                        {
-                            if (point.Y < mRmsMin)
-                                mRmsMin = point.Y;
-                            if (point.Y > mRmsMax)
-                                mRmsMax = point.Y;
-                        }
-                    }
-
+                SetMinMax(RmsPoints, ref mRmsMin, ref mRmsMax);
                 return mRmsMax;
             }
         }
@@ -501,20 +475,7 @@ namespace Oscilloscope.Data
         {
             get
             {
-                if (Double.IsNaN(mImMin))
-                    if (ImPoints != null && ImPoints.Length > 0)
-                    {
-                        mImMin = Double.MaxValue;
-                        mImMax = Double.MinValue;
-                        foreach (DataPoint point in ImPoints)
-                        {
-                            if (point.Y < mImMin)
-                                mImMin = point.Y;
-                            if (point.Y > mImMax)
-                                mImMax = point.Y;
-                        }
-                    }
-
+                SetMinMax(ImPoints, ref mImMin, ref mImMax);
                 return mImMin;
             }
         }
@@ -526,21 +487,26 @@ namespace Oscilloscope.Data
         {
             get
             {
-                if (Double.IsNaN(mImMax))
-                    if (ImPoints != null && ImPoints.Length > 0)
-                    {
-                        mImMin = Double.MaxValue;
-                        mImMax = Double.MinValue;
-                        foreach (DataPoint point in ImPoints)
-                        {
-                            if (point.Y < mImMin)
-                                mImMin = point.Y;
-                            if (point.Y > mImMax)
-                                mImMax = point.Y;
-                        }
-                    }
-
+                SetMinMax(ImPoints, ref mImMin, ref mImMax);
                 return mImMax;
+            }
+        }
+
+        /// <summary>
+        /// Минимум и максимум по Y за один проход, пока они не найдены (NaN)
+        /// </summary>
+        private static void SetMinMax(DataPoint[] points, ref double min, ref double max)
+        {
+            if (!Double.IsNaN(min) || points == null || points.Length == 0)
+                return;
+            min = Double.MaxValue;
+            max = Double.MinValue;
+            foreach (DataPoint point in points)
+            {
+                if (point.Y < min)
+                    min = point.Y;
+                if (point.Y > max)
+                    max = point.Y;
             }
         }
 

@@ -1,6 +1,6 @@
 // Stands in for the CalcEngine expression library (not served; no served package evaluates complex-number
 // expressions): parses a user formula once and evaluates it over System.Numerics.Complex values.
-// Grammar: + - * / ^, unary minus, parentheses, numbers in the given culture, variables, the constant PI and the
+// Grammar: + - * /, unary minus, parentheses, numbers in the given culture, variables and the
 // functions the calculated-signal dialog lists (ABS ACOS ASIN ATAN COS EXP LN PI POWER SIN TAN ANGLE CMP RE IM MOD
 // ARG ARGDEG SPRG MGN). MGN(x) evaluates x over the instantaneous values of the variables.
 using System;
@@ -161,11 +161,7 @@ namespace CalcEngine
 			}
 			if (Take("+"))
 				return ParseUnary();
-			var power = ParsePrimary();
-			if (!Take("^"))
-				return power;
-			var exponent = ParseUnary();
-			return (v, m) => Complex.Pow(power(v, m), exponent(v, m));
+			return ParsePrimary();
 		}
 
 		private Node ParsePrimary()
@@ -224,8 +220,6 @@ namespace CalcEngine
 			KeyValuePair<int, Func<Complex[], Complex>> function;
 			if (!Take("("))
 			{
-				if (string.Equals(name, "PI", StringComparison.OrdinalIgnoreCase))
-					return (v, m) => Math.PI;
 				if (!mVariables.ContainsKey(name))
 					mVariables.Add(name, mVariables.Count);
 				return (v, m) => v(name, m);

@@ -118,7 +118,8 @@ namespace Oscilloscope.Gui.CalculatedSignals
             {
                 var g = fi.InputGroups[i];
                 g.TagString = f.Text;
-                g.Clear(f.ApplyingCurrentValue);
+                if (g.InputFields.Any(x => x.IsChartListVisible)) // the section re-picks channels, not the value lists
+                    g.Clear(f.ApplyingCurrentValue);
             }
         }
 
@@ -157,7 +158,8 @@ namespace Oscilloscope.Gui.CalculatedSignals
                     {
                         var g = fi.InputGroups[i];
                         g.TagString = f.Text;
-                        g.Clear(f.ApplyingCurrentValue);
+                        if (g.InputFields.Any(x => x.IsChartListVisible))
+                            g.Clear(f.ApplyingCurrentValue);
                     }
                 }
             }
@@ -204,7 +206,8 @@ namespace Oscilloscope.Gui.CalculatedSignals
                     {
                         var g = fi.InputGroups[i];
                         g.TagString = f.Text;
-                        g.Clear(f.ApplyingCurrentValue);
+                        if (g.InputFields.Any(x => x.IsChartListVisible))
+                            g.Clear(f.ApplyingCurrentValue);
                     }
                 }
             }
@@ -301,7 +304,8 @@ namespace Oscilloscope.Gui.CalculatedSignals
                     {
                         var g = fi.InputGroups[i];
                         g.TagString = f.Text;
-                        g.Clear(f.ApplyingCurrentValue);
+                        if (g.InputFields.Any(x => x.IsChartListVisible))
+                            g.Clear(f.ApplyingCurrentValue);
                     }
                 }
             }
@@ -1683,8 +1687,8 @@ namespace Oscilloscope.Gui.CalculatedSignals
                 {
                     new InputValueGroup(gSectionNumberGroup),
                     new InputValueGroup(gAngleSignalsValueGroup),
-                    new InputValueGroup(gUABCVoltageGroup),
-                    new InputValueGroup(gSignalGroup)
+                    new InputValueGroup(gUABCVoltageGroup, 1),
+                    new InputValueGroup(gSignalGroup, 2)
                 },
                 mFileViewModel.CopySourcePoints,
                 mFileViewModel.ExtendedMode)

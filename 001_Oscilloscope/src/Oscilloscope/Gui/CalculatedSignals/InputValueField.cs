@@ -484,14 +484,15 @@ namespace Oscilloscope.Gui.CalculatedSignals
                     RaisePropertyChanged("SelectedItem");
                     RaisePropertyChanged("SelectedValue");
                     RaisePropertyChanged("FloatValue");
-                    // Only a NameGroup selection changes visibility. Group 0 is always shown;
+                    // Only a NameGroup selection of a group other than 0 changes visibility (as in
+                    // FormulaItem.Clear). Group 0 is always shown;
                     // other groups are shown only when their Group equals the selected one. Parent
                     // and Parent.Parent must be set before SelectedItem is assigned, because the
                     // loop reads them.
                     var group = mSelectedItem as NameGroup;
                     foreach (var item in Parent.Parent.InputGroups)
                     {
-                        if (group != null)
+                        if (group != null && group.Group != 0)
                         {
                             if (item.Group == 0)
                                 item.IsVisible = Visibility.Visible;
@@ -769,9 +770,10 @@ namespace Oscilloscope.Gui.CalculatedSignals
                             temp2 = temp1.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("CableLine", StringComparison.CurrentCultureIgnoreCase) >= 0);
                         if (temp2.Count() < 1)
                             temp2 = temp1.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("NotDefined", StringComparison.CurrentCultureIgnoreCase) >= 0);
-                        // PhaseName is matched as a case-insensitive substring, so "AB" and "CA"
+                        // A channel without a phase (a digital channel of a 1991 record) is never
+                        // picked. PhaseName is matched as a case-insensitive substring, so "AB" and "CA"
                         // also pass the "A" test. The pick then depends on the order of Values.
-                        temp3 = temp2.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.PhaseName.IndexOf("A", StringComparison.CurrentCultureIgnoreCase) >= 0);
+                        temp3 = temp2.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.PhaseName?.IndexOf("A", StringComparison.CurrentCultureIgnoreCase) >= 0);
                     }
                     else if ((mLabel.Contains("Ib") || mLabel.Contains("Ub")) && !mLabel.Contains("Ubc"))
                     {
@@ -781,7 +783,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
                             temp2 = temp1.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("CableLine", StringComparison.CurrentCultureIgnoreCase) >= 0);
                         if (temp2.Count() < 1)
                             temp2 = temp1.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("NotDefined", StringComparison.CurrentCultureIgnoreCase) >= 0);
-                        temp3 = temp2.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.PhaseName.IndexOf("B", StringComparison.CurrentCultureIgnoreCase) >= 0);
+                        temp3 = temp2.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.PhaseName?.IndexOf("B", StringComparison.CurrentCultureIgnoreCase) >= 0);
                     }
                     else if ((mLabel.Contains("Ic") || mLabel.Contains("Uc")) && !mLabel.Contains("Uca"))
                     {
@@ -791,7 +793,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
                             temp2 = temp1.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("CableLine", StringComparison.CurrentCultureIgnoreCase) >= 0);
                         if (temp2.Count() < 1)
                             temp2 = temp1.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("NotDefined", StringComparison.CurrentCultureIgnoreCase) >= 0);
-                        temp3 = temp2.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.PhaseName.IndexOf("C", StringComparison.CurrentCultureIgnoreCase) >= 0);
+                        temp3 = temp2.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.PhaseName?.IndexOf("C", StringComparison.CurrentCultureIgnoreCase) >= 0);
                     }
                     else if (mLabel.Contains("Uab"))
                     {
@@ -801,7 +803,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
                             temp2 = temp1.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("CableLine", StringComparison.CurrentCultureIgnoreCase) >= 0);
                         if (temp2.Count() < 1)
                             temp2 = temp1.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("NotDefined", StringComparison.CurrentCultureIgnoreCase) >= 0);
-                        temp3 = temp2.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.PhaseName.IndexOf("AB", StringComparison.CurrentCultureIgnoreCase) >= 0);
+                        temp3 = temp2.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.PhaseName?.IndexOf("AB", StringComparison.CurrentCultureIgnoreCase) >= 0);
                     }
                     else if (mLabel.Contains("Ubc"))
                     {
@@ -811,7 +813,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
                             temp2 = temp1.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("CableLine", StringComparison.CurrentCultureIgnoreCase) >= 0);
                         if (temp2.Count() < 1)
                             temp2 = temp1.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("NotDefined", StringComparison.CurrentCultureIgnoreCase) >= 0);
-                        temp3 = temp2.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.PhaseName.IndexOf("BC", StringComparison.CurrentCultureIgnoreCase) >= 0);
+                        temp3 = temp2.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.PhaseName?.IndexOf("BC", StringComparison.CurrentCultureIgnoreCase) >= 0);
                     }
                     else if (mLabel.Contains("Uca"))
                     {
@@ -821,7 +823,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
                             temp2 = temp1.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("CableLine", StringComparison.CurrentCultureIgnoreCase) >= 0);
                         if (temp2.Count() < 1)
                             temp2 = temp1.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("NotDefined", StringComparison.CurrentCultureIgnoreCase) >= 0);
-                        temp3 = temp2.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.PhaseName.IndexOf("CA", StringComparison.CurrentCultureIgnoreCase) >= 0);
+                        temp3 = temp2.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.PhaseName?.IndexOf("CA", StringComparison.CurrentCultureIgnoreCase) >= 0);
                     }
                     else if (mLabel.Contains("3I0") || mLabel.Contains("3U0"))
                     {
@@ -831,7 +833,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
                             temp2 = temp1.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("CableLine", StringComparison.CurrentCultureIgnoreCase) >= 0);
                         if (temp2.Count() < 1)
                             temp2 = temp1.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("NotDefined", StringComparison.CurrentCultureIgnoreCase) >= 0);
-                        temp3 = temp2.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.PhaseName.IndexOf("N", StringComparison.CurrentCultureIgnoreCase) >= 0);
+                        temp3 = temp2.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.PhaseName?.IndexOf("N", StringComparison.CurrentCultureIgnoreCase) >= 0);
                     }
                 }
                 // temp3 is non-null whenever the label matched a branch, even if no channel

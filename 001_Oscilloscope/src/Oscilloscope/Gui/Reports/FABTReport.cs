@@ -116,7 +116,7 @@ namespace Oscilloscope.Gui.Reports
 
                 // The analysis runs only when the cursor sets a start index. Otherwise, and also
                 // when required channels are missing, the document holds just the header
-                // paragraphs.
+                // paragraphs and a line saying why.
                 if (mFileViewModel.IndexStartTimeOscilloscope >= 0)
                 {
                     /*
@@ -178,7 +178,10 @@ namespace Oscilloscope.Gui.Reports
                                 calculateSignals.Uca[i] = CalculateLineVoltage(reportSignals, i, ElectricPhase.PhaseCA);
 
                                 // Phase PDR is calculated when all three phase PDR discretes
-                                // exist. Otherwise positive-sequence PDR is calculated.
+                                // exist. Otherwise positive-sequence PDR is calculated. Both also
+                                // read the other section's phase voltages; without them no PDR.
+                                if (reportSignals.Ua[1 - i] == null || reportSignals.Ub[1 - i] == null || reportSignals.Uc[1 - i] == null)
+                                    continue;
                                 if (reportSignals.PDRA[i] != null &&
                                     reportSignals.PDRB[i] != null &&
                                     reportSignals.PDRC[i] != null)
@@ -231,7 +234,7 @@ namespace Oscilloscope.Gui.Reports
                             DetectEmergencyTimeByLineVoltage(reportSignals, calculateSignals);
                             // This is the duration of one period: the time of the second sample
                             // (the sample step, if the recording starts at zero) times the points
-                            // per period. For example, 0.25 ms × 80 points gives 0.02 s.
+                            // per period. For example, 0.25 ms × 80 points gives 20 ms.
                             calculateSignals.beforeEmergencyTime = mChartDataReference.ComplexValues[1].Point.X * mCountPointPeriod;
                             // By default the pre-fault values are read one period into the
                             // recording, the first sample with a full period of data behind it.
@@ -655,6 +658,7 @@ namespace Oscilloscope.Gui.Reports
 
                                 report.AddParagraph("");
                                 report.AddParagraph("Далее приводятся осциллограммы сигналов в первичных значениях. Визир установлен в момент срабатывания БАВР");
+                                mFileViewModel.MoveCursor(FileViewModel.CursorType.XY, calculateSignals.operationFABTTime);
                                 foreach (ChartViewModel chartView in mFileViewModel.ChartViews)
                                 {
                                     // Only analog voltages and currents and the adaptive-threshold
@@ -677,11 +681,15 @@ namespace Oscilloscope.Gui.Reports
                         }
 
                     }
+                    else
+                        report.AddParagraph("Анализ не выполнен: не найдены токи фаз A и C, напряжения или срабатывание БАВР обеих секций шин.");
                 }
+                else
+                    report.AddParagraph("Анализ не выполнен: не найден момент пуска осциллографа.");
 
                 // The document is created even when the analysis was skipped, so it then holds
-                // only the header paragraphs.
-                WordDocumentReporter.CreateReport(report, reportStyle, true, filename, "Анализ срабатывания БАВР");
+                // only the header paragraphs and the reason. It is written beside the record.
+                WordDocumentReporter.CreateReport(report, reportStyle, true, System.IO.Path.ChangeExtension(mFileData.FilePath, null), "Анализ срабатывания БАВР");
             }
             catch (Exception ex)
             {
@@ -1222,10 +1230,10 @@ namespace Oscilloscope.Gui.Reports
         {
             int emergencySection = calculateSignals.EmergencySection;
             // Recorded line voltages are preferred over calculated ones. At least one must exist
-            // for the faulted section, or ChartOne is read through null.
+            // for the faulted section. With only the AB/BC pair recorded, BC stands in for CA.
             ChartData chartDataVAB = (reportSignals.Uab[emergencySection] ?? calculateSignals.Uab[emergencySection]).ChartOne;
             ChartData chartDataVBC = (reportSignals.Ubc[emergencySection] ?? calculateSignals.Ubc[emergencySection]).ChartOne;
-            ChartData chartDataVCA = (reportSignals.Uca[emergencySection] ?? calculateSignals.Uca[emergencySection]).ChartOne;
+            ChartData chartDataVCA = (reportSignals.Uca[emergencySection] ?? calculateSignals.Uca[emergencySection])?.ChartOne ?? chartDataVBC;
 
             double div2max = Math.Max(chartDataVAB.A1Max, Math.Max(chartDataVBC.A1Max, chartDataVCA.A1Max));
 
@@ -1362,9 +1370,9 @@ namespace Oscilloscope.Gui.Reports
                 // value does not count.
                 if (reportSignals.OperationLowerVoltageAB_A[section].ChartOne.ComplexValues[calculateSignals.operationPointIndex].Point.Y == 1)
                 {
-                    // The calculated line voltage is used, which exists only when the section has
-                    // three phase voltages.
-                    var uu = calculateSignals.Uab[section];
+                    // The recorded line voltage is used, else the one calculated from three phase
+                    // voltages; with neither (CA of the AB/BC pair) the values are NaN.
+                    var uu = reportSignals.Uab[section] ?? calculateSignals.Uab[section];
                     builder.Append(reportSignals.OperationLowerVoltageAB_A[section].Channel);
                     // EmergencyValue is a struct, so the dictionary entry is replaced whole rather
                     // than edited.
@@ -1381,7 +1389,7 @@ namespace Oscilloscope.Gui.Reports
             {
                 if (reportSignals.OperationLowerVoltageBC_B[section].ChartOne.ComplexValues[calculateSignals.operationPointIndex].Point.Y == 1)
                 {
-                    var uu = calculateSignals.Ubc[section];
+                    var uu = reportSignals.Ubc[section] ?? calculateSignals.Ubc[section];
                     if (builder.Length > 0)
                     {
                         builder.Append(", ");
@@ -1404,7 +1412,7 @@ namespace Oscilloscope.Gui.Reports
             {
                 if (reportSignals.OperationLowerVoltageCA_C[section].ChartOne.ComplexValues[calculateSignals.operationPointIndex].Point.Y == 1)
                 {
-                    var uu = calculateSignals.Uca[section];
+                    var uu = reportSignals.Uca[section] ?? calculateSignals.Uca[section];
                     if (builder.Length > 0)
                     {
                         builder.Append(", ");
@@ -1417,8 +1425,8 @@ namespace Oscilloscope.Gui.Reports
                     emergencySignal["Uca"] = new EmergencyValue()
                     {
                         isOperate = true,
-                        PrimaryValue = uu.ChartOne.ComplexValues[calculateSignals.operationPointIndex].A1.Magnitude / 1000,
-                        SecondaryValue = uu.ChartOne.ComplexValues[calculateSignals.operationPointIndex].A1.Magnitude / uu.TransformationRatio,
+                        PrimaryValue = uu?.ChartOne.ComplexValues[calculateSignals.operationPointIndex].A1.Magnitude / 1000 ?? double.NaN,
+                        SecondaryValue = uu?.ChartOne.ComplexValues[calculateSignals.operationPointIndex].A1.Magnitude / uu?.TransformationRatio ?? double.NaN,
                     };
                 }
             }

@@ -54,6 +54,10 @@ namespace Oscilloscope.Gui.ZoneParameters
                 else { return false; }
             }
         }
+        /// <summary>
+        /// Apply also puts a zone not yet shown on the hodograph, with the values as they stand.
+        /// </summary>
+        public override bool IsApply => base.IsApply || !mParameters.IsVisibleForComplexChart;
         public override void CancelObject()
         {
             // The flag is set before the assignments and cleared after them, so IsChanged reads

@@ -65,7 +65,7 @@ namespace Oscilloscope.Data.CfgFileFormat
             {
                 // Dn,ch_id,ph,ccbm,y (1999) или Dn,ch_id,y (1991)
                 f = NextFields();
-                var chart = new ChartData(ChartData.EChartType.Discrete) { ChartName = f[1] };
+                var chart = new ChartData(ChartData.EChartType.Discrete) { ChartName = f[1], Phase = "" };
                 if (f.Length >= 5)
                     chart.Phase = f[2];
                 data.ChartData.Add(chart);
@@ -118,9 +118,11 @@ namespace Oscilloscope.Data.CfgFileFormat
             {
                 foreach (string line in File.ReadLines(datPath))
                 {
-                    if (line.Trim().Length == 0)
+                    // Файл ревизии 1991 может оканчиваться символом 1Ah
+                    string text = line.Trim().TrimEnd('\x1A');
+                    if (text.Length == 0)
                         continue;
-                    string[] values = line.Split(',');
+                    string[] values = text.Split(',');
                     for (int c = 0; c <= channelCount; c++)
                         columns[c].Add(ParseDouble(values[c + 1]));
                 }

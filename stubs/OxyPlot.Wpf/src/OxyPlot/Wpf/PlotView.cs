@@ -47,6 +47,8 @@ namespace OxyPlot.Wpf
 
 		protected override void OnRender(DrawingContext dc)
 		{
+			// Transparent ground, as the real view has, so the whole area takes the mouse and the context menu.
+			dc.DrawRectangle(Brushes.Transparent, null, new Rect(0, 0, ActualWidth, ActualHeight));
 			if (Model == null || ActualWidth <= 0 || ActualHeight <= 0) return;
 			((IPlotModel)Model).Render(new WpfRenderContext(dc), ActualWidth, ActualHeight);
 			if (mZoomRectangle.HasValue)
