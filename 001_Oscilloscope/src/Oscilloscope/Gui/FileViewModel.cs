@@ -459,7 +459,7 @@ namespace Oscilloscope.Gui
 
 		public bool IsTransformationRatio { get; set; }
 		/// <summary>
-		/// Primary values shown (the ratio applied), as last set through SetChartCoeff.
+		/// The transformation ratio applied (primary values for a secondary record), as last set through SetChartCoeff.
 		/// </summary>
 		public bool TransformationRatioChecked => IsTransformationRatio;
 		public bool IsProVersion => SelbeNex.Helpers.Singleton.Instance.IsProVersion;
