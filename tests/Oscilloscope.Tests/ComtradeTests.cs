@@ -80,11 +80,14 @@ namespace Oscilloscope.Tests
             Assert.Equal((10000.0, 100.0, true), (ua.Primary, ua.Secondary, ua.ProvidesSecondary));
             Assert.False(data.ChartData[2].ProvidesSecondary);
             Assert.Equal(100000 / Math.Sqrt(2), ua.ComplexValues[45].A1.Magnitude, 100000 * 1e-3);
+            Assert.Equal(100000 / Math.Sqrt(2), ua.RmsPoints[45].Y, 100000 * 1e-3);
 
             var start = data.ChartData[3];
             Assert.Equal(("Пуск осциллографа", ChartData.EChartType.Discrete), (start.ChartNameOriginal, start.ChartType));
             Assert.Equal((0.0, 1.0), (start.Points[29].Y, start.Points[30].Y));
-            Assert.Equal(1.0, data.ChartData[4].DiscretePoints[31].Y);
+            // Первая выборка, смена значения и последняя выборка
+            Assert.Equal(new[] { (0.0, 0.0), (30.0, 1.0), (59.0, 1.0) }, start.DiscretePoints.Select(p => (p.X, p.Y)));
+            Assert.Equal(Samples, data.ChartData[4].DiscretePoints.Length);
         }
 
         [Fact]

@@ -2050,7 +2050,7 @@ namespace Oscilloscope.Gui
         return;
       }
       ChartOne.SetCoefficient(coeff);
-      UpdateModel();
+      SetYValueType();
       // NaN or 1 means no ratio is applied, so no mark is shown. Any other value is shown as its
       // own text.
       TransformationRatioMark = double.IsNaN(coeff) || coeff == 1 ? null : coeff.ToString();

@@ -170,8 +170,16 @@ namespace Oscilloscope.Data.CfgFileFormat
                     points[i] = new ChartData.DataPointComplex(new DataPoint(x[i], c < analogCount ? a[c] * column[i] + b[c] : column[i]));
                 chart.SetPoints(points);
                 if (chart.ChartType == ChartData.EChartType.Discrete)
-                    chart.DiscretePoints = chart.PointsOriginal;
+                {
+                    // Первая выборка, каждая смена значения и последняя выборка
+                    var changes = new List<DataPoint> { chart.PointsOriginal[0] };
+                    for (int i = 1; i < pointCount; i++)
+                        if (column[i] != column[i - 1] || i == pointCount - 1)
+                            changes.Add(chart.PointsOriginal[i]);
+                    chart.DiscretePoints = changes.ToArray();
+                }
                 chart.Frequency = data.Frequency;
+                chart.arms = true; // RmsPoints - действующие значения, не амплитудные
                 chart.InitChartData(data.CoefficientDFT, data.CountPointPeriod);
             }
 

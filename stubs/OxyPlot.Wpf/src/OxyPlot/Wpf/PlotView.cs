@@ -63,7 +63,8 @@ namespace OxyPlot.Wpf
 			base.OnMouseDown(e);
 			if (e.Handled || Model == null) return;
 			var args = e.ToMouseDownEventArgs(this);
-			Model.HandleMouseDown(this, args);
+			// The model's MouseDown handlers take the model as the sender.
+			Model.HandleMouseDown(Model, args);
 			if (args.Handled) CaptureMouse();
 			e.Handled = args.Handled;
 		}
