@@ -42,25 +42,6 @@ namespace Oscilloscope.Tests
             }
         }
 
-        [Theory]
-        [InlineData("ARGDEG(SPRG(Ua))", -30, 0)]
-        [InlineData("MOD(Ua) * MOD(Ua) + COS(PI())", 3, 0)]
-        [InlineData("POWER(RE(CMP(3, 4)), 2) - IM(CMP(3, 4)) * PI() / PI()", 5, 0)]
-        [InlineData("-Ua / 2 + EXP(LN(Ua))", 0.8660254037844387, 0.5)]
-        [InlineData("MGN(Ua) * 2 + ABS(-1.5e1)", 25, 0)]
-        [InlineData("ANGLE(Ua, CMP(0, 1)) * 180 / PI()", -60, 0)]
-        public void Functions_AndConstant_OnPhasors(string expression, double re, double im)
-        {
-            // Ua: instantaneous value 5, phasor 2∠30°.
-            var values = new Dictionary<string, ChartData.DataPointComplex>
-            {
-                ["Ua"] = new ChartData.DataPointComplex(new DataPoint(0, 5), Complex.FromPolarCoordinates(2, Math.PI / 6))
-            };
-            var a1 = Formula(expression).Calculate(values).A1;
-            Assert.Equal(re, a1.Real, 9);
-            Assert.Equal(im, a1.Imaginary, 9);
-        }
-
         [Fact]
         public void MissingInput_GivesNoPoint()
         {

@@ -139,12 +139,15 @@ namespace Oscilloscope.Tests
         public void ChartDataFile_WriteExcel_HoldsTimesAndValues()
         {
             var path = Path.Combine(mDir, "data.xlsx");
-            ChartDataFile.WriteExcel(path, TwoChannels(), p => { });
+            var charts = TwoChannels();
+            charts[1].Points[0] = new DataPoint(0, double.NaN);
+            ChartDataFile.WriteExcel(path, charts, p => { });
 
             using var workbook = new XLWorkbook(path);
             var sheet = workbook.Worksheet("Comtrade");
             Assert.Equal(new[] { "N", "Time (ms)", "Ua (кВ)", "Ia (А)" }, Enumerable.Range(1, 4).Select(c => sheet.Cell(1, c).GetString()));
             Assert.Equal(new[] { 2, 0.001, 2.5, 4.25 }, Enumerable.Range(1, 4).Select(c => sheet.Cell(3, c).GetDouble()));
+            Assert.True(sheet.Cell(2, 4).IsEmpty());
         }
 
         private static byte[] ReadAll(OpenXmlPart part)

@@ -70,7 +70,9 @@ namespace SelbeNex.Helpers
                     worksheet.Cell(i + 2, 2).Value = chartData[0].Points[i].X;
                     for (int j = 0; j < chartData.Count; j++)
                     {
-                        worksheet.Cell(i + 2, j + 3).Value = chartData[j].Points[i].Y;
+                        // A calculated signal has no value (NaN) for its first period: the cell stays empty.
+                        if (!double.IsNaN(chartData[j].Points[i].Y))
+                            worksheet.Cell(i + 2, j + 3).Value = chartData[j].Points[i].Y;
                     }
                 }
 

@@ -378,20 +378,19 @@ namespace Oscilloscope.Gui.Reports
 
                                     report.AddParagraph(string.Format("{0}: {1:F3} {2}.",
                                         mAppText.EmergencyTimeStartText,
-                                        calculateSignals.emergencyTimePerUn * 1000,
+                                        calculateSignals.emergencyTimePerUn,
                                         mAppText.MillisecondUnitText));
 
-                                    // Times are in seconds and shown in milliseconds. For example,
-                                    // operation at 0.215 s with a fault at 0.150 s gives a
-                                    // reaction of 65.000 ms.
+                                    // Times are in milliseconds. For example, operation at 215 ms
+                                    // with a fault at 150 ms gives a reaction of 65.000 ms.
                                     report.AddParagraph(string.Format("{0}: {1:F3} {2}.",
                                         mAppText.FabtReactionTimeText,
-                                        (calculateSignals.operationFABTTime - calculateSignals.emergencyTimePerUn) * 1000,
+                                        calculateSignals.operationFABTTime - calculateSignals.emergencyTimePerUn,
                                         mAppText.MillisecondUnitText));
 
                                     report.AddParagraph(string.Format("{0}: {1:F3} {2}.",
                                         mAppText.FabtFullTimeText,
-                                        (calculateSignals.switchingTimePerUn - calculateSignals.emergencyTimePerUn) * 1000,
+                                        calculateSignals.switchingTimePerUn - calculateSignals.emergencyTimePerUn,
                                         mAppText.MillisecondUnitText));
                                 }
                                 else
@@ -404,17 +403,17 @@ namespace Oscilloscope.Gui.Reports
                                     {
                                         report.AddParagraph(string.Format("{0}: {1:F3} {2}.",
                                             mAppText.EmergencyTimeStartText,
-                                            calculateSignals.emergencyTimePerUlin * 1000,
+                                            calculateSignals.emergencyTimePerUlin,
                                             mAppText.MillisecondUnitText));
 
                                         report.AddParagraph(string.Format("{0}: {1:F3} {2}.",
                                         mAppText.FabtReactionTimeText,
-                                        (calculateSignals.operationFABTTime - calculateSignals.emergencyTimePerUlin) * 1000,
+                                        calculateSignals.operationFABTTime - calculateSignals.emergencyTimePerUlin,
                                         mAppText.MillisecondUnitText));
 
                                         report.AddParagraph(string.Format("{0}: {1:F3} {2}.",
                                             mAppText.FabtFullTimeText,
-                                            (calculateSignals.switchingTimePerI - calculateSignals.emergencyTimePerUlin) * 1000,
+                                            calculateSignals.switchingTimePerI - calculateSignals.emergencyTimePerUlin,
                                             mAppText.MillisecondUnitText));
                                     }
                                     else if (calculateSignals.switchingTimePerI != 0)
@@ -1159,10 +1158,10 @@ namespace Oscilloscope.Gui.Reports
                     chartDataIBHealthySection.ComplexValues[i].A1.Magnitude * 100 > 99 * chartDataIBHealthySection.A1Max ||
                     chartDataICHealthySection.ComplexValues[i].A1.Magnitude * 100 > 99 * chartDataICHealthySection.A1Max)
                 {
-                    // Time and index are both moved back one period. The time uses 1/Frequency and
-                    // the index uses mCountPointPeriod, so the two agree only when points per
+                    // Time and index are both moved back one period. The time uses 1000/Frequency ms
+                    // and the index uses mCountPointPeriod, so the two agree only when points per
                     // period × sample step equals one period. At 50 Hz the shift is 20 ms.
-                    calculateSignals.switchingTimePerI = chartDataIAHealthySection.ComplexValues[i].Point.X - 1 / mChartReference.ChartOne.Frequency;
+                    calculateSignals.switchingTimePerI = chartDataIAHealthySection.ComplexValues[i].Point.X - 1000.0 / mChartReference.ChartOne.Frequency;
                     calculateSignals.switchingPointIndexPerI = i - mCountPointPeriod;
                     break;
                 }

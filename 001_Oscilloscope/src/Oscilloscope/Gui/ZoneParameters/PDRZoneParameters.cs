@@ -81,7 +81,7 @@ namespace Oscilloscope.Gui.ZoneParameters
                 && UsedCurrentForMaxSensAngle != null && pointIndex > countPointPeriod)
             {
                 int pointIndexCalc;
-                if (x > TimeLagAdaptiveMaximumSensitivityAngle + 1.0 / Frequency)
+                if (x > TimeLagAdaptiveMaximumSensitivityAngle + 1000.0 / Frequency)
                 {
                     // Example: x = 250, lag 200, step 1 gives index 50, the phases one lag
                     // earlier.

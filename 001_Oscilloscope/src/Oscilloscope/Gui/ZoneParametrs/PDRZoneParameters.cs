@@ -98,7 +98,7 @@ namespace Oscilloscope.Gui.ZoneParametrs
                 UsedCurrentForMaxSensAngle != null && pointIndex > minPointIndex)
             {
                 int subtrahend;
-                if (x > TimeLagAdaptiveMaximumSensitivityAngle + (1.0 / frequency))
+                if (x > TimeLagAdaptiveMaximumSensitivityAngle + (1000.0 / frequency))
                 {
                     // Treats Points[1].X as the sampling step, which holds when the time axis
                     // starts at zero. With x = 500 ms, a 200 ms lag and a 1 ms step, the index is
