@@ -237,6 +237,7 @@ namespace Oscilloscope.Gui
 				menuItemModels.Add(mItemDiscreteSignals);
 
 			menuItemModels.Add(null);
+			menuItemModels.Add(mItemVectorAxesVisible);
 			menuItemModels.Add(mItemVectorLabelsVisible);
 
 			// Must be cleared before returning, or later user clicks on angle items would be

@@ -1,3 +1,4 @@
+using SelbeNex.Helpers;
 using SelbeNex.ViewModels;
 using Notifications.Wpf.Controls;
 using System.Windows;
@@ -60,10 +61,13 @@ namespace SelbeNex.Controls
 			{
 				System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(mInstallerPath) { UseShellExecute = true });
 				// The app shuts down only after the installer has started. A start failure keeps
-				// the app open silently.
+				// the app open and is shown.
 				Application.Current.Shutdown();
 			}
-			catch { }
+			catch (System.Exception ex)
+			{
+				Message.Error("Не удалось запустить установку обновления", ex);
+			}
 		}
 	}
 }

@@ -223,7 +223,7 @@ namespace SelbeNex.ViewModels
         public ICommand InstallUpdateCommand { get; }
 		/// <summary>
 		/// Shuts the app down only after the installer process starts. If the start throws, the app
-		/// keeps running and nothing is shown.
+		/// keeps running and the error is shown.
 		/// </summary>
 		private void InstallUpdate(object o)
 		{
@@ -232,7 +232,10 @@ namespace SelbeNex.ViewModels
 				Process.Start(new ProcessStartInfo(InstallerPath) { UseShellExecute = true });
 				Application.Current.Shutdown();
 			}
-			catch{ }
+			catch (Exception ex)
+			{
+				Message.Error("Не удалось запустить установку обновления", ex);
+			}
 		}
 
 		public ICommand OpenLinkCommand { get; }

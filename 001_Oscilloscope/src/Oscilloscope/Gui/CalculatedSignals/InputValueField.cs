@@ -280,9 +280,14 @@ namespace Oscilloscope.Gui.CalculatedSignals
                 if (mText != value)
                 {
                     mText = value;
-                    // FloatValue is read after mText is assigned, so the new text is parsed. If a
-                    // checkbox or selection is active, the value comes from them instead.
-                    Complex newValue = FloatValue;
+                    // The new text itself is parsed, even when a checkbox or selection is active,
+                    // so the checkbox below follows the text.
+                    Complex newValue;
+                    if (!Complex.TryParse(mText, NumberStyles.Float, _cultureInformation, out newValue))
+                    {
+                        double.TryParse(mText, NumberStyles.Float, _cultureInformation, out var fValue);
+                        newValue = fValue;
+                    }
                     if (IsNumeric)
                     {
                         // Numeric text is rewritten in its parsed form. For example, "2.50"
