@@ -456,14 +456,14 @@ namespace Oscilloscope.Gui
             }
         }
 
-        public ObservableCollection<ChartViewModel> ListUsedAngleThreshold_1BS { get => mAllSignal; }
+        public ObservableCollection<ChartViewModel> ListUsedAngleThreshold_1BS { get => mListAngleThreshold_1BS; }
         public ChartViewModel UsedAngleThreshold_1BS
         {
             get => mUsedAngleThreshold_1BS;
             set => SetWithButton(ref mUsedAngleThreshold_1BS, value);
         }
 
-        public ObservableCollection<ChartViewModel> ListUsedAngleThreshold_2BS { get => mAllSignal; }
+        public ObservableCollection<ChartViewModel> ListUsedAngleThreshold_2BS { get => mListAngleThreshold_2BS; }
         public ChartViewModel UsedAngleThreshold_2BS
         {
             get => mUsedAngleThreshold_2BS;

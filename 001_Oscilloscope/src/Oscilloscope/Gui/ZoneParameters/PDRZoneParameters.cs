@@ -273,7 +273,7 @@ namespace Oscilloscope.Gui.ZoneParameters
                 {
                     // Under six lags, the first lag after the first period is compared with the
                     // value at its end, since there is no full lag behind it.
-                    for (int i = countPointPeriod + 1; i < outflowTime + countPointPeriod; i++)
+                    for (int i = countPointPeriod + 1; i <= outflowTime + countPointPeriod; i++)
                     {
                         if (current[i].A1.Magnitude > destructThreshold || current[i].A1.Magnitude
                             > 3 * current[countPointPeriod].A1.Magnitude)

@@ -322,7 +322,7 @@ namespace Oscilloscope.Gui.ZoneParametrs
                         // With less history, samples in the first window are compared with the
                         // value at the end of the first period. Later samples are compared with
                         // the sample one window earlier.
-                        for (int i = minPointIndex + 1; i < NumberPoint + minPointIndex; i++)
+                        for (int i = minPointIndex + 1; i <= NumberPoint + minPointIndex; i++)
                         {
                             if (values[i].A1.Magnitude > Imax || values[i].A1.Magnitude > 3 * values[minPointIndex].A1.Magnitude)
                             {

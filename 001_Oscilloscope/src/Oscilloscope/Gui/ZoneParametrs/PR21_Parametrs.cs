@@ -265,12 +265,12 @@ namespace Oscilloscope.Gui.ZoneParametrs
         }
 
         /// <summary>
-        /// Polar version of the cutoff area. ReLoad is divided by axisZMax, so radius 1 is the axis
-        /// edge and the arc runs along it.
+        /// Polar version of the cutoff area. ReLoad, scaled as in LoadZoneXY_Area, is divided by
+        /// axisZMax, so radius 1 is the axis edge and the arc runs along it.
         /// </summary>
         public AreaSeries LoadPolar_Area(double axisZMax)
         {
-            double ReLoad = ReLoad_Threshold / axisZMax;
+            double ReLoad = ReLoad_Threshold * (TransformationRatioChecked ? 1 : ResistorTransformationCoefficient) / axisZMax;
 
             AreaSeries zoneLoadOut = new AreaSeries();
             double alfa5 = Fi5_Threshold;
@@ -286,7 +286,7 @@ namespace Oscilloscope.Gui.ZoneParametrs
                 // The closing angle is atan(-1/ReLoad), which is -63.4° for ReLoad 0.5. ReLoad 0
                 // gives atan(-infinity) = -90°.
                 zoneLoadOut.Points.Add(new DataPoint((1), (Math.Atan(-1 / ReLoad) * 180 / Math.PI)));
-                zoneLoadOut.Points.Add(new DataPoint((ReLoad * Math.Tan((alfa5 / 180) * Math.PI)), (alfa5)));
+                zoneLoadOut.Points.Add(new DataPoint((ReLoad / Math.Cos((alfa5 / 180) * Math.PI)), (alfa5)));
                 zoneLoadOut.Points.Add(new DataPoint((1), (Fi5_Threshold)));
             }
             zoneLoadOut.LineStyle = LineStyle.Dot;
