@@ -361,7 +361,7 @@ namespace Oscilloscope.Gui
             // Digits too long for int make TryParse return 0, which is replaced by 1 further down.
             int.TryParse(m.Groups[1].Value, out _sectionNumber);
             // номер сборных шин
-            if (plpNameStr.Contains("В") || plpNameStr.IndexOf("B") != plpNameStr.LastIndexOf("B") || (plpNameStr.Contains("B") && !_phaseName.Contains("B")))
+            if (plpNameStr.Contains("В") || plpNameStr.IndexOf("B") != plpNameStr.LastIndexOf("B") || (plpNameStr.Contains("B") && _phaseName?.Contains("B") != true))
             {
               _location = "CableLine ";
             }

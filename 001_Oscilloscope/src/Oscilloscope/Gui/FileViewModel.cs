@@ -640,12 +640,15 @@ namespace Oscilloscope.Gui
 
 		/// <summary>
 		/// The first character of the unit is taken as a decimal prefix whenever it matches,
-		/// whatever follows it. The displayed and original points are both scaled, and the prefix
+		/// whatever follows it, unless the whole unit is already a known one (so "Гц" stays
+		/// hertz). The displayed and original points are both scaled, and the prefix
 		/// is stripped from Unit and OriginalUnit. CHART_HEIGHT_STEP is 10 here, so for example
 		/// "kV" with a value of 10 becomes 10000 "V". The unit must be non-empty.
 		/// </summary>
 		public void SetInternationalSystemUnits(ChartData chartData)
 		{
+			if (OscConstants.GetUnitType(chartData.Unit) != UnitType.Undefined)
+				return;
 			var unit = chartData.Unit[0];
 			switch (unit)
 			{

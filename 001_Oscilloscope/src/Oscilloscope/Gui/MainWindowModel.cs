@@ -600,10 +600,11 @@ namespace Oscilloscope.Gui
         
             string fileExtension = "";
         
-            // Without saveAs, a blank path falls back to the project path.
+            // Without saveAs, a blank path falls back to the project path with the CSV extension,
+            // so the project file itself is never overwritten.
             if (!saveAs && String.IsNullOrWhiteSpace(filePath))
             {
-                filePath = mProjectFilePath;
+                filePath = Path.ChangeExtension(mProjectFilePath, CSV_FILE_EXTENSION);
             }
         
             if (String.IsNullOrWhiteSpace(filePath))
@@ -627,7 +628,7 @@ namespace Oscilloscope.Gui
                     fileExtension = filters.Keys.ElementAt(saveFileDlg.FilterIndex - 1);
                     // Appends the extension of the chosen filter when the typed name lacks it. For
                     // example "data" with the Excel filter becomes "data.xlsx".
-                    if ($".{fileExtension}" != fileExtensionExt)
+                    if (!$".{fileExtension}".Equals(fileExtensionExt, StringComparison.InvariantCultureIgnoreCase))
                     {
                         filePath = $"{filePath}.{fileExtension}";
                     }
@@ -640,9 +641,9 @@ namespace Oscilloscope.Gui
                 return result;
             }
         
-            // Only the dialog sets fileExtension, so a path passed in or taken from the project
-            // file is written by the CSV branch.
-            if (EXCEL_FILE_EXTENSION.Equals(fileExtension, StringComparison.InvariantCultureIgnoreCase))
+            // The path's own extension picks the format, so a path passed in that ends in ".xlsx"
+            // is written by Excel and any other by the CSV branch.
+            if ($".{EXCEL_FILE_EXTENSION}".Equals(Path.GetExtension(filePath), StringComparison.InvariantCultureIgnoreCase))
             {
                 var tempWindow = new ProgressWindow(owber, themeColorBrush, "Создание файла", 0, 100);
                 // The sheet is filled on a worker thread while the progress window below runs
@@ -708,8 +709,17 @@ namespace Oscilloscope.Gui
                     });
         
         
-                });
-                // Blocks until the worker hides the window after saving.
+                }).ContinueWith(t =>
+                {
+                    // A failure (no Excel, a COM error) also hides the window, so ShowDialog
+                    // returns, and the error is shown.
+                    Application.Current.Dispatcher.Invoke(() =>
+                    {
+                        tempWindow.Hide();
+                        ErrorMessage(Properties.Resources.DataParserErrorMessage, t.Exception.GetBaseException());
+                    });
+                }, TaskContinuationOptions.OnlyOnFaulted);
+                // Blocks until the worker hides the window after saving or on failure.
                 tempWindow.ShowDialog();
         
             }
@@ -719,7 +729,7 @@ namespace Oscilloscope.Gui
                 Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
                 
                 List<string> results = new List<string> { "" };
-                results[0] = "T;";
+                results[0] = ";T;";
                 foreach (ChartData ch in ActiveDocument.Data.ChartData)
                 {
                     results[0] = results[0] + ch.ChartName + ";";
@@ -745,12 +755,12 @@ namespace Oscilloscope.Gui
                         
                     }
                 }
-                // ASCII encoding writes any non-ASCII character, such as a Cyrillic chart name, as
-                // '?'.
-                File.WriteAllLines(filePath, results, Encoding.ASCII);
+                // UTF-8 with its byte order mark, as the other CSV writers use, keeps Cyrillic chart
+                // names.
+                File.WriteAllLines(filePath, results, Encoding.UTF8);
         
+                using (Process p = new Process())
                 {
-                    Process p = new Process();
                     // Opens the written CSV in Excel, which must be reachable as "excel.exe".
                     p.StartInfo = new ProcessStartInfo("excel.exe", $"\"{filePath}\"") { UseShellExecute = true };
                     p.Start();

@@ -30,9 +30,8 @@ namespace SelbeNex.Helpers
 		public static bool ExportCharts(Window owner, string path, List<ChartData> chartData, bool openFile = true)
 		{
 			var result = false;
-			// When a path is passed in, this stays empty, so the export always goes to CSV
-			// whatever the path's extension.
-			var extension = "";
+			// A path passed in keeps its own extension, so one ending in ".xlsx" goes to Excel.
+			var extension = Path.GetExtension(path);
 
 			var filter = new Dictionary<string, string>()
 			{
@@ -57,7 +56,7 @@ namespace SelbeNex.Helpers
 					// FilterIndex is 1-based, so index 2 selects the second key, ".xlsx".
 					extension = filter.Keys.ElementAt(sfd.FilterIndex - 1);
 
-					if (extension != orgExtension)
+					if (!extension.Equals(orgExtension, StringComparison.InvariantCultureIgnoreCase))
 					{
 						// The chosen type's extension is appended rather than replaced. For
 						// example, "data.csv" saved as Excel becomes "data.csv.xlsx".
@@ -88,14 +87,15 @@ namespace SelbeNex.Helpers
 
 			if (result & openFile)
 			{
-				new Process
+				using (var process = new Process
 				{
 					StartInfo =
 							{
 								FileName = path,
 								UseShellExecute = true
 							}
-				}.Start();
+				})
+					process.Start();
 			}
 
 			return result;
