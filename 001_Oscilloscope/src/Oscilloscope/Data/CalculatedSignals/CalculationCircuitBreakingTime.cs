@@ -57,12 +57,12 @@ namespace Oscilloscope.Data.CalculatedSignals
             {
                 if (Set(ref mSelectedDiscretTypes, value))
                 {
-                    // The relay delay is kept in seconds: 8 ms for ordinary (O) contacts and 3 ms
-                    // for fast (SO) contacts.
+                    // The relay delay is kept in milliseconds: 8 ms for ordinary (O) contacts and
+                    // 3 ms for fast (SO) contacts.
                     if (mSelectedDiscretTypes.Type == DiscretType.O)
-                        mOutputRelayTime = 0.008;
+                        mOutputRelayTime = 8;
                     if (mSelectedDiscretTypes.Type == DiscretType.SO)
-                        mOutputRelayTime = 0.003;
+                        mOutputRelayTime = 3;
                     // Every *_Text value depends on mOutputRelayTime, so all six are re-raised
                     // whenever the contact type changes.
                     RaisePropertyChanged("TurnOnTime_1VV_Text");
@@ -84,31 +84,31 @@ namespace Oscilloscope.Data.CalculatedSignals
         // Время сигнализации включения 1 в/в
         public double TurnOnTime_1VV => mTurnOnTime_1VV;
         /// <summary>
-        /// NaN has to be tested on its own because NaN &lt;= x is false. Example: 0.0457 s with the
-        /// SO delay gives (0.0457 - 0.003) * 1000 = 42.7 ms. Times not above the delay, including
-        /// negative ones, show "-".
+        /// NaN has to be tested on its own because NaN &lt;= x is false. Example: 45.7 ms with the
+        /// SO delay gives 45.7 - 3 = 42.7 ms. Times not above the delay, including negative ones,
+        /// show "-".
         /// </summary>
-        public string TurnOnTime_1VV_Text => (mTurnOnTime_1VV <= mOutputRelayTime || double.NaN.Equals(mTurnOnTime_1VV)) ? "-" : Math.Round((mTurnOnTime_1VV - mOutputRelayTime) * 1000, 3).ToString();
+        public string TurnOnTime_1VV_Text => (mTurnOnTime_1VV <= mOutputRelayTime || double.NaN.Equals(mTurnOnTime_1VV)) ? "-" : Math.Round(mTurnOnTime_1VV - mOutputRelayTime, 3).ToString();
 
         // Время сигнализации включения 2 в/в
         public double TurnOnTime_2VV => mTurnOnTime_2VV;
-        public string TurnOnTime_2VV_Text => (mTurnOnTime_2VV <= mOutputRelayTime || double.NaN.Equals(mTurnOnTime_2VV)) ? "-" : Math.Round((mTurnOnTime_2VV - mOutputRelayTime) * 1000, 3).ToString();
+        public string TurnOnTime_2VV_Text => (mTurnOnTime_2VV <= mOutputRelayTime || double.NaN.Equals(mTurnOnTime_2VV)) ? "-" : Math.Round(mTurnOnTime_2VV - mOutputRelayTime, 3).ToString();
 
         // Время сигнализации включения с.в
         public double TurnOnTime_SV => mTurnOnTime_SV;
-        public string TurnOnTime_SV_Text => (mTurnOnTime_SV <= mOutputRelayTime || double.NaN.Equals(mTurnOnTime_SV)) ? "-" : Math.Round((mTurnOnTime_SV - mOutputRelayTime) * 1000, 3).ToString();
+        public string TurnOnTime_SV_Text => (mTurnOnTime_SV <= mOutputRelayTime || double.NaN.Equals(mTurnOnTime_SV)) ? "-" : Math.Round(mTurnOnTime_SV - mOutputRelayTime, 3).ToString();
 
         // Время сигнализации отключения 1 в/в
         public double TurnOffTime_1VV => mTurnOffTime_1VV;
-        public string TurnOffTime_1VV_Text => (mTurnOffTime_1VV <= mOutputRelayTime || double.NaN.Equals(mTurnOffTime_1VV)) ? "-" : Math.Round((mTurnOffTime_1VV - mOutputRelayTime) * 1000, 3).ToString();
+        public string TurnOffTime_1VV_Text => (mTurnOffTime_1VV <= mOutputRelayTime || double.NaN.Equals(mTurnOffTime_1VV)) ? "-" : Math.Round(mTurnOffTime_1VV - mOutputRelayTime, 3).ToString();
 
         // Время сигнализации отключения 2 в/в
         public double TurnOffTime_2VV => mTurnOffTime_2VV;
-        public string TurnOffTime_2VV_Text => (mTurnOffTime_2VV <= mOutputRelayTime || double.NaN.Equals(mTurnOffTime_2VV)) ? "-" : Math.Round((mTurnOffTime_2VV - mOutputRelayTime) * 1000, 3).ToString();
+        public string TurnOffTime_2VV_Text => (mTurnOffTime_2VV <= mOutputRelayTime || double.NaN.Equals(mTurnOffTime_2VV)) ? "-" : Math.Round(mTurnOffTime_2VV - mOutputRelayTime, 3).ToString();
 
         // Время сигнализации отключения с.в
         public double TurnOffTime_SV => mTurnOffTime_SV;
-        public string TurnOffTime_SV_Text => (mTurnOffTime_SV <= mOutputRelayTime || double.NaN.Equals(mTurnOffTime_SV)) ? "-" : Math.Round((mTurnOffTime_SV - mOutputRelayTime) * 1000, 3).ToString();
+        public string TurnOffTime_SV_Text => (mTurnOffTime_SV <= mOutputRelayTime || double.NaN.Equals(mTurnOffTime_SV)) ? "-" : Math.Round(mTurnOffTime_SV - mOutputRelayTime, 3).ToString();
 
         #endregion
 
@@ -117,7 +117,7 @@ namespace Oscilloscope.Data.CalculatedSignals
         /// <summary>
         /// Same value as the SO delay, which the constructor selects by default.
         /// </summary>
-        private double mOutputRelayTime = 0.003;
+        private double mOutputRelayTime = 3;
 
         private double mTurnOnTime_1VV = Double.NaN;
 
@@ -177,12 +177,23 @@ namespace Oscilloscope.Data.CalculatedSignals
             mTurnOnTime_2VV = CalculateTime(mSignaCircuitBreakinglList.V_COMM_ON_2VV, mSignaCircuitBreakinglList.RDI_CB_CLOSED_2VV, mSignaCircuitBreakinglList.RDI_CB_OPEN_2VV);
             mTurnOnTime_SV = CalculateTime(mSignaCircuitBreakinglList.V_COMM_ON_SV, mSignaCircuitBreakinglList.RDI_CB_CLOSED_SV, mSignaCircuitBreakinglList.RDI_CB_OPEN_SV);
 
-            // These assignments raise no change notification. Bound *_Text values refresh only
-            // when SelectedDiscretTypes changes.
             mTurnOffTime_1VV = CalculateTime(mSignaCircuitBreakinglList.V_COMM_OFF_1VV, mSignaCircuitBreakinglList.RDI_CB_OPEN_1VV, mSignaCircuitBreakinglList.RDI_CB_CLOSED_1VV);
             mTurnOffTime_2VV = CalculateTime(mSignaCircuitBreakinglList.V_COMM_OFF_2VV, mSignaCircuitBreakinglList.RDI_CB_OPEN_2VV, mSignaCircuitBreakinglList.RDI_CB_CLOSED_2VV);
             mTurnOffTime_SV = CalculateTime(mSignaCircuitBreakinglList.V_COMM_OFF_SV, mSignaCircuitBreakinglList.RDI_CB_OPEN_SV, mSignaCircuitBreakinglList.RDI_CB_CLOSED_SV);
-  
+
+            // Bound times refresh with the new values.
+            RaisePropertyChanged("TurnOnTime_1VV");
+            RaisePropertyChanged("TurnOnTime_2VV");
+            RaisePropertyChanged("TurnOnTime_SV");
+            RaisePropertyChanged("TurnOffTime_1VV");
+            RaisePropertyChanged("TurnOffTime_2VV");
+            RaisePropertyChanged("TurnOffTime_SV");
+            RaisePropertyChanged("TurnOnTime_1VV_Text");
+            RaisePropertyChanged("TurnOnTime_2VV_Text");
+            RaisePropertyChanged("TurnOnTime_SV_Text");
+            RaisePropertyChanged("TurnOffTime_1VV_Text");
+            RaisePropertyChanged("TurnOffTime_2VV_Text");
+            RaisePropertyChanged("TurnOffTime_SV_Text");
         }
 
         #endregion
@@ -197,8 +208,8 @@ namespace Oscilloscope.Data.CalculatedSignals
                 {
                     case SignalFunctionType.RDI_CB_CLOSED_1VV:
                         // The first chart of each function becomes the target. Later charts of the
-                        // same function are ORed into it, and that modifies the chart object held
-                        // in the caller's collection.
+                        // same function are ORed with it into a copy that replaces it here, so the
+                        // charts in the caller's collection are not modified.
                         if (mSignaCircuitBreakinglList.RDI_CB_CLOSED_1VV == null)
                         {
                             mSignaCircuitBreakinglList.RDI_CB_CLOSED_1VV = chartViewModel;
@@ -374,13 +385,13 @@ namespace Oscilloscope.Data.CalculatedSignals
 
         /// <summary>
         /// Sample-by-sample maximum of two signals, which acts as a logical OR for 0/1 discrete
-        /// signals. The result is written into oneSignal in place.
+        /// signals. The result is a new discrete chart that replaces oneSignal.
         /// </summary>
         private void MergingSignals(ref ChartViewModel oneSignal, ChartViewModel twoSignal)
         {
             // Создаем новые списки
             DataPoint[] points = new DataPoint[oneSignal.ChartOne.ComplexValues.Length];
-            Complex[] complexes = new Complex[oneSignal.ChartOne.ComplexValues.Length];
+            DataPointComplex[] complexes = new DataPointComplex[oneSignal.ChartOne.ComplexValues.Length];
 
             for (int i = 0; i < oneSignal.ChartOne.ComplexValues.Length; i++)
             {
@@ -391,14 +402,17 @@ namespace Oscilloscope.Data.CalculatedSignals
                 double yTwo = twoSignal.ChartOne.ComplexValues[i].Point.Y;
                 double y = Math.Max(yOne, yTwo);
                 points[i] = new DataPoint(x, y);
-                complexes[i] = new Complex(x, y);
-                oneSignal.ChartOne.ComplexValues[i] = new DataPointComplex(points[i], complexes[i]);
+                complexes[i] = new DataPointComplex(points[i]);
             }
 
+            var merged = new ChartData(EChartType.Discrete);
+            merged.SetPoints(complexes);
+            oneSignal = new ChartViewModel(null, merged);
         }
 
         /// <summary>
-        /// Returns the switching time in seconds, or NaN if any of the three signals is missing.
+        /// Returns the switching time in milliseconds, or NaN if any of the three signals is missing
+        /// or a contact does not change after the command.
         /// </summary>
         private double CalculateTime(ChartViewModel command, ChartViewModel rise, ChartViewModel fall)
         {
@@ -422,20 +436,20 @@ namespace Oscilloscope.Data.CalculatedSignals
                 }
             }
 
-            double riseEndTime = 0;
+            double riseEndTime = double.NaN;
             // The command's sample index is reused on another chart, so all charts are assumed to
             // share sample indexing.
             for (int i = indexCommandStartTime; i < rise.ChartOne.Points.Length; i++) // Нахождение момента появления сигнала
             {
                 if (rise.ChartOne.Points[i].Y >= 0.5)
                 {
-                    // Stays 0 if the signal never rises after the command.
+                    // Stays NaN if the signal never rises after the command.
                     riseEndTime = rise.ChartOne.Points[i].X;
                     break;
                 }
             }
 
-            double fallEndTime = 0;
+            double fallEndTime = double.NaN;
             for (int i = indexCommandStartTime; i < fall.ChartOne.Points.Length; i++) // Нахождение момента пропадания сигнала
             {
                 // The <= 0.5 threshold means a signal already low at the command index is found at
@@ -448,9 +462,8 @@ namespace Oscilloscope.Data.CalculatedSignals
             }
 
             // Averages the appearance of one contact and the disappearance of the other. Example:
-            // command 0.100 s, closed 0.150 s, open dropped 0.146 s gives (0.150 + 0.146) / 2 -
-            // 0.100 = 0.048 s. If neither contact is found, the result is -commandStartTime, which
-            // is shown as "-".
+            // command 100 ms, closed 150 ms, open dropped 146 ms gives (150 + 146) / 2 - 100 =
+            // 48 ms. If either contact is not found, the result is NaN, which is shown as "-".
             return (fallEndTime + riseEndTime) / 2 - commandStartTime;
         }
 

@@ -166,8 +166,8 @@ namespace Oscilloscope.Gui.Reports
                                 calculateSignals.Ib[i] = CalculateIb(reportSignals, i);
 
                             // Line voltages and phase PDR are calculated only from three phase
-                            // voltages. With only the AB/BC pair, just U1 is derived, and
-                            // calculated Uab/Ubc/Uca stay null.
+                            // voltages. With only the AB/BC pair, U1 and Uca = −(Uab + Ubc) are
+                            // derived, and calculated Uab/Ubc stay null.
                             if (reportSignals.Ua[i] != null &&
                                 reportSignals.Ub[i] != null &&
                                 reportSignals.Uc[i] != null)
@@ -197,6 +197,7 @@ namespace Oscilloscope.Gui.Reports
                                      reportSignals.Ubc[i] != null)
                             {
                                 calculateSignals.U1[i] = CalculatePositiveSequenceVoltageByLine(reportSignals, i);
+                                calculateSignals.Uca[i] = CalculateLineVoltageByLine(reportSignals, i);
                             }
                         }
 
@@ -1229,10 +1230,10 @@ namespace Oscilloscope.Gui.Reports
         {
             int emergencySection = calculateSignals.EmergencySection;
             // Recorded line voltages are preferred over calculated ones. At least one must exist
-            // for the faulted section. With only the AB/BC pair recorded, BC stands in for CA.
+            // for the faulted section. With only the AB/BC pair recorded, CA is the calculated one.
             ChartData chartDataVAB = (reportSignals.Uab[emergencySection] ?? calculateSignals.Uab[emergencySection]).ChartOne;
             ChartData chartDataVBC = (reportSignals.Ubc[emergencySection] ?? calculateSignals.Ubc[emergencySection]).ChartOne;
-            ChartData chartDataVCA = (reportSignals.Uca[emergencySection] ?? calculateSignals.Uca[emergencySection])?.ChartOne ?? chartDataVBC;
+            ChartData chartDataVCA = (reportSignals.Uca[emergencySection] ?? calculateSignals.Uca[emergencySection]).ChartOne;
 
             double div2max = Math.Max(chartDataVAB.A1Max, Math.Max(chartDataVBC.A1Max, chartDataVCA.A1Max));
 
@@ -1369,8 +1370,8 @@ namespace Oscilloscope.Gui.Reports
                 // value does not count.
                 if (reportSignals.OperationLowerVoltageAB_A[section].ChartOne.ComplexValues[calculateSignals.operationPointIndex].Point.Y == 1)
                 {
-                    // The recorded line voltage is used, else the one calculated from three phase
-                    // voltages; with neither (CA of the AB/BC pair) the values are NaN.
+                    // The recorded line voltage is used, else the calculated one (from three phase
+                    // voltages, or CA from the AB/BC pair).
                     var uu = reportSignals.Uab[section] ?? calculateSignals.Uab[section];
                     builder.Append(reportSignals.OperationLowerVoltageAB_A[section].Channel);
                     // EmergencyValue is a struct, so the dictionary entry is replaced whole rather
@@ -1424,8 +1425,8 @@ namespace Oscilloscope.Gui.Reports
                     emergencySignal["Uca"] = new EmergencyValue()
                     {
                         isOperate = true,
-                        PrimaryValue = uu?.ChartOne.ComplexValues[calculateSignals.operationPointIndex].A1.Magnitude / 1000 ?? double.NaN,
-                        SecondaryValue = uu?.ChartOne.ComplexValues[calculateSignals.operationPointIndex].A1.Magnitude / uu?.TransformationRatio ?? double.NaN,
+                        PrimaryValue = uu.ChartOne.ComplexValues[calculateSignals.operationPointIndex].A1.Magnitude / 1000,
+                        SecondaryValue = uu.ChartOne.ComplexValues[calculateSignals.operationPointIndex].A1.Magnitude / uu.TransformationRatio,
                     };
                 }
             }
@@ -1739,32 +1740,35 @@ namespace Oscilloscope.Gui.Reports
         /// <param name="chartView">Найденный сигнал</param>
         private void AddSignal(ChartViewModel[] signals, int bus, ChartViewModel chartView)
         {
-            // The first chart found for a slot is kept, and every later one is OR-merged into it
-            // rather than replacing it.
+            // The first chart found for a slot is kept, and every later one is OR-merged with it
+            // into a copy that takes the slot.
             if (signals[bus] == null)
                 signals[bus] = chartView;
             else
-                MergingSignals(signals[bus], chartView);
+                MergingSignals(ref signals[bus], chartView);
         }
 
         /// <summary>
-        /// Объединение двух дискретных сигналов (логическое ИЛИ) в первый сигнал
+        /// Объединение двух дискретных сигналов (логическое ИЛИ) в копию первого сигнала
         /// </summary>
-        /// <param name="oneSignal">Сигнал, в который записывается результат</param>
+        /// <param name="oneSignal">Сигнал, заменяемый копией с результатом</param>
         /// <param name="twoSignal">Добавляемый сигнал</param>
-        private void MergingSignals(ChartViewModel oneSignal, ChartViewModel twoSignal)
+        private void MergingSignals(ref ChartViewModel oneSignal, ChartViewModel twoSignal)
         {
+            var merged = new ChartData.DataPointComplex[oneSignal.ChartOne.ComplexValues.Length];
             for (int i = 0; i < oneSignal.ChartOne.ComplexValues.Length; i++)
             {
                 double x = oneSignal.ChartOne.ComplexValues[i].Point.X;
                 // This is a logical OR for 0/1 discretes: the larger sample wins. The loop runs
                 // over the first signal's length, so the second must be at least as long.
                 double y = Math.Max(oneSignal.ChartOne.ComplexValues[i].Point.Y, twoSignal.ChartOne.ComplexValues[i].Point.Y);
-                // The first chart's samples are overwritten in place, so the merged result also
-                // shows wherever that chart is displayed. Its complex value is rebuilt from (x,
-                // y), so only Point.Y stays meaningful.
-                oneSignal.ChartOne.ComplexValues[i] = new ChartData.DataPointComplex(new DataPoint(x, y), new Complex(x, y));
+                merged[i] = new ChartData.DataPointComplex(new DataPoint(x, y));
             }
+            // The result is a new discrete chart under the first one's channel name, so the
+            // record's own charts keep their samples.
+            var mergedData = new ChartData(ChartData.EChartType.Discrete);
+            mergedData.SetPoints(merged);
+            oneSignal = new ChartViewModel(null, new[] { mergedData }, oneSignal.Channel);
         }
 
         /// <summary>
@@ -2139,6 +2143,26 @@ namespace Oscilloscope.Gui.Reports
 
             var formula = new Oscilloscope.Data.CalculatedSignals.Voltage.LineVoltageFormula(mFileData.PointCount, mCountPointPeriod, mFileData.CoefficientDFT, phase);
             var calculatedSignalData = new CalculatedSignalData(string.Format("U{0} {1}B", phase, bus + 1), mChartReference.ChartOne.arms, mChartReference.ChartOne.Frequency, formula, formulaInputs,
+                mFileData.CoefficientDFT, mCountPointPeriod);
+
+            return new ChartViewModel(mFileViewModel, calculatedSignalData, false, -1, 0, 0, FileViewModel.ChartInsertPosition.None);
+        }
+
+        /// <summary>
+        /// Расчет линейного напряжения CA по напряжениям AB и BC
+        /// </summary>
+        /// <param name="reportSignals">Список сигналов, дискректных и аналоговых</param>
+        /// <returns></returns>
+        private ChartViewModel CalculateLineVoltageByLine(ReportSignals reportSignals, int bus)
+        {
+            // The three line voltages sum to zero, so Uca = −(Uab + Ubc): the formula of the
+            // calculated phase-B current, −(Ia + Ic), fed with the AB and BC line voltages.
+            var formulaInputs = new Dictionary<string, CalculatedSignalData.FormulaInputValue>();
+            formulaInputs.Add("Ia", new CalculatedSignalData.FormulaInputValue(reportSignals.Uab[bus].ChartOne, null));
+            formulaInputs.Add("Ic", new CalculatedSignalData.FormulaInputValue(reportSignals.Ubc[bus].ChartOne, null));
+
+            var formula = new Oscilloscope.Data.CalculatedSignals.Current.CalculatedPhaseBCurrentFormula(mFileData.PointCount, mCountPointPeriod, mFileData.CoefficientDFT);
+            var calculatedSignalData = new CalculatedSignalData(string.Format("U{0} {1}B", ElectricPhase.PhaseCA, bus + 1), mChartReference.ChartOne.arms, mChartReference.ChartOne.Frequency, formula, formulaInputs,
                 mFileData.CoefficientDFT, mCountPointPeriod);
 
             return new ChartViewModel(mFileViewModel, calculatedSignalData, false, -1, 0, 0, FileViewModel.ChartInsertPosition.None);
