@@ -14,7 +14,7 @@ namespace SelbeNex.Helpers {
                 int start = filename.IndexOf("_v");
                 // Example: "setup_v1.2-b3" becomes "1.2.3", taking everything after "_v". Parsed
                 // again on every access.
-                return new Version(filename.Replace("-b", ".").Remove(0, start + 2));
+                return new Version(filename.Remove(0, start + 2).Replace("-b", "."));
             }
         }
 

@@ -154,6 +154,32 @@ namespace Oscilloscope.Tests
         }
 
         [Fact]
+        public void SectionFormulas_ReadPrefixedInputs()
+        {
+            // Inputs only under "S." keys: the inner P, Q, U1 and U2 formulas must read them too.
+            var d = Set(new[] { 100.0, 100, 100 }, p: "S.");
+            Set(new[] { 10.0, 10, 10 }, -30, "S.", "I", "А", d);
+            Add(d, "S." + CalculatedSignalFormula.HarmonicNumberKey, 1);
+            Assert.Equal(1500, Y(new FullPowerFormula("S"), d), 6);
+            var s = new FullPowerFormula("S").ComplexChartFormula(CalculatedSignalData.GetComplexFromSignals(d, Last)).A1;
+            Assert.Equal(750, s.Imaginary, 6);
+            Assert.Equal(Math.Cos(Math.PI / 6), Y(new CosinePhiFormula("S"), d), 6);
+            Assert.Equal(0, Y(new DisbalanceVoltageFormula("S"), d), 6);
+
+            // Phase voltages growing by 1 V peak per ms: |U1| rises by 1/√2 V per ms up to the last point.
+            foreach (var k in new[] { "S.Ua", "S.Ub", "S.Uc" })
+            {
+                var cd = new ChartData { Points = d[k].ChartDataValue.Points.Select(pt => new DataPoint(pt.X, pt.Y * (1 + pt.X / 100))).ToArray() };
+                cd.PointsOriginal = cd.Points;
+                cd.InitChartData(Dft, N);
+                d[k] = new Input(cd);
+            }
+            var der = Calc(new AnglePositiveSequenceVoltageDerivativeFormula(Count, N, 50, "S"), d);
+            Assert.Equal(der.Points[Last - 1].Y, der.Points[Last].Y, 1);
+            Assert.InRange(der.Points[Last].Y, 30, 40);
+        }
+
+        [Fact]
         public void Impedance_PhaseAndPositiveSequence()
         {
             var d = Add(PowerSet(), CalculatedSignalFormula.SectionNumberKey, 1);

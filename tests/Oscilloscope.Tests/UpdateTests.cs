@@ -9,6 +9,7 @@ public class UpdateTests
     public void BuildVersionAndLatest()
     {
         Assert.Equal(new Version(1, 2, 3), new Build(Path.Combine("updates", "setup_v1.2-b3.exe")).Version);
+        Assert.Equal(new Version(1, 2, 3), new Build("setup-beta_v1.2-b3.exe").Version);
 
         var builds = new List<Build>();
         builds.AddByPath(new[] { "setup_v1.2-b3.exe", "setup_v1.10-b1.exe", "setup_v1.2-b10.exe" });

@@ -63,10 +63,9 @@ namespace Oscilloscope.Data.CalculatedSignals.Power
             }
             mErorInputValue = false;
 
-            // The inner formulas take no section name, so they check unprefixed keys. If that
-            // check fails they return null, and Point.Y then throws.
-            var aP = new PowerFormula(false);
-            var aQ = new PowerFormula(true);
+            // The inner formulas get the same section name, so they read the same prefixed keys.
+            var aP = new PowerFormula(false, false, mSectionName);
+            var aQ = new PowerFormula(true, false, mSectionName);
             double P = aP.Calculate(values).Point.Y;
             double Q = aQ.Calculate(values).Point.Y;
             // When P = Q = 0 this evaluates 0/0 and gives NaN. Example: P = 3, Q = 4 gives 0.6.

@@ -72,8 +72,8 @@ namespace Oscilloscope.Data.CalculatedSignals.Power
             }
             mErorInputValue = false;
 
-            var formulaP = new PowerFormula(false);
-            var formulaQ = new PowerFormula(true);
+            var formulaP = new PowerFormula(false, false, mSectionName);
+            var formulaQ = new PowerFormula(true, false, mSectionName);
             double active = formulaP.Calculate(values).Point.Y;
             double reactive = formulaQ.Calculate(values).Point.Y;
             // Example: P = 3 and Q = 4 give S = 5. The result is never negative, so the sign of
@@ -103,8 +103,8 @@ namespace Oscilloscope.Data.CalculatedSignals.Power
                 return null;
             }
             mErorInputValue = false;
-            var formulaP = new PowerFormula(false);
-            var formulaQ = new PowerFormula(true);
+            var formulaP = new PowerFormula(false, false, mSectionName);
+            var formulaQ = new PowerFormula(true, false, mSectionName);
             double active = formulaP.Calculate(values).Point.Y;
             double reactive = formulaQ.Calculate(values).Point.Y;
 

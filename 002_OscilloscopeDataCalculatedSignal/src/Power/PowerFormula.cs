@@ -91,8 +91,7 @@ namespace Oscilloscope.Data.CalculatedSignals.Power
         {
             // Проверка и дополнение параметров
             string sectionName = mSectionName;
-            // A non-empty section name becomes a "name." prefix when the input keys are checked,
-            // but the phasors are still read without the prefix.
+            // A non-empty section name becomes a "name." prefix of every listed input key.
             if (String.IsNullOrEmpty(sectionName))
                 sectionName = string.Empty;
             else
@@ -107,7 +106,7 @@ namespace Oscilloscope.Data.CalculatedSignals.Power
 
             // Harmonic 2 selects A2. Every other value, including 0, falls back to the
             // fundamental.
-            switch ((int)values[HarmonicNumberKey].A1.Real)
+            switch ((int)values[sectionName + HarmonicNumberKey].A1.Real)
             {
                 case 1:
                     mUseA2 = false;
@@ -128,9 +127,9 @@ namespace Oscilloscope.Data.CalculatedSignals.Power
             if (values.ContainsKey("RA"))
                 reactive = values["RA"].A1.Real != 0 ? true : false;
 
-            double power = CalcPhasePower(values["Ua"], values["Ia"], reactive) +
-                           CalcPhasePower(values["Ub"], values["Ib"], reactive) +
-                           CalcPhasePower(values["Uc"], values["Ic"], reactive);
+            double power = CalcPhasePower(values[sectionName + "Ua"], values[sectionName + "Ia"], reactive) +
+                           CalcPhasePower(values[sectionName + "Ub"], values[sectionName + "Ib"], reactive) +
+                           CalcPhasePower(values[sectionName + "Uc"], values[sectionName + "Ic"], reactive);
             return MakeDataPointComplex(0, power);
         }
     }

@@ -19,7 +19,7 @@ namespace Oscilloscope.Data.CalculatedSignals.Voltage
         /// points in order.
         /// </summary>
         private double mPointMemory;
-        private int xLimitIndex;
+        private int xLimitIndex = -1;
 
         private readonly string mFormulaImageLatex;
 
@@ -70,7 +70,7 @@ namespace Oscilloscope.Data.CalculatedSignals.Voltage
             }
 
 
-            var u1Mag = new PositiveSequenceVoltageFormula(null, false).Calculate(values).A1.Magnitude;
+            var u1Mag = new PositiveSequenceVoltageFormula(mSectionName, false).Calculate(values).A1.Magnitude;
 
             var ut = 0.0;
             // Output stays 0 for the first period, while the phasor window is still filling.

@@ -51,10 +51,10 @@ namespace Oscilloscope.Data.CalculatedSignals.Voltage
             }
             mErorInputValue = false;
 
-            var u1 = new PositiveSequenceVoltageFormula(null, false).Calculate(values);
+            var u1 = new PositiveSequenceVoltageFormula(mSectionName, false).Calculate(values);
            var u1Mag = u1.A1.Magnitude;
 
-            var u2 = new NegativeSequenceVoltageFormula(null, false).Calculate(values);
+            var u2 = new NegativeSequenceVoltageFormula(mSectionName, false).Calculate(values);
             double u2Mag = u2.A1.Magnitude;
             // When U1 is zero this gives NaN or infinity.
             var res = u2Mag / u1Mag;

@@ -68,10 +68,9 @@ namespace Oscilloscope.Data
             set
             {
                 mChartName = value;
-                // A rename drops the cached quantity and unit, so both are derived again from the
-                // new name.
+                // A rename drops the cached quantity, so it is derived again from the new name; the
+                // unit stays, as the points keep the scale it names.
                 mPhysicalQuantity = null;
-                mUnit = null;
             }
         }
 
