@@ -181,19 +181,9 @@ namespace Oscilloscope.Data.CalculatedSignals
             mTurnOffTime_2VV = CalculateTime(mSignaCircuitBreakinglList.V_COMM_OFF_2VV, mSignaCircuitBreakinglList.RDI_CB_OPEN_2VV, mSignaCircuitBreakinglList.RDI_CB_CLOSED_2VV);
             mTurnOffTime_SV = CalculateTime(mSignaCircuitBreakinglList.V_COMM_OFF_SV, mSignaCircuitBreakinglList.RDI_CB_OPEN_SV, mSignaCircuitBreakinglList.RDI_CB_CLOSED_SV);
 
-            // Bound times refresh with the new values.
-            RaisePropertyChanged("TurnOnTime_1VV");
-            RaisePropertyChanged("TurnOnTime_2VV");
-            RaisePropertyChanged("TurnOnTime_SV");
-            RaisePropertyChanged("TurnOffTime_1VV");
-            RaisePropertyChanged("TurnOffTime_2VV");
-            RaisePropertyChanged("TurnOffTime_SV");
-            RaisePropertyChanged("TurnOnTime_1VV_Text");
-            RaisePropertyChanged("TurnOnTime_2VV_Text");
-            RaisePropertyChanged("TurnOnTime_SV_Text");
-            RaisePropertyChanged("TurnOffTime_1VV_Text");
-            RaisePropertyChanged("TurnOffTime_2VV_Text");
-            RaisePropertyChanged("TurnOffTime_SV_Text");
+            // An empty name tells bindings that every property changed, so all times and their
+            // texts refresh with the new values.
+            RaisePropertyChanged(string.Empty);
         }
 
         #endregion
