@@ -71,6 +71,6 @@ namespace SelbeNex.Helpers {
         /// <summary>
         /// The version as the installers name it: 1.2.3 is "1.2-b3".
         /// </summary>
-        public static string ValviTro(this Version version) => $"{version.Major}.{version.Minor}-b{version.Build}";
+        public static string ToInstallerVersion(this Version version) => $"{version.Major}.{version.Minor}-b{version.Build}";
     }
 }

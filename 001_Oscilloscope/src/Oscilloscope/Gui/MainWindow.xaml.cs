@@ -46,7 +46,7 @@ namespace Oscilloscope.Gui
 			notifier.UpdateStatus += (s, args) =>
 			{
 				if (args is UpdateAvailableEventArgs update)
-					notificationArea.Show(new NotificationAppUpdate(mAppText, update.Version.ValviTro(), update.InstallerPath));
+					notificationArea.Show(new NotificationAppUpdate(mAppText, update.Version.ToInstallerVersion(), update.InstallerPath));
 			};
 			notifier.CheckUpdate();
 		}

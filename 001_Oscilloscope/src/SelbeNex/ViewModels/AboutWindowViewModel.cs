@@ -203,7 +203,7 @@ namespace SelbeNex.ViewModels
 				var target = Singleton.Instance.IsProVersion ? UpdateTarget.SelbeNexPro : UpdateTarget.SelbeNex;
 				mNotifier = new UpdateNotifier(target, version, mSettings.UpdateFolder);
 				mNotifier.UpdateStatus += Notifier_UpdateStatus;
-				VersionText = $"v{version.ValviTro()}";
+				VersionText = $"v{version.ToInstallerVersion()}";
 			}
 			// Thrown when the program has no assembly file to date (a single-file publish).
 			catch (ArgumentException)
