@@ -39,7 +39,7 @@ namespace Oscilloscope.Data.CalculatedSignals
 
         private ObservableCollection<DiscretSetpointType> mDiscretTypesList;
 
-        private SignaCircuitBreakinglList mSignaCircuitBreakinglList;
+        private CircuitBreakingSignals mCircuitBreakingSignals;
 
 
         #endregion
@@ -165,21 +165,21 @@ namespace Oscilloscope.Data.CalculatedSignals
         {
             // Starts from an empty set on every call, so charts from a previous run are never
             // merged into this one.
-            mSignaCircuitBreakinglList = SetSignalNull();
+            mCircuitBreakingSignals = SetSignalNull();
 
             // Charts are matched only by SignalFunctionType; charts of any other function are
             // ignored.
-            FindSignaCircuitBreaking(ref chartViewModels);
+            FindCircuitBreakingSignals(ref chartViewModels);
 
             // For switching on, the CLOSED contact is the one that appears and the OPEN contact is
             // the one that drops. Switching off uses the reverse pair.
-            mTurnOnTime_1VV = CalculateTime(mSignaCircuitBreakinglList.V_COMM_ON_1VV, mSignaCircuitBreakinglList.RDI_CB_CLOSED_1VV, mSignaCircuitBreakinglList.RDI_CB_OPEN_1VV);
-            mTurnOnTime_2VV = CalculateTime(mSignaCircuitBreakinglList.V_COMM_ON_2VV, mSignaCircuitBreakinglList.RDI_CB_CLOSED_2VV, mSignaCircuitBreakinglList.RDI_CB_OPEN_2VV);
-            mTurnOnTime_SV = CalculateTime(mSignaCircuitBreakinglList.V_COMM_ON_SV, mSignaCircuitBreakinglList.RDI_CB_CLOSED_SV, mSignaCircuitBreakinglList.RDI_CB_OPEN_SV);
+            mTurnOnTime_1VV = CalculateTime(mCircuitBreakingSignals.V_COMM_ON_1VV, mCircuitBreakingSignals.RDI_CB_CLOSED_1VV, mCircuitBreakingSignals.RDI_CB_OPEN_1VV);
+            mTurnOnTime_2VV = CalculateTime(mCircuitBreakingSignals.V_COMM_ON_2VV, mCircuitBreakingSignals.RDI_CB_CLOSED_2VV, mCircuitBreakingSignals.RDI_CB_OPEN_2VV);
+            mTurnOnTime_SV = CalculateTime(mCircuitBreakingSignals.V_COMM_ON_SV, mCircuitBreakingSignals.RDI_CB_CLOSED_SV, mCircuitBreakingSignals.RDI_CB_OPEN_SV);
 
-            mTurnOffTime_1VV = CalculateTime(mSignaCircuitBreakinglList.V_COMM_OFF_1VV, mSignaCircuitBreakinglList.RDI_CB_OPEN_1VV, mSignaCircuitBreakinglList.RDI_CB_CLOSED_1VV);
-            mTurnOffTime_2VV = CalculateTime(mSignaCircuitBreakinglList.V_COMM_OFF_2VV, mSignaCircuitBreakinglList.RDI_CB_OPEN_2VV, mSignaCircuitBreakinglList.RDI_CB_CLOSED_2VV);
-            mTurnOffTime_SV = CalculateTime(mSignaCircuitBreakinglList.V_COMM_OFF_SV, mSignaCircuitBreakinglList.RDI_CB_OPEN_SV, mSignaCircuitBreakinglList.RDI_CB_CLOSED_SV);
+            mTurnOffTime_1VV = CalculateTime(mCircuitBreakingSignals.V_COMM_OFF_1VV, mCircuitBreakingSignals.RDI_CB_OPEN_1VV, mCircuitBreakingSignals.RDI_CB_CLOSED_1VV);
+            mTurnOffTime_2VV = CalculateTime(mCircuitBreakingSignals.V_COMM_OFF_2VV, mCircuitBreakingSignals.RDI_CB_OPEN_2VV, mCircuitBreakingSignals.RDI_CB_CLOSED_2VV);
+            mTurnOffTime_SV = CalculateTime(mCircuitBreakingSignals.V_COMM_OFF_SV, mCircuitBreakingSignals.RDI_CB_OPEN_SV, mCircuitBreakingSignals.RDI_CB_CLOSED_SV);
 
             // An empty name tells bindings that every property changed, so all times and their
             // texts refresh with the new values.
@@ -190,7 +190,7 @@ namespace Oscilloscope.Data.CalculatedSignals
 
         #region Privat
 
-        private void FindSignaCircuitBreaking(ref ObservableCollection<ChartViewModel> chartViewModels)
+        private void FindCircuitBreakingSignals(ref ObservableCollection<ChartViewModel> chartViewModels)
         {
             foreach (ChartViewModel chartViewModel in chartViewModels.Where(cv => true))
             {
@@ -200,136 +200,136 @@ namespace Oscilloscope.Data.CalculatedSignals
                         // The first chart of each function becomes the target. Later charts of the
                         // same function are ORed with it into a copy that replaces it here, so the
                         // charts in the caller's collection are not modified.
-                        if (mSignaCircuitBreakinglList.RDI_CB_CLOSED_1VV == null)
+                        if (mCircuitBreakingSignals.RDI_CB_CLOSED_1VV == null)
                         {
-                            mSignaCircuitBreakinglList.RDI_CB_CLOSED_1VV = chartViewModel;
+                            mCircuitBreakingSignals.RDI_CB_CLOSED_1VV = chartViewModel;
                         }
                         else
                         {
-                            // ref works here because mSignaCircuitBreakinglList is a field, so the
+                            // ref works here because mCircuitBreakingSignals is a field, so the
                             // struct member is passed directly and not a copy.
-                            MergingSignals(ref mSignaCircuitBreakinglList.RDI_CB_CLOSED_1VV, chartViewModel);
+                            MergingSignals(ref mCircuitBreakingSignals.RDI_CB_CLOSED_1VV, chartViewModel);
                         }
                         break;
 
                     case SignalFunctionType.RDI_CB_CLOSED_2VV:
-                        if (mSignaCircuitBreakinglList.RDI_CB_CLOSED_2VV == null)
+                        if (mCircuitBreakingSignals.RDI_CB_CLOSED_2VV == null)
                         {
-                            mSignaCircuitBreakinglList.RDI_CB_CLOSED_2VV = chartViewModel;
+                            mCircuitBreakingSignals.RDI_CB_CLOSED_2VV = chartViewModel;
                         }
                         else
                         {
-                            MergingSignals(ref mSignaCircuitBreakinglList.RDI_CB_CLOSED_2VV, chartViewModel);
+                            MergingSignals(ref mCircuitBreakingSignals.RDI_CB_CLOSED_2VV, chartViewModel);
                         }
                         break;
 
                     case SignalFunctionType.RDI_CB_CLOSED_SV:
-                        if (mSignaCircuitBreakinglList.RDI_CB_CLOSED_SV == null)
+                        if (mCircuitBreakingSignals.RDI_CB_CLOSED_SV == null)
                         {
-                            mSignaCircuitBreakinglList.RDI_CB_CLOSED_SV = chartViewModel;
+                            mCircuitBreakingSignals.RDI_CB_CLOSED_SV = chartViewModel;
                         }
                         else
                         {
-                            MergingSignals(ref mSignaCircuitBreakinglList.RDI_CB_CLOSED_SV, chartViewModel);
+                            MergingSignals(ref mCircuitBreakingSignals.RDI_CB_CLOSED_SV, chartViewModel);
                         }
                         break;
 
                     case SignalFunctionType.RDI_CB_OPEN_1VV:
-                        if (mSignaCircuitBreakinglList.RDI_CB_OPEN_1VV == null)
+                        if (mCircuitBreakingSignals.RDI_CB_OPEN_1VV == null)
                         {
-                            mSignaCircuitBreakinglList.RDI_CB_OPEN_1VV = chartViewModel;
+                            mCircuitBreakingSignals.RDI_CB_OPEN_1VV = chartViewModel;
                         }
                         else
                         {
-                            MergingSignals(ref mSignaCircuitBreakinglList.RDI_CB_OPEN_1VV, chartViewModel);
+                            MergingSignals(ref mCircuitBreakingSignals.RDI_CB_OPEN_1VV, chartViewModel);
                         }
                         break;
 
                     case SignalFunctionType.RDI_CB_OPEN_2VV:
-                        if (mSignaCircuitBreakinglList.RDI_CB_OPEN_2VV == null)
+                        if (mCircuitBreakingSignals.RDI_CB_OPEN_2VV == null)
                         {
-                            mSignaCircuitBreakinglList.RDI_CB_OPEN_2VV = chartViewModel;
+                            mCircuitBreakingSignals.RDI_CB_OPEN_2VV = chartViewModel;
                         }
                         else
                         {
-                            MergingSignals(ref mSignaCircuitBreakinglList.RDI_CB_OPEN_2VV, chartViewModel);
+                            MergingSignals(ref mCircuitBreakingSignals.RDI_CB_OPEN_2VV, chartViewModel);
                         }
                         break;
 
                     case SignalFunctionType.RDI_CB_OPEN_SV:
-                        if (mSignaCircuitBreakinglList.RDI_CB_OPEN_SV == null)
+                        if (mCircuitBreakingSignals.RDI_CB_OPEN_SV == null)
                         {
-                            mSignaCircuitBreakinglList.RDI_CB_OPEN_SV = chartViewModel;
+                            mCircuitBreakingSignals.RDI_CB_OPEN_SV = chartViewModel;
                         }
                         else
                         {
-                            MergingSignals(ref mSignaCircuitBreakinglList.RDI_CB_OPEN_SV, chartViewModel);
+                            MergingSignals(ref mCircuitBreakingSignals.RDI_CB_OPEN_SV, chartViewModel);
                         }
                         break;
 
                     case SignalFunctionType.V_COMM_ON_1VV:
-                        if (mSignaCircuitBreakinglList.V_COMM_ON_1VV == null)
+                        if (mCircuitBreakingSignals.V_COMM_ON_1VV == null)
                         {
-                            mSignaCircuitBreakinglList.V_COMM_ON_1VV = chartViewModel;
+                            mCircuitBreakingSignals.V_COMM_ON_1VV = chartViewModel;
                         }
                         else
                         {
-                            MergingSignals(ref mSignaCircuitBreakinglList.V_COMM_ON_1VV, chartViewModel);
+                            MergingSignals(ref mCircuitBreakingSignals.V_COMM_ON_1VV, chartViewModel);
                         }
                         break;
 
                     case SignalFunctionType.V_COMM_ON_2VV:
-                        if (mSignaCircuitBreakinglList.V_COMM_ON_2VV == null)
+                        if (mCircuitBreakingSignals.V_COMM_ON_2VV == null)
                         {
-                            mSignaCircuitBreakinglList.V_COMM_ON_2VV = chartViewModel;
+                            mCircuitBreakingSignals.V_COMM_ON_2VV = chartViewModel;
                         }
                         else
                         {
-                            MergingSignals(ref mSignaCircuitBreakinglList.V_COMM_ON_2VV, chartViewModel);
+                            MergingSignals(ref mCircuitBreakingSignals.V_COMM_ON_2VV, chartViewModel);
                         }
                         break;
 
                     case SignalFunctionType.V_COMM_ON_SV:
-                        if (mSignaCircuitBreakinglList.V_COMM_ON_SV == null)
+                        if (mCircuitBreakingSignals.V_COMM_ON_SV == null)
                         {
-                            mSignaCircuitBreakinglList.V_COMM_ON_SV = chartViewModel;
+                            mCircuitBreakingSignals.V_COMM_ON_SV = chartViewModel;
                         }
                         else
                         {
-                            MergingSignals(ref mSignaCircuitBreakinglList.V_COMM_ON_SV, chartViewModel);
+                            MergingSignals(ref mCircuitBreakingSignals.V_COMM_ON_SV, chartViewModel);
                         }
                         break;
 
                     case SignalFunctionType.V_COMM_OFF_1VV:
-                        if (mSignaCircuitBreakinglList.V_COMM_OFF_1VV == null)
+                        if (mCircuitBreakingSignals.V_COMM_OFF_1VV == null)
                         {
-                            mSignaCircuitBreakinglList.V_COMM_OFF_1VV = chartViewModel;
+                            mCircuitBreakingSignals.V_COMM_OFF_1VV = chartViewModel;
                         }
                         else
                         {
-                           MergingSignals(ref mSignaCircuitBreakinglList.V_COMM_OFF_1VV, chartViewModel);
+                           MergingSignals(ref mCircuitBreakingSignals.V_COMM_OFF_1VV, chartViewModel);
                         }
                         break;
 
                     case SignalFunctionType.V_COMM_OFF_2VV:
-                        if (mSignaCircuitBreakinglList.V_COMM_OFF_2VV == null)
+                        if (mCircuitBreakingSignals.V_COMM_OFF_2VV == null)
                         {
-                            mSignaCircuitBreakinglList.V_COMM_OFF_2VV = chartViewModel;
+                            mCircuitBreakingSignals.V_COMM_OFF_2VV = chartViewModel;
                         }
                         else
                         {
-                            MergingSignals(ref mSignaCircuitBreakinglList.V_COMM_OFF_2VV, chartViewModel);
+                            MergingSignals(ref mCircuitBreakingSignals.V_COMM_OFF_2VV, chartViewModel);
                         }
                         break;
 
                     case SignalFunctionType.V_COMM_OFF_SV:
-                        if (mSignaCircuitBreakinglList.V_COMM_OFF_SV == null)
+                        if (mCircuitBreakingSignals.V_COMM_OFF_SV == null)
                         {
-                            mSignaCircuitBreakinglList.V_COMM_OFF_SV = chartViewModel;
+                            mCircuitBreakingSignals.V_COMM_OFF_SV = chartViewModel;
                         }
                         else
                         {
-                            MergingSignals(ref mSignaCircuitBreakinglList.V_COMM_OFF_SV, chartViewModel);
+                            MergingSignals(ref mCircuitBreakingSignals.V_COMM_OFF_SV, chartViewModel);
                         }
                         break;
 
@@ -337,7 +337,7 @@ namespace Oscilloscope.Data.CalculatedSignals
             }
         }
 
-        private struct SignaCircuitBreakinglList
+        private struct CircuitBreakingSignals
         {
             public ChartViewModel RDI_CB_CLOSED_1VV;
             public ChartViewModel RDI_CB_CLOSED_2VV;
@@ -353,24 +353,24 @@ namespace Oscilloscope.Data.CalculatedSignals
             public ChartViewModel V_COMM_OFF_SV;
         }
 
-        private SignaCircuitBreakinglList SetSignalNull()
+        private CircuitBreakingSignals SetSignalNull()
         {
-            SignaCircuitBreakinglList signaCircuitBreakinglList;
+            CircuitBreakingSignals circuitBreakingSignals;
 
-            signaCircuitBreakinglList.RDI_CB_CLOSED_1VV = null;
-            signaCircuitBreakinglList.RDI_CB_CLOSED_2VV = null;
-            signaCircuitBreakinglList.RDI_CB_CLOSED_SV = null;
-            signaCircuitBreakinglList.RDI_CB_OPEN_1VV = null;
-            signaCircuitBreakinglList.RDI_CB_OPEN_2VV = null;
-            signaCircuitBreakinglList.RDI_CB_OPEN_SV = null;
-            signaCircuitBreakinglList.V_COMM_ON_1VV = null;
-            signaCircuitBreakinglList.V_COMM_ON_2VV = null;
-            signaCircuitBreakinglList.V_COMM_ON_SV = null;
-            signaCircuitBreakinglList.V_COMM_OFF_1VV = null;
-            signaCircuitBreakinglList.V_COMM_OFF_2VV = null;
-            signaCircuitBreakinglList.V_COMM_OFF_SV = null;
+            circuitBreakingSignals.RDI_CB_CLOSED_1VV = null;
+            circuitBreakingSignals.RDI_CB_CLOSED_2VV = null;
+            circuitBreakingSignals.RDI_CB_CLOSED_SV = null;
+            circuitBreakingSignals.RDI_CB_OPEN_1VV = null;
+            circuitBreakingSignals.RDI_CB_OPEN_2VV = null;
+            circuitBreakingSignals.RDI_CB_OPEN_SV = null;
+            circuitBreakingSignals.V_COMM_ON_1VV = null;
+            circuitBreakingSignals.V_COMM_ON_2VV = null;
+            circuitBreakingSignals.V_COMM_ON_SV = null;
+            circuitBreakingSignals.V_COMM_OFF_1VV = null;
+            circuitBreakingSignals.V_COMM_OFF_2VV = null;
+            circuitBreakingSignals.V_COMM_OFF_SV = null;
 
-            return signaCircuitBreakinglList;
+            return circuitBreakingSignals;
         }
 
         /// <summary>
