@@ -35,9 +35,9 @@ namespace Oscilloscope.Data.CalculatedSignals
 
         #region Field VM
 
-        private DiscretSetpointType mSelectedDiscretTypes;
+        private DiscretSetpointType mSelectedDiscreteType;
 
-        private ObservableCollection<DiscretSetpointType> mDiscretTypesList;
+        private ObservableCollection<DiscretSetpointType> mDiscreteTypesList;
 
         private CircuitBreakingSignals mCircuitBreakingSignals;
 
@@ -49,19 +49,19 @@ namespace Oscilloscope.Data.CalculatedSignals
         /// <summary>
         /// Тип контакта
         /// </summary>
-        public DiscretSetpointType SelectedDiscretTypes
+        public DiscretSetpointType SelectedDiscreteType
         {
-            get => mSelectedDiscretTypes;
+            get => mSelectedDiscreteType;
 
             set
             {
-                if (Set(ref mSelectedDiscretTypes, value))
+                if (Set(ref mSelectedDiscreteType, value))
                 {
                     // The relay delay is kept in milliseconds: 8 ms for ordinary (O) contacts and
                     // 3 ms for fast (SO) contacts.
-                    if (mSelectedDiscretTypes.Type == DiscretType.O)
+                    if (mSelectedDiscreteType.Type == DiscretType.O)
                         mOutputRelayTime = 8;
-                    if (mSelectedDiscretTypes.Type == DiscretType.SO)
+                    if (mSelectedDiscreteType.Type == DiscretType.SO)
                         mOutputRelayTime = 3;
                     // Every *_Text value depends on mOutputRelayTime, so all six are re-raised
                     // whenever the contact type changes.
@@ -79,7 +79,7 @@ namespace Oscilloscope.Data.CalculatedSignals
         /// <summary>
         /// Список типов коммутируемых ключей
         /// </summary>
-        public ObservableCollection<DiscretSetpointType> DiscretTypesList => mDiscretTypesList;
+        public ObservableCollection<DiscretSetpointType> DiscreteTypesList => mDiscreteTypesList;
 
         // Время сигнализации включения 1 в/в
         public double TurnOnTime_1VV => mTurnOnTime_1VV;
@@ -137,7 +137,7 @@ namespace Oscilloscope.Data.CalculatedSignals
 
         public CalculationCircuitBreakingTime()
         {
-            mDiscretTypesList = new ObservableCollection<DiscretSetpointType>
+            mDiscreteTypesList = new ObservableCollection<DiscretSetpointType>
             {
                 new DiscretSetpointType
                 {
@@ -153,7 +153,7 @@ namespace Oscilloscope.Data.CalculatedSignals
             };
 
             // Index 1 is the SO entry, so the setter sets the 3 ms delay.
-            SelectedDiscretTypes = DiscretTypesList[1];
+            SelectedDiscreteType = DiscreteTypesList[1];
 
         }
 
