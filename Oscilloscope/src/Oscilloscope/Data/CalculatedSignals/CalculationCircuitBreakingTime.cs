@@ -390,8 +390,7 @@ namespace Oscilloscope.Data.CalculatedSignals
                 // Samples are paired by index, so twoSignal must have at least as many samples as
                 // oneSignal, on the same time base. X always comes from oneSignal.
                 double yTwo = twoSignal.ChartOne.ComplexValues[i].Point.Y;
-                double y = Math.Max(yOne, yTwo);
-                points[i] = new DataPoint(x, y);
+                points[i] = new DataPoint(x, Math.Max(yOne, yTwo));
                 complexes[i] = new DataPointComplex(points[i]);
             }
 
