@@ -112,7 +112,7 @@ namespace Oscilloscope.Data.CalculatedSignals
 
         #endregion
 
-        #region Feild
+        #region Field
 
         /// <summary>
         /// Same value as the SO delay, which the constructor selects by default.
@@ -188,7 +188,7 @@ namespace Oscilloscope.Data.CalculatedSignals
 
         #endregion
 
-        #region Privat
+        #region Private
 
         private void FindCircuitBreakingSignals(ref ObservableCollection<ChartViewModel> chartViewModels)
         {
