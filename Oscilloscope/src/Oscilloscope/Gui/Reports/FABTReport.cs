@@ -264,8 +264,8 @@ namespace Oscilloscope.Gui.Reports
 
                             // Switching detection needs HealthySection and operationPointIndex
                             // from FindEmergencySection.
-                            DetectSwitchiTimeByZeroVoltage(reportSignals, calculateSignals);
-                            DetectSwitchiTimeByCurrent(reportSignals, calculateSignals);
+                            DetectSwitchingTimeByZeroVoltage(reportSignals, calculateSignals);
+                            DetectSwitchingTimeByCurrent(reportSignals, calculateSignals);
 
                             // This angle is taken at the operation point before
                             // FindEmergencySignal runs, because that method stores
@@ -1139,7 +1139,7 @@ namespace Oscilloscope.Gui.Reports
         /// </summary>
         /// <param name="reportSignals">Собранные сигналы для отчёта</param>
         /// <param name="calculateSignals">Рассчитанные сигналы для отчёта</param>
-        private void DetectSwitchiTimeByCurrent(ReportSignals reportSignals, CalculateSignals calculateSignals)
+        private void DetectSwitchingTimeByCurrent(ReportSignals reportSignals, CalculateSignals calculateSignals)
         {
             int healthySection = calculateSignals.HealthySection;
 
@@ -1174,7 +1174,7 @@ namespace Oscilloscope.Gui.Reports
         /// </summary>
         /// <param name="reportSignals">Собранные сигналы для отчёта</param>
         /// <param name="calculateSignals">Рассчитанные сигналы для отчёта</param>
-        private void DetectSwitchiTimeByZeroVoltage(ReportSignals reportSignals, CalculateSignals calculateSignals)
+        private void DetectSwitchingTimeByZeroVoltage(ReportSignals reportSignals, CalculateSignals calculateSignals)
         {
             // Switching is looked for in 3U0 of the section opposite the faulted one. If that
             // section has no neutral-voltage channel, the fields keep their initial zeros.
