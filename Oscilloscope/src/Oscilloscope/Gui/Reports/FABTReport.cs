@@ -1497,7 +1497,7 @@ namespace Oscilloscope.Gui.Reports
                 FindSignalVoltage(reportSignals, bus);
                 FindSignalCurrent(reportSignals, bus);
                 FindSignalAdaptiveThreshold(reportSignals, bus);
-                FindSignalDiscret(reportSignals, bus);
+                FindSignalDiscrete(reportSignals, bus);
             }
         }
 
@@ -1666,7 +1666,7 @@ namespace Oscilloscope.Gui.Reports
         /// </summary>
         /// <param name="reportSignals">Собранные сигналы для отчёта</param>
         /// <param name="bus">Индекс секции шин</param>
-        private void FindSignalDiscret(ReportSignals reportSignals, int bus)
+        private void FindSignalDiscrete(ReportSignals reportSignals, int bus)
         {
             var discretes = mFileViewModel.ChartViews.Where(cvm =>
                 cvm.SectionNumber == (bus + 1).ToString() &&
