@@ -1977,10 +1977,10 @@ namespace Oscilloscope.Gui.Reports
                     var unit = OscConstants.GetMultipleUnit(PrimaryValue, Unit ?? string.Empty);
                     // A null format falls back to F2, and an empty or blank string drops the
                     // format specifier altogether.
-                    var formaString = PrimaryValueFormatString ?? "F2";
-                    if (!string.IsNullOrWhiteSpace(formaString))
-                        formaString = ":" + formaString;
-                    return string.Format("{0" + formaString + "} {1}", value, unit);
+                    var formatString = PrimaryValueFormatString ?? "F2";
+                    if (!string.IsNullOrWhiteSpace(formatString))
+                        formatString = ":" + formatString;
+                    return string.Format("{0" + formatString + "} {1}", value, unit);
                 }
             }
 
@@ -1993,10 +1993,10 @@ namespace Oscilloscope.Gui.Reports
                     var value = OscConstants.GetMultipleValue(SecondaryValue);
                     var unit = OscConstants.GetMultipleUnit(SecondaryValue, Unit ?? string.Empty);
                     // Secondary values default to three decimals.
-                    var formaString = SecondaryValueFormatString ?? "F3";
-                    if (!string.IsNullOrWhiteSpace(formaString))
-                        formaString = ":" + formaString;
-                    return string.Format("{0" + formaString + "} {1}", value, unit);
+                    var formatString = SecondaryValueFormatString ?? "F3";
+                    if (!string.IsNullOrWhiteSpace(formatString))
+                        formatString = ":" + formatString;
+                    return string.Format("{0" + formatString + "} {1}", value, unit);
                 }
             }
 
