@@ -1235,7 +1235,7 @@ namespace Oscilloscope.Gui.Reports
             ChartData chartDataVBC = (reportSignals.Ubc[emergencySection] ?? calculateSignals.Ubc[emergencySection]).ChartOne;
             ChartData chartDataVCA = (reportSignals.Uca[emergencySection] ?? calculateSignals.Uca[emergencySection]).ChartOne;
 
-            double div2max = Math.Max(chartDataVAB.A1Max, Math.Max(chartDataVBC.A1Max, chartDataVCA.A1Max));
+            double lineVoltageA1Max = Math.Max(chartDataVAB.A1Max, Math.Max(chartDataVBC.A1Max, chartDataVCA.A1Max));
 
             double v;
             double u;
@@ -1247,9 +1247,9 @@ namespace Oscilloscope.Gui.Reports
                 // This is the change in fundamental magnitude between neighbouring samples,
                 // relative to the largest A1Max of the three line voltages, per millisecond of
                 // sample step. The step is taken from Uab for all three voltages.
-                v = (chartDataVAB.ComplexValues[i].A1.Magnitude - chartDataVAB.ComplexValues[i - 1].A1.Magnitude) / div2max / (chartDataVAB.ComplexValues[1].Point.X);
-                u = (chartDataVBC.ComplexValues[i].A1.Magnitude - chartDataVBC.ComplexValues[i - 1].A1.Magnitude) / div2max / (chartDataVAB.ComplexValues[1].Point.X); ;
-                w = (chartDataVCA.ComplexValues[i].A1.Magnitude - chartDataVCA.ComplexValues[i - 1].A1.Magnitude) / div2max / (chartDataVAB.ComplexValues[1].Point.X); ;
+                v = (chartDataVAB.ComplexValues[i].A1.Magnitude - chartDataVAB.ComplexValues[i - 1].A1.Magnitude) / lineVoltageA1Max / (chartDataVAB.ComplexValues[1].Point.X);
+                u = (chartDataVBC.ComplexValues[i].A1.Magnitude - chartDataVBC.ComplexValues[i - 1].A1.Magnitude) / lineVoltageA1Max / (chartDataVAB.ComplexValues[1].Point.X); ;
+                w = (chartDataVCA.ComplexValues[i].A1.Magnitude - chartDataVCA.ComplexValues[i - 1].A1.Magnitude) / lineVoltageA1Max / (chartDataVAB.ComplexValues[1].Point.X); ;
 
                 // The fault starts where any line voltage changes by more than 0.3 % of that
                 // maximum per millisecond. For example, a 0.2 kV step over 0.5 ms against 100 kV
