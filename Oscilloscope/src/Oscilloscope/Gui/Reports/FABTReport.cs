@@ -671,7 +671,7 @@ namespace Oscilloscope.Gui.Reports
                                         (chartView.SignalFunctionType == SignalFunctionType.Alpha) ||
                                         (chartView.SignalFunctionType == SignalFunctionType.I_Treduce))
                                     {
-                                        report.AddPlot((PlotModel)chartView.Model, 
+                                        report.AddPlot(chartView.Model, 
                                             string.Format("{0}, Визир 1 Y: {1:F3} {2}, СКЗ: {3:F3} {4}, A1: {5:F3} {6}",
                                             chartView.Channel, chartView.CursorXYValueYDisplay, chartView.CursorXYValueYUnit, chartView.RmsDisplay, chartView.RmsUnit, chartView.A1Display, chartView.A1Unit),
                                             800, 200);
