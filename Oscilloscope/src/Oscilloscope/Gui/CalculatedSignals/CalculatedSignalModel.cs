@@ -461,7 +461,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
             };
 
             //Phase current
-            var inputIPhaceInitialize = new[]
+            var inputIPhaseInitialize = new[]
             {
                 new InputValueField("I", mFileViewModel, FILTER_I)
             };
@@ -942,7 +942,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
                 new InputValueField(inputCurrentSymmetric)
             }, "i");
 
-            var gCurrentPhaceGroup = new ValueGroup("Токи", new[]
+            var gCurrentPhaseGroup = new ValueGroup("Токи", new[]
             {
                 new InputValueField(inputCurrentSymmetric)
             }, "i");
@@ -952,7 +952,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
                 new InputValueField(inputVoltageSymmetric)
             }, "i");
 
-            var gVoltagePhaceGroup = new ValueGroup("Напряжения", new[]
+            var gVoltagePhaseGroup = new ValueGroup("Напряжения", new[]
             {
                 new InputValueField(inputVoltageSymmetric)
             }, "i");
@@ -1015,7 +1015,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
 
             var gI12CurrentGroup = new ValueGroup("Фазные токи", inputI12Initialize);
 
-            var gIPhaceCurrentGroup = new ValueGroup("Фазный ток", inputIPhaceInitialize);
+            var gIPhaseCurrentGroup = new ValueGroup("Фазный ток", inputIPhaseInitialize);
 
             var gUABCVoltageGroup = new ValueGroup("Фазные напряжения", inputUInitialize);
 
@@ -1025,7 +1025,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
 
             var gUABCSection2VoltageGroup = new ValueGroup("Фазные напряжения СШ2", inputUBC3Initialize, "2");
 
-            var gUPhaceVoltageGroup = new ValueGroup("Фазное напряжение", input3UInitialize);
+            var gUPhaseVoltageGroup = new ValueGroup("Фазное напряжение", input3UInitialize);
 
             var g3I0UGroup = new ValueGroup("Физические сигналы нулевой последовательности", input3IUPhaceInitialize);
 
@@ -1168,7 +1168,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
                     new InputValueGroup(gSectionNumberGroup),
                     new InputValueGroup(gCurrentSymmetricGroup),
                     new InputValueGroup(gIABCCurrentGroup, 1),
-                    new InputValueGroup(gIPhaceCurrentGroup, 2)
+                    new InputValueGroup(gIPhaseCurrentGroup, 2)
                 },
                 false,
                 false)
@@ -1182,9 +1182,9 @@ namespace Oscilloscope.Gui.CalculatedSignals
                 new[]
                 {
                     new InputValueGroup(gSectionNumberGroup),
-                    new InputValueGroup(gCurrentPhaceGroup),
+                    new InputValueGroup(gCurrentPhaseGroup),
                     new InputValueGroup(gIABCCurrentGroup, 1),
-                    new InputValueGroup(gIPhaceCurrentGroup, 2)
+                    new InputValueGroup(gIPhaseCurrentGroup, 2)
                 },
                 false,
                 false)
@@ -1361,7 +1361,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
                     new InputValueGroup(gSectionNumberGroup),
                     new InputValueGroup(gVoltageSymmetricGroup),
                     new InputValueGroup(gUABCVoltageGroup, 1),
-                    new InputValueGroup(gUPhaceVoltageGroup, 2)
+                    new InputValueGroup(gUPhaseVoltageGroup, 2)
                 },
                 false,
                 false)
@@ -1375,9 +1375,9 @@ namespace Oscilloscope.Gui.CalculatedSignals
                 new[]
                 {
                     new InputValueGroup(gSectionNumberGroup),
-                    new InputValueGroup(gVoltagePhaceGroup),
+                    new InputValueGroup(gVoltagePhaseGroup),
                     new InputValueGroup(gUABCVoltageGroup, 1),
-                    new InputValueGroup(gUPhaceVoltageGroup, 2)
+                    new InputValueGroup(gUPhaseVoltageGroup, 2)
                 },
                 false,
                 false)
@@ -1522,7 +1522,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
 
             // The PDR formulas take the voltages of both bus sections at once, and the section
             // pick only renames the item.
-            var formulaStraghtSequence = new FormulaItem(256, null, "picon",
+            var formulaStraightSequence = new FormulaItem(256, null, "picon",
                 new PDR_PositiveSequenceFormula(),
                 new[]
                 {
@@ -1566,7 +1566,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
                 }
             };
 
-            var formulaPhaceSequence = new FormulaItem(258, null, "picon",
+            var formulaPhaseSequence = new FormulaItem(258, null, "picon",
                 new PDR_PhaseFormula(mFileViewModel.Data.PointCount, mFileViewModel.Data.CountPointPeriod, mFileViewModel.Data.CoefficientDFT),
                 new[]
                 {
@@ -1804,9 +1804,9 @@ namespace Oscilloscope.Gui.CalculatedSignals
                 currentNodeVoltage.Children.Add(formulaRealVoltage);
 
                 currentNodePower.Children.Add(formulaStraightSequencePower);
-                currentNodePower.Children.Add(formulaStraghtSequence);
+                currentNodePower.Children.Add(formulaStraightSequence);
                 currentNodePower.Children.Add(formulaReverseSequence);
-                currentNodePower.Children.Add(formulaPhaceSequence);
+                currentNodePower.Children.Add(formulaPhaseSequence);
 
                 currentNodeFrequency.Children.Add(formulaDerivativeFreqValue);
             }
