@@ -1353,8 +1353,8 @@ namespace Oscilloscope.Gui.CalculatedSignals
             };
 
             // This item holds RealPartVoltageFormula with the positive, negative and phase
-            // selector, while formulaRealVoltage holds AllegedPartVoltageFormula.
-            var formulaAllegedVoltage = new FormulaItem(237, null, "uicon",
+            // selector, while formulaAllegedVoltage holds AllegedPartVoltageFormula.
+            var formulaRealVoltage = new FormulaItem(237, null, "uicon",
                 new RealPartVoltageFormula(mFileViewModel.Data.PointCount),
                 new[]
                 {
@@ -1370,7 +1370,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
                 ResetNameTextToName = true
             };
 
-            var formulaRealVoltage = new FormulaItem(238, null, "uicon",
+            var formulaAllegedVoltage = new FormulaItem(238, null, "uicon",
                 new AllegedPartVoltageFormula(mFileViewModel.Data.PointCount),
                 new[]
                 {
@@ -1800,8 +1800,8 @@ namespace Oscilloscope.Gui.CalculatedSignals
                 currentNodeCurrent.Children.Add(formulaCalculatedPhaseB);
                 currentNodeCurrent.Children.Add(formulaDifferential);
 
-                currentNodeVoltage.Children.Add(formulaAllegedVoltage);
                 currentNodeVoltage.Children.Add(formulaRealVoltage);
+                currentNodeVoltage.Children.Add(formulaAllegedVoltage);
 
                 currentNodePower.Children.Add(formulaStraightSequencePower);
                 currentNodePower.Children.Add(formulaStraightSequence);
