@@ -380,7 +380,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
             #region 1.Семейство входов
 
             //signal
-            var input1AInitialize = new[]
+            var inputSignalInitialize = new[]
             {
                 new InputValueField(CalculatedSignalFormula.XKey, mFileViewModel, FILTER_ANALOG)
                 {
@@ -389,7 +389,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
             };
 
             //signals 1 and 2
-            var input4AInitialize = new[]
+            var inputTwoSignalsInitialize = new[]
             {
                 new InputValueField("1.X", mFileViewModel, FILTER_ANALOG)
                 {
@@ -402,7 +402,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
             };
 
             //Two signals
-            var input2AInitialize = new[]
+            var inputUIInitialize = new[]
             {
                 new InputValueField("U", mFileViewModel, FILTER_ANALOG)
                 {
@@ -439,7 +439,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
             };
 
             //Ua Ub Uc of section 2
-            var inputUBC3Initialize = new[]
+            var inputUSection2Initialize = new[]
             {
                 new InputValueField("Ua", mFileViewModel, FILTER_U),
                 new InputValueField("Ub", mFileViewModel, FILTER_U),
@@ -467,13 +467,13 @@ namespace Oscilloscope.Gui.CalculatedSignals
             };
 
             //Phase voltage
-            var input3UInitialize = new[]
+            var inputUPhaseInitialize = new[]
             {
                 new InputValueField("U", mFileViewModel, FILTER_U)
             };
 
             //Three times zero sequence voltage and current
-            var input3IUPhaceInitialize = new[]
+            var inputZeroSequenceInitialize = new[]
             {
                 new InputValueField("3U0", mFileViewModel, FILTER_U),
                 new InputValueField("3I0", mFileViewModel, FILTER_I)
@@ -1003,11 +1003,11 @@ namespace Oscilloscope.Gui.CalculatedSignals
                 mResistanceName
             });
 
-            var gSignalGroup = new ValueGroup("Сигнал", input1AInitialize);
+            var gSignalGroup = new ValueGroup("Сигнал", inputSignalInitialize);
 
-            var gIABCGroup = new ValueGroup("Сигналы", input4AInitialize);
+            var gTwoSignalsGroup = new ValueGroup("Сигналы", inputTwoSignalsInitialize);
 
-            var gUIGroup = new ValueGroup("Произвольные сигналы", input2AInitialize);
+            var gUIGroup = new ValueGroup("Произвольные сигналы", inputUIInitialize);
 
             var gIABCCurrentGroup = new ValueGroup("Фазные токи", inputIInitialize);
 
@@ -1023,11 +1023,11 @@ namespace Oscilloscope.Gui.CalculatedSignals
             // formulas. These groups are never re-tagged by a section trigger.
             var gUABCSection1VoltageGroup = new ValueGroup("Фазные напряжения СШ1", inputUSection1Initialize, "1");
 
-            var gUABCSection2VoltageGroup = new ValueGroup("Фазные напряжения СШ2", inputUBC3Initialize, "2");
+            var gUABCSection2VoltageGroup = new ValueGroup("Фазные напряжения СШ2", inputUSection2Initialize, "2");
 
-            var gUPhaseVoltageGroup = new ValueGroup("Фазное напряжение", input3UInitialize);
+            var gUPhaseVoltageGroup = new ValueGroup("Фазное напряжение", inputUPhaseInitialize);
 
-            var g3I0UGroup = new ValueGroup("Физические сигналы нулевой последовательности", input3IUPhaceInitialize);
+            var g3I0UGroup = new ValueGroup("Физические сигналы нулевой последовательности", inputZeroSequenceInitialize);
 
             var gKFLGroup = new ValueGroup("Параметры", new[]
             {
@@ -1605,7 +1605,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
                 NameLabelText = "Название канала",
                 ResetNameTextToName = true,
                 TriggerAction = TriggerSignal,
-                TriggerInputValueField = input1AInitialize
+                TriggerInputValueField = inputSignalInitialize
             };
 
             var formulaDerivativeFreqValue = new FormulaItem(272, null, "freqicon",
@@ -1623,7 +1623,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
                 NameLabelText = "Название канала",
                 ResetNameTextToName = true,
                 TriggerAction = TriggerSignal,
-                TriggerInputValueField = input1AInitialize
+                TriggerInputValueField = inputSignalInitialize
             };
             var formulaSignalAmplitude = new FormulaItem(281, null, "ficon",
                 new TwoHarmonicValueFormula(),
@@ -1637,7 +1637,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
                 NameLabelText = "Название канала",
                 ResetNameTextToName = true,
                 TriggerAction = TriggerSignal,
-                TriggerInputValueField = input1AInitialize
+                TriggerInputValueField = inputSignalInitialize
             };
 
             var formulaSignalDerivative = new FormulaItem(282, null, "ficon",
@@ -1656,7 +1656,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
                 NameLabelText = "Название канала",
                 ResetNameTextToName = true,
                 TriggerAction = TriggerSignal,
-                TriggerInputValueField = input1AInitialize
+                TriggerInputValueField = inputSignalInitialize
             };
 
             var formulaSignalAmplitudeAverage = new FormulaItem(283, null, "ficon",
@@ -1675,7 +1675,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
                 NameLabelText = "Название канала",
                 ResetNameTextToName = true,
                 TriggerAction = TriggerSignal,
-                TriggerInputValueField = input1AInitialize
+                TriggerInputValueField = inputSignalInitialize
             };
 
             var formulaAngleSequence = new FormulaItem(291, null, "aicon",
@@ -1711,7 +1711,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
                     new InputValueGroup(gTwoSignalsAngleValueGroup),
                     new InputValueGroup(gUABCSection1VoltageGroup, 1),
                     new InputValueGroup(gUABCSection2VoltageGroup, 1),
-                    new InputValueGroup(gIABCGroup, 2)
+                    new InputValueGroup(gTwoSignalsGroup, 2)
                 },
                 mFileViewModel.CopySourcePoints,
                 mFileViewModel.ExtendedMode)
