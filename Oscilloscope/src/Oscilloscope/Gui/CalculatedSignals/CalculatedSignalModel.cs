@@ -357,7 +357,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
         /// attached to formulas whose group 0 is that two-field group, as formulas 217, 218 and 239
         /// are.
         /// </summary>
-        private static bool GetLu(FormulaItem fi)
+        private static bool GetShowLikeSinWave(FormulaItem fi)
         {
             return fi.InputGroups[0].InputFields[1].FloatValue.Real != 0;
         }
@@ -687,7 +687,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
                 }
             };
 
-            // This shares the section field's label width so the two line up in one group. GetLu
+            // This shares the section field's label width so the two line up in one group. GetShowLikeSinWave
             // reads it as the second field of that group.
             var inputShowLikeSinWave = new InputValueField("SinWave", null)
             {
@@ -957,7 +957,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
                 new InputValueField(inputVoltageSymmetric)
             }, "i");
 
-            // The checkbox must stay second, since GetLu reads it by index 1.
+            // The checkbox must stay second, since GetShowLikeSinWave reads it by index 1.
             var gSectionNumberUsinusGroup = new ValueGroup("Основные параметры", new[]
             {
                 mSectionNumber,
@@ -1210,7 +1210,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
                 {
                     mSectionNumber
                 },
-                GetUsePointValues = GetLu
+                GetUsePointValues = GetShowLikeSinWave
             };
 
             var formulaDifferential = new FormulaItem(218, null, "iicon",
@@ -1230,7 +1230,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
                 {
                     mSectionNumber
                 },
-                GetUsePointValues = GetLu
+                GetUsePointValues = GetShowLikeSinWave
             };
 
             var formulaStraightSequentialVoltage = new FormulaItem(231, null, "uicon",
@@ -1387,7 +1387,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
             };
 
             // The name follows both the line-voltage choice and the section choice. Group 0 is the
-            // sinusoid group, as GetLu requires.
+            // sinusoid group, as GetShowLikeSinWave requires.
             var formulaLineVoltage = new FormulaItem(239, null, "uicon",
                 new LineVoltageFormula(mFileViewModel.Data.PointCount, mFileViewModel.Data.CountPointPeriod, mFileViewModel.Data.CoefficientDFT),
                 new[]
@@ -1407,7 +1407,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
                     mSectionNumber,
                     mLineVoltageName
                 },
-                GetUsePointValues = GetLu
+                GetUsePointValues = GetShowLikeSinWave
             };
 
             // The four power items share the section and harmonic groups, so the harmonic trigger
