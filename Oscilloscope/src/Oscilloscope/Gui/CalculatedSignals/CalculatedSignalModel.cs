@@ -1954,7 +1954,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
             {
                 // Every selected item except the user editor is passed as this whole model, and
                 // the file view model reads the selection from it.
-                mFileViewModel.AddCalculatedSignal(this, -2, FileViewModel.ChartInsertPosition.AfterAnalog);
+                mFileViewModel.AddCalculatedSignal(this, FileViewModel.PLOT_COLOR_INDEX_SEQUENCE, FileViewModel.ChartInsertPosition.AfterAnalog);
             }
 
             if (res)
