@@ -2234,8 +2234,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
         {
             // The function name and "()" are always appended at the end of the formula text, never
             // at the cursor. The user fills in the arguments.
-            var f = mFormulaString.Text + inputValue.Label + "()";
-            mFormulaString.Text = f;
+            mFormulaString.Text = mFormulaString.Text + inputValue.Label + "()";
         }
 
         #endregion AddSymbolFunction
