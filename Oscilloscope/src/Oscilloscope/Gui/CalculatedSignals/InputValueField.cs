@@ -749,9 +749,9 @@ namespace Oscilloscope.Gui.CalculatedSignals
             // applyCurrentValues set.
             if (!applyCurrentValues || SelectedItem == null)
             {
-                IEnumerable<ChartViewModel> temp1 = null;
-                IEnumerable<ChartViewModel> temp2 = null;
-                IEnumerable<ChartViewModel> temp3 = null;
+                IEnumerable<ChartViewModel> sectionCharts = null;
+                IEnumerable<ChartViewModel> locationCharts = null;
+                IEnumerable<ChartViewModel> phaseCharts = null;
                 // With no tag given, sections are matched against "1".
                 if (tag == null)
                     tag = "1";
@@ -765,87 +765,87 @@ namespace Oscilloscope.Gui.CalculatedSignals
                         // Only recorded channels are candidates, never a CalculatedSignalData. The
                         // section test is a substring match: with tag "1", SectionNumber "12" also
                         // matches.
-                        temp1 = Values.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.SectionNumber.IndexOf(tag, StringComparison.CurrentCultureIgnoreCase) >= 0);
+                        sectionCharts = Values.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.SectionNumber.IndexOf(tag, StringComparison.CurrentCultureIgnoreCase) >= 0);
                         // Location preference is BusbarSection, then CableLine, then NotDefined.
                         // Each fallback is tried only when the previous one found nothing.
-                        temp2 = temp1.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("BusbarSection", StringComparison.CurrentCultureIgnoreCase) >= 0);
+                        locationCharts = sectionCharts.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("BusbarSection", StringComparison.CurrentCultureIgnoreCase) >= 0);
                         // The queries are deferred, so each Count() re-runs the filter over
                         // Values.
-                        if (temp2.Count() < 1)
-                            temp2 = temp1.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("CableLine", StringComparison.CurrentCultureIgnoreCase) >= 0);
-                        if (temp2.Count() < 1)
-                            temp2 = temp1.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("NotDefined", StringComparison.CurrentCultureIgnoreCase) >= 0);
+                        if (locationCharts.Count() < 1)
+                            locationCharts = sectionCharts.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("CableLine", StringComparison.CurrentCultureIgnoreCase) >= 0);
+                        if (locationCharts.Count() < 1)
+                            locationCharts = sectionCharts.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("NotDefined", StringComparison.CurrentCultureIgnoreCase) >= 0);
                         // A channel without a phase (a digital channel of a 1991 record) is never
                         // picked. PhaseName is matched as a case-insensitive substring, so "AB" and "CA"
                         // also pass the "A" test. The pick then depends on the order of Values.
-                        temp3 = temp2.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.PhaseName?.IndexOf("A", StringComparison.CurrentCultureIgnoreCase) >= 0);
+                        phaseCharts = locationCharts.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.PhaseName?.IndexOf("A", StringComparison.CurrentCultureIgnoreCase) >= 0);
                     }
                     else if ((mLabel.Contains("Ib") || mLabel.Contains("Ub")) && !mLabel.Contains("Ubc"))
                     {
-                        temp1 = Values.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.SectionNumber.IndexOf(tag, StringComparison.CurrentCultureIgnoreCase) >= 0);
-                        temp2 = temp1.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("BusbarSection", StringComparison.CurrentCultureIgnoreCase) >= 0);
-                        if (temp2.Count() < 1)
-                            temp2 = temp1.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("CableLine", StringComparison.CurrentCultureIgnoreCase) >= 0);
-                        if (temp2.Count() < 1)
-                            temp2 = temp1.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("NotDefined", StringComparison.CurrentCultureIgnoreCase) >= 0);
-                        temp3 = temp2.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.PhaseName?.IndexOf("B", StringComparison.CurrentCultureIgnoreCase) >= 0);
+                        sectionCharts = Values.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.SectionNumber.IndexOf(tag, StringComparison.CurrentCultureIgnoreCase) >= 0);
+                        locationCharts = sectionCharts.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("BusbarSection", StringComparison.CurrentCultureIgnoreCase) >= 0);
+                        if (locationCharts.Count() < 1)
+                            locationCharts = sectionCharts.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("CableLine", StringComparison.CurrentCultureIgnoreCase) >= 0);
+                        if (locationCharts.Count() < 1)
+                            locationCharts = sectionCharts.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("NotDefined", StringComparison.CurrentCultureIgnoreCase) >= 0);
+                        phaseCharts = locationCharts.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.PhaseName?.IndexOf("B", StringComparison.CurrentCultureIgnoreCase) >= 0);
                     }
                     else if ((mLabel.Contains("Ic") || mLabel.Contains("Uc")) && !mLabel.Contains("Uca"))
                     {
-                        temp1 = Values.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.SectionNumber.IndexOf(tag, StringComparison.CurrentCultureIgnoreCase) >= 0);
-                        temp2 = temp1.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("BusbarSection", StringComparison.CurrentCultureIgnoreCase) >= 0);
-                        if (temp2.Count() < 1)
-                            temp2 = temp1.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("CableLine", StringComparison.CurrentCultureIgnoreCase) >= 0);
-                        if (temp2.Count() < 1)
-                            temp2 = temp1.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("NotDefined", StringComparison.CurrentCultureIgnoreCase) >= 0);
-                        temp3 = temp2.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.PhaseName?.IndexOf("C", StringComparison.CurrentCultureIgnoreCase) >= 0);
+                        sectionCharts = Values.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.SectionNumber.IndexOf(tag, StringComparison.CurrentCultureIgnoreCase) >= 0);
+                        locationCharts = sectionCharts.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("BusbarSection", StringComparison.CurrentCultureIgnoreCase) >= 0);
+                        if (locationCharts.Count() < 1)
+                            locationCharts = sectionCharts.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("CableLine", StringComparison.CurrentCultureIgnoreCase) >= 0);
+                        if (locationCharts.Count() < 1)
+                            locationCharts = sectionCharts.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("NotDefined", StringComparison.CurrentCultureIgnoreCase) >= 0);
+                        phaseCharts = locationCharts.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.PhaseName?.IndexOf("C", StringComparison.CurrentCultureIgnoreCase) >= 0);
                     }
                     else if (mLabel.Contains("Uab"))
                     {
-                        temp1 = Values.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.SectionNumber.IndexOf(tag, StringComparison.CurrentCultureIgnoreCase) >= 0);
-                        temp2 = temp1.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("BusbarSection", StringComparison.CurrentCultureIgnoreCase) >= 0);
-                        if (temp2.Count() < 1)
-                            temp2 = temp1.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("CableLine", StringComparison.CurrentCultureIgnoreCase) >= 0);
-                        if (temp2.Count() < 1)
-                            temp2 = temp1.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("NotDefined", StringComparison.CurrentCultureIgnoreCase) >= 0);
-                        temp3 = temp2.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.PhaseName?.IndexOf("AB", StringComparison.CurrentCultureIgnoreCase) >= 0);
+                        sectionCharts = Values.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.SectionNumber.IndexOf(tag, StringComparison.CurrentCultureIgnoreCase) >= 0);
+                        locationCharts = sectionCharts.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("BusbarSection", StringComparison.CurrentCultureIgnoreCase) >= 0);
+                        if (locationCharts.Count() < 1)
+                            locationCharts = sectionCharts.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("CableLine", StringComparison.CurrentCultureIgnoreCase) >= 0);
+                        if (locationCharts.Count() < 1)
+                            locationCharts = sectionCharts.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("NotDefined", StringComparison.CurrentCultureIgnoreCase) >= 0);
+                        phaseCharts = locationCharts.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.PhaseName?.IndexOf("AB", StringComparison.CurrentCultureIgnoreCase) >= 0);
                     }
                     else if (mLabel.Contains("Ubc"))
                     {
-                        temp1 = Values.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.SectionNumber.IndexOf(tag, StringComparison.CurrentCultureIgnoreCase) >= 0);
-                        temp2 = temp1.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("BusbarSection", StringComparison.CurrentCultureIgnoreCase) >= 0);
-                        if (temp2.Count() < 1)
-                            temp2 = temp1.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("CableLine", StringComparison.CurrentCultureIgnoreCase) >= 0);
-                        if (temp2.Count() < 1)
-                            temp2 = temp1.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("NotDefined", StringComparison.CurrentCultureIgnoreCase) >= 0);
-                        temp3 = temp2.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.PhaseName?.IndexOf("BC", StringComparison.CurrentCultureIgnoreCase) >= 0);
+                        sectionCharts = Values.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.SectionNumber.IndexOf(tag, StringComparison.CurrentCultureIgnoreCase) >= 0);
+                        locationCharts = sectionCharts.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("BusbarSection", StringComparison.CurrentCultureIgnoreCase) >= 0);
+                        if (locationCharts.Count() < 1)
+                            locationCharts = sectionCharts.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("CableLine", StringComparison.CurrentCultureIgnoreCase) >= 0);
+                        if (locationCharts.Count() < 1)
+                            locationCharts = sectionCharts.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("NotDefined", StringComparison.CurrentCultureIgnoreCase) >= 0);
+                        phaseCharts = locationCharts.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.PhaseName?.IndexOf("BC", StringComparison.CurrentCultureIgnoreCase) >= 0);
                     }
                     else if (mLabel.Contains("Uca"))
                     {
-                        temp1 = Values.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.SectionNumber.IndexOf(tag, StringComparison.CurrentCultureIgnoreCase) >= 0);
-                        temp2 = temp1.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("BusbarSection", StringComparison.CurrentCultureIgnoreCase) >= 0);
-                        if (temp2.Count() < 1)
-                            temp2 = temp1.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("CableLine", StringComparison.CurrentCultureIgnoreCase) >= 0);
-                        if (temp2.Count() < 1)
-                            temp2 = temp1.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("NotDefined", StringComparison.CurrentCultureIgnoreCase) >= 0);
-                        temp3 = temp2.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.PhaseName?.IndexOf("CA", StringComparison.CurrentCultureIgnoreCase) >= 0);
+                        sectionCharts = Values.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.SectionNumber.IndexOf(tag, StringComparison.CurrentCultureIgnoreCase) >= 0);
+                        locationCharts = sectionCharts.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("BusbarSection", StringComparison.CurrentCultureIgnoreCase) >= 0);
+                        if (locationCharts.Count() < 1)
+                            locationCharts = sectionCharts.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("CableLine", StringComparison.CurrentCultureIgnoreCase) >= 0);
+                        if (locationCharts.Count() < 1)
+                            locationCharts = sectionCharts.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("NotDefined", StringComparison.CurrentCultureIgnoreCase) >= 0);
+                        phaseCharts = locationCharts.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.PhaseName?.IndexOf("CA", StringComparison.CurrentCultureIgnoreCase) >= 0);
                     }
                     else if (mLabel.Contains("3I0") || mLabel.Contains("3U0"))
                     {
-                        temp1 = Values.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.SectionNumber.IndexOf(tag, StringComparison.CurrentCultureIgnoreCase) >= 0);
-                        temp2 = temp1.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("BusbarSection", StringComparison.CurrentCultureIgnoreCase) >= 0);
-                        if (temp2.Count() < 1)
-                            temp2 = temp1.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("CableLine", StringComparison.CurrentCultureIgnoreCase) >= 0);
-                        if (temp2.Count() < 1)
-                            temp2 = temp1.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("NotDefined", StringComparison.CurrentCultureIgnoreCase) >= 0);
-                        temp3 = temp2.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.PhaseName?.IndexOf("N", StringComparison.CurrentCultureIgnoreCase) >= 0);
+                        sectionCharts = Values.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.SectionNumber.IndexOf(tag, StringComparison.CurrentCultureIgnoreCase) >= 0);
+                        locationCharts = sectionCharts.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("BusbarSection", StringComparison.CurrentCultureIgnoreCase) >= 0);
+                        if (locationCharts.Count() < 1)
+                            locationCharts = sectionCharts.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("CableLine", StringComparison.CurrentCultureIgnoreCase) >= 0);
+                        if (locationCharts.Count() < 1)
+                            locationCharts = sectionCharts.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.Location.IndexOf("NotDefined", StringComparison.CurrentCultureIgnoreCase) >= 0);
+                        phaseCharts = locationCharts.Where(cvm => !(cvm.ChartOne is CalculatedSignalData) && cvm.PhaseName?.IndexOf("N", StringComparison.CurrentCultureIgnoreCase) >= 0);
                     }
                 }
-                // temp3 is non-null whenever the label matched a branch, even if no channel
+                // phaseCharts is non-null whenever the label matched a branch, even if no channel
                 // passed. In that case FirstOrDefault sets SelectedItem to null and ValueList is
                 // not consulted.
-                if (temp3 != null)
-                    SelectedItem = temp3.FirstOrDefault();
+                if (phaseCharts != null)
+                    SelectedItem = phaseCharts.FirstOrDefault();
                 else if (ValueList != null)
                     SelectedItem = ValueList[0];
             }
