@@ -640,7 +640,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
                 else if (SelectedItem is NameGroup)
                 {
                     // A NameGroup value becomes a purely real number.
-                    value = (Complex)(double)((NameGroup)SelectedItem).Value;
+                    value = (double)((NameGroup)SelectedItem).Value;
                 }
                 else
                 {
