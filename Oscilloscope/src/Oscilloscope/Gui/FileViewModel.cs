@@ -341,7 +341,7 @@ namespace Oscilloscope.Gui
 		}
 		public int СlosestPointIndex
 		{
-			get { return mCursorXY.СlosestPointIndex; }
+			get { return mCursorXY.ClosestPointIndex; }
 		}
 		public double CursorXValueX
 		{
@@ -911,7 +911,7 @@ namespace Oscilloscope.Gui
 		{
 			var result = false;
 			double x0 = mCursorXY.X, x1 = mCursorX.X;
-			int xi0 = mCursorXY.СlosestPointIndex, xi1 = mCursorX.СlosestPointIndex;
+			int xi0 = mCursorXY.ClosestPointIndex, xi1 = mCursorX.ClosestPointIndex;
 
 			bool onReset = false;
 

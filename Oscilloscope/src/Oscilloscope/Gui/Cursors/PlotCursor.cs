@@ -24,7 +24,7 @@ namespace Oscilloscope.Gui.Cursors
         /// <summary>
         /// Индекс ближайшего отсчёта; меньше 0, пока курсор не установлен.
         /// </summary>
-        public int СlosestPointIndex { get; private set; } = -1;
+        public int ClosestPointIndex { get; private set; } = -1;
 
         public bool IsVisible => !double.IsNaN(X);
 
@@ -40,7 +40,7 @@ namespace Oscilloscope.Gui.Cursors
         {
             RemoveLines();
             X = double.NaN;
-            СlosestPointIndex = -1;
+            ClosestPointIndex = -1;
         }
 
         /// <summary>
@@ -134,8 +134,8 @@ namespace Oscilloscope.Gui.Cursors
         private void SetClosest(double x)
         {
             var points = mChartZero?.ChartOne?.Points;
-            СlosestPointIndex = OscMath.GetClosestPointIndex(points, x);
-            X = СlosestPointIndex >= 0 ? points[СlosestPointIndex].X : x;
+            ClosestPointIndex = OscMath.GetClosestPointIndex(points, x);
+            X = ClosestPointIndex >= 0 ? points[ClosestPointIndex].X : x;
         }
 
         private void RemoveLines()
