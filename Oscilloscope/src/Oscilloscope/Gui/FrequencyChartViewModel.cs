@@ -24,7 +24,7 @@ namespace Oscilloscope.Gui
 		/// Choices for the harmonic count menu. The default mHarmonicCount of 20 is among them, so
 		/// one item starts checked.
 		/// </summary>
-		private static readonly int[] HamonicNumberValues = new int[] { 7, 9, 11, 13, 15, 20, 49, 63 };
+		private static readonly int[] HarmonicNumberValues = new int[] { 7, 9, 11, 13, 15, 20, 49, 63 };
 
 		private int mHarmonicCount = 20;
 		private bool mFrequencyValuesVisible;
@@ -116,7 +116,7 @@ namespace Oscilloscope.Gui
 
 			itemTrackCollection = new ContextMenuItemModel(null, "Число гармоник", false, false);
 			itemTrackCollection.MenuItems = new ObservableCollection<ContextMenuItemModel>();
-			foreach (int intVal in FrequencyChartViewModel.HamonicNumberValues)
+			foreach (int intVal in FrequencyChartViewModel.HarmonicNumberValues)
 			{
 				// IntValue carries the harmonic count that the handler reads back.
 				ContextMenuItemModel cmiHarmonicNumber = new ContextMenuItemModel(null, intVal.ToString(), true, false);
