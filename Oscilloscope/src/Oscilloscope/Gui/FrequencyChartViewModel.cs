@@ -33,7 +33,7 @@ namespace Oscilloscope.Gui
 		/// <summary>
 		/// True shows harmonics in percent. It matches the pre-checked percent menu item.
 		/// </summary>
-		private bool isPersent = true;
+		private bool mIsPercent = true;
 
 		/// <summary>
 		/// Флаг о том, что нужно показать значения частотных отсчетов на каждой линии
@@ -143,20 +143,20 @@ namespace Oscilloscope.Gui
 			// IntValue 0 means absolute and 1 means percent; the handler tests IntValue > 0.
 			valueOfQuantities.IntValue = 0;
 			// Checked before its handler is attached, so the rebuilt menu keeps showing the absolute choice.
-			valueOfQuantities.IsChecked = !this.isPersent;
+			valueOfQuantities.IsChecked = !this.mIsPercent;
 			valueOfQuantities.PropertyChanged += ItemFrequencyValuesOfQuantities_PropertyChanged;
 			itemTrackCollection.MenuItems.Add(valueOfQuantities);
 
-			ContextMenuItemModel inPersentValueOfQuantities = new ContextMenuItemModel(null, "В процентах", true, false);
-			inPersentValueOfQuantities.GroupItems = itemTrackCollection.MenuItems;
-			inPersentValueOfQuantities.IsExclusive = true;
-			inPersentValueOfQuantities.IntValue = 1;
-			inPersentValueOfQuantities.PropertyChanged += ItemFrequencyValuesOfQuantities_PropertyChanged;
-			if (this.isPersent == true)
+			ContextMenuItemModel inPercentValueOfQuantities = new ContextMenuItemModel(null, "В процентах", true, false);
+			inPercentValueOfQuantities.GroupItems = itemTrackCollection.MenuItems;
+			inPercentValueOfQuantities.IsExclusive = true;
+			inPercentValueOfQuantities.IntValue = 1;
+			inPercentValueOfQuantities.PropertyChanged += ItemFrequencyValuesOfQuantities_PropertyChanged;
+			if (this.mIsPercent == true)
 			{
-				inPersentValueOfQuantities.IsChecked = true;
+				inPercentValueOfQuantities.IsChecked = true;
 			}
-			itemTrackCollection.MenuItems.Add(inPersentValueOfQuantities);
+			itemTrackCollection.MenuItems.Add(inPercentValueOfQuantities);
 
 			menuItems.Add(itemTrackCollection);
 
@@ -263,10 +263,10 @@ namespace Oscilloscope.Gui
 								columns.FillColor = cvm.FrequencyColor;
 							}
 
-							// CountPointPeriod gives the samples per period; isPersent picks
+							// CountPointPeriod gives the samples per period; mIsPercent picks
 							// percent or absolute values. Harmonics beyond the axis labels are left out.
 							columns.Items.AddRange(FreqPointsBuilder.BuildFreqPoints(
-								dataPoints, pointIndex, this.DataSource.Data.CountPointPeriod, isPersent).Take(this.mHarmonicCount + 1));
+								dataPoints, pointIndex, this.DataSource.Data.CountPointPeriod, mIsPercent).Take(this.mHarmonicCount + 1));
 							if (this.FrequencyValuesVisible)
 							{
 								columns.LabelFormatString = "{0:F2}";
@@ -345,7 +345,7 @@ namespace Oscilloscope.Gui
 			if (item != null && "IsChecked".Equals(e.PropertyName))
 			{
 				// IntValue 1 (percent) sets true and 0 (absolute) sets false.
-				this.isPersent = item.IntValue > 0;
+				this.mIsPercent = item.IntValue > 0;
 				RaisePropertyChanged("Model");
 			}
 		}
