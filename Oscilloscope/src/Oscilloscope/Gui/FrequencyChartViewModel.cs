@@ -221,7 +221,7 @@ namespace Oscilloscope.Gui
 		protected override int ProcessSection(ToolChartViewModel.ChartListSection section, int sectionIndex, double x)
 		{
 			// Never reassigned, so this method always returns -1.
-			int openingInBraceetsNumber = -1;
+			int returnedPointIndex = -1;
 
 			// Для частотной диаграммы получим точку, если указано время или если определено окно выбора
 			if (!Double.IsNaN(x) || section.XValueIndex >= 0)
@@ -291,7 +291,7 @@ namespace Oscilloscope.Gui
 				}
 			}
 
-			return openingInBraceetsNumber;
+			return returnedPointIndex;
 		}
 
 		/// <summary>
