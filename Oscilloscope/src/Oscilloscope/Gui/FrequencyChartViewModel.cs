@@ -276,14 +276,14 @@ namespace Oscilloscope.Gui
 
 							// A1 of the complex value at the chosen point. An index outside
 							// ComplexValues falls back to a zero complex value.
-							Complex angle = (pointIndex >= 0 && pointIndex < cvm.ChartOne.ComplexValues.Length) ? cvm.ChartOne.ComplexValues[pointIndex].A1 : Complex.Zero;
+							Complex complexValue = (pointIndex >= 0 && pointIndex < cvm.ChartOne.ComplexValues.Length) ? cvm.ChartOne.ComplexValues[pointIndex].A1 : Complex.Zero;
 							ToolChartLegendItem legendListItem = new ToolChartLegendItem(cvm,
 								ToolChartLegendItem.ChartColorType.Frequency, this.mModel, null, columns);
 							legendListItem.Title = columns.Title;
 							legendListItem.Unit = cvm.ChartOne.Unit;
 							legendListItem.Value = cvm.A1; // Величина сигнала
 							// Radians to degrees, e.g. π/2 gives 90.
-							legendListItem.Angle = angle.Phase * 180 / Math.PI;
+							legendListItem.Angle = complexValue.Phase * 180 / Math.PI;
 							legendListItem.StrokeOxyColor = columns.FillColor;
 							this.mLegendItemList.Add(legendListItem);
 						}
