@@ -588,7 +588,7 @@ namespace Oscilloscope.Gui
         }
 
 
-        public bool SaveDataToExcel(Window owber, SolidColorBrush themeColorBrush, string filePath = null, bool saveAs = false)
+        public bool SaveDataToExcel(Window owner, SolidColorBrush themeColorBrush, string filePath = null, bool saveAs = false)
         {
             bool result = false;
         
@@ -645,7 +645,7 @@ namespace Oscilloscope.Gui
             // is written by Excel and any other by the CSV branch.
             if ($".{EXCEL_FILE_EXTENSION}".Equals(Path.GetExtension(filePath), StringComparison.InvariantCultureIgnoreCase))
             {
-                var tempWindow = new ProgressWindow(owber, themeColorBrush, "Создание файла", 0, 100);
+                var tempWindow = new ProgressWindow(owner, themeColorBrush, "Создание файла", 0, 100);
                 // The sheet is filled on a worker thread while the progress window below runs
                 // modally on the UI thread. Progress updates and closing the window go through the
                 // dispatcher.
