@@ -570,7 +570,7 @@ namespace Oscilloscope.Gui
                 // Packs R into the lowest byte and A into the highest, the layout LoadProject
                 // unpacks. With A=255 the result is negative as an int, which the loader shifts
                 // back correctly.
-                projectFile.ThemeColor = (int)(mDocumentProperties.ThemeColor.R | (mDocumentProperties.ThemeColor.G << 8) | (mDocumentProperties.ThemeColor.B << 16) | (mDocumentProperties.ThemeColor.A << 24));
+                projectFile.ThemeColor = mDocumentProperties.ThemeColor.R | (mDocumentProperties.ThemeColor.G << 8) | (mDocumentProperties.ThemeColor.B << 16) | (mDocumentProperties.ThemeColor.A << 24);
 
                 projectFile.Save(filePath);
 
