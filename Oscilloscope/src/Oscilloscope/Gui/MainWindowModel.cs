@@ -292,8 +292,7 @@ namespace Oscilloscope.Gui
             dlg.Filter = "CFG files|*.cfg|SelbeNex project files|*.selbenex";
             dlg.Multiselect = true;
 
-            var dlgResult = dlg.ShowDialog();
-            if (dlgResult == true)
+            if (dlg.ShowDialog() == true)
             {
                 count = LoadDataFiles(dlg.FileNames);
             }
@@ -527,8 +526,7 @@ namespace Oscilloscope.Gui
             {
                 var saveFileDlg = new SaveFileDialog();
                 saveFileDlg.Filter = "SelbeNex project files|*.selbenex";
-                var dlgResult = saveFileDlg.ShowDialog();
-                if (dlgResult == true)
+                if (saveFileDlg.ShowDialog() == true)
                 {
                     filePath = saveFileDlg.FileName;
                 }
@@ -618,8 +616,7 @@ namespace Oscilloscope.Gui
                     AddExtension = true
                 };
         
-                var dlgResult = saveFileDlg.ShowDialog();
-                if (dlgResult == true)
+                if (saveFileDlg.ShowDialog() == true)
                 {
                     filePath = saveFileDlg.FileName;
                     string fileExtensionExt = System.IO.Path.GetExtension(filePath);
