@@ -693,8 +693,7 @@ namespace Oscilloscope.Gui
 								mAxisUMax = magnitude;
 						}
 
-						var vectorLabelsVisible = VectorLabelsVisible;
-						if (vectorLabelsVisible)
+						if (VectorLabelsVisible)
 						{
 							// Labels are placed at the vector's tip.
 							vectorSeries.LineLegendPosition = LineLegendPosition.End;
@@ -975,8 +974,7 @@ namespace Oscilloscope.Gui
 			var plotModel = chartViewModel.Model;
 
 			// The vector takes the colour of the chart's first line series, one unit thicker.
-			var plotModelSeriesCount = plotModel.Series.Count;
-			if (plotModelSeriesCount > 0)
+			if (plotModel.Series.Count > 0)
 			{
 				var lineSeries = plotModel.Series[0] as LineSeries;
 				if (lineSeries != null)
