@@ -21,7 +21,7 @@ namespace Oscilloscope.Gui
 		/// <summary>
 		/// Guards the angle menu handler against changes made by code rather than the user.
 		/// </summary>
-		private bool mDontAngle;
+		private bool mDontProcessAngleItems;
 
 		#region Data
 
@@ -182,7 +182,7 @@ namespace Oscilloscope.Gui
 		{
 			// Set while the menu is rebuilt so that setting IsChecked on the angle items does not
 			// change ChartZero or redraw the model.
-			mDontAngle = true;
+			mDontProcessAngleItems = true;
 
 			var channelViewModels = GetChannels();
 			mItemChannels.MenuItems.Clear();
@@ -242,17 +242,17 @@ namespace Oscilloscope.Gui
 
 			// Must be cleared before returning, or later user clicks on angle items would be
 			// ignored.
-			mDontAngle = false;
+			mDontProcessAngleItems = false;
 
 			return menuItemModels;
 		}
 
 		private void AngleItem_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
 		{
-			if (!mDontAngle)
+			if (!mDontProcessAngleItems)
 			{
 				// Also blocks re-entry while the other items are unchecked in the loop below.
-				mDontAngle = true;
+				mDontProcessAngleItems = true;
 
 				if (sender is ContextMenuItemModel item)
 				{
@@ -271,7 +271,7 @@ namespace Oscilloscope.Gui
 					}
 				}
 
-				mDontAngle = false;
+				mDontProcessAngleItems = false;
 			}
 		}
 
