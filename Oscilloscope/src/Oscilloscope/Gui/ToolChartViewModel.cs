@@ -236,12 +236,12 @@ namespace Oscilloscope.Gui
                     int chartListIndex = 0;
                     foreach (ChartListSection section in charts)
                     {
-                        int lastPointIndex2 = ProcessSection(section, chartListIndex++, x);
+                        int sectionPointIndex = ProcessSection(section, chartListIndex++, x);
 
                         // Update lastPointIndex only if some channels are visible
-                        if (lastPointIndex2 >= 0)
+                        if (sectionPointIndex >= 0)
                         {
-                            lastPointIndex = lastPointIndex2;
+                            lastPointIndex = sectionPointIndex;
                         }
                     }
                 }
