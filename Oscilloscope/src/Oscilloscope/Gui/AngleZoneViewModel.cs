@@ -37,7 +37,7 @@ namespace Oscilloscope.Gui
         /// <summary>
         /// 각도 차단 기준 값
         /// </summary>
-        private double mAngleBlochedThreshold;
+        private double mAngleBlockedThreshold;
         /// <summary>
         /// 계산에 사용될 셋포인트 알고리즘
         /// </summary>
@@ -104,7 +104,7 @@ namespace Oscilloscope.Gui
                     IsActivateWithoutDelay != mParameters.IsActivateWithoutDelay ||
                     IsChangeScaleForVectorChart != mParameters.IsChangeScaleForVectorChart ||
                     AngleOperationThreshold != mParameters.AngleOperationThreshold ||
-                    AngleBlochedThreshold != mParameters.AngleBlockedThreshold ||
+                    AngleBlockedThreshold != mParameters.AngleBlockedThreshold ||
                     UsedSetpointAlgorithm != mParameters.UsedSetpointAlgorithm ||
                     UsedAngleThreshold_1BS != mParameters.UsedAngleThreshold_1BS ||
                     UsedAngleThreshold_2BS != mParameters.UsedAngleThreshold_2BS ||
@@ -141,7 +141,7 @@ namespace Oscilloscope.Gui
             IsActivateWithoutDelay = mParameters.IsActivateWithoutDelay;
             IsChangeScaleForVectorChart = mParameters.IsChangeScaleForVectorChart;
             AngleOperationThreshold = mParameters.AngleOperationThreshold;
-            AngleBlochedThreshold = mParameters.AngleBlockedThreshold;
+            AngleBlockedThreshold = mParameters.AngleBlockedThreshold;
             UsedSetpointAlgorithm = mParameters.UsedSetpointAlgorithm;
             UsedAngleThreshold_1BS = mParameters.UsedAngleThreshold_1BS;
             UsedAngleThreshold_2BS = mParameters.UsedAngleThreshold_2BS;
@@ -173,7 +173,7 @@ namespace Oscilloscope.Gui
             mParameters.IsActivateWithoutDelay = IsActivateWithoutDelay;
             mParameters.IsChangeScaleForVectorChart = IsChangeScaleForVectorChart;
             mParameters.AngleOperationThreshold = AngleOperationThreshold;
-            mParameters.AngleBlockedThreshold = AngleBlochedThreshold;
+            mParameters.AngleBlockedThreshold = AngleBlockedThreshold;
             mParameters.UsedSetpointAlgorithm = UsedSetpointAlgorithm;
             mParameters.UsedAngleThreshold_1BS = UsedAngleThreshold_1BS;
             mParameters.UsedAngleThreshold_2BS = UsedAngleThreshold_2BS;
@@ -383,12 +383,12 @@ namespace Oscilloscope.Gui
                 UpdateButton();
             }
         }
-        public double AngleBlochedThreshold
+        public double AngleBlockedThreshold
         {
-            get => mAngleBlochedThreshold;
+            get => mAngleBlockedThreshold;
             set
             {
-                if (mAngleBlochedThreshold == value)
+                if (mAngleBlockedThreshold == value)
                 {
                     return;
                 }
@@ -396,14 +396,14 @@ namespace Oscilloscope.Gui
                 // Same clamp as the operate threshold: anything not above 0 is stored as 0.
                 if (value > 0)
                 {
-                    mAngleBlochedThreshold = value;
+                    mAngleBlockedThreshold = value;
                 }
                 else
                 {
-                    mAngleBlochedThreshold = 0;
+                    mAngleBlockedThreshold = 0;
                 }
 
-                RaisePropertyChanged("AngleBlochedThreshold");
+                RaisePropertyChanged("AngleBlockedThreshold");
                 UpdateButton();
             }
         }
