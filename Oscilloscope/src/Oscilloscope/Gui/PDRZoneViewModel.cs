@@ -102,7 +102,7 @@ namespace Oscilloscope.Gui
         /// <summary>
         /// Порог установки тока кз
         /// </summary>
-        private double mShortСircuitCurrentThreshold;
+        private double mShortCircuitCurrentThreshold;
 
         /// <summary>
         /// Коэффициент запаса
@@ -239,7 +239,7 @@ namespace Oscilloscope.Gui
                     || UsedCurrentForMaxSensAngle != mParameters.UsedCurrentForMaxSensAngle
                     || TimeLagAdaptiveMaximumSensitivityAngle != mParameters.TimeLagAdaptiveMaximumSensitivityAngle
                     || IsActivatedAdaptiveWidthZone != mParameters.IsActivatedAdaptiveWidthZone
-                    || ShortСircuitCurrentThreshold != mParameters.ShortСircuitCurrentThreshold
+                    || ShortCircuitCurrentThreshold != mParameters.ShortCircuitCurrentThreshold
                     || SafetyFactor != mParameters.SafetyFactor
                     || UsedCurrentForWidthZone != mParameters.UsedCurrentForWidthZone
                     || IsActivatedAdaptiveCurrentZone != mParameters.IsActivatedAdaptiveCurrentZone
@@ -291,7 +291,7 @@ namespace Oscilloscope.Gui
             UsedCurrentForMaxSensAngle = mParameters.UsedCurrentForMaxSensAngle;
             TimeLagAdaptiveMaximumSensitivityAngle = mParameters.TimeLagAdaptiveMaximumSensitivityAngle;
             IsActivatedAdaptiveWidthZone = mParameters.IsActivatedAdaptiveWidthZone;
-            ShortСircuitCurrentThreshold = mParameters.ShortСircuitCurrentThreshold;
+            ShortCircuitCurrentThreshold = mParameters.ShortCircuitCurrentThreshold;
             SafetyFactor = mParameters.SafetyFactor;
             UsedCurrentForWidthZone = mParameters.UsedCurrentForWidthZone;
             IsActivatedAdaptiveCurrentZone = mParameters.IsActivatedAdaptiveCurrentZone;
@@ -322,7 +322,7 @@ namespace Oscilloscope.Gui
             mParameters.UsedCurrentForMaxSensAngle = UsedCurrentForMaxSensAngle;
             mParameters.TimeLagAdaptiveMaximumSensitivityAngle = TimeLagAdaptiveMaximumSensitivityAngle;
             mParameters.IsActivatedAdaptiveWidthZone = IsActivatedAdaptiveWidthZone;
-            mParameters.ShortСircuitCurrentThreshold = ShortСircuitCurrentThreshold;
+            mParameters.ShortCircuitCurrentThreshold = ShortCircuitCurrentThreshold;
             mParameters.SafetyFactor = SafetyFactor;
             mParameters.UsedCurrentForWidthZone = UsedCurrentForWidthZone;
             mParameters.IsActivatedAdaptiveCurrentZone = IsActivatedAdaptiveCurrentZone;
@@ -623,16 +623,16 @@ namespace Oscilloscope.Gui
         /// <summary>
         /// Порог установки тока кз
         /// </summary>
-        public double ShortСircuitCurrentThreshold
+        public double ShortCircuitCurrentThreshold
         {
             get
             {
-                return mShortСircuitCurrentThreshold;
+                return mShortCircuitCurrentThreshold;
             }
 
             set
             {
-                if(mShortСircuitCurrentThreshold == value)
+                if(mShortCircuitCurrentThreshold == value)
                 {
                     return;
                 }
@@ -640,14 +640,14 @@ namespace Oscilloscope.Gui
                 // Zero, negatives and NaN become 0, as for the primary current.
                 if(value > 0)
                 {
-                    mShortСircuitCurrentThreshold = value;
+                    mShortCircuitCurrentThreshold = value;
                 }
                 else
                 {
-                    mShortСircuitCurrentThreshold = 0;
+                    mShortCircuitCurrentThreshold = 0;
                 }
 
-                RaisePropertyChanged(nameof(ShortСircuitCurrentThreshold));
+                RaisePropertyChanged(nameof(ShortCircuitCurrentThreshold));
                 UpdateButton();
             }
         }

@@ -51,7 +51,7 @@ namespace Oscilloscope.Gui.ZoneParameters
         /// <summary>
         /// Compared with primary current.
         /// </summary>
-        public double ShortСircuitCurrentThreshold = 10000;
+        public double ShortCircuitCurrentThreshold = 10000;
         public ChartViewModel UsedVoltageForMaxSensAngle = null;
         public ChartViewModel UsedCurrentForMaxSensAngle = null;
         public bool IsActivatedAdaptiveWidthZone = false;
@@ -127,7 +127,7 @@ namespace Oscilloscope.Gui.ZoneParameters
                 // Width = atan-free form 1 / (4·sqrt(1 + Isc/I)) rad. Example: I = 2500, Isc =
                 // 10000 gives sqrt(5) ≈ 2.236, 1/8.944 ≈ 0.112 rad ≈ 6.4°. Zero current gives 0°.
                 // I = Isc gives 10.1°, clamped to 10.
-                angleWidthCorrect /= ShortСircuitCurrentThreshold;
+                angleWidthCorrect /= ShortCircuitCurrentThreshold;
                 angleWidthCorrect = 1 + 1 / angleWidthCorrect;
                 angleWidthCorrect = 4 * Math.Sqrt(angleWidthCorrect);
                 angleWidthCorrect = 1 / angleWidthCorrect;

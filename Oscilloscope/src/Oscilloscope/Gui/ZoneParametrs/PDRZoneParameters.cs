@@ -26,7 +26,7 @@ namespace Oscilloscope.Gui.ZoneParametrs
         public int TimeLagAdaptiveMaximumSensitivityAngle = 200; //мс
 
         //Уставка сигнала КЗРП
-        public double ShortСircuitCurrentThreshold = 10000; //A
+        public double ShortCircuitCurrentThreshold = 10000; //A
 
         public bool IsVisiableForVectorChatrt = false;
 
@@ -158,7 +158,7 @@ namespace Oscilloscope.Gui.ZoneParametrs
 
                 res = (mFileViewModel.TransformationRatioChecked == true) ? res : res * transformationRatio;
 
-                res /= ShortСircuitCurrentThreshold;
+                res /= ShortCircuitCurrentThreshold;
                 res = 1 + 1 / res;
                 res = 4 * Math.Sqrt(res);
                 res = 1 / res;
