@@ -22,7 +22,7 @@ namespace Oscilloscope.Gui.ZoneParametrs
             Calculated
         }
 
-        public bool IsVisiableForVectorChatrt = false;
+        public bool IsVisibleForVectorChart = false;
 
         /// <summary>
         /// Порог срабатывания углового сектора
@@ -44,7 +44,7 @@ namespace Oscilloscope.Gui.ZoneParametrs
         /// </summary>
         public bool IsActivateWithoutDelay = false;
 
-         public bool IsChangeScaleForVectorChatrt = false;
+         public bool IsChangeScaleForVectorChart = false;
 
         /// <summary>
         /// Используемый график + боковой от IA1
@@ -143,7 +143,7 @@ namespace Oscilloscope.Gui.ZoneParametrs
         /// </summary>
         /// <param name="pointIndex">Индекс расчётной точки</param>
         /// <returns>Расчитанное пороговое значение угла</returns>
-        internal double CalculateAngleTreshold_1BS(ref FileViewModel mFileViewModel, int pointIndex)
+        internal double CalculateAngleThreshold_1BS(ref FileViewModel mFileViewModel, int pointIndex)
         {
             // Returns the positive sector boundary in degrees for one sample. mFileViewModel is
             // only read here and passed on, never reassigned.
@@ -169,7 +169,7 @@ namespace Oscilloscope.Gui.ZoneParametrs
                 else if (UsedSetpointAlgorithm.Type == UsedTypeForZone.Calculated)
                 {
                     // The cached angle signal and IsUpdateCalculatedSignals are shared with
-                    // CalculateAngleTreshold_2BS. Whichever method runs first after the flag is
+                    // CalculateAngleThreshold_2BS. Whichever method runs first after the flag is
                     // set rebuilds the signal and clears the flag; the other reuses the signal.
                     if (twoSignalsAngle == null || IsUpdateCalculatedSignals == true)
                     {
@@ -187,7 +187,7 @@ namespace Oscilloscope.Gui.ZoneParametrs
                             // milliseconds per sample, and 200 / that is samples in 200 ms. At 50
                             // Hz and 20 points per period: 1000 samples/s, 1 ms each, 200 points.
                             // The value is computed once, kept while non-zero, and shared with
-                            // CalculateAngleTreshold_2BS.
+                            // CalculateAngleThreshold_2BS.
                             double multiple = frequency * minPointIndex;
                             multiple = 1000 / multiple;
                             multiple = 200 / multiple;
@@ -283,7 +283,7 @@ namespace Oscilloscope.Gui.ZoneParametrs
                         mNumberPointsPer200ms = (int)(multiple);
                     }
 
-                    bool NeedDecreasesThreShold = false;
+                    bool needDecreaseThreshold = false;
 
                     // This lower bound keeps num - minPointIndex / 2 non-negative across the whole
                     // window. The window spans mNumberPointsPer200ms + 1 samples, ending at
@@ -304,7 +304,7 @@ namespace Oscilloscope.Gui.ZoneParametrs
                                angle = twoSignalsAngle.ChartOne.ComplexValues[num - minPointIndex / 2].Point;
                                if (angle.Y > 3 && angle.Y < AngleBlockedThreshold)
                                {
-                                  NeedDecreasesThreShold = true;
+                                  needDecreaseThreshold = true;
                                   break;
                                }
                             }
@@ -323,7 +323,7 @@ namespace Oscilloscope.Gui.ZoneParametrs
                                 angle = twoSignalsAngle.ChartOne.ComplexValues[num - minPointIndex / 2].Point;
                                 if (angle.Y > 3 && angle.Y < AngleBlockedThreshold)
                                 {
-                                    NeedDecreasesThreShold = true;
+                                    needDecreaseThreshold = true;
                                     break;
                                 }
                             }
@@ -331,7 +331,7 @@ namespace Oscilloscope.Gui.ZoneParametrs
                     }
                             
                     
-                    if (NeedDecreasesThreShold)
+                    if (needDecreaseThreshold)
                     {
                         res = AngleOperationThreshold / 2;
                     }
@@ -355,9 +355,9 @@ namespace Oscilloscope.Gui.ZoneParametrs
         /// </summary>
         /// <param name="pointIndex">Индекс расчётной точки</param>
         /// <returns>Расчитанное пороговое значение угла</returns>
-        internal double CalculateAngleTreshold_2BS(ref FileViewModel mFileViewModel, int pointIndex)
+        internal double CalculateAngleThreshold_2BS(ref FileViewModel mFileViewModel, int pointIndex)
         {
-            // Every branch yields the negative counterpart of CalculateAngleTreshold_1BS,
+            // Every branch yields the negative counterpart of CalculateAngleThreshold_1BS,
             // including -AngleOperationThreshold when no mode is active.
             int startPoint, endPoint;
             int frequency = mFileViewModel.Data.Frequency;
@@ -399,7 +399,7 @@ namespace Oscilloscope.Gui.ZoneParametrs
                             double value = angle.Y;
 
                             // The negative boundary is the sign-reversed mirror of
-                            // CalculateAngleTreshold_1BS: -3 below -15°, a curve up to -3°, -8
+                            // CalculateAngleThreshold_1BS: -3 below -15°, a curve up to -3°, -8
                             // around zero, then -5 - value reaching -15 at 10°, then -15. Angles
                             // outside [-180, 180) leave 0.
                             if (value >= -180 && value < -15)
@@ -474,7 +474,7 @@ namespace Oscilloscope.Gui.ZoneParametrs
                         mNumberPointsPer200ms = (int)(multiple);
                     }
 
-                    bool NeedDecreasesThreShold = false;
+                    bool needDecreaseThreshold = false;
 
                     if (pointIndex >= mNumberPointsPer200ms + minPointIndex/2)
                     {
@@ -490,7 +490,7 @@ namespace Oscilloscope.Gui.ZoneParametrs
                                 angle = twoSignalsAngle.ChartOne.ComplexValues[num - minPointIndex / 2].Point;
                                 if (angle.Y < -3 && angle.Y > -AngleBlockedThreshold)
                                 {
-                                    NeedDecreasesThreShold = true;
+                                    needDecreaseThreshold = true;
                                     break;
                                 }
                             }
@@ -509,7 +509,7 @@ namespace Oscilloscope.Gui.ZoneParametrs
                                 angle = twoSignalsAngle.ChartOne.ComplexValues[num - minPointIndex / 2].Point;
                                 if (angle.Y < -3 && angle.Y > -AngleBlockedThreshold)
                                 {
-                                    NeedDecreasesThreShold = true;
+                                    needDecreaseThreshold = true;
                                     break;
                                 }
                             }
@@ -517,7 +517,7 @@ namespace Oscilloscope.Gui.ZoneParametrs
                     }
                             
                     
-                    if (NeedDecreasesThreShold)
+                    if (needDecreaseThreshold)
                     {
                         res = -AngleOperationThreshold / 2;
                     }

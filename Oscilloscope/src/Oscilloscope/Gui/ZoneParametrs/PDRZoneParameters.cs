@@ -28,9 +28,9 @@ namespace Oscilloscope.Gui.ZoneParametrs
         //Уставка сигнала КЗРП
         public double ShortCircuitCurrentThreshold = 10000; //A
 
-        public bool IsVisiableForVectorChatrt = false;
+        public bool IsVisibleForVectorChart = false;
 
-        public bool IsVisiableForComplexChatrt = false;
+        public bool IsVisibleForComplexChart = false;
 
         public bool IsActivatedAdaptivePDR = false;
 
@@ -173,7 +173,7 @@ namespace Oscilloscope.Gui.ZoneParametrs
             return res;
         }
         
-        internal double CalculateAdaptiveCurrentTreshold(ref FileViewModel mFileViewModel, double x, int pointIndex)
+        internal double CalculateAdaptiveCurrentThreshold(ref FileViewModel mFileViewModel, double x, int pointIndex)
         {
             int minPointIndex = mFileViewModel.Data.CountPointPeriod;
             // Setpoints come from the file's PDRParameters, not this instance: primary when

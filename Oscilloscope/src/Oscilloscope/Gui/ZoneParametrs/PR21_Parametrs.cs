@@ -15,8 +15,8 @@ namespace Oscilloscope.Gui.ZoneParametrs
         public double X_Threshold = 70;
         public double Re_Threshold = 70;
         public double FimaxSens_Threshold = 70;
-        public bool IsVisiableForVectorChatrt = false;
-        public bool IsVisiableForComplexChatrt = false;
+        public bool IsVisibleForVectorChart = false;
+        public bool IsVisibleForComplexChart = false;
         public bool IsActivateDirection = false;
         public double Fi2_Threshold = -15;
         public double Fi3_Threshold = 105;
@@ -159,7 +159,7 @@ namespace Oscilloscope.Gui.ZoneParametrs
         /// Largest distance from the origin among the outline points, with the coefficient applied.
         /// It starts at 0, so the result is 0 if every point is at the origin.
         /// </summary>
-        public double Zone_MaxResistanse()
+        public double Zone_MaxResistance()
         {
             AreaSeries zone = ZoneXY_Area();
             double tmp = 0;
@@ -182,7 +182,7 @@ namespace Oscilloscope.Gui.ZoneParametrs
             AreaSeries zone = ZoneXY_Area();
             for (int i = 0; i < zone.Points.Count; i++)
             {
-                double resistanse = Math.Sqrt(zone.Points[i].X * zone.Points[i].X + zone.Points[i].Y * zone.Points[i].Y);
+                double resistance = Math.Sqrt(zone.Points[i].X * zone.Points[i].X + zone.Points[i].Y * zone.Points[i].Y);
                 double angle;
                 // X > 0 gives -90..90°. For X < 0, 180 is added, giving 90..270°; for example,
                 // (-44.5, 70) becomes 122.4°. Points with X = 0, including the origin, get angle
@@ -201,7 +201,7 @@ namespace Oscilloscope.Gui.ZoneParametrs
                 }
 
                 
-                zone.Points[i] = new DataPoint(resistanse / axisZMax, angle);
+                zone.Points[i] = new DataPoint(resistance / axisZMax, angle);
             }
             // The polar view has no inner boundary.
             zone.Points2.Clear();
