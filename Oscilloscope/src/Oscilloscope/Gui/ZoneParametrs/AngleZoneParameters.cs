@@ -143,13 +143,13 @@ namespace Oscilloscope.Gui.ZoneParametrs
         /// </summary>
         /// <param name="pointIndex">Индекс расчётной точки</param>
         /// <returns>Расчитанное пороговое значение угла</returns>
-        internal double CalculateAngleThreshold_1BS(ref FileViewModel mFileViewModel, int pointIndex)
+        internal double CalculateAngleThreshold_1BS(ref FileViewModel fileViewModel, int pointIndex)
         {
-            // Returns the positive sector boundary in degrees for one sample. mFileViewModel is
+            // Returns the positive sector boundary in degrees for one sample. fileViewModel is
             // only read here and passed on, never reassigned.
             int startPoint, endPoint;
-            int frequency = mFileViewModel.Data.Frequency;
-            int minPointIndex = mFileViewModel.Data.CountPointPeriod;
+            int frequency = fileViewModel.Data.Frequency;
+            int minPointIndex = fileViewModel.Data.CountPointPeriod;
 
             double res = 0;
             // The adaptive mode takes precedence over the no-delay mode. With neither flag set,
@@ -173,7 +173,7 @@ namespace Oscilloscope.Gui.ZoneParametrs
                     // set rebuilds the signal and clears the flag; the other reuses the signal.
                     if (twoSignalsAngle == null || IsUpdateCalculatedSignals == true)
                     {
-                        twoSignalsAngle = CalculateTwoSignalsAngle(ref mFileViewModel);
+                        twoSignalsAngle = CalculateTwoSignalsAngle(ref fileViewModel);
                         IsUpdateCalculatedSignals = false;
                     }
 
@@ -268,7 +268,7 @@ namespace Oscilloscope.Gui.ZoneParametrs
                 // UsedSetpointAlgorithm holds.
                 if (twoSignalsAngle == null || IsUpdateCalculatedSignals == true)
                 {
-                    twoSignalsAngle = CalculateTwoSignalsAngle(ref mFileViewModel);
+                    twoSignalsAngle = CalculateTwoSignalsAngle(ref fileViewModel);
                     IsUpdateCalculatedSignals = false;
                 }
 
@@ -355,13 +355,13 @@ namespace Oscilloscope.Gui.ZoneParametrs
         /// </summary>
         /// <param name="pointIndex">Индекс расчётной точки</param>
         /// <returns>Расчитанное пороговое значение угла</returns>
-        internal double CalculateAngleThreshold_2BS(ref FileViewModel mFileViewModel, int pointIndex)
+        internal double CalculateAngleThreshold_2BS(ref FileViewModel fileViewModel, int pointIndex)
         {
             // Every branch yields the negative counterpart of CalculateAngleThreshold_1BS,
             // including -AngleOperationThreshold when no mode is active.
             int startPoint, endPoint;
-            int frequency = mFileViewModel.Data.Frequency;
-            int minPointIndex = mFileViewModel.Data.CountPointPeriod;
+            int frequency = fileViewModel.Data.Frequency;
+            int minPointIndex = fileViewModel.Data.CountPointPeriod;
 
             double res = 0;
             if (IsActivateAdaptive)
@@ -378,7 +378,7 @@ namespace Oscilloscope.Gui.ZoneParametrs
                 {
                     if (twoSignalsAngle == null || IsUpdateCalculatedSignals == true)
                     {
-                        twoSignalsAngle = CalculateTwoSignalsAngle(ref mFileViewModel);
+                        twoSignalsAngle = CalculateTwoSignalsAngle(ref fileViewModel);
                         IsUpdateCalculatedSignals = false;
                     }
 
@@ -459,7 +459,7 @@ namespace Oscilloscope.Gui.ZoneParametrs
             {
                 if (twoSignalsAngle == null || IsUpdateCalculatedSignals == true)
                 {
-                    twoSignalsAngle = CalculateTwoSignalsAngle(ref mFileViewModel);
+                    twoSignalsAngle = CalculateTwoSignalsAngle(ref fileViewModel);
                     IsUpdateCalculatedSignals = false;
                 }
 
@@ -540,9 +540,9 @@ namespace Oscilloscope.Gui.ZoneParametrs
         /// <summary>
         /// Рассчет угла разнонаправленности
         /// </summary>
-        /// <param name="mFileViewModel">Связанный файл осциллограммы</param>
+        /// <param name="fileViewModel">Связанный файл осциллограммы</param>
         /// <returns>ChartViewModel, содержащий расчитанный результат</returns>
-        private ChartViewModel CalculateTwoSignalsAngle(ref FileViewModel mFileViewModel)
+        private ChartViewModel CalculateTwoSignalsAngle(ref FileViewModel fileViewModel)
         {
             ChartViewModel res = null;
 
@@ -568,8 +568,8 @@ namespace Oscilloscope.Gui.ZoneParametrs
                 TwoSignalsAngleFormula formula = new TwoSignalsAngleFormula();
                 // The new signal takes its arms and frequency from phase A of the first
                 // substation.
-                res = new ChartViewModel(mFileViewModel, new CalculatedSignalData("TwoSignalsAngle",
-                    UsedUa_1BS.ChartOne.arms, UsedUa_1BS.ChartOne.Frequency, formula, mSourceSignals, mFileViewModel.Data.CoefficientDFT, mFileViewModel.Data.CountPointPeriod));
+                res = new ChartViewModel(fileViewModel, new CalculatedSignalData("TwoSignalsAngle",
+                    UsedUa_1BS.ChartOne.arms, UsedUa_1BS.ChartOne.Frequency, formula, mSourceSignals, fileViewModel.Data.CoefficientDFT, fileViewModel.Data.CountPointPeriod));
             }
 
             return res;

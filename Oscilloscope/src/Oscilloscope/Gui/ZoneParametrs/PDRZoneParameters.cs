@@ -86,10 +86,10 @@ namespace Oscilloscope.Gui.ZoneParametrs
         public bool IsAdaptiveCurrentThresholdUpperBorder = true;
 
         public double NominalCurrent = 1; //1A
-        internal double CalculateMaxSensAngleCorrect(ref FileViewModel mFileViewModel, double x, int pointIndex)
+        internal double CalculateMaxSensAngleCorrect(ref FileViewModel fileViewModel, double x, int pointIndex)
         {
-            int minPointIndex = mFileViewModel.Data.CountPointPeriod;
-            int frequency = mFileViewModel.Data.Frequency;
+            int minPointIndex = fileViewModel.Data.CountPointPeriod;
+            int frequency = fileViewModel.Data.Frequency;
 
             // Returns 0 when the correction is off, either chart is missing, or the first period
             // has not yet passed.
@@ -146,9 +146,9 @@ namespace Oscilloscope.Gui.ZoneParametrs
             return res;
         }
 
-        internal double CalculateAngleWidthCorrect(ref FileViewModel mFileViewModel, int pointIndex)
+        internal double CalculateAngleWidthCorrect(ref FileViewModel fileViewModel, int pointIndex)
         {
-            int minPointIndex = mFileViewModel.Data.CountPointPeriod;
+            int minPointIndex = fileViewModel.Data.CountPointPeriod;
 
             double res = 0;
             if (IsActivatedAdaptiveWidthZone && UsedCurrentForWidthZone != null && pointIndex > minPointIndex)
@@ -156,7 +156,7 @@ namespace Oscilloscope.Gui.ZoneParametrs
                 double transformationRatio = UsedCurrentForWidthZone.TransformationRatio;
                 res = UsedCurrentForWidthZone.ChartOne.ComplexValues[pointIndex].A1.Magnitude;
 
-                res = (mFileViewModel.TransformationRatioChecked == true) ? res : res * transformationRatio;
+                res = (fileViewModel.TransformationRatioChecked == true) ? res : res * transformationRatio;
 
                 res /= ShortCircuitCurrentThreshold;
                 res = 1 + 1 / res;
@@ -173,13 +173,13 @@ namespace Oscilloscope.Gui.ZoneParametrs
             return res;
         }
         
-        internal double CalculateAdaptiveCurrentThreshold(ref FileViewModel mFileViewModel, double x, int pointIndex)
+        internal double CalculateAdaptiveCurrentThreshold(ref FileViewModel fileViewModel, double x, int pointIndex)
         {
-            int minPointIndex = mFileViewModel.Data.CountPointPeriod;
+            int minPointIndex = fileViewModel.Data.CountPointPeriod;
             // Setpoints come from the file's PDRParameters, not this instance: primary when
             // TransformationRatioChecked is set, secondary otherwise.
-            double Ithresh = (mFileViewModel.TransformationRatioChecked == true) ? mFileViewModel.PDRParameters.PrimaryCurrentThreshold :
-                mFileViewModel.PDRParameters.SecondaryCurrentThreshold;
+            double Ithresh = (fileViewModel.TransformationRatioChecked == true) ? fileViewModel.PDRParameters.PrimaryCurrentThreshold :
+                fileViewModel.PDRParameters.SecondaryCurrentThreshold;
 
             double res = Ithresh;
             if (IsActivatedAdaptiveCurrentZone && UsedCurrentForAdaptiveCurrentZone != null && pointIndex > minPointIndex)
@@ -229,7 +229,7 @@ namespace Oscilloscope.Gui.ZoneParametrs
                 // The remembered current is used only while the low border is enabled and no reset
                 // condition holds. Remembered 2 A with SafetyFactor 0.8 gives 1.6 A; 0.9 A gives
                 // 0.72 A, which is raised to the 0.833 A setpoint.
-                if (IsToResetMemory(ref mFileViewModel, pointIndex) == false && IsAdaptiveCurrentThresholdLowBorder)
+                if (IsToResetMemory(ref fileViewModel, pointIndex) == false && IsAdaptiveCurrentThresholdLowBorder)
                 {
                     res = SafetyFactor * res;
                     res = (res < Ithresh) ? Ithresh : res;
@@ -248,14 +248,14 @@ namespace Oscilloscope.Gui.ZoneParametrs
         /// </summary>
         /// <param name="pointIndex">Индекс расчетной точки</param>
         /// <returns>true - происходит сброс памяти (возврат к уставке) </returns>
-        private bool IsToResetMemory(ref FileViewModel mFileViewModel, int pointIndex) 
+        private bool IsToResetMemory(ref FileViewModel fileViewModel, int pointIndex) 
         {
             // Expects UsedCurrentForAdaptiveCurrentZone to be set, as the caller checks. Returns
             // true when, within the recent window, the current fell below the setpoint, exceeded
             // the nominal limit, or reached more than three times its value one lag earlier.
-            int minPointIndex = mFileViewModel.Data.CountPointPeriod;
-            double Ithresh = (mFileViewModel.TransformationRatioChecked == true) ? mFileViewModel.PDRParameters.PrimaryCurrentThreshold :
-                mFileViewModel.PDRParameters.SecondaryCurrentThreshold;
+            int minPointIndex = fileViewModel.Data.CountPointPeriod;
+            double Ithresh = (fileViewModel.TransformationRatioChecked == true) ? fileViewModel.PDRParameters.PrimaryCurrentThreshold :
+                fileViewModel.PDRParameters.SecondaryCurrentThreshold;
         
             // Проверка условия нижней границы уставки
             bool r1 = false;
@@ -300,7 +300,7 @@ namespace Oscilloscope.Gui.ZoneParametrs
                     // Nominal current is scaled by the chart's ratio when
                     // TransformationRatioChecked is set, as the setpoint switches to the primary
                     // value in that case.
-                    double Imax = (mFileViewModel.TransformationRatioChecked == true)? NominalCurrent * transformationRatio : NominalCurrent;
+                    double Imax = (fileViewModel.TransformationRatioChecked == true)? NominalCurrent * transformationRatio : NominalCurrent;
 
                     var values = UsedCurrentForAdaptiveCurrentZone.ChartOne.ComplexValues;
                     
