@@ -119,11 +119,11 @@ namespace Oscilloscope.Gui.ZoneParameters
             double angleWidthCorrect = 0;
             if (IsActivatedAdaptiveWidthZone && UsedCurrentForWidthZone != null && pointIndex > countPointPeriod)
             {
-                var transitionRatio = UsedCurrentForWidthZone.TransformationRatio;
+                var transformationRatio = UsedCurrentForWidthZone.TransformationRatio;
                 var current = UsedCurrentForWidthZone.ChartOne.ComplexValues[pointIndex].A1.Magnitude;
                 // Current in primary units: taken as-is when TransformationRatioChecked, otherwise
                 // scaled by the channel ratio.
-                angleWidthCorrect = fileViewModel.TransformationRatioChecked ? current : current * transitionRatio;
+                angleWidthCorrect = fileViewModel.TransformationRatioChecked ? current : current * transformationRatio;
                 // Width = atan-free form 1 / (4·sqrt(1 + Isc/I)) rad. Example: I = 2500, Isc =
                 // 10000 gives sqrt(5) ≈ 2.236, 1/8.944 ≈ 0.112 rad ≈ 6.4°. Zero current gives 0°.
                 // I = Isc gives 10.1°, clamped to 10.
@@ -148,10 +148,10 @@ namespace Oscilloscope.Gui.ZoneParameters
         {
             var countPointPeriod = fileViewModel.FileData.CountPointPeriod;
             //если образцовый измерительный преобразователь
-            double argPoint = fileViewModel.TransformationRatioChecked ? fileViewModel.PDRParameters.PrimaryCurrentThreshold
+            double baseThreshold = fileViewModel.TransformationRatioChecked ? fileViewModel.PDRParameters.PrimaryCurrentThreshold
                 : fileViewModel.PDRParameters.SecondaryCurrentThreshold;
             // The base comes from fileViewModel.PDRParameters, not from this instance's fields.
-            var threshold = argPoint;
+            var threshold = baseThreshold;
             if (IsActivatedAdaptiveCurrentZone && UsedCurrentForAdaptiveCurrentZone != null && pointIndex  > countPointPeriod)
             {
                 // Example: lag 200 with a 1 ms step is 200 samples.
@@ -175,10 +175,10 @@ namespace Oscilloscope.Gui.ZoneParameters
                         // The window ends 100 units before x, in steps of the current channel.
                         // If that end is not after the start, the loop does not run and the
                         // lagged sample stands.
-                        int pointIndexAngle =(int)((x - 100) / UsedCurrentForAdaptiveCurrentZone.ChartOne.Points[1].X);
+                        int windowEndIndex =(int)((x - 100) / UsedCurrentForAdaptiveCurrentZone.ChartOne.Points[1].X);
                         threshold = UsedCurrentForAdaptiveCurrentZone.ChartOne.ComplexValues[pointIndex - pointIndexTimeLag].A1.Magnitude;
 
-                        for (int i = pointIndex - pointIndexTimeLag; i < pointIndexAngle; i++)
+                        for (int i = pointIndex - pointIndexTimeLag; i < windowEndIndex; i++)
                         {
                             if (UsedCurrentForAdaptiveCurrentZone.ChartOne.ComplexValues[i].A1.Magnitude < threshold)
                             {
@@ -195,13 +195,13 @@ namespace Oscilloscope.Gui.ZoneParameters
                 // threshold applies.
                 if (IsToResetMemory(fileViewModel, pointIndex) || !IsAdaptiveCurrentThresholdLowBorder)
                 {
-                    threshold = argPoint;
+                    threshold = baseThreshold;
                 }
                 else
                 {
                     // Example: remembered 2.0 × 0.8 = 1.6, kept since it exceeds 0.833.
                     threshold = SafetyFactor * threshold;
-                    threshold = threshold < argPoint ? argPoint : threshold;
+                    threshold = threshold < baseThreshold ? baseThreshold : threshold;
                 }
             }
             return threshold;
@@ -215,20 +215,20 @@ namespace Oscilloscope.Gui.ZoneParameters
         {
             int countPointPeriod = fileViewModel.FileData.CountPointPeriod;
             //если образцовый измерительный преобразователь
-            double argPoint = fileViewModel.TransformationRatioChecked ? fileViewModel.PDRParameters.PrimaryCurrentThreshold
+            double baseThreshold = fileViewModel.TransformationRatioChecked ? fileViewModel.PDRParameters.PrimaryCurrentThreshold
                 : fileViewModel.PDRParameters.SecondaryCurrentThreshold;
             // Lag in samples. Called only after UsedCurrentForAdaptiveCurrentZone was checked for
             // null.
-            var outflowTime = (int)(TimeLagAdaptiveCurrentZone / UsedCurrentForAdaptiveCurrentZone.ChartOne.Points[1].X);
+            var pointIndexTimeLag = (int)(TimeLagAdaptiveCurrentZone / UsedCurrentForAdaptiveCurrentZone.ChartOne.Points[1].X);
             bool flag1 = false;
             if (IsAdaptiveCurrentThresholdLowBorder && pointIndex >= countPointPeriod)
             {
-                if (pointIndex - outflowTime >= countPointPeriod)
+                if (pointIndex - pointIndexTimeLag >= countPointPeriod)
                 {
                     // The window covers the last lag, excluding its first sample.
-                    for (int i = pointIndex - outflowTime + 1; i <= pointIndex; i++)
+                    for (int i = pointIndex - pointIndexTimeLag + 1; i <= pointIndex; i++)
                     {
-                        if (UsedCurrentForAdaptiveCurrentZone.ChartOne.ComplexValues[i].A1.Magnitude < argPoint)
+                        if (UsedCurrentForAdaptiveCurrentZone.ChartOne.ComplexValues[i].A1.Magnitude < baseThreshold)
                         {
                             flag1 = true;
                             break;
@@ -239,7 +239,7 @@ namespace Oscilloscope.Gui.ZoneParameters
                 {
                     for (int i = countPointPeriod + 1; i <= pointIndex; i++)
                     {
-                        if (UsedCurrentForAdaptiveCurrentZone.ChartOne.ComplexValues[i].A1.Magnitude < argPoint)
+                        if (UsedCurrentForAdaptiveCurrentZone.ChartOne.ComplexValues[i].A1.Magnitude < baseThreshold)
                         {
                             flag1 = true;
                             break;
@@ -251,41 +251,41 @@ namespace Oscilloscope.Gui.ZoneParameters
             bool flag2 = false;
             if (IsAdaptiveCurrentThresholdUpperBorder && pointIndex >= countPointPeriod)
             {
-                var transitionRatio = UsedCurrentForAdaptiveCurrentZone.TransformationRatio;
+                var transformationRatio = UsedCurrentForAdaptiveCurrentZone.TransformationRatio;
                 // Example: NominalCurrent 1 with ratio 600 gives 600 in primary units.
-                var destructThreshold = fileViewModel.TransformationRatioChecked ? NominalCurrent * transitionRatio : NominalCurrent;
+                var maxCurrent = fileViewModel.TransformationRatioChecked ? NominalCurrent * transformationRatio : NominalCurrent;
                 var current = UsedCurrentForAdaptiveCurrentZone.ChartOne.ComplexValues;
-                // Six lags of history keep every i - outflowTime after the first period while five
+                // Six lags of history keep every i - pointIndexTimeLag after the first period while five
                 // lags are scanned.
-                if (pointIndex - 6 * outflowTime >= countPointPeriod)
+                if (pointIndex - 6 * pointIndexTimeLag >= countPointPeriod)
                 {
-                    for (int i = pointIndex - 5 * outflowTime + 1; i <= pointIndex; i++)
+                    for (int i = pointIndex - 5 * pointIndexTimeLag + 1; i <= pointIndex; i++)
                     {
-                        if (current[i].A1.Magnitude > destructThreshold || current[i].A1.Magnitude
-                            > 3 * current[i - outflowTime].A1.Magnitude)
+                        if (current[i].A1.Magnitude > maxCurrent || current[i].A1.Magnitude
+                            > 3 * current[i - pointIndexTimeLag].A1.Magnitude)
                         {
                             flag2 = true;
                             break;
                         }
                     }
                 }
-                else if (pointIndex - outflowTime >= countPointPeriod)
+                else if (pointIndex - pointIndexTimeLag >= countPointPeriod)
                 {
                     // Under six lags, the first lag after the first period is compared with the
                     // value at its end, since there is no full lag behind it.
-                    for (int i = countPointPeriod + 1; i <= outflowTime + countPointPeriod; i++)
+                    for (int i = countPointPeriod + 1; i <= pointIndexTimeLag + countPointPeriod; i++)
                     {
-                        if (current[i].A1.Magnitude > destructThreshold || current[i].A1.Magnitude
+                        if (current[i].A1.Magnitude > maxCurrent || current[i].A1.Magnitude
                             > 3 * current[countPointPeriod].A1.Magnitude)
                         {
                             flag2 = true;
                             break;
                         }
                     }
-                    for (int i = outflowTime + countPointPeriod + 1; i <= pointIndex; i++)
+                    for (int i = pointIndexTimeLag + countPointPeriod + 1; i <= pointIndex; i++)
                     {
-                        if (current[i].A1.Magnitude > destructThreshold || current[i].A1.Magnitude
-                            > 3 * current[i - outflowTime].A1.Magnitude || flag2)
+                        if (current[i].A1.Magnitude > maxCurrent || current[i].A1.Magnitude
+                            > 3 * current[i - pointIndexTimeLag].A1.Magnitude || flag2)
                         {
                             flag2 = true;
                             break;
@@ -298,7 +298,7 @@ namespace Oscilloscope.Gui.ZoneParameters
                     // end of the first period.
                     for (int i = countPointPeriod + 1; i <= pointIndex; i++)
                     {
-                        if (current[i].A1.Magnitude > destructThreshold || current[i].A1.Magnitude
+                        if (current[i].A1.Magnitude > maxCurrent || current[i].A1.Magnitude
                             > 3 * current[countPointPeriod].A1.Magnitude)
                         {
                             flag2 = true;
