@@ -348,16 +348,16 @@ namespace Oscilloscope.Gui
             // Keeps only channel charts in volts that have a phase assigned. The order follows
             // ChartViews, so the first match becomes the default selection. With no match, the
             // list is empty and the selection stays null.
-            ObservableCollection<ChartViewModel> VoltagesForMaxSensAngle = new ObservableCollection<ChartViewModel>();
+            ObservableCollection<ChartViewModel> voltages = new ObservableCollection<ChartViewModel>();
             foreach (ChartViewModel chartViewModel in mFileViewModel.ChartViews
                 .Where(cvm =>cvm.ChartOne.ChartType == EChartType.Analog
                     &&cvm.ChartOne.UnitType == UnitType.VOLT 
                     && cvm.ElectricPhase != Oscilloscope.Common.ElectricPhase.NONE))
             {
-                VoltagesForMaxSensAngle.Add(chartViewModel);
+                voltages.Add(chartViewModel);
             }
 
-            return VoltagesForMaxSensAngle;
+            return voltages;
         }
 
         /// <summary>
@@ -366,16 +366,16 @@ namespace Oscilloscope.Gui
         private ObservableCollection<ChartViewModel> FindSignalCurrent()
         {
             // Same filter as for voltages, but for amperes. Each call returns a new collection.
-            ObservableCollection<ChartViewModel> CurrentsForMaxSensAngle = new ObservableCollection<ChartViewModel>();
+            ObservableCollection<ChartViewModel> currents = new ObservableCollection<ChartViewModel>();
             foreach (ChartViewModel chartViewModel in mFileViewModel.ChartViews
                 .Where(cvm => cvm.ChartOne.ChartType == EChartType.Analog
                     && cvm.ChartOne.UnitType == UnitType.AMPERE
                     && cvm.ElectricPhase != Oscilloscope.Common.ElectricPhase.NONE))
             {
-                CurrentsForMaxSensAngle.Add(chartViewModel);
+                currents.Add(chartViewModel);
             }
 
-            return CurrentsForMaxSensAngle;
+            return currents;
         }
 
         #endregion Methods
