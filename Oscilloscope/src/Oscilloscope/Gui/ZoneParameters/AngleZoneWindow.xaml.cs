@@ -17,8 +17,7 @@ namespace Oscilloscope.Gui.ZoneParameters
         {
             // The cast gives null for any DataContext that is not an AngleZoneViewModel, and the
             // call then throws.
-            var zoneSetpoints = DataContext as AngleZoneViewModel;
-            zoneSetpoints.ApplyObject();
+            (DataContext as AngleZoneViewModel).ApplyObject();
             // The tool panes redraw the zone with the applied settings.
             if (Owner?.DataContext is MainWindowModel model)
                 foreach (var chart in model.ToolCharts)
@@ -28,8 +27,7 @@ namespace Oscilloscope.Gui.ZoneParameters
         private void CancelButton_Click(object sender, RoutedEventArgs e)
         {
             // Same DataContext requirement as Apply.
-            var zoneSetpoints = DataContext as AngleZoneViewModel;
-            zoneSetpoints.CancelObject();
+            (DataContext as AngleZoneViewModel).CancelObject();
         }
     }
 }
