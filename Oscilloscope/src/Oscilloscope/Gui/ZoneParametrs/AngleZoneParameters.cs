@@ -149,7 +149,7 @@ namespace Oscilloscope.Gui.ZoneParametrs
             // only read here and passed on, never reassigned.
             int startPoint, endPoint;
             int frequency = fileViewModel.Data.Frequency;
-            int minPointIndex = fileViewModel.Data.CountPointPeriod;
+            int countPointPeriod = fileViewModel.Data.CountPointPeriod;
 
             double res = 0;
             // The adaptive mode takes precedence over the no-delay mode. With neither flag set,
@@ -188,7 +188,7 @@ namespace Oscilloscope.Gui.ZoneParametrs
                             // Hz and 20 points per period: 1000 samples/s, 1 ms each, 200 points.
                             // The value is computed once, kept while non-zero, and shared with
                             // CalculateAngleThreshold_2BS.
-                            double multiple = frequency * minPointIndex;
+                            double multiple = frequency * countPointPeriod;
                             multiple = 1000 / multiple;
                             multiple = 200 / multiple;
 
@@ -230,12 +230,12 @@ namespace Oscilloscope.Gui.ZoneParametrs
                                 res = 3;
                             }
                         }
-                        else if (pointIndex >= minPointIndex)
+                        else if (pointIndex >= countPointPeriod)
                         {
                             // Between one period and 200 ms there is no sample 200 ms back, so the
                             // angle at the last point of the first period is used. Before one full
                             // period no band applies and the result stays 0.
-                            DataPoint angle = twoSignalsAngle.ChartOne.ComplexValues[minPointIndex - 1].Point;
+                            DataPoint angle = twoSignalsAngle.ChartOne.ComplexValues[countPointPeriod - 1].Point;
                             double value = angle.Y;
 
                             if (value >= -180 && value < -10)
@@ -276,7 +276,7 @@ namespace Oscilloscope.Gui.ZoneParametrs
                 {
                     if (mNumberPointsPer200ms == 0)
                     {
-                        double multiple = frequency * minPointIndex;
+                        double multiple = frequency * countPointPeriod;
                         multiple = 1000 / multiple;
                         multiple = 200 / multiple;
 
@@ -285,10 +285,10 @@ namespace Oscilloscope.Gui.ZoneParametrs
 
                     bool needDecreaseThreshold = false;
 
-                    // This lower bound keeps num - minPointIndex / 2 non-negative across the whole
+                    // This lower bound keeps num - countPointPeriod / 2 non-negative across the whole
                     // window. The window spans mNumberPointsPer200ms + 1 samples, ending at
                     // pointIndex.
-                    if (pointIndex >= mNumberPointsPer200ms + minPointIndex/2)
+                    if (pointIndex >= mNumberPointsPer200ms + countPointPeriod/2)
                     {
                         startPoint = pointIndex - mNumberPointsPer200ms;
                         endPoint = pointIndex;
@@ -301,7 +301,7 @@ namespace Oscilloscope.Gui.ZoneParametrs
                             // is, it crossed from positive to negative within half a period.
                             if (angle.Y < 0 && angle.Y > -AngleBlockedThreshold)
                             {
-                               angle = twoSignalsAngle.ChartOne.ComplexValues[num - minPointIndex / 2].Point;
+                               angle = twoSignalsAngle.ChartOne.ComplexValues[num - countPointPeriod / 2].Point;
                                if (angle.Y > 3 && angle.Y < AngleBlockedThreshold)
                                {
                                   needDecreaseThreshold = true;
@@ -310,9 +310,9 @@ namespace Oscilloscope.Gui.ZoneParametrs
                             }
                         }
                     }
-                    else if (pointIndex >= minPointIndex * 3/2)
+                    else if (pointIndex >= countPointPeriod * 3/2)
                     {
-                        startPoint = minPointIndex * 3 / 2;
+                        startPoint = countPointPeriod * 3 / 2;
                         endPoint = pointIndex;
 
                         for (int num = startPoint; num <= endPoint; num++)
@@ -320,7 +320,7 @@ namespace Oscilloscope.Gui.ZoneParametrs
                             DataPoint angle = twoSignalsAngle.ChartOne.ComplexValues[num].Point;
                             if (angle.Y < 0 && angle.Y > -AngleBlockedThreshold)
                             {
-                                angle = twoSignalsAngle.ChartOne.ComplexValues[num - minPointIndex / 2].Point;
+                                angle = twoSignalsAngle.ChartOne.ComplexValues[num - countPointPeriod / 2].Point;
                                 if (angle.Y > 3 && angle.Y < AngleBlockedThreshold)
                                 {
                                     needDecreaseThreshold = true;
@@ -361,7 +361,7 @@ namespace Oscilloscope.Gui.ZoneParametrs
             // including -AngleOperationThreshold when no mode is active.
             int startPoint, endPoint;
             int frequency = fileViewModel.Data.Frequency;
-            int minPointIndex = fileViewModel.Data.CountPointPeriod;
+            int countPointPeriod = fileViewModel.Data.CountPointPeriod;
 
             double res = 0;
             if (IsActivateAdaptive)
@@ -386,7 +386,7 @@ namespace Oscilloscope.Gui.ZoneParametrs
                     {
                         if (mNumberPointsPer200ms == 0)
                         {
-                            double multiple = frequency * minPointIndex;
+                            double multiple = frequency * countPointPeriod;
                             multiple = 1000 / multiple;
                             multiple = 200 / multiple;
 
@@ -426,9 +426,9 @@ namespace Oscilloscope.Gui.ZoneParametrs
                                 res = -15;
                             }
                         }
-                        else if (pointIndex >= minPointIndex)
+                        else if (pointIndex >= countPointPeriod)
                         {
-                            DataPoint angle = twoSignalsAngle.ChartOne.ComplexValues[minPointIndex - 1].Point;
+                            DataPoint angle = twoSignalsAngle.ChartOne.ComplexValues[countPointPeriod - 1].Point;
                             double value = angle.Y;
 
                             if (value >= -180 && value < -15)
@@ -467,7 +467,7 @@ namespace Oscilloscope.Gui.ZoneParametrs
                 {
                     if (mNumberPointsPer200ms == 0)
                     {
-                        double multiple = frequency * minPointIndex;
+                        double multiple = frequency * countPointPeriod;
                         multiple = 1000 / multiple;
                         multiple = 200 / multiple;
 
@@ -476,7 +476,7 @@ namespace Oscilloscope.Gui.ZoneParametrs
 
                     bool needDecreaseThreshold = false;
 
-                    if (pointIndex >= mNumberPointsPer200ms + minPointIndex/2)
+                    if (pointIndex >= mNumberPointsPer200ms + countPointPeriod/2)
                     {
                         startPoint = pointIndex - mNumberPointsPer200ms;
                         endPoint = pointIndex;
@@ -487,7 +487,7 @@ namespace Oscilloscope.Gui.ZoneParametrs
                             // is positive now but was below -3° half a period earlier.
                             if (angle.Y > 0 && angle.Y < AngleBlockedThreshold)
                             {
-                                angle = twoSignalsAngle.ChartOne.ComplexValues[num - minPointIndex / 2].Point;
+                                angle = twoSignalsAngle.ChartOne.ComplexValues[num - countPointPeriod / 2].Point;
                                 if (angle.Y < -3 && angle.Y > -AngleBlockedThreshold)
                                 {
                                     needDecreaseThreshold = true;
@@ -496,9 +496,9 @@ namespace Oscilloscope.Gui.ZoneParametrs
                             }
                         }
                     }
-                    else if (pointIndex >= minPointIndex * 3/2)
+                    else if (pointIndex >= countPointPeriod * 3/2)
                     {
-                        startPoint = minPointIndex * 3 / 2;
+                        startPoint = countPointPeriod * 3 / 2;
                         endPoint = pointIndex;
 
                         for (int num = startPoint; num <= endPoint; num++)
@@ -506,7 +506,7 @@ namespace Oscilloscope.Gui.ZoneParametrs
                             DataPoint angle = twoSignalsAngle.ChartOne.ComplexValues[num].Point;
                             if (angle.Y > 0 && angle.Y < AngleBlockedThreshold)
                             {
-                                angle = twoSignalsAngle.ChartOne.ComplexValues[num - minPointIndex / 2].Point;
+                                angle = twoSignalsAngle.ChartOne.ComplexValues[num - countPointPeriod / 2].Point;
                                 if (angle.Y < -3 && angle.Y > -AngleBlockedThreshold)
                                 {
                                     needDecreaseThreshold = true;

@@ -88,30 +88,30 @@ namespace Oscilloscope.Gui.ZoneParametrs
         public double NominalCurrent = 1; //1A
         internal double CalculateMaxSensAngleCorrect(ref FileViewModel fileViewModel, double x, int pointIndex)
         {
-            int minPointIndex = fileViewModel.Data.CountPointPeriod;
+            int countPointPeriod = fileViewModel.Data.CountPointPeriod;
             int frequency = fileViewModel.Data.Frequency;
 
             // Returns 0 when the correction is off, either chart is missing, or the first period
             // has not yet passed.
             double res = 0;
             if (IsActivatedAdaptiveMaxSensAngle && UsedVoltageForMaxSensAngle != null &&
-                UsedCurrentForMaxSensAngle != null && pointIndex > minPointIndex)
+                UsedCurrentForMaxSensAngle != null && pointIndex > countPointPeriod)
             {
-                int subtrahend;
+                int lagPointIndex;
                 if (x > TimeLagAdaptiveMaximumSensitivityAngle + (1000.0 / frequency))
                 {
                     // Treats Points[1].X as the sampling step, which holds when the time axis
                     // starts at zero. With x = 500 ms, a 200 ms lag and a 1 ms step, the index is
                     // 300.
-                    subtrahend = (int)((x - TimeLagAdaptiveMaximumSensitivityAngle) / UsedVoltageForMaxSensAngle.ChartOne.Points[1].X);
+                    lagPointIndex = (int)((x - TimeLagAdaptiveMaximumSensitivityAngle) / UsedVoltageForMaxSensAngle.ChartOne.Points[1].X);
 
-                    res = UsedCurrentForMaxSensAngle.ChartOne.ComplexValues[subtrahend].A1.Phase -
-                        UsedVoltageForMaxSensAngle.ChartOne.ComplexValues[subtrahend].A1.Phase;
+                    res = UsedCurrentForMaxSensAngle.ChartOne.ComplexValues[lagPointIndex].A1.Phase -
+                        UsedVoltageForMaxSensAngle.ChartOne.ComplexValues[lagPointIndex].A1.Phase;
                 }
                 else
                 {
-                    res = UsedCurrentForMaxSensAngle.ChartOne.ComplexValues[minPointIndex].A1.Phase -
-                        UsedVoltageForMaxSensAngle.ChartOne.ComplexValues[minPointIndex].A1.Phase;
+                    res = UsedCurrentForMaxSensAngle.ChartOne.ComplexValues[countPointPeriod].A1.Phase -
+                        UsedVoltageForMaxSensAngle.ChartOne.ComplexValues[countPointPeriod].A1.Phase;
                 }
 
                 // Converts radians to degrees (180/π). Phases each within ±180° give a difference
@@ -148,10 +148,10 @@ namespace Oscilloscope.Gui.ZoneParametrs
 
         internal double CalculateAngleWidthCorrect(ref FileViewModel fileViewModel, int pointIndex)
         {
-            int minPointIndex = fileViewModel.Data.CountPointPeriod;
+            int countPointPeriod = fileViewModel.Data.CountPointPeriod;
 
             double res = 0;
-            if (IsActivatedAdaptiveWidthZone && UsedCurrentForWidthZone != null && pointIndex > minPointIndex)
+            if (IsActivatedAdaptiveWidthZone && UsedCurrentForWidthZone != null && pointIndex > countPointPeriod)
             {
                 double transformationRatio = UsedCurrentForWidthZone.TransformationRatio;
                 res = UsedCurrentForWidthZone.ChartOne.ComplexValues[pointIndex].A1.Magnitude;
@@ -175,14 +175,14 @@ namespace Oscilloscope.Gui.ZoneParametrs
         
         internal double CalculateAdaptiveCurrentThreshold(ref FileViewModel fileViewModel, double x, int pointIndex)
         {
-            int minPointIndex = fileViewModel.Data.CountPointPeriod;
+            int countPointPeriod = fileViewModel.Data.CountPointPeriod;
             // Setpoints come from the file's PDRParameters, not this instance: primary when
             // TransformationRatioChecked is set, secondary otherwise.
             double Ithresh = (fileViewModel.TransformationRatioChecked == true) ? fileViewModel.PDRParameters.PrimaryCurrentThreshold :
                 fileViewModel.PDRParameters.SecondaryCurrentThreshold;
 
             double res = Ithresh;
-            if (IsActivatedAdaptiveCurrentZone && UsedCurrentForAdaptiveCurrentZone != null && pointIndex > minPointIndex)
+            if (IsActivatedAdaptiveCurrentZone && UsedCurrentForAdaptiveCurrentZone != null && pointIndex > countPointPeriod)
             {
                 // Number of samples in TimeLagAdaptiveCurrentZone, again taking Points[1].X as the
                 // sampling step.
@@ -190,7 +190,7 @@ namespace Oscilloscope.Gui.ZoneParametrs
                 
                 if (AdaptiveCurrentZoneType.Type == CalculateType.SetTimeBefore)
                 {
-                    if (pointIndex - subtrahendFix >= minPointIndex)
+                    if (pointIndex - subtrahendFix >= countPointPeriod)
                     {
                         res = UsedCurrentForAdaptiveCurrentZone.ChartOne.ComplexValues[pointIndex - subtrahendFix].A1.Magnitude;
                     }
@@ -198,21 +198,21 @@ namespace Oscilloscope.Gui.ZoneParametrs
                     {
                         // Not enough history yet, so the value at the end of the first period is
                         // remembered instead.
-                        res = UsedCurrentForAdaptiveCurrentZone.ChartOne.ComplexValues[minPointIndex].A1.Magnitude;
+                        res = UsedCurrentForAdaptiveCurrentZone.ChartOne.ComplexValues[countPointPeriod].A1.Magnitude;
                     }
                 }
                 else
                 {
-                    if (pointIndex - subtrahendFix >= minPointIndex)
+                    if (pointIndex - subtrahendFix >= countPointPeriod)
                     {
                         // The minimum is taken from pointIndex - subtrahendFix up to, but not
                         // including, the point 100 ms before x. With the 200 ms default and a 1 ms
                         // step, that is 200 to 100 points back. With a lag of 100 ms or less the
                         // loop never runs, and the value at the lag remains.
-                        int subtrahendMin = (int)((x - 100) / UsedCurrentForAdaptiveCurrentZone.ChartOne.Points[1].X);
+                        int windowEndIndex = (int)((x - 100) / UsedCurrentForAdaptiveCurrentZone.ChartOne.Points[1].X);
 
                         res = UsedCurrentForAdaptiveCurrentZone.ChartOne.ComplexValues[pointIndex - subtrahendFix].A1.Magnitude;
-                        for (int num = pointIndex - subtrahendFix; num < subtrahendMin; num++)
+                        for (int num = pointIndex - subtrahendFix; num < windowEndIndex; num++)
                         {
                             if (UsedCurrentForAdaptiveCurrentZone.ChartOne.ComplexValues[num].A1.Magnitude < res)
                             {
@@ -222,7 +222,7 @@ namespace Oscilloscope.Gui.ZoneParametrs
                     }
                     else
                     {
-                        res = UsedCurrentForAdaptiveCurrentZone.ChartOne.ComplexValues[minPointIndex].A1.Magnitude;
+                        res = UsedCurrentForAdaptiveCurrentZone.ChartOne.ComplexValues[countPointPeriod].A1.Magnitude;
                     }
                 }
                 
@@ -253,7 +253,7 @@ namespace Oscilloscope.Gui.ZoneParametrs
             // Expects UsedCurrentForAdaptiveCurrentZone to be set, as the caller checks. Returns
             // true when, within the recent window, the current fell below the setpoint, exceeded
             // the nominal limit, or reached more than three times its value one lag earlier.
-            int minPointIndex = fileViewModel.Data.CountPointPeriod;
+            int countPointPeriod = fileViewModel.Data.CountPointPeriod;
             double Ithresh = (fileViewModel.TransformationRatioChecked == true) ? fileViewModel.PDRParameters.PrimaryCurrentThreshold :
                 fileViewModel.PDRParameters.SecondaryCurrentThreshold;
         
@@ -262,9 +262,9 @@ namespace Oscilloscope.Gui.ZoneParametrs
             int NumberPoint = (int)(TimeLagAdaptiveCurrentZone / UsedCurrentForAdaptiveCurrentZone.ChartOne.Points[1].X);
             if (IsAdaptiveCurrentThresholdLowBorder)
             {
-                if (pointIndex >= minPointIndex)
+                if (pointIndex >= countPointPeriod)
                 {
-                    if (pointIndex - NumberPoint >= minPointIndex)
+                    if (pointIndex - NumberPoint >= countPointPeriod)
                     {
                         for (int i = pointIndex - NumberPoint + 1; i <= pointIndex; i++)
                         {
@@ -277,7 +277,7 @@ namespace Oscilloscope.Gui.ZoneParametrs
                     }
                     else
                     {
-                        for (int i = minPointIndex + 1; i <= pointIndex; i++)
+                        for (int i = countPointPeriod + 1; i <= pointIndex; i++)
                         {
                             if (UsedCurrentForAdaptiveCurrentZone.ChartOne.ComplexValues[i].A1.Magnitude < Ithresh)
                             {
@@ -293,7 +293,7 @@ namespace Oscilloscope.Gui.ZoneParametrs
             bool r2 = false;
             if (IsAdaptiveCurrentThresholdUpperBorder)
             {
-                if (pointIndex >= minPointIndex)
+                if (pointIndex >= countPointPeriod)
                 {
                     double transformationRatio = UsedCurrentForAdaptiveCurrentZone.TransformationRatio;
 
@@ -306,7 +306,7 @@ namespace Oscilloscope.Gui.ZoneParametrs
                     
                     // Requiring six windows of history keeps i - NumberPoint at or after the first
                     // period for every i in the last five windows scanned.
-                    if (pointIndex - 6 * NumberPoint >= minPointIndex)
+                    if (pointIndex - 6 * NumberPoint >= countPointPeriod)
                     {
                         for (int i = pointIndex - 5 * NumberPoint + 1; i <= pointIndex; i++)
                         {
@@ -317,21 +317,21 @@ namespace Oscilloscope.Gui.ZoneParametrs
                             }
                         }
                     }
-                    else if (pointIndex - NumberPoint >= minPointIndex)
+                    else if (pointIndex - NumberPoint >= countPointPeriod)
                     {
                         // With less history, samples in the first window are compared with the
                         // value at the end of the first period. Later samples are compared with
                         // the sample one window earlier.
-                        for (int i = minPointIndex + 1; i <= NumberPoint + minPointIndex; i++)
+                        for (int i = countPointPeriod + 1; i <= NumberPoint + countPointPeriod; i++)
                         {
-                            if (values[i].A1.Magnitude > Imax || values[i].A1.Magnitude > 3 * values[minPointIndex].A1.Magnitude)
+                            if (values[i].A1.Magnitude > Imax || values[i].A1.Magnitude > 3 * values[countPointPeriod].A1.Magnitude)
                             {
                                 r2 = true;
                                 break;
                             }
                         }
 
-                        for (int i = NumberPoint + minPointIndex + 1; i <= pointIndex; i++)
+                        for (int i = NumberPoint + countPointPeriod + 1; i <= pointIndex; i++)
                         {
                             if (values[i].A1.Magnitude > Imax || values[i].A1.Magnitude > 3 * values[i - NumberPoint].A1.Magnitude)
                             {
@@ -342,9 +342,9 @@ namespace Oscilloscope.Gui.ZoneParametrs
                     }
                     else
                     {
-                        for (int i = minPointIndex + 1; i <= pointIndex; i++)
+                        for (int i = countPointPeriod + 1; i <= pointIndex; i++)
                         {
-                            if (values[i].A1.Magnitude > Imax || values[i].A1.Magnitude > 3 * values[minPointIndex].A1.Magnitude)
+                            if (values[i].A1.Magnitude > Imax || values[i].A1.Magnitude > 3 * values[countPointPeriod].A1.Magnitude)
                             {
                                 r2 = true;
                                 break;
