@@ -51,7 +51,7 @@ namespace Oscilloscope.Tests
                 ["Ua"] = new ChartData.DataPointComplex(new DataPoint(0, 1), Complex.One)
             };
             Assert.Null(formula.Calculate(values));
-            Assert.True(formula.mErorInputValue);
+            Assert.True(formula.mErrorInputValue);
         }
 
         [Theory]

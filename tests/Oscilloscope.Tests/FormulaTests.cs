@@ -326,7 +326,7 @@ namespace Oscilloscope.Tests
             var d = Set(new[] { 100.0, 100, 100 });
             d["Ub"] = new Input(null);
             var u1 = Calc(f, d);
-            Assert.True(f.mErorInputValue);
+            Assert.True(f.mErrorInputValue);
             Assert.All(u1.Points, pt => Assert.Equal(0, pt.Y));
         }
     }

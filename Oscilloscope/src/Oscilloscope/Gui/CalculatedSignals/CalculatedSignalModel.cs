@@ -1970,7 +1970,7 @@ namespace Oscilloscope.Gui.CalculatedSignals
                 // The formula raises this flag when its input data did not fit. The signal is
                 // still added, but it is empty, so the user gets an error message instead of the
                 // success message.
-                if (fi != null && fi.Formula != null && fi.Formula.mErorInputValue)
+                if (fi != null && fi.Formula != null && fi.Formula.mErrorInputValue)
                 {
                     MessageBox.Show("Добавлен нулевой сигнал (Null) ввиду ошибки входных данных используемых в формуле. Для решения проблемы обратитесь к разработчику программы." +
                         "\n \n" +

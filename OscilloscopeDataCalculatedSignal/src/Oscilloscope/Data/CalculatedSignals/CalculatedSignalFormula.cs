@@ -33,7 +33,7 @@ namespace Oscilloscope.Data.CalculatedSignals
         /// <summary>
         /// True when the last call found its input data missing or invalid.
         /// </summary>
-        public bool mErorInputValue;
+        public bool mErrorInputValue;
 
         public string Unit => mUnit;
         public string FriendlyName => mFriendlyName;

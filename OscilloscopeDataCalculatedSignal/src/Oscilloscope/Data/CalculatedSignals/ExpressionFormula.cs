@@ -39,10 +39,10 @@ namespace Oscilloscope.Data.CalculatedSignals
         {
             if (!mExpression.Variables.Keys.All(k => values.TryGetValue(k, out var v) && v != null))
             {
-                mErorInputValue = true;
+                mErrorInputValue = true;
                 return null;
             }
-            mErorInputValue = false;
+            mErrorInputValue = false;
 
             var y = mExpression.Evaluate((k, instantaneous) => values[k].Point.Y, true);
             var a1 = mExpression.Evaluate((k, instantaneous) => instantaneous ? values[k].Point.Y : values[k].A1);

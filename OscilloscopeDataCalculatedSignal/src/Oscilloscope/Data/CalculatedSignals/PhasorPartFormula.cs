@@ -49,8 +49,8 @@ namespace Oscilloscope.Data.CalculatedSignals
                         break;
                 }
             }
-            mErorInputValue = source == null;
-            if (mErorInputValue)
+            mErrorInputValue = source == null;
+            if (mErrorInputValue)
                 return null;
             return MakeDataPointComplex(0, mImaginary ? source.A1.Imaginary : source.A1.Real);
         }

@@ -53,10 +53,10 @@ namespace Oscilloscope.Data.CalculatedSignals.Angle
         {
             if (!IsInputDataCorrect("", values, CorrectNameInputValue))
             {
-                mErorInputValue = true;
+                mErrorInputValue = true;
                 return null;
             }
-            mErorInputValue = false;
+            mErrorInputValue = false;
             xLimitIndex++;
             if (xLimitIndex >= mPointCount)
             {

@@ -36,10 +36,10 @@ namespace Oscilloscope.Data.CalculatedSignals.Angle
         {
             if (!IsInputDataCorrect("", values, CorrectNameInputValue))
             {
-                mErorInputValue = true;
+                mErrorInputValue = true;
                 return null;
             }
-            mErorInputValue = false;
+            mErrorInputValue = false;
             double angle = 0;
             // 1 compares the positive-sequence phasors of sets "1" and "2"; 2 compares the
             // selected signals 1.X and 2.X; other values give 0.

@@ -34,10 +34,10 @@ namespace Oscilloscope.Data.CalculatedSignals.Angle
         {
             if (!IsInputDataCorrect("", values, CorrectNameInputValue))
             {
-                mErorInputValue = true;
+                mErrorInputValue = true;
                 return null;
             }
-            mErorInputValue = false;
+            mErrorInputValue = false;
             System.Numerics.Complex difference;
 
             DataPointComplex result;

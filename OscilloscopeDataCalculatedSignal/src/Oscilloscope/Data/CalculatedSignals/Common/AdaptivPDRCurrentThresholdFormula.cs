@@ -57,12 +57,12 @@ namespace Oscilloscope.Data.CalculatedSignals.Common
         {
             if (!IsInputDataCorrect(string.Empty, values, CorrectNameInputValue))
             {
-                mErorInputValue = true;
+                mErrorInputValue = true;
                 return null;
             }
             else
             {
-                mErorInputValue = false;
+                mErrorInputValue = false;
             }
 
             xLimitIndex++;

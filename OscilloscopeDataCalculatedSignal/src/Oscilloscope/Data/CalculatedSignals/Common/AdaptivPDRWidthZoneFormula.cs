@@ -45,12 +45,12 @@ namespace Oscilloscope.Data.CalculatedSignals.Common
         {
             if (!IsInputDataCorrect(string.Empty, values, CorrectNameInputValue))
             {
-                mErorInputValue = true;
+                mErrorInputValue = true;
                 return null;
             }
             else
             {
-                mErorInputValue = false;
+                mErrorInputValue = false;
             }
 
             // Without the ratio checked, the current is multiplied by the transformation ratio

@@ -47,12 +47,12 @@ namespace Oscilloscope.Data.CalculatedSignals.Common
         {
             if (!IsInputDataCorrect(string.Empty, values, CorrectNameInputValue))
             {
-                mErorInputValue = true;
+                mErrorInputValue = true;
                 return null;
             }
             else
             {
-                mErorInputValue = false;
+                mErrorInputValue = false;
             }
 
             // Every pointCount calls the counter and the stored value restart, so the first

@@ -38,12 +38,12 @@ namespace Oscilloscope.Data.CalculatedSignals.Common
         {
             if (!IsInputDataCorrect(string.Empty, values, CorrectNameInputValue))
             {
-                mErorInputValue = true;
+                mErrorInputValue = true;
                 return null;
             }
             else
             {
-                mErorInputValue = false;
+                mErrorInputValue = false;
             }
 
             // Returns the source signal's second-harmonic phasor unchanged, so its validity

@@ -67,12 +67,12 @@ namespace Oscilloscope.Data.CalculatedSignals.Current
 
             if (!IsInputDataCorrect(correctN, values, CorrectNameInputValue))
             {
-                mErorInputValue = true;
+                mErrorInputValue = true;
                 return null;
             }
             else
             {
-                mErorInputValue = false;
+                mErrorInputValue = false;
             }
 
             DataPoint dataA = values[correctN + "Ix1"].Point;

@@ -48,12 +48,12 @@ namespace Oscilloscope.Data.CalculatedSignals.Current
 
             if (!IsInputDataCorrect(correctN, values, CorrectNameInputValue))
             {
-                mErorInputValue = true;
+                mErrorInputValue = true;
                 return null;
             }
             else
             {
-                mErorInputValue = false;
+                mErrorInputValue = false;
             }
 
             Complex complexX1 = values[correctN + "Ia"].A1;

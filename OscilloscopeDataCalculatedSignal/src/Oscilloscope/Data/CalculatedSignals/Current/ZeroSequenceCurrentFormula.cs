@@ -43,12 +43,12 @@ namespace Oscilloscope.Data.CalculatedSignals.Current
 
             if (!IsInputDataCorrect(correctN, values, CorrectNameInputValue))
             {
-                mErorInputValue = true;
+                mErrorInputValue = true;
                 return null;
             }
             else
             {
-                mErorInputValue = false;
+                mErrorInputValue = false;
             }
 
             // The average of the three first-harmonic phasors is zero for any balanced set, so

@@ -77,10 +77,10 @@ namespace Oscilloscope.Data.CalculatedSignals.Frequency
         {
             if (!IsInputDataCorrect("", values, CorrectNameInputValue))
             {
-                mErorInputValue = true;
+                mErrorInputValue = true;
                 return null;
             }
-            mErorInputValue = false;
+            mErrorInputValue = false;
 
             // Wraps at mPointCount, and clearing the stored angle there starts a new record from
             // scratch.

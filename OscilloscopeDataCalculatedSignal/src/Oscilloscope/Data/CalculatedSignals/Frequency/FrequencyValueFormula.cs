@@ -48,12 +48,12 @@ namespace Oscilloscope.Data.CalculatedSignals.Frequency
         {
             if (!IsInputDataCorrect(string.Empty, values, CorrectNameInputValue))
             {
-                mErorInputValue = true;
+                mErrorInputValue = true;
                 return null;
             }
             else
             {
-                mErorInputValue = false;
+                mErrorInputValue = false;
             }
 
             // Every pointCount calls the counter and the stored phase restart, so each pass over

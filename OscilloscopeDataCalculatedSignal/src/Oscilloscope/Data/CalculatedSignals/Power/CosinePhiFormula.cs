@@ -58,10 +58,10 @@ namespace Oscilloscope.Data.CalculatedSignals.Power
 
             if (!IsInputDataCorrect(sectionName, values, CorrectNameInputValue))
             {
-                mErorInputValue = true;
+                mErrorInputValue = true;
                 return null;
             }
-            mErorInputValue = false;
+            mErrorInputValue = false;
 
             // The inner formulas get the same section name, so they read the same prefixed keys.
             var aP = new PowerFormula(false, false, mSectionName);

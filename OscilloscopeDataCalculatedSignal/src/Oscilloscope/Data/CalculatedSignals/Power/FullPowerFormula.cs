@@ -67,10 +67,10 @@ namespace Oscilloscope.Data.CalculatedSignals.Power
 
             if (!IsInputDataCorrect(sectionName, values, CorrectNameInputValue))
             {
-                mErorInputValue = true;
+                mErrorInputValue = true;
                 return null;
             }
-            mErorInputValue = false;
+            mErrorInputValue = false;
 
             var formulaP = new PowerFormula(false, false, mSectionName);
             var formulaQ = new PowerFormula(true, false, mSectionName);
@@ -99,10 +99,10 @@ namespace Oscilloscope.Data.CalculatedSignals.Power
 
             if (!IsInputDataCorrect(sectionName, values, CorrectNameInputValue))
             {
-                mErorInputValue = true;
+                mErrorInputValue = true;
                 return null;
             }
-            mErorInputValue = false;
+            mErrorInputValue = false;
             var formulaP = new PowerFormula(false, false, mSectionName);
             var formulaQ = new PowerFormula(true, false, mSectionName);
             double active = formulaP.Calculate(values).Point.Y;

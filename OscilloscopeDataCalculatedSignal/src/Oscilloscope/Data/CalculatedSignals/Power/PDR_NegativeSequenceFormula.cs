@@ -52,10 +52,10 @@ namespace Oscilloscope.Data.CalculatedSignals.Power
         {
             if (!IsInputDataCorrect("", values, CorrectNameInputValue))
             {
-                mErorInputValue = true;
+                mErrorInputValue = true;
                 return null;
             }
-            mErorInputValue = false;
+            mErrorInputValue = false;
 
             var v1 = new NegativeSequenceVoltageFormula("1", false);
             CalculatedSignalFormula v2 = new NegativeSequenceVoltageFormula("2", false);

@@ -133,10 +133,10 @@ namespace Oscilloscope.Data.CalculatedSignals.Power
         {
             if (!IsInputDataCorrect("", values, CorrectNameInputValue))
             {
-                mErorInputValue = true;
+                mErrorInputValue = true;
                 return null;
             }
-            mErorInputValue = false;
+            mErrorInputValue = false;
 
             //Задаем открытые параметры
             if (values.ContainsKey(PhasePDRKey))

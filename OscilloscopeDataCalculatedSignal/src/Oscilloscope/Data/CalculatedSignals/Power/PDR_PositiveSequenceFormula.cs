@@ -52,10 +52,10 @@ namespace Oscilloscope.Data.CalculatedSignals.Power
         {
             if (!IsInputDataCorrect("", values, CorrectNameInputValue))
             {
-                mErorInputValue = true;
+                mErrorInputValue = true;
                 return null;
             }
-            mErorInputValue = false;
+            mErrorInputValue = false;
 
             var v1 = new PositiveSequenceVoltageFormula("1", false);
             CalculatedSignalFormula v2 = new PositiveSequenceVoltageFormula("2", false);

@@ -46,10 +46,10 @@ namespace Oscilloscope.Data.CalculatedSignals.Power
         {
             if (!IsInputDataCorrect("", values, CorrectNameInputValue))
             {
-                mErorInputValue = true;
+                mErrorInputValue = true;
                 return null;
             }
-            mErorInputValue = false;
+            mErrorInputValue = false;
 
             var formulaU = new PositiveSequenceVoltageFormula(null, false);
             // The point-value mode is passed on so the sequence components use the same sample

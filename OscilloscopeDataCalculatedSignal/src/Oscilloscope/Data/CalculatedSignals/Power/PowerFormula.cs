@@ -99,10 +99,10 @@ namespace Oscilloscope.Data.CalculatedSignals.Power
 
             if (!IsInputDataCorrect(sectionName, values, CorrectNameInputValue))
             {
-                mErorInputValue = true;
+                mErrorInputValue = true;
                 return null;
             }
-            mErorInputValue = false;
+            mErrorInputValue = false;
 
             // Harmonic 2 selects A2. Every other value, including 0, falls back to the
             // fundamental.

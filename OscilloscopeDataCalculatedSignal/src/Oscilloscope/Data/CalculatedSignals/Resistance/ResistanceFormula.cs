@@ -70,10 +70,10 @@ namespace Oscilloscope.Data.CalculatedSignals.Resistance
             // must check for null before reading the point.
             if (!IsInputDataCorrect("", values, CorrectNameInputValue))
             {
-                mErorInputValue = true;
+                mErrorInputValue = true;
                 return null;
             }
-            mErorInputValue = false;
+            mErrorInputValue = false;
 
             // Вычисление индекса предела
             ++xLimitIndex;

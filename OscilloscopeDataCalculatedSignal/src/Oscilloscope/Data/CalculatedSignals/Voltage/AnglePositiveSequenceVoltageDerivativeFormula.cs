@@ -55,10 +55,10 @@ namespace Oscilloscope.Data.CalculatedSignals.Voltage
 
             if (!IsInputDataCorrect(sectionName, values, CorrectNameInputValue))
             {
-                mErorInputValue = true;
+                mErrorInputValue = true;
                 return null;
             }
-            mErorInputValue = false;
+            mErrorInputValue = false;
 
             // When the counter reaches mPointCount it restarts at 0 and the stored magnitude is
             // cleared, so a new pass through the record starts fresh.

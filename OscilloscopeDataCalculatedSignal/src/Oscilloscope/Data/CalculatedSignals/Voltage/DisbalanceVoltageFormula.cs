@@ -46,10 +46,10 @@ namespace Oscilloscope.Data.CalculatedSignals.Voltage
             // zero point.
             if (!IsInputDataCorrect(sectionName, values, CorrectNameInputValue))
             {
-                mErorInputValue = true;
+                mErrorInputValue = true;
                 return null;
             }
-            mErorInputValue = false;
+            mErrorInputValue = false;
 
             var u1 = new PositiveSequenceVoltageFormula(mSectionName, false).Calculate(values);
            var u1Mag = u1.A1.Magnitude;

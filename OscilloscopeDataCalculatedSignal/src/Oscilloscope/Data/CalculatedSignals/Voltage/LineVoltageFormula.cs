@@ -87,10 +87,10 @@ namespace Oscilloscope.Data.CalculatedSignals.Voltage
             // All three phases are required even though only two are used for a given pair.
             if (!IsInputDataCorrect(sectionName, values, CorrectNameInputValue))
             {
-                mErorInputValue = true;
+                mErrorInputValue = true;
                 return null;
             }
-            mErorInputValue = false;
+            mErrorInputValue = false;
 
             if (values.ContainsKey(PhaseLineVoltageKey))
             {

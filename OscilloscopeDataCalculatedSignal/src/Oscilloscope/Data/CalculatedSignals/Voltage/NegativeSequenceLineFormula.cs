@@ -45,10 +45,10 @@ namespace Oscilloscope.Data.CalculatedSignals.Voltage
 
             if (!IsInputDataCorrect(sectionName, values, CorrectNameInputValue))
             {
-                mErorInputValue = true;
+                mErrorInputValue = true;
                 return null;
             }
-            mErorInputValue = false;
+            mErrorInputValue = false;
 
             var value1 = values[sectionName + "Uab"].A1;
             var value2 = values[sectionName + "Ubc"].A1;

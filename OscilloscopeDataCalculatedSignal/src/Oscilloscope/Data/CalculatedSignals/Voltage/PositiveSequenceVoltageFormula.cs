@@ -42,10 +42,10 @@ namespace Oscilloscope.Data.CalculatedSignals.Voltage
 
             if (!IsInputDataCorrect(sectionName, values, CorrectNameInputValue))
             {
-                mErorInputValue = true;
+                mErrorInputValue = true;
                 return null;
             }
-            mErorInputValue = false;
+            mErrorInputValue = false;
 
             var value1 = values[sectionName + "Ua"].A1;
             var value2 = values[sectionName + "Ub"].A1;

@@ -66,10 +66,10 @@ namespace Oscilloscope.Data.CalculatedSignals.Voltage
 
             if (!IsInputDataCorrect(sectionName, values, CorrectNameInputValue))
             {
-                mErorInputValue = true;
+                mErrorInputValue = true;
                 return null;
             }
-            mErorInputValue = false;
+            mErrorInputValue = false;
 
             var pointValue1 = values[sectionName + "Ua"].Point;
             var pointValue2 = values[sectionName + "Ub"].Point;

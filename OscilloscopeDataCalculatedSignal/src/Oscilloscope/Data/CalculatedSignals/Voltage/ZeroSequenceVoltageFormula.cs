@@ -40,10 +40,10 @@ namespace Oscilloscope.Data.CalculatedSignals.Voltage
 
             if (!IsInputDataCorrect(sectionName, values, CorrectNameInputValue))
             {
-                mErorInputValue = true;
+                mErrorInputValue = true;
                 return null;
             }
-            mErorInputValue = false;
+            mErrorInputValue = false;
 
             return MakeDataPointComplex(0, (values[sectionName + "Ua"].A1 + values[sectionName + "Ub"].A1 + values[sectionName + "Uc"].A1) / 3);
         }
