@@ -39,13 +39,13 @@ namespace Oscilloscope.Tests
         }
 
         [Fact]
-        public void Zone_MaxResistanse_PrimaryValuesUseResistorCoefficient()
+        public void Zone_MaxResistance_PrimaryValuesUseResistorCoefficient()
         {
             var secondary = new PR21_Parameters { TransformationRatioChecked = true, ResistorTransformationCoefficient = 10 };
             var primary = new PR21_Parameters { ResistorTransformationCoefficient = 10 };
 
-            Assert.Equal(118.39, secondary.Zone_MaxResistanse(), 2);
-            Assert.Equal(1183.9, primary.Zone_MaxResistanse(), 1);
+            Assert.Equal(118.39, secondary.Zone_MaxResistance(), 2);
+            Assert.Equal(1183.9, primary.Zone_MaxResistance(), 1);
         }
 
         [Fact]

@@ -184,7 +184,7 @@ namespace Oscilloscope.Gui
 			mModel.Series.Add(zone.ZoneXY_Area());
 			mModel.Series.Add(zone.LoadZoneXY_Area());
 			mModel.Series.Add(zone.EasterEgg_Line());
-			mAxisMax = Math.Max(mAxisMax, zone.Zone_MaxResistanse());
+			mAxisMax = Math.Max(mAxisMax, zone.Zone_MaxResistance());
 		}
 	}
 }

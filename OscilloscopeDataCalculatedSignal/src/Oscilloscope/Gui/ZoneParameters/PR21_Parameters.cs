@@ -243,7 +243,7 @@ namespace Oscilloscope.Gui.ZoneParameters
         /// Largest distance of any zone vertex from the origin, in the same scaled units as
         /// ZoneXY_Area. With defaults, the (95.48, 70) corner gives about 118.4.
         /// </summary>
-        public double Zone_MaxResistanse()
+        public double Zone_MaxResistance()
         {
             AreaSeries pointsArea = ZoneXY_Area();
             double rMax = 0;
