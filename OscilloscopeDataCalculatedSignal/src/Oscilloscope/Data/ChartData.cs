@@ -187,9 +187,9 @@ namespace Oscilloscope.Data
                 if (mA1Points == null)
                     if (ComplexValues != null && ComplexValues.Length > 0)
                     {
-                        int lenght = ComplexValues.Length;
-                        mA1Points = new DataPoint[lenght];
-                        for (int i = 0; i < lenght; i++)
+                        int length = ComplexValues.Length;
+                        mA1Points = new DataPoint[length];
+                        for (int i = 0; i < length; i++)
                             mA1Points[i] = new DataPoint(ComplexValues[i].Point.X, ComplexValues[i].A1.Magnitude);
                     }
                 return mA1Points;
@@ -203,9 +203,9 @@ namespace Oscilloscope.Data
                 if (mA2Points == null)
                     if (ComplexValues != null && ComplexValues.Length > 0)
                     {
-                        int lenght = ComplexValues.Length;
-                        mA2Points = new DataPoint[lenght];
-                        for (int i = 0; i < lenght; i++)
+                        int length = ComplexValues.Length;
+                        mA2Points = new DataPoint[length];
+                        for (int i = 0; i < length; i++)
                             mA2Points[i] = new DataPoint(ComplexValues[i].Point.X, ComplexValues[i].A2.Magnitude);
                     }
                 return mA2Points;
@@ -223,9 +223,9 @@ namespace Oscilloscope.Data
                 if (mRmsPoints == null)
                     if (Points != null && Points.Length > 0)
                     {
-                        int lenght = Points.Length;
-                        mRmsPoints = new DataPoint[lenght];
-                        for (int i = 0; i < lenght; i++)
+                        int length = Points.Length;
+                        mRmsPoints = new DataPoint[length];
+                        for (int i = 0; i < length; i++)
                         {
                             double rms = double.NaN;
                             if (CountPointPeriod > 0 && i >= CountPointPeriod - 1)
@@ -252,9 +252,9 @@ namespace Oscilloscope.Data
                 if (mImPoints == null)
                     if (ComplexValues != null && ComplexValues.Length > 0)
                     {
-                        int lenght = ComplexValues.Length;
-                        mImPoints = new DataPoint[lenght];
-                        for (int i = 0; i < lenght; i++)
+                        int length = ComplexValues.Length;
+                        mImPoints = new DataPoint[length];
+                        for (int i = 0; i < length; i++)
                             mImPoints[i] = new DataPoint(ComplexValues[i].Point.X, ComplexValues[i].A1.Imaginary);
                     }
                 return mImPoints;
@@ -633,7 +633,7 @@ namespace Oscilloscope.Data
             int len = complexValues.Length;
             // Harmonics count as supplied only if at least one point has a non-NaN first-harmonic
             // real part; otherwise ComplexValues computes them lazily.
-            bool is1HarmNah = true;
+            bool is1HarmNaN = true;
             
             Points = new DataPoint[len];
             PointsOriginal = new DataPoint[len];
@@ -641,7 +641,7 @@ namespace Oscilloscope.Data
             {
                 Points[i] = complexValues[i].Point;
                 PointsOriginal[i] = complexValues[i].Point;
-                is1HarmNah = is1HarmNah && Double.IsNaN(complexValues[i].A1.Real);
+                is1HarmNaN = is1HarmNaN && Double.IsNaN(complexValues[i].A1.Real);
             }
 
             if (derivativeModifier != null)
@@ -661,7 +661,7 @@ namespace Oscilloscope.Data
                     Points[i] = PointsOriginal[i];
             }
 
-            mComplexValuesAreSet = !is1HarmNah;
+            mComplexValuesAreSet = !is1HarmNaN;
             if (mComplexValuesAreSet)
             {
                 // The caller's array is kept and edited in place, not copied.
@@ -720,11 +720,11 @@ namespace Oscilloscope.Data
             public readonly Complex A1;
             public readonly Complex A2;
 
-            public DataPointComplex(DataPoint point, Complex mA1, Complex mA2)
+            public DataPointComplex(DataPoint point, Complex a1, Complex a2)
             {
                 Point = point;
-                A1 = mA1;
-                A2 = mA2;
+                A1 = a1;
+                A2 = a2;
             }
 
             /// <summary>
