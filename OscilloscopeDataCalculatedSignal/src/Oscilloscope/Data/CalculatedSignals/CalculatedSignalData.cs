@@ -42,11 +42,11 @@ namespace Oscilloscope.Data.CalculatedSignals
         /// The order matters: the name is built from the sources before points are computed, and
         /// InitChartData runs last so it sees the filled points.
         /// </summary>
-        public CalculatedSignalData(string channel, bool a, int frequency, CalculatedSignalFormula formula, Dictionary<string, FormulaInputValue> sourceSignals, double[,,] coefficientDFT, int countPointPeriod, DataPoint[] pointsDefault = null, bool copySource = false)
+        public CalculatedSignalData(string channel, bool rmsValues, int frequency, CalculatedSignalFormula formula, Dictionary<string, FormulaInputValue> sourceSignals, double[,,] coefficientDFT, int countPointPeriod, DataPoint[] pointsDefault = null, bool copySource = false)
             : base(EChartType.Analog)
         {
             mCopySourcePoints = copySource;
-            arms = a;
+            arms = rmsValues;
             Frequency = frequency;
             mChannel = channel;
             mFormula = formula;
@@ -97,8 +97,7 @@ namespace Oscilloscope.Data.CalculatedSignals
                 }
                 else
                 {
-                    var baseComplex = GetComplexFromSignals(mSourceSignals, i);
-                    newPC[i] = mFormula.Calculate(baseComplex);
+                    newPC[i] = mFormula.Calculate(GetComplexFromSignals(mSourceSignals, i));
                 }
 
                 // A null result, which formulas return when inputs are missing, becomes a
