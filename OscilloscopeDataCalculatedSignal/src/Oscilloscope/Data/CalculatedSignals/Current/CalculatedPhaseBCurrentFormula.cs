@@ -59,13 +59,13 @@ namespace Oscilloscope.Data.CalculatedSignals.Current
 
             // With a section name, inputs are looked up as "Section.Ia"; without one, as plain
             // "Ia".
-            string correctN = mSectionName;
-            if (string.IsNullOrEmpty(correctN))
-                correctN = string.Empty;
+            string prefix = mSectionName;
+            if (string.IsNullOrEmpty(prefix))
+                prefix = string.Empty;
             else
-                correctN = correctN + @".";
+                prefix = prefix + @".";
 
-            if (!IsInputDataCorrect(correctN, values, CorrectNameInputValue))
+            if (!IsInputDataCorrect(prefix, values, CorrectNameInputValue))
             {
                 mErrorInputValue = true;
                 return null;
@@ -75,8 +75,8 @@ namespace Oscilloscope.Data.CalculatedSignals.Current
                 mErrorInputValue = false;
             }
 
-            DataPoint dataA = values[correctN + "Ia"].Point;
-            DataPoint dataC = values[correctN + "Ic"].Point;
+            DataPoint dataA = values[prefix + "Ia"].Point;
+            DataPoint dataC = values[prefix + "Ic"].Point;
             // Phase B is rebuilt from the assumption that the three phase currents sum to zero, as
             // in the formula image.
             double value = -(dataA.Y + dataC.Y);

@@ -59,13 +59,13 @@ namespace Oscilloscope.Data.CalculatedSignals.Current
 
             // With a section name, inputs are looked up as "Section.Ix1"; without one, as plain
             // "Ix1".
-            string correctN = mSectionName;
-            if (string.IsNullOrEmpty(correctN))
-                correctN = string.Empty;
+            string prefix = mSectionName;
+            if (string.IsNullOrEmpty(prefix))
+                prefix = string.Empty;
             else
-                correctN = correctN + @".";
+                prefix = prefix + @".";
 
-            if (!IsInputDataCorrect(correctN, values, CorrectNameInputValue))
+            if (!IsInputDataCorrect(prefix, values, CorrectNameInputValue))
             {
                 mErrorInputValue = true;
                 return null;
@@ -75,8 +75,8 @@ namespace Oscilloscope.Data.CalculatedSignals.Current
                 mErrorInputValue = false;
             }
 
-            DataPoint dataA = values[correctN + "Ix1"].Point;
-            DataPoint dataC = values[correctN + "Ix2"].Point;
+            DataPoint dataA = values[prefix + "Ix1"].Point;
+            DataPoint dataC = values[prefix + "Ix2"].Point;
             // The result is the first current minus the second, so swapping the inputs flips the
             // sign and shifts the phasor by 180 degrees.
             double value = dataA.Y - dataC.Y;

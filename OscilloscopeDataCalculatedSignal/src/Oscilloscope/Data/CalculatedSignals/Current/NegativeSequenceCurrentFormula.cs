@@ -40,13 +40,13 @@ namespace Oscilloscope.Data.CalculatedSignals.Current
         {
             // With a section name, inputs are looked up as "Section.Ia"; without one, as plain
             // "Ia".
-            string correctN = mSectionName;
-            if (string.IsNullOrEmpty(correctN))
-                correctN = string.Empty;
+            string prefix = mSectionName;
+            if (string.IsNullOrEmpty(prefix))
+                prefix = string.Empty;
             else
-                correctN = correctN + @".";
+                prefix = prefix + @".";
 
-            if (!IsInputDataCorrect(correctN, values, CorrectNameInputValue))
+            if (!IsInputDataCorrect(prefix, values, CorrectNameInputValue))
             {
                 mErrorInputValue = true;
                 return null;
@@ -56,9 +56,9 @@ namespace Oscilloscope.Data.CalculatedSignals.Current
                 mErrorInputValue = false;
             }
 
-            Complex complexX1 = values[correctN + "Ia"].A1;
-            Complex complexX2 = values[correctN + "Ib"].A1;
-            Complex complexX0 = values[correctN + "Ic"].A1;
+            Complex complexX1 = values[prefix + "Ia"].A1;
+            Complex complexX2 = values[prefix + "Ib"].A1;
+            Complex complexX0 = values[prefix + "Ic"].A1;
             // Conjugating all three inputs reverses their phase rotation, which matters when the
             // phasors follow the opposite angle convention.
             if (mConjugate)

@@ -35,13 +35,13 @@ namespace Oscilloscope.Data.CalculatedSignals.Current
         {
             // With a section name, inputs are looked up as "Section.Ia"; without one, as plain
             // "Ia".
-            string correctN = mSectionName;
-            if (string.IsNullOrEmpty(correctN))
-                correctN = string.Empty;
+            string prefix = mSectionName;
+            if (string.IsNullOrEmpty(prefix))
+                prefix = string.Empty;
             else
-                correctN = correctN + @".";
+                prefix = prefix + @".";
 
-            if (!IsInputDataCorrect(correctN, values, CorrectNameInputValue))
+            if (!IsInputDataCorrect(prefix, values, CorrectNameInputValue))
             {
                 mErrorInputValue = true;
                 return null;
@@ -53,7 +53,7 @@ namespace Oscilloscope.Data.CalculatedSignals.Current
 
             // The average of the three first-harmonic phasors is zero for any balanced set, so
             // only the common component remains.
-            return MakeDataPointComplex(0.0, (values[correctN + "Ia"].A1 + values[correctN + "Ib"].A1 + values[correctN + "Ic"].A1) / 3);
+            return MakeDataPointComplex(0.0, (values[prefix + "Ia"].A1 + values[prefix + "Ib"].A1 + values[prefix + "Ic"].A1) / 3);
         }
     }
 }
