@@ -75,12 +75,12 @@ namespace Oscilloscope.Data.CalculatedSignals.Current
                 mErrorInputValue = false;
             }
 
-            DataPoint dataA = values[prefix + "Ix1"].Point;
-            DataPoint dataC = values[prefix + "Ix2"].Point;
+            DataPoint dataX1 = values[prefix + "Ix1"].Point;
+            DataPoint dataX2 = values[prefix + "Ix2"].Point;
             // The result is the first current minus the second, so swapping the inputs flips the
             // sign and shifts the phasor by 180 degrees.
-            double value = dataA.Y - dataC.Y;
-            mPoints[mIteration] = new DataPoint(dataA.X, value);
+            double value = dataX1.Y - dataX2.Y;
+            mPoints[mIteration] = new DataPoint(dataX1.X, value);
 
             Complex harmonic1, harmonic2;
             // Until a full period of samples is buffered both harmonics are NaN, since a partial
