@@ -56,23 +56,23 @@ namespace Oscilloscope.Data.CalculatedSignals.Current
                 mErrorInputValue = false;
             }
 
-            Complex complexX1 = values[prefix + "Ia"].A1;
-            Complex complexX2 = values[prefix + "Ib"].A1;
-            Complex complexX0 = values[prefix + "Ic"].A1;
+            Complex ia = values[prefix + "Ia"].A1;
+            Complex ib = values[prefix + "Ib"].A1;
+            Complex ic = values[prefix + "Ic"].A1;
             // Conjugating all three inputs reverses their phase rotation, which matters when the
             // phasors follow the opposite angle convention.
             if (mConjugate)
             {
-                complexX1 = Complex.Conjugate(complexX1);
-                complexX2 = Complex.Conjugate(complexX2);
-                complexX0 = Complex.Conjugate(complexX0);
+                ia = Complex.Conjugate(ia);
+                ib = Complex.Conjugate(ib);
+                ic = Complex.Conjugate(ic);
             }
 
             // Rotating Ib by -120 degrees and Ic by -240 degrees (that is, by a^2 and a) picks out
             // the negative sequence; a balanced positive-sequence set sums to zero here.
-            Complex dataX2 = complexX2 * Complex.FromPolarCoordinates(1, -2.0 * Math.PI / 3);
-            Complex dataX0 = complexX0 * Complex.FromPolarCoordinates(1, -4.0 * Math.PI / 3);
-            Complex target = complexX1 + dataX2 + dataX0;
+            Complex ibRotated = ib * Complex.FromPolarCoordinates(1, -2.0 * Math.PI / 3);
+            Complex icRotated = ic * Complex.FromPolarCoordinates(1, -4.0 * Math.PI / 3);
+            Complex target = ia + ibRotated + icRotated;
 
             // The sum is divided by three so a pure negative-sequence set returns its own phase A
             // phasor.
