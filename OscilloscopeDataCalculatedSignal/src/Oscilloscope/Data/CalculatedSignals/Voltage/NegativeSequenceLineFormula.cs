@@ -59,8 +59,8 @@ namespace Oscilloscope.Data.CalculatedSignals.Voltage
                 value2 = Complex.Conjugate(value2);
             }
             // Rotates Ubc by +120 degrees; the positive line formula uses +240 degrees instead.
-            var U2 = value2 * Complex.FromPolarCoordinates(1, 2.0943951023931953);
-            var val = value1 - U2;
+            var ubcRotated = value2 * Complex.FromPolarCoordinates(1, 2.0943951023931953);
+            var val = value1 - ubcRotated;
             return MakeDataPointComplex(0, val / 3);
         }
     }

@@ -62,9 +62,9 @@ namespace Oscilloscope.Data.CalculatedSignals.Voltage
 
             // Rotation by −120 degrees equals a², and by −240 degrees equals a; for balanced Ua,
             // Ub, Uc in A-B-C order the three terms cancel and U2 is 0.
-            var u2 = value2 * Complex.FromPolarCoordinates(1, -2.0943951023931953);
-            var u3 = value3 * Complex.FromPolarCoordinates(1, -4.1887902047863905);
-            var val = value1 + u2 + u3;
+            var ubRotated = value2 * Complex.FromPolarCoordinates(1, -2.0943951023931953);
+            var ucRotated = value3 * Complex.FromPolarCoordinates(1, -4.1887902047863905);
+            var val = value1 + ubRotated + ucRotated;
 
             return MakeDataPointComplex(0, val / 3);
         }

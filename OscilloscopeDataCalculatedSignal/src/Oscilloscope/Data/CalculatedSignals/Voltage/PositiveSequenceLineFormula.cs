@@ -56,8 +56,8 @@ namespace Oscilloscope.Data.CalculatedSignals.Voltage
             }
             // Rotates Ubc by +240 degrees; with balanced A-B-C line voltages this adds the two
             // terms instead of cancelling them.
-            var U2 = value2 * Complex.FromPolarCoordinates(1, 4.1887902047863905);
-            var val = value1 - U2;
+            var ubcRotated = value2 * Complex.FromPolarCoordinates(1, 4.1887902047863905);
+            var val = value1 - ubcRotated;
             return MakeDataPointComplex(0, val / 3);
         }
     }

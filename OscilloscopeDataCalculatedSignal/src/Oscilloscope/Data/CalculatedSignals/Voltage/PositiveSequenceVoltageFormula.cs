@@ -59,9 +59,9 @@ namespace Oscilloscope.Data.CalculatedSignals.Voltage
             }
             // Multiplies by a = rotation by 120 degrees and a² = rotation by 240 degrees; with
             // balanced A-B-C phases of magnitude U, the result is Ua itself.
-            var U2 = value2 * Complex.FromPolarCoordinates(1, 2.0943951023931953);
-            var U3 = value3 * Complex.FromPolarCoordinates(1, 4.1887902047863905);
-            var val = value1 + U2 + U3;
+            var ubRotated = value2 * Complex.FromPolarCoordinates(1, 2.0943951023931953);
+            var ucRotated = value3 * Complex.FromPolarCoordinates(1, 4.1887902047863905);
+            var val = value1 + ubRotated + ucRotated;
             return MakeDataPointComplex(0, val / 3);
         }
     }
