@@ -120,8 +120,8 @@ namespace Oscilloscope.Data.CalculatedSignals.Voltage
             var pointValue2 = values[sectionName + key_2].Point;
 
             // Stores the difference m − n; for example, with PHASE_C_A this is Uc − Ua.
-            var valueZeroSequence = pointValue1.Y - pointValue2.Y;
-            mPoints[mIteration] = new DataPoint(pointValue1.X, valueZeroSequence);
+            var lineValue = pointValue1.Y - pointValue2.Y;
+            mPoints[mIteration] = new DataPoint(pointValue1.X, lineValue);
             Complex a1;
             Complex a2;
             // During the first period the harmonics are NaN because the DFT window is not full
@@ -137,7 +137,7 @@ namespace Oscilloscope.Data.CalculatedSignals.Voltage
                 a2 = OscMath.CalcFourier(mPoints, mIteration, mCountPointPeriod, 2, mCoefficientDFT);
             }
 
-            return MakeDataPointComplex(0, valueZeroSequence, a1, a2);
+            return MakeDataPointComplex(0, lineValue, a1, a2);
         }
     }
 }
