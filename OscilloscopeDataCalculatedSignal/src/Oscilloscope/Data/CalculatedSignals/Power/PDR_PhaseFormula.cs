@@ -172,8 +172,8 @@ namespace Oscilloscope.Data.CalculatedSignals.Power
             }
 
             // Формула
-            Complex Usum = Ulin_1.Calculate(values).A1;
-            Complex Udif = Ulin_2.Calculate(values).A1;
+            Complex UBus1 = Ulin_1.Calculate(values).A1;
+            Complex UBus2 = Ulin_2.Calculate(values).A1;
             int sect = (int)values[SectionNumberKey].A1.Real;
 
             double dFi = 0;
@@ -187,11 +187,11 @@ namespace Oscilloscope.Data.CalculatedSignals.Power
                 {
                     // Example: bus 1 at 10°, bus 2 at -30°, so the difference is 40° and dFi =
                     // 20°.
-                    dFi = Usum.Magnitude > 0.05 * Udif.Magnitude ? ToCorrectAngleRange(Usum.Phase - Udif.Phase, +Math.PI, -Math.PI) / 2 : 0;
+                    dFi = UBus1.Magnitude > 0.05 * UBus2.Magnitude ? ToCorrectAngleRange(UBus1.Phase - UBus2.Phase, +Math.PI, -Math.PI) / 2 : 0;
                 }
                 else if (sect == 2)
                 {
-                    dFi = Udif.Magnitude > 0.05 * Usum.Magnitude ? ToCorrectAngleRange(Udif.Phase - Usum.Phase, +Math.PI, -Math.PI) / 2 : 0;
+                    dFi = UBus2.Magnitude > 0.05 * UBus1.Magnitude ? ToCorrectAngleRange(UBus2.Phase - UBus1.Phase, +Math.PI, -Math.PI) / 2 : 0;
                 }
             }
 
@@ -202,16 +202,16 @@ namespace Oscilloscope.Data.CalculatedSignals.Power
             if (dFi == 0)
             {
                 if (sect == 1)
-                    res = Usum + Udif * kp;
+                    res = UBus1 + UBus2 * kp;
                 else if (sect == 2)
-                    res = Udif + Usum * kp;
+                    res = UBus2 + UBus1 * kp;
             }
             else
             {
                 if (sect == 1)
-                    res = Usum + Udif * kp * Complex.FromPolarCoordinates(1, dFi);
+                    res = UBus1 + UBus2 * kp * Complex.FromPolarCoordinates(1, dFi);
                 else if (sect == 2)
-                    res = Udif + Usum * kp * Complex.FromPolarCoordinates(1, dFi);
+                    res = UBus2 + UBus1 * kp * Complex.FromPolarCoordinates(1, dFi);
             }
 
             // Only the angle difference is kept. The magnitude is |I|, and the result is rotated
