@@ -64,30 +64,30 @@ namespace Oscilloscope.Data.CalculatedSignals.Common
                 mPointMemory = 0.0;
             }
 
-            double angle = 0;
+            double delta = 0;
             // The selector chooses what is differentiated: 1 or any unlisted value uses the
             // instantaneous sample, 2 the first-harmonic magnitude, 3 the first-harmonic phase.
             switch (values[UseValueKey].A1.Real)
             {
                 case 1:
-                    angle = values[XKey].Point.Y - mPointMemory;
+                    delta = values[XKey].Point.Y - mPointMemory;
                     mPointMemory = values[XKey].Point.Y;
                     break;
 
                 case 2:
-                    angle = values[XKey].A1.Magnitude - mPointMemory;
+                    delta = values[XKey].A1.Magnitude - mPointMemory;
                     mPointMemory = values[XKey].A1.Magnitude;
                     break;
 
                 case 3:
                     // The phase step is wrapped to the +-pi range so crossing the boundary does
                     // not give a spike of about 2*pi.
-                    angle = ToCorrectAngleRange(values[XKey].A1.Phase - mPointMemory, Math.PI, -Math.PI);
+                    delta = ToCorrectAngleRange(values[XKey].A1.Phase - mPointMemory, Math.PI, -Math.PI);
                     mPointMemory = values[XKey].A1.Phase;
                     break;
 
                 default:
-                    angle = values[XKey].Point.Y - mPointMemory;
+                    delta = values[XKey].Point.Y - mPointMemory;
                     mPointMemory = values[XKey].Point.Y;
                     break;
             }
@@ -99,7 +99,7 @@ namespace Oscilloscope.Data.CalculatedSignals.Common
             {
                 // Multiplying by points per period times frequency divides by the sample step;
                 // with 20 points at 50 Hz a change of 0.1 per sample is 0.1*1000 = 100 per second.
-                value = angle * mCountPointPeriod * mFrequency;
+                value = delta * mCountPointPeriod * mFrequency;
             }
             else
             {
