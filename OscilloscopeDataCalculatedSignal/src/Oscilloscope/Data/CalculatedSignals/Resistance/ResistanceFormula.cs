@@ -176,17 +176,17 @@ namespace Oscilloscope.Data.CalculatedSignals.Resistance
                     break;
             }
 
-            var resistivity = Complex.FromPolarCoordinates(0, 0);
+            var impedance = Complex.FromPolarCoordinates(0, 0);
 
             // Z stays 0 during the first period, while the phasors are still settling, and
             // whenever the current is zero, which avoids a division by zero. With 20 points per
             // period, the first 20 calls return 0.
             if (xLimitIndex >= mCountPointPeriod && resistanceCurrentValue.Magnitude > 0)
             {
-                resistivity = resistanceVoltageValue / resistanceCurrentValue;
+                impedance = resistanceVoltageValue / resistanceCurrentValue;
             }
 
-            return MakeDataPointComplex(0.0, resistivity);
+            return MakeDataPointComplex(0.0, impedance);
         }
     }
 }
