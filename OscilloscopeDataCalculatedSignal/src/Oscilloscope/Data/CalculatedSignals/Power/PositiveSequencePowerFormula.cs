@@ -59,8 +59,7 @@ namespace Oscilloscope.Data.CalculatedSignals.Power
             var formulaI = new PositiveSequenceCurrentFormula(null, false);
             formulaI.UsePointValues = mUsePointValues;
             System.Numerics.Complex In = System.Numerics.Complex.Conjugate(formulaI.Calculate(values).A1);
-            System.Numerics.Complex Result = (Un * In);
-            return MakeDataPointComplex(0, Result);
+            return MakeDataPointComplex(0, Un * In);
         }
     }
 }

@@ -85,8 +85,7 @@ namespace Oscilloscope.Data.CalculatedSignals.Voltage
 
             mPointMemory = u1Mag;
 
-            var res = OscMath.Rad2Deg(Math.Atan(ut));
-            return MakeDataPointComplex(0, res);
+            return MakeDataPointComplex(0, OscMath.Rad2Deg(Math.Atan(ut)));
 
         }
 

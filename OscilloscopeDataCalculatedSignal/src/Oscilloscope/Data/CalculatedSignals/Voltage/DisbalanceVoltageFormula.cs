@@ -51,11 +51,9 @@ namespace Oscilloscope.Data.CalculatedSignals.Voltage
             }
             mErrorInputValue = false;
 
-            var u1 = new PositiveSequenceVoltageFormula(mSectionName, false).Calculate(values);
-           var u1Mag = u1.A1.Magnitude;
+            var u1Mag = new PositiveSequenceVoltageFormula(mSectionName, false).Calculate(values).A1.Magnitude;
 
-            var u2 = new NegativeSequenceVoltageFormula(mSectionName, false).Calculate(values);
-            double u2Mag = u2.A1.Magnitude;
+            double u2Mag = new NegativeSequenceVoltageFormula(mSectionName, false).Calculate(values).A1.Magnitude;
             // When U1 is zero this gives NaN or infinity.
             var res = u2Mag / u1Mag;
             return MakeDataPointComplex(0, new Complex(res, 0));
