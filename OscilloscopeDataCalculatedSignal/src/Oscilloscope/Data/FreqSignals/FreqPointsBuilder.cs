@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Oscilloscope.Common;
 using OxyPlot;
 using OxyPlot.Series;
 
@@ -33,7 +34,7 @@ namespace Oscilloscope.Data.FreqSignals
                     re += points[start + k].Y * Math.Cos(a);
                     im += points[start + k].Y * Math.Sin(a);
                 }
-                values[h] = Math.Sqrt(re * re + im * im) / countPointPeriod * (h == 0 ? 1 : Math.Sqrt(2));
+                values[h] = Math.Sqrt(re * re + im * im) / countPointPeriod * (h == 0 ? 1 : OscMath.SQRT2);
             }
             for (int h = 0; h < values.Length; h++)
             {
