@@ -1010,7 +1010,7 @@ namespace Oscilloscope.Gui
     {
       get
       {
-        var localClosestPointIndex = ParentFileViewModel?.СlosestPointIndex ?? 0;
+        var localClosestPointIndex = ParentFileViewModel?.ClosestPointIndex ?? 0;
         // Taken together, the two branches reset the cached readings whenever the parent's index
         // differs from the stored one.
         if (((mclosestPointIndex != 0) && (localClosestPointIndex != mclosestPointIndex))

@@ -339,7 +339,7 @@ namespace Oscilloscope.Gui
 		{
 			get { return mCursorXY.X; }
 		}
-		public int СlosestPointIndex
+		public int ClosestPointIndex
 		{
 			get { return mCursorXY.ClosestPointIndex; }
 		}

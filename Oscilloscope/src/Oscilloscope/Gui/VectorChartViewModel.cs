@@ -285,7 +285,7 @@ namespace Oscilloscope.Gui
 					ChartViewModel evm = (mFileViewModel?.ChartViews.Count ?? 0) > 0
 						? mFileViewModel.ChartViews[0] : null;
 					if (evm != null)
-						pointIndex = mFileViewModel.СlosestPointIndex;
+						pointIndex = mFileViewModel.ClosestPointIndex;
 
 					// At most one state per chart, so checking an item twice adds nothing.
 					var ds = mDiscreteSignalList.FirstOrDefault(d => d.ChartView == item.ChartView);
