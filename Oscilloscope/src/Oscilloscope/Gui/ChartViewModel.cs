@@ -260,7 +260,7 @@ namespace Oscilloscope.Gui
     /// <summary>
     /// Конструктор базового класса.
     /// </summary>
-    public ChartViewModel(FileViewModel parentModel, ChartData[] charts, string channelName = null, bool userBarsForDiscrete = false,
+    public ChartViewModel(FileViewModel parentModel, ChartData[] charts, string channelName = null, bool useBarsForDiscrete = false,
       int chartIndex = -1, int chartColorIndex = -1, int chartStyleIndex = -1, FileViewModel.ChartInsertPosition insertPosition = FileViewModel.ChartInsertPosition.AtTheEnd)
     {
       mMenuItemIsVisible = new ChartMenuItemModel(this, "Показывать");
@@ -410,7 +410,7 @@ namespace Oscilloscope.Gui
       {
         return;
       }
-      CreatePlotModel(userBarsForDiscrete, chartIndex, chartColorIndex, chartStyleIndex);
+      CreatePlotModel(useBarsForDiscrete, chartIndex, chartColorIndex, chartStyleIndex);
       Model.Updated += PlotModel0_Updated;
 
       // With None, the model is built but the instance is not added to the parent's lists and
@@ -458,9 +458,9 @@ namespace Oscilloscope.Gui
     /// <summary>
     /// Конструктор класса для работы с одним сигналом.
     /// </summary>
-    public ChartViewModel(FileViewModel parentModel, ChartData chartData, bool userBarsForDiscrete = false,
+    public ChartViewModel(FileViewModel parentModel, ChartData chartData, bool useBarsForDiscrete = false,
       int chartIndex = -1, int chartColorIndex = -1, int chartStyleIndex = -1, FileViewModel.ChartInsertPosition insertPosition = FileViewModel.ChartInsertPosition.AtTheEnd)
-      : this(parentModel, new[] { chartData }, null, userBarsForDiscrete, chartIndex, chartColorIndex, chartStyleIndex, insertPosition)
+      : this(parentModel, new[] { chartData }, null, useBarsForDiscrete, chartIndex, chartColorIndex, chartStyleIndex, insertPosition)
     {
     }
 
@@ -1631,7 +1631,7 @@ namespace Oscilloscope.Gui
     /// <summary>
     /// Создание линейного графика.
     /// </summary>
-    private void CreatePlotModel(bool userBarsForDiscrete, int chartIndex, int chartColorIndex, int chartStyleIndex)
+    private void CreatePlotModel(bool useBarsForDiscrete, int chartIndex, int chartColorIndex, int chartStyleIndex)
     {
       if (ChartOne == null)
       {
@@ -1687,13 +1687,13 @@ namespace Oscilloscope.Gui
       };
       Model.Axes.Add(axisY);
       // Создание остальных компонент.
-      ModifyPlotModel(userBarsForDiscrete, -1, chartColorIndex, chartStyleIndex);
+      ModifyPlotModel(useBarsForDiscrete, -1, chartColorIndex, chartStyleIndex);
     }
 
     /// <summary>
     /// Модификация линейного графика.
     /// </summary>
-    public void ModifyPlotModel(bool userBarsForDiscrete, int chartIndex = -1, int chartColorIndex = -1, int chartStyleIndex = -1)
+    public void ModifyPlotModel(bool useBarsForDiscrete, int chartIndex = -1, int chartColorIndex = -1, int chartStyleIndex = -1)
     {
       if (Model == null)
       {
@@ -1756,7 +1756,7 @@ namespace Oscilloscope.Gui
           mSeriesColor = ch.DataColor;
         }
         series.Color = series.MarkerFill = mSeriesColor;
-        isDiscreteBar = (userBarsForDiscrete) && (ch.ChartType == ChartData.EChartType.Discrete)
+        isDiscreteBar = (useBarsForDiscrete) && (ch.ChartType == ChartData.EChartType.Discrete)
           && (ch.DiscretePoints != null) && (ch.DiscretePoints.Length > 0);
         if (isDiscreteBar)
         {
