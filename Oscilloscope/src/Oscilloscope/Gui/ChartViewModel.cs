@@ -296,15 +296,15 @@ namespace Oscilloscope.Gui
 
         if (!string.IsNullOrWhiteSpace(ChartOne.ChartNameOriginal))
         {
-          string plpNameStr;
+          string upperName;
           if (ChartOne.Phase != null)
           {
             // The name is upper-cased, so all substring tests below are case-insensitive.
-            plpNameStr = ChartOne.ChartNameOriginal.ToUpper() + " " + ChartOne.Phase.ToUpper();
+            upperName = ChartOne.ChartNameOriginal.ToUpper() + " " + ChartOne.Phase.ToUpper();
           }
           else
           {
-            plpNameStr = ChartOne.ChartNameOriginal.ToUpper();
+            upperName = ChartOne.ChartNameOriginal.ToUpper();
           }
           // определяем фазу
           if (_phaseName != "A" && _phaseName != "B" && _phaseName != "C"
@@ -313,37 +313,37 @@ namespace Oscilloscope.Gui
           {
             // The first match wins. Two-letter phases are tested before single letters, so a name
             // containing "AB" is not taken as phase "A".
-            if (plpNameStr.Contains("AB"))
+            if (upperName.Contains("AB"))
             {
               _phaseName = "AB";
             }
             else
-              if (plpNameStr.Contains("BC"))
+              if (upperName.Contains("BC"))
               {
                 _phaseName = "BC";
               }
               else
-                if (plpNameStr.Contains("CA"))
+                if (upperName.Contains("CA"))
                 {
                   _phaseName = "CA";
                 }
                 else
-                  if (plpNameStr.Contains("A"))
+                  if (upperName.Contains("A"))
                   {
                     _phaseName = "A";
                   }
                   else
-                    if (plpNameStr.Contains("C"))
+                    if (upperName.Contains("C"))
                     {
                       _phaseName = "C";
                     }
                     else
-                      if (plpNameStr.Contains("N") || plpNameStr.Contains("Н-К"))
+                      if (upperName.Contains("N") || upperName.Contains("Н-К"))
                       {
                         _phaseName = "N";
                       }
                       else
-                        if (plpNameStr.Contains("B"))
+                        if (upperName.Contains("B"))
                         {
                           _phaseName = "B";
                         }
@@ -355,13 +355,13 @@ namespace Oscilloscope.Gui
             ChartOne.Phase = _phaseName;
           }
           // определяем номер ячейки
-          Match m = new Regex(@"(?<d>\d+)СШ", RegexOptions.IgnoreCase | RegexOptions.ExplicitCapture).Match(plpNameStr);
+          Match m = new Regex(@"(?<d>\d+)СШ", RegexOptions.IgnoreCase | RegexOptions.ExplicitCapture).Match(upperName);
           if (m.Success && m.Groups.Count > 1)
           {
             // Digits too long for int make TryParse return 0, which is replaced by 1 further down.
             int.TryParse(m.Groups[1].Value, out _sectionNumber);
             // номер сборных шин
-            if (plpNameStr.Contains("В") || plpNameStr.IndexOf("B") != plpNameStr.LastIndexOf("B") || (plpNameStr.Contains("B") && _phaseName?.Contains("B") != true))
+            if (upperName.Contains("В") || upperName.IndexOf("B") != upperName.LastIndexOf("B") || (upperName.Contains("B") && _phaseName?.Contains("B") != true))
             {
               _location = "CableLine ";
             }
@@ -372,7 +372,7 @@ namespace Oscilloscope.Gui
           }
           else
           {
-            m = new Regex(@"(?<d>\d+)КЛ", RegexOptions.IgnoreCase | RegexOptions.ExplicitCapture).Match(plpNameStr);
+            m = new Regex(@"(?<d>\d+)КЛ", RegexOptions.IgnoreCase | RegexOptions.ExplicitCapture).Match(upperName);
             if (m.Success && m.Groups.Count > 1)
             {
               int.TryParse(m.Groups[1].Value, out _sectionNumber);
@@ -382,7 +382,7 @@ namespace Oscilloscope.Gui
             {
               // Failing both patterns, the first run of digits anywhere in the name is used as the
               // section number.
-              m = new Regex(@"(?<d>\d+)", RegexOptions.IgnoreCase | RegexOptions.ExplicitCapture).Match(plpNameStr);
+              m = new Regex(@"(?<d>\d+)", RegexOptions.IgnoreCase | RegexOptions.ExplicitCapture).Match(upperName);
               if (m.Success && m.Groups.Count > 1)
               {
                 int.TryParse(m.Groups[1].Value, out _sectionNumber);
