@@ -243,7 +243,7 @@ namespace Oscilloscope.Gui
     private double mRms = Double.NaN;
     private string mComplexValueXY = string.Empty;
     private double mA1 = double.NaN;
-    private int mclosestPointIndex;
+    private int mClosestPointIndex;
     private bool mShowAllInProcess;
     private OxyColor mSeriesColor = OxyColors.Undefined;
     private OxyColor mVectorColor = OxyColors.Undefined;
@@ -1013,13 +1013,13 @@ namespace Oscilloscope.Gui
         var localClosestPointIndex = ParentFileViewModel?.ClosestPointIndex ?? 0;
         // Taken together, the two branches reset the cached readings whenever the parent's index
         // differs from the stored one.
-        if (((mclosestPointIndex != 0) && (localClosestPointIndex != mclosestPointIndex))
-          || ((mclosestPointIndex == 0) && (localClosestPointIndex != 0)))
+        if (((mClosestPointIndex != 0) && (localClosestPointIndex != mClosestPointIndex))
+          || ((mClosestPointIndex == 0) && (localClosestPointIndex != 0)))
         {
-          mclosestPointIndex = localClosestPointIndex;
+          mClosestPointIndex = localClosestPointIndex;
           ResetValues();
         }
-        return mclosestPointIndex;
+        return mClosestPointIndex;
       }
     }
 
