@@ -452,7 +452,7 @@ namespace Oscilloscope.Gui
         }
       }
       ParentFileViewModel.PropertyChanged += ParentModelOnPropertyChanged;
-      ParentFileViewModel.SignalChanged += MParentFileViewModel_SignalChanged;
+      ParentFileViewModel.SignalChanged += ParentFileViewModel_SignalChanged;
     }
 
     /// <summary>
@@ -1605,7 +1605,7 @@ namespace Oscilloscope.Gui
     /// <summary>
     /// Обработчик изменения сигнала.
     /// </summary>
-    private void MParentFileViewModel_SignalChanged(object sender, SignalChangedEventArgs e)
+    private void ParentFileViewModel_SignalChanged(object sender, SignalChangedEventArgs e)
     {
       if (e.ChangeType != SignalChangeType.SignalConverted)
       {
