@@ -1335,12 +1335,12 @@ namespace Oscilloscope.Gui
           return;
         }
         mSeriesColor = value;
-        foreach (var t in Model.Series)
+        foreach (var series in Model.Series)
         {
-          var t1 = t as LineSeries;
-          if (t1 != null)
+          var lineSeries = series as LineSeries;
+          if (lineSeries != null)
           {
-            t1.Color = mSeriesColor;
+            lineSeries.Color = mSeriesColor;
           }
         }
         Model.InvalidatePlot(false);
