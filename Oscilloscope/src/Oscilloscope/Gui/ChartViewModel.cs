@@ -411,7 +411,7 @@ namespace Oscilloscope.Gui
         return;
       }
       CreatePlotModel(useBarsForDiscrete, chartIndex, chartColorIndex, chartStyleIndex);
-      Model.Updated += PlotModel0_Updated;
+      Model.Updated += Model_Updated;
 
       // With None, the model is built but the instance is not added to the parent's lists and
       // does not subscribe to the parent's events.
@@ -1880,7 +1880,7 @@ namespace Oscilloscope.Gui
     /// <summary>
     /// Обработчик событий Updated корневого элемента модели отображения.
     /// </summary>
-    private void PlotModel0_Updated(object sender, EventArgs e)
+    private void Model_Updated(object sender, EventArgs e)
     {
       var pm = sender as PlotModel;
       if (pm == null || pm.Axes.Count <= 0 || pm.Series.Count <= 0)
@@ -1895,7 +1895,7 @@ namespace Oscilloscope.Gui
 
       // This is a one-shot handler. It unsubscribes on the first update whose first series has
       // positive X data, so later redraws do not force the X range again.
-      pm.Updated -= PlotModel0_Updated;
+      pm.Updated -= Model_Updated;
       double xMin;
       double xMax;
       // The X range is copied from the first strip in the parent's ChartViews, so every strip
