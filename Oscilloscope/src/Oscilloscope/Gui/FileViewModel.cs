@@ -499,14 +499,12 @@ namespace Oscilloscope.Gui
 			ChartViews = new ObservableCollection<ChartViewModel>();
 			ChartViews.CollectionChanged += ChartViewsOnCollectionChanged;
 
-			#region New code
 			mCursorXY = new PlotCursor();
 			mCursorX = new PlotCursor();
 			mCursorXY.CursorXPropertyChanged += MCursorXY_CursorXPropertyChanged;
 			mCursorX.CursorXPropertyChanged += MCursorXY_CursorXPropertyChanged;
 			mCursorXY.CursorLineSelected += MCursorXY_CursorLineSelected;
 			mCursorX.CursorLineSelected += MCursorXY_CursorLineSelected;
-			#endregion
 
 			// Requires at least one channel, since ChartData[0] is read before any count check.
 			bool isProtectionLogic = fileData.ChartData[0].ProvidesSecondary;
