@@ -501,10 +501,10 @@ namespace Oscilloscope.Gui
 
 			mCursorXY = new PlotCursor();
 			mCursorX = new PlotCursor();
-			mCursorXY.CursorXPropertyChanged += MCursorXY_CursorXPropertyChanged;
-			mCursorX.CursorXPropertyChanged += MCursorXY_CursorXPropertyChanged;
-			mCursorXY.CursorLineSelected += MCursorXY_CursorLineSelected;
-			mCursorX.CursorLineSelected += MCursorXY_CursorLineSelected;
+			mCursorXY.CursorXPropertyChanged += Cursor_CursorXPropertyChanged;
+			mCursorX.CursorXPropertyChanged += Cursor_CursorXPropertyChanged;
+			mCursorXY.CursorLineSelected += Cursor_CursorLineSelected;
+			mCursorX.CursorLineSelected += Cursor_CursorLineSelected;
 
 			// Requires at least one channel, since ChartData[0] is read before any count check.
 			bool isProtectionLogic = fileData.ChartData[0].ProvidesSecondary;
@@ -772,7 +772,7 @@ namespace Oscilloscope.Gui
 				if (!e.Handled) return;
 				MoveCursor();
 				// The reset path does not notify, so the readouts are told of the removed cursor here.
-				MCursorXY_CursorXPropertyChanged(null, null);
+				Cursor_CursorXPropertyChanged(null, null);
 				return;
 			}
 			var axe = model.Axes[0];
@@ -842,7 +842,7 @@ namespace Oscilloscope.Gui
 			return result;
 		}
 
-		private void MCursorXY_CursorLineSelected(object sender, CursorLineSelectedEventArgs e)
+		private void Cursor_CursorLineSelected(object sender, CursorLineSelectedEventArgs e)
 		{
 			var src = sender as PlotCursor;
 			if (src == null || !mMoveVisibleCursor || mViewport == null) return;
@@ -853,7 +853,7 @@ namespace Oscilloscope.Gui
 					src.SelectCursor(c.ActualModel, e.IsSelected);
 			}
 		}
-		private void MCursorXY_CursorXPropertyChanged(object sender, CursorXPropertyChangedEventArgs e)
+		private void Cursor_CursorXPropertyChanged(object sender, CursorXPropertyChangedEventArgs e)
 		{
 			RaisePropertyChanged("CursorXYValueX");
 			RaisePropertyChanged("CursorXValueX");
