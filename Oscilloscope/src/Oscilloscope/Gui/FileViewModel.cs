@@ -775,9 +775,9 @@ namespace Oscilloscope.Gui
 				Cursor_CursorXPropertyChanged(null, null);
 				return;
 			}
-			var axe = model.Axes[0];
+			var axisX = model.Axes[0];
 			// Assumes axis 0 is X and axis 1 is Y in every chart model.
-			var point = axe.InverseTransform(e.Position.X, e.Position.Y, model.Axes[1]);
+			var point = axisX.InverseTransform(e.Position.X, e.Position.Y, model.Axes[1]);
 			if (e.ChangedButton == OxyMouseButton.Left)
 				e.Handled = MoveCursor(CursorType.XY, point.X);
 			else if (e.ChangedButton == OxyMouseButton.Right)
@@ -822,9 +822,9 @@ namespace Oscilloscope.Gui
 				{
 					if (plotModel0.Series[0] is LineSeries series && series.MaxX > 0)
 					{
-						var axeX = plotModel0.Axes[0];
-						mPlotXMinimum = axeX.ActualMinimum;
-						mPlotXMaximum = axeX.ActualMaximum;
+						var axisX = plotModel0.Axes[0];
+						mPlotXMinimum = axisX.ActualMinimum;
+						mPlotXMaximum = axisX.ActualMaximum;
 						PlotXLength = mPlotXMaximum - mPlotXMinimum;
 						double d = PlotXLength / 4;
 						if (mPlotXStep > d)
@@ -1228,12 +1228,12 @@ namespace Oscilloscope.Gui
 				var pm = c.Model;
 				if (pm.Axes.Count > 0)
 				{
-					var axeX = pm.Axes[0];
+					var axisX = pm.Axes[0];
 					// Axis.Zoom has no effect while IsZoomEnabled is false. The flag is turned on
 					// only for this call, which keeps interactive axis zoom off.
-					axeX.IsZoomEnabled = true;
-					axeX.Zoom(xMin, xMax);
-					axeX.IsZoomEnabled = false;
+					axisX.IsZoomEnabled = true;
+					axisX.Zoom(xMin, xMax);
+					axisX.IsZoomEnabled = false;
 				}
 				SetPlotMarkers(c);
 				pm.InvalidatePlot(false);
