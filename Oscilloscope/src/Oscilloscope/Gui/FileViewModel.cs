@@ -592,8 +592,7 @@ namespace Oscilloscope.Gui
 				}
 			}
 			if (SignalChanged == null) return;
-			var sce = new SignalChangedEventArgs(SignalChangeType.Changed, src, e.PropertyName);
-			SignalChanged(this, sce);
+			SignalChanged(this, new SignalChangedEventArgs(SignalChangeType.Changed, src, e.PropertyName));
 		}
 		public void ToggleA1ValueVisible()
 		{
@@ -618,8 +617,7 @@ namespace Oscilloscope.Gui
 		}
 		private void OnClose()
 		{
-			var handler = ModelClosed;
-			handler?.Invoke(this, EventArgs.Empty);
+			ModelClosed?.Invoke(this, EventArgs.Empty);
 		}
 
 		private void GenerateDataPlotModel()
@@ -977,8 +975,7 @@ namespace Oscilloscope.Gui
 			{
 				foreach (var c in ChartViews)
 				{
-					var m = c.Model;
-					m.InvalidatePlot(false);
+					c.Model.InvalidatePlot(false);
 				}
 				mCursorXY.ResetCursor();
 				mCursorX.ResetCursor();
@@ -1126,15 +1123,13 @@ namespace Oscilloscope.Gui
 			{
 				foreach (INotifyPropertyChanged item in e.OldItems)
 					item.PropertyChanged -= ItemOnPropertyChanged;
-				var handler = SignalChanged;
-				handler?.Invoke(this, new SignalChangedEventArgs(SignalChangeType.Removed));
+				SignalChanged?.Invoke(this, new SignalChangedEventArgs(SignalChangeType.Removed));
 			}
 			if (e.NewItems != null)
 			{
 				foreach (INotifyPropertyChanged item in e.NewItems)
 				{
-					var pcHandler = new PropertyChangedEventHandler(ItemOnPropertyChanged);
-					item.PropertyChanged += pcHandler;
+					item.PropertyChanged += ItemOnPropertyChanged;
 					var chv = item as ChartViewModel;
 					if (chv != null)
 					{
@@ -1142,8 +1137,7 @@ namespace Oscilloscope.Gui
 						chv.Model.KeyDown += Model_KeyDown;
 					}
 				}
-				var handler = SignalChanged;
-				handler?.Invoke(this, new SignalChangedEventArgs(SignalChangeType.Added));
+				SignalChanged?.Invoke(this, new SignalChangedEventArgs(SignalChangeType.Added));
 			}
 		}
 
@@ -1392,8 +1386,7 @@ namespace Oscilloscope.Gui
 				pm.InvalidatePlot(false);
 				count++;
 			}
-			var handler = SignalChanged;
-			handler?.Invoke(this, new SignalChangedEventArgs(SignalChangeType.Changed));
+			SignalChanged?.Invoke(this, new SignalChangedEventArgs(SignalChangeType.Changed));
 
 			Mouse.OverrideCursor = oldCursor;
 		}
