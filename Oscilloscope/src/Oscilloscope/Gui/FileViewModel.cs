@@ -1173,8 +1173,8 @@ namespace Oscilloscope.Gui
 			// result under 20, or NaN, is refused. The length is capped at the full data range.
 			var len = PlotXLength / Math.Pow(2, coeff);
 			if (!(len >= LENGTH_ZOOM_MIN)) return false;
-			var mid = mPlotXMaximum - mPlotXMinimum;
-			if (len > mid) len = mid;
+			var dataLength = mPlotXMaximum - mPlotXMinimum;
+			if (len > dataLength) len = dataLength;
 			var plotMid = mPlotXLeft + PlotXLength / 2;
 			var cursorXYvalue = mCursorXY.X;
 			// With the XY cursor in view, its relative screen position is kept. Example: left 0,
