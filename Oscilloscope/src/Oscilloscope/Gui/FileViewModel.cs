@@ -1366,7 +1366,7 @@ namespace Oscilloscope.Gui
 						{
 							var w = 1.0;
 							var p = c.ChartOne.DiscretePoints[i];
-							if (p.Y > 0.5) w = 6.0;
+							if (p.Y > 0.5) w = ChartViewModel.DISCRETE_LINE_LEVEL_ONE_THICKNESS_COEFF;
 							else if (p.Y == 0.5) w = 3.0;
 							lines.StrokeThickness = lines.MarkerSize = mStrokeThickness * w;
 						}
