@@ -1636,7 +1636,7 @@ namespace Oscilloscope.Gui
 			// SetXAxis takes a length, so from a minimum of 0 the view ends at the start moment.
 			// Example: a start at 1500 ms shows 0–1500. The view is never shorter than 1000, which
 			// is also what happens when no start is found.
-			if (x < 1000) x = 1000;
+			if (x < PLOT_MAX_DEFAULT) x = PLOT_MAX_DEFAULT;
 			SetXAxis(mPlotXMinimum, x);
 		}
 
