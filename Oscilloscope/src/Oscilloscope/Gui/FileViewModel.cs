@@ -638,7 +638,7 @@ namespace Oscilloscope.Gui
 		/// The first character of the unit is taken as a decimal prefix whenever it matches,
 		/// whatever follows it, unless the whole unit is already a known one (so "Гц" stays
 		/// hertz). The displayed and original points are both scaled, and the prefix
-		/// is stripped from Unit and OriginalUnit. CHART_HEIGHT_STEP is 10 here, so for example
+		/// is stripped from Unit and OriginalUnit. For example,
 		/// "kV" with a value of 10 becomes 10000 "V". The unit must be non-empty.
 		/// </summary>
 		public void SetInternationalSystemUnits(ChartData chartData)
@@ -652,8 +652,8 @@ namespace Oscilloscope.Gui
 				case 'µ':
 					for (int i = 0; i < chartData.Points.Length; i++)
 					{
-						chartData.Points[i] = new DataPoint(chartData.Points[i].X, chartData.Points[i].Y * Math.Pow(CHART_HEIGHT_STEP, -6));
-						chartData.PointsOriginal[i] = new DataPoint(chartData.PointsOriginal[i].X, chartData.PointsOriginal[i].Y * Math.Pow(CHART_HEIGHT_STEP, -6));
+						chartData.Points[i] = new DataPoint(chartData.Points[i].X, chartData.Points[i].Y * Math.Pow(10, -6));
+						chartData.PointsOriginal[i] = new DataPoint(chartData.PointsOriginal[i].X, chartData.PointsOriginal[i].Y * Math.Pow(10, -6));
 					}
 					chartData.Unit = chartData.Unit.Remove(0, 1);
 					chartData.OriginalUnit = chartData.OriginalUnit.Remove(0, 1);
@@ -666,8 +666,8 @@ namespace Oscilloscope.Gui
 					{
 						for (int i = 0; i < chartData.Points.Length; i++)
 						{
-							chartData.Points[i] = new DataPoint(chartData.Points[i].X, chartData.Points[i].Y * Math.Pow(CHART_HEIGHT_STEP, -6));
-							chartData.PointsOriginal[i] = new DataPoint(chartData.PointsOriginal[i].X, chartData.PointsOriginal[i].Y * Math.Pow(CHART_HEIGHT_STEP, -6));
+							chartData.Points[i] = new DataPoint(chartData.Points[i].X, chartData.Points[i].Y * Math.Pow(10, -6));
+							chartData.PointsOriginal[i] = new DataPoint(chartData.PointsOriginal[i].X, chartData.PointsOriginal[i].Y * Math.Pow(10, -6));
 						}
 						chartData.Unit = chartData.Unit.Remove(0, 2);
 						chartData.OriginalUnit = chartData.OriginalUnit.Remove(0, 2);
@@ -676,8 +676,8 @@ namespace Oscilloscope.Gui
 					{
 						for (int i = 0; i < chartData.Points.Length; i++)
 						{
-							chartData.Points[i] = new DataPoint(chartData.Points[i].X, chartData.Points[i].Y * Math.Pow(CHART_HEIGHT_STEP, -3));
-							chartData.PointsOriginal[i] = new DataPoint(chartData.PointsOriginal[i].X, chartData.PointsOriginal[i].Y * Math.Pow(CHART_HEIGHT_STEP, -3));
+							chartData.Points[i] = new DataPoint(chartData.Points[i].X, chartData.Points[i].Y * Math.Pow(10, -3));
+							chartData.PointsOriginal[i] = new DataPoint(chartData.PointsOriginal[i].X, chartData.PointsOriginal[i].Y * Math.Pow(10, -3));
 						}
 						chartData.Unit = chartData.Unit.Remove(0, 1);
 						chartData.OriginalUnit = chartData.OriginalUnit.Remove(0, 1);
@@ -686,8 +686,8 @@ namespace Oscilloscope.Gui
 				case 'm':
 					for (int i = 0; i < chartData.Points.Length; i++)
 					{
-						chartData.Points[i] = new DataPoint(chartData.Points[i].X, chartData.Points[i].Y * Math.Pow(CHART_HEIGHT_STEP, -3));
-						chartData.PointsOriginal[i] = new DataPoint(chartData.PointsOriginal[i].X, chartData.PointsOriginal[i].Y * Math.Pow(CHART_HEIGHT_STEP, -3));
+						chartData.Points[i] = new DataPoint(chartData.Points[i].X, chartData.Points[i].Y * Math.Pow(10, -3));
+						chartData.PointsOriginal[i] = new DataPoint(chartData.PointsOriginal[i].X, chartData.PointsOriginal[i].Y * Math.Pow(10, -3));
 					}
 					chartData.Unit = chartData.Unit.Remove(0, 1);
 					chartData.OriginalUnit = chartData.OriginalUnit.Remove(0, 1);
@@ -696,8 +696,8 @@ namespace Oscilloscope.Gui
 				case 'к':
 					for (int i = 0; i < chartData.Points.Length; i++)
 					{
-						chartData.Points[i] = new DataPoint(chartData.Points[i].X, chartData.Points[i].Y * Math.Pow(CHART_HEIGHT_STEP, 3));
-						chartData.PointsOriginal[i] = new DataPoint(chartData.PointsOriginal[i].X, chartData.PointsOriginal[i].Y * Math.Pow(CHART_HEIGHT_STEP, 3));
+						chartData.Points[i] = new DataPoint(chartData.Points[i].X, chartData.Points[i].Y * Math.Pow(10, 3));
+						chartData.PointsOriginal[i] = new DataPoint(chartData.PointsOriginal[i].X, chartData.PointsOriginal[i].Y * Math.Pow(10, 3));
 					}
 					chartData.Unit = chartData.Unit.Remove(0, 1);
 					chartData.OriginalUnit = chartData.OriginalUnit.Remove(0, 1);
@@ -706,8 +706,8 @@ namespace Oscilloscope.Gui
 				case 'М':
 					for (int i = 0; i < chartData.Points.Length; i++)
 					{
-						chartData.Points[i] = new DataPoint(chartData.Points[i].X, chartData.Points[i].Y * Math.Pow(CHART_HEIGHT_STEP, 6));
-						chartData.PointsOriginal[i] = new DataPoint(chartData.PointsOriginal[i].X, chartData.PointsOriginal[i].Y * Math.Pow(CHART_HEIGHT_STEP, 6));
+						chartData.Points[i] = new DataPoint(chartData.Points[i].X, chartData.Points[i].Y * Math.Pow(10, 6));
+						chartData.PointsOriginal[i] = new DataPoint(chartData.PointsOriginal[i].X, chartData.PointsOriginal[i].Y * Math.Pow(10, 6));
 					}
 					chartData.Unit = chartData.Unit.Remove(0, 1);
 					chartData.OriginalUnit = chartData.OriginalUnit.Remove(0, 1);
@@ -716,8 +716,8 @@ namespace Oscilloscope.Gui
 				case 'Г':
 					for (int i = 0; i < chartData.Points.Length; i++)
 					{
-						chartData.Points[i] = new DataPoint(chartData.Points[i].X, chartData.Points[i].Y * Math.Pow(CHART_HEIGHT_STEP, 9));
-						chartData.PointsOriginal[i] = new DataPoint(chartData.PointsOriginal[i].X, chartData.PointsOriginal[i].Y * Math.Pow(CHART_HEIGHT_STEP, 9));
+						chartData.Points[i] = new DataPoint(chartData.Points[i].X, chartData.Points[i].Y * Math.Pow(10, 9));
+						chartData.PointsOriginal[i] = new DataPoint(chartData.PointsOriginal[i].X, chartData.PointsOriginal[i].Y * Math.Pow(10, 9));
 					}
 					chartData.Unit = chartData.Unit.Remove(0, 1);
 					chartData.OriginalUnit = chartData.OriginalUnit.Remove(0, 1);
