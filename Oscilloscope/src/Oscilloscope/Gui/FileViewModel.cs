@@ -1704,7 +1704,7 @@ namespace Oscilloscope.Gui
 		private List<SectionNumberAndPointIndex> FindSignalValue(bool analog, string[] signalNames,
 			int sectionNumber = 0, int pointIndex = -1, bool searchFromPointIndex = false, bool testSectionNumber = false, int targetSectionNumber = 0)
 		{
-			double magicX = Double.NaN; int magicPointIndex = -1;
+			double referenceX = Double.NaN; int referencePointIndex = -1;
 
 			var result = new List<SectionNumberAndPointIndex>();
 			// sectionNumber > 0 selects that section only. Otherwise testSectionNumber, when set,
@@ -1781,8 +1781,8 @@ namespace Oscilloscope.Gui
 				}
 				if (targetSectionNumber > 0 && int.Parse(sn.Chart.SectionNumber) == targetSectionNumber)
 				{
-					magicX = sn.X;
-					magicPointIndex = sn.PointIndex;
+					referenceX = sn.X;
+					referencePointIndex = sn.PointIndex;
 				}
 				result.Add(sn);
 			}
@@ -1790,16 +1790,16 @@ namespace Oscilloscope.Gui
 			// over its point index and X, and re-read its own Y at that index. This way all
 			// sections are reported at the reference section's moment. If several channels lie in
 			// the target section, the last one listed sets the reference.
-			if (magicPointIndex >= 0)
+			if (referencePointIndex >= 0)
 			{
 				for (int i = 0; i < result.Count; i++)
 				{
 					var a = result[i];
-					if (a.PointIndex != magicPointIndex)
+					if (a.PointIndex != referencePointIndex)
 					{
-						a.X = magicX;
-						a.Y = a.Chart.ChartOne.Points[magicPointIndex].Y;
-						a.PointIndex = magicPointIndex;
+						a.X = referenceX;
+						a.Y = a.Chart.ChartOne.Points[referencePointIndex].Y;
+						a.PointIndex = referencePointIndex;
 						result[i] = a;
 					}
 				}
