@@ -1833,8 +1833,8 @@ namespace Oscilloscope.Gui
 
 		private void AnalyzeSection(Report report, List<SectionNumberAndPointIndex> snlist)
 		{
-			var aolst = new List<ToolChartViewModel.ChartListSection>(3);
-			var aallst = new List<ToolChartViewModel.ChartListSection>(3);
+			var angleSections = new List<ToolChartViewModel.ChartListSection>(3);
+			var voltageSections = new List<ToolChartViewModel.ChartListSection>(3);
 			var inputs = new Dictionary<string, CalculatedSignalData.FormulaInputValue>(3);
 			var slszf = new LineVoltageFormula(Data.PointCount, Data.CountPointPeriod, Data.CoefficientDFT);
 			var ssqf = new PositiveSequenceVoltageFormula();
@@ -1851,14 +1851,14 @@ namespace Oscilloscope.Gui
 					if (snitem.PointIndex > 0 && snitem.Ua != null && snitem.Ub != null && snitem.Uc != null)
 					{
 						var caption = snitem.Chart.SectionNumber.ToString() + "СШ";
-						var calc_list = new List<ChartViewModel>(1);
-						var calc_all = new List<ChartViewModel>(3);
+						var usqCharts = new List<ChartViewModel>(1);
+						var lineVoltageCharts = new List<ChartViewModel>(3);
 
 						inputs.Clear();
 						inputs.Add("Ua", new CalculatedSignalData.FormulaInputValue(cd: snitem.Ua.ChartOne, v: null));
 						inputs.Add("Ub", new CalculatedSignalData.FormulaInputValue(cd: snitem.Ub.ChartOne, v: null));
 						inputs.Add("Uc", new CalculatedSignalData.FormulaInputValue(cd: snitem.Uc.ChartOne, v: null));
-						calc_list.Add(new ChartViewModel(this,
+						usqCharts.Add(new ChartViewModel(this,
 							new CalculatedSignalData(caption + " U1", snitem.Ua.ChartOne.arms, snitem.Ua.ChartOne.Frequency, ssqf, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
 							chartColorIndex: PLOT_COLOR_INDEX_DEFAULT, insertPosition: ChartInsertPosition.None));
 
@@ -1867,31 +1867,31 @@ namespace Oscilloscope.Gui
 						inputs.Clear();
 						inputs.Add("Ua", new CalculatedSignalData.FormulaInputValue(cd: snitem.Ua.ChartOne, v: null));
 						inputs.Add("Ub", new CalculatedSignalData.FormulaInputValue(cd: snitem.Ub.ChartOne, v: null));
-						calc_all.Add(new ChartViewModel(this,
+						lineVoltageCharts.Add(new ChartViewModel(this,
 							new CalculatedSignalData(caption + " Uab", snitem.Ua.ChartOne.arms, snitem.Ua.ChartOne.Frequency, slszf, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
 							chartColorIndex: PLOT_COLOR_INDEX_DEFAULT, insertPosition: ChartInsertPosition.None));
 						inputs["Ua"] = new CalculatedSignalData.FormulaInputValue(cd: snitem.Ub.ChartOne, v: null);
 						inputs["Ub"] = new CalculatedSignalData.FormulaInputValue(cd: snitem.Uc.ChartOne, v: null);
-						calc_all.Add(new ChartViewModel(this,
+						lineVoltageCharts.Add(new ChartViewModel(this,
 							new CalculatedSignalData(caption + " Ubc", snitem.Ub.ChartOne.arms, snitem.Ub.ChartOne.Frequency, slszf, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
 							chartColorIndex: PLOT_COLOR_INDEX_DEFAULT, insertPosition: ChartInsertPosition.None));
 						inputs["Ua"] = new CalculatedSignalData.FormulaInputValue(cd: snitem.Uc.ChartOne, v: null);
 						inputs["Ub"] = new CalculatedSignalData.FormulaInputValue(cd: snitem.Ua.ChartOne, v: null);
-						calc_all.Add(new ChartViewModel(this,
+						lineVoltageCharts.Add(new ChartViewModel(this,
 							new CalculatedSignalData(caption + " Uca", snitem.Ua.ChartOne.arms, snitem.Ua.ChartOne.Frequency, slszf, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
 							chartColorIndex: PLOT_COLOR_INDEX_DEFAULT, insertPosition: ChartInsertPosition.None));
 
-						aolst.Add(new ToolChartViewModel.ChartListSection(calc_list, snitem.PointIndex, null));
-						aallst.Add(new ToolChartViewModel.ChartListSection(calc_all, snitem.PointIndex, null));
+						angleSections.Add(new ToolChartViewModel.ChartListSection(usqCharts, snitem.PointIndex, null));
+						voltageSections.Add(new ToolChartViewModel.ChartListSection(lineVoltageCharts, snitem.PointIndex, null));
 						report.AddParagraph(
 							string.Format("Момент пуска {0}: {1} {2}",
 							caption, snitem.X, PlotAxisXUnit));
 					}
 				}
-				plotModel.ChartModels = aolst;
+				plotModel.ChartModels = angleSections;
 				report.AddHeader(4, "Срабатывание по углу");
 				report.AddPlot(plotModel.Model, "Срабатывание по углу", REPORT_PLOT_WIDTH_DEFAULT, REPORT_PLOT_HEIGHT_DEFAULT);
-				plotModel.ChartModels = aallst;
+				plotModel.ChartModels = voltageSections;
 				report.AddHeader(4, "Срабатывание по напряжению");
 				report.AddPlot(plotModel.Model, "Срабатывание по напряжению", REPORT_PLOT_WIDTH_DEFAULT, REPORT_PLOT_HEIGHT_DEFAULT);
 			}
