@@ -1836,7 +1836,7 @@ namespace Oscilloscope.Gui
 			var angleSections = new List<ToolChartViewModel.ChartListSection>(3);
 			var voltageSections = new List<ToolChartViewModel.ChartListSection>(3);
 			var inputs = new Dictionary<string, CalculatedSignalData.FormulaInputValue>(3);
-			var slszf = new LineVoltageFormula(Data.PointCount, Data.CountPointPeriod, Data.CoefficientDFT);
+			var lineVoltageFormula = new LineVoltageFormula(Data.PointCount, Data.CountPointPeriod, Data.CoefficientDFT);
 			var ssqf = new PositiveSequenceVoltageFormula();
 
 			// The same vector chart is reused for both plots; ChartModels is swapped before each
@@ -1868,17 +1868,17 @@ namespace Oscilloscope.Gui
 						inputs.Add("Ua", new CalculatedSignalData.FormulaInputValue(cd: snitem.Ua.ChartOne, v: null));
 						inputs.Add("Ub", new CalculatedSignalData.FormulaInputValue(cd: snitem.Ub.ChartOne, v: null));
 						lineVoltageCharts.Add(new ChartViewModel(this,
-							new CalculatedSignalData(caption + " Uab", snitem.Ua.ChartOne.arms, snitem.Ua.ChartOne.Frequency, slszf, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
+							new CalculatedSignalData(caption + " Uab", snitem.Ua.ChartOne.arms, snitem.Ua.ChartOne.Frequency, lineVoltageFormula, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
 							chartColorIndex: PLOT_COLOR_INDEX_DEFAULT, insertPosition: ChartInsertPosition.None));
 						inputs["Ua"] = new CalculatedSignalData.FormulaInputValue(cd: snitem.Ub.ChartOne, v: null);
 						inputs["Ub"] = new CalculatedSignalData.FormulaInputValue(cd: snitem.Uc.ChartOne, v: null);
 						lineVoltageCharts.Add(new ChartViewModel(this,
-							new CalculatedSignalData(caption + " Ubc", snitem.Ub.ChartOne.arms, snitem.Ub.ChartOne.Frequency, slszf, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
+							new CalculatedSignalData(caption + " Ubc", snitem.Ub.ChartOne.arms, snitem.Ub.ChartOne.Frequency, lineVoltageFormula, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
 							chartColorIndex: PLOT_COLOR_INDEX_DEFAULT, insertPosition: ChartInsertPosition.None));
 						inputs["Ua"] = new CalculatedSignalData.FormulaInputValue(cd: snitem.Uc.ChartOne, v: null);
 						inputs["Ub"] = new CalculatedSignalData.FormulaInputValue(cd: snitem.Ua.ChartOne, v: null);
 						lineVoltageCharts.Add(new ChartViewModel(this,
-							new CalculatedSignalData(caption + " Uca", snitem.Ua.ChartOne.arms, snitem.Ua.ChartOne.Frequency, slszf, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
+							new CalculatedSignalData(caption + " Uca", snitem.Ua.ChartOne.arms, snitem.Ua.ChartOne.Frequency, lineVoltageFormula, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
 							chartColorIndex: PLOT_COLOR_INDEX_DEFAULT, insertPosition: ChartInsertPosition.None));
 
 						angleSections.Add(new ToolChartViewModel.ChartListSection(usqCharts, snitem.PointIndex, null));
@@ -1974,8 +1974,8 @@ namespace Oscilloscope.Gui
 					// before "2". temp[0] becomes the section that sorts first, and every "first
 					// section" row uses it.
 					temp.AddRange(lstPusk); temp.Sort(CompareSectionNumberAndPointIndex);
-					var slszf = new LineVoltageFormula(Data.PointCount, Data.CountPointPeriod, Data.CoefficientDFT);
-					slszf.UsePointValues = true;
+					var lineVoltageFormula = new LineVoltageFormula(Data.PointCount, Data.CountPointPeriod, Data.CoefficientDFT);
+					lineVoltageFormula.UsePointValues = true;
 					var ssqf = new PositiveSequenceVoltageFormula();
 					var psf = new PDR_PositiveSequenceFormula();
 
@@ -1997,33 +1997,33 @@ namespace Oscilloscope.Gui
 					inputs.Add("Ua", new CalculatedSignalData.FormulaInputValue(cd: temp[0].Ua.ChartOne, v: null));
 					inputs.Add("Ub", new CalculatedSignalData.FormulaInputValue(cd: temp[0].Ub.ChartOne, v: null));
 					var uab0 = new ChartViewModel(this,
-						new CalculatedSignalData("U1ab", temp[0].Ua.ChartOne.arms, temp[0].Ua.ChartOne.Frequency, slszf, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
+						new CalculatedSignalData("U1ab", temp[0].Ua.ChartOne.arms, temp[0].Ua.ChartOne.Frequency, lineVoltageFormula, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
 						chartColorIndex: PLOT_COLOR_INDEX_DEFAULT, insertPosition: ChartInsertPosition.None);
 					inputs["Ua"] = new CalculatedSignalData.FormulaInputValue(cd: temp[0].Ub.ChartOne, v: null);
 					inputs["Ub"] = new CalculatedSignalData.FormulaInputValue(cd: temp[0].Uc.ChartOne, v: null);
 					var ubc0 = new ChartViewModel(this,
-						new CalculatedSignalData("U1bc", temp[0].Ub.ChartOne.arms, temp[0].Ub.ChartOne.Frequency, slszf, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
+						new CalculatedSignalData("U1bc", temp[0].Ub.ChartOne.arms, temp[0].Ub.ChartOne.Frequency, lineVoltageFormula, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
 						chartColorIndex: PLOT_COLOR_INDEX_DEFAULT, insertPosition: ChartInsertPosition.None);
 					inputs["Ua"] = new CalculatedSignalData.FormulaInputValue(cd: temp[0].Uc.ChartOne, v: null);
 					inputs["Ub"] = new CalculatedSignalData.FormulaInputValue(cd: temp[0].Ua.ChartOne, v: null);
 					var uca0 = new ChartViewModel(this,
-						new CalculatedSignalData("U1ca", temp[0].Ua.ChartOne.arms, temp[0].Ua.ChartOne.Frequency, slszf, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
+						new CalculatedSignalData("U1ca", temp[0].Ua.ChartOne.arms, temp[0].Ua.ChartOne.Frequency, lineVoltageFormula, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
 						chartColorIndex: PLOT_COLOR_INDEX_DEFAULT, insertPosition: ChartInsertPosition.None);
 
 					inputs["Ua"] = new CalculatedSignalData.FormulaInputValue(cd: temp[1].Ua.ChartOne, v: null);
 					inputs["Ub"] = new CalculatedSignalData.FormulaInputValue(cd: temp[1].Ub.ChartOne, v: null);
 					var uab1 = new ChartViewModel(this,
-						new CalculatedSignalData("U2ab", temp[1].Ua.ChartOne.arms, temp[1].Ua.ChartOne.Frequency, slszf, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
+						new CalculatedSignalData("U2ab", temp[1].Ua.ChartOne.arms, temp[1].Ua.ChartOne.Frequency, lineVoltageFormula, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
 						chartColorIndex: PLOT_COLOR_INDEX_DEFAULT, insertPosition: ChartInsertPosition.None);
 					inputs["Ua"] = new CalculatedSignalData.FormulaInputValue(cd: temp[1].Ub.ChartOne, v: null);
 					inputs["Ub"] = new CalculatedSignalData.FormulaInputValue(cd: temp[1].Uc.ChartOne, v: null);
 					var ubc1 = new ChartViewModel(this,
-						new CalculatedSignalData("U2bc", temp[1].Ub.ChartOne.arms, temp[1].Ub.ChartOne.Frequency, slszf, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
+						new CalculatedSignalData("U2bc", temp[1].Ub.ChartOne.arms, temp[1].Ub.ChartOne.Frequency, lineVoltageFormula, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
 						chartColorIndex: PLOT_COLOR_INDEX_DEFAULT, insertPosition: ChartInsertPosition.None);
 					inputs["Ua"] = new CalculatedSignalData.FormulaInputValue(cd: temp[1].Uc.ChartOne, v: null);
 					inputs["Ub"] = new CalculatedSignalData.FormulaInputValue(cd: temp[1].Ua.ChartOne, v: null);
 					var uca1 = new ChartViewModel(this,
-						new CalculatedSignalData("U2ca", temp[1].Ua.ChartOne.arms, temp[1].Ua.ChartOne.Frequency, slszf, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
+						new CalculatedSignalData("U2ca", temp[1].Ua.ChartOne.arms, temp[1].Ua.ChartOne.Frequency, lineVoltageFormula, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
 						chartColorIndex: PLOT_COLOR_INDEX_DEFAULT, insertPosition: ChartInsertPosition.None);
 
 					ChartViewModel pdr0 = null, pdr1 = null;
