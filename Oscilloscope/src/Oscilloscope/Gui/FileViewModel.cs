@@ -2073,16 +2073,16 @@ namespace Oscilloscope.Gui
 						var usqlst = new List<ChartViewModel>(2);
 						usqlst.Add(usq0); usqlst.Add(usq1);
 
-						var pdrlst = new List<SectionNumberAndPointIndex>();
+						var startEntries = new List<SectionNumberAndPointIndex>();
 						// Only trip signals that rose at the same sample as the oscillogram start
 						// channel (indBavr) count. Each one is paired with the start entry of the
 						// same section at that same index.
 						foreach (var x in lstSrab.Where(s => (s.PointIndex == indBavr)))
 						{
 							var sn = x;
-							pdrlst.AddRange(lstPusk.Where(s => s.Chart.SectionNumber == sn.Chart.SectionNumber && s.PointIndex == sn.PointIndex));
+							startEntries.AddRange(lstPusk.Where(s => s.Chart.SectionNumber == sn.Chart.SectionNumber && s.PointIndex == sn.PointIndex));
 						}
-						foreach (var sn in pdrlst)
+						foreach (var sn in startEntries)
 						{
 							var nsect = int.Parse(sn.Chart.SectionNumber);
 							var rng = sn.PointIndex;
