@@ -2092,9 +2092,9 @@ namespace Oscilloscope.Gui
 
 							double srabTime = 0;
 							int srabIndex = -1;
-							var namSig = new List<SectionNumberAndPointIndex>[4];
+							var causeSignals = new List<SectionNumberAndPointIndex>[4];
 							var useSig = new bool[4];
-							double[] minValueAug = new double[] { Double.NaN, Double.NaN, Double.NaN, Double.NaN };
+							double[] pickupVoltages = new double[] { Double.NaN, Double.NaN, Double.NaN, Double.NaN };
 							var lineCharts = new ChartViewModel[4];
 							int otherSection = 0;
 							if (nsect == 1)
@@ -2111,10 +2111,10 @@ namespace Oscilloscope.Gui
 							// The undervoltage signals are searched forward from the start index
 							// within the started section. The angle start signal is sampled
 							// exactly at the start index.
-							namSig[0] = FindSignalValue(false, new[] { "РН Мин", "Сраб", "АB" }, nsect, rng, searchFromPointIndex: true);
-							namSig[1] = FindSignalValue(false, new[] { "РН Мин", "Сраб", "ВC" }, nsect, rng, searchFromPointIndex: true);
-							namSig[2] = FindSignalValue(false, new[] { "РН Мин", "Сраб", "СA" }, nsect, rng, searchFromPointIndex: true);
-							namSig[3] = FindSignalValue(false, new[] { "Пуск_по_dFi", " dFi<" }, nsect, rng, searchFromPointIndex: false);
+							causeSignals[0] = FindSignalValue(false, new[] { "РН Мин", "Сраб", "АB" }, nsect, rng, searchFromPointIndex: true);
+							causeSignals[1] = FindSignalValue(false, new[] { "РН Мин", "Сраб", "ВC" }, nsect, rng, searchFromPointIndex: true);
+							causeSignals[2] = FindSignalValue(false, new[] { "РН Мин", "Сраб", "СA" }, nsect, rng, searchFromPointIndex: true);
+							causeSignals[3] = FindSignalValue(false, new[] { "Пуск_по_dFi", " dFi<" }, nsect, rng, searchFromPointIndex: false);
 
 							// The trip time runs from the start moment to the first sample, at or
 							// after the start index, that equals the extreme of larger magnitude
@@ -2140,9 +2140,9 @@ namespace Oscilloscope.Gui
 							}
 
 							var puskNames = new StringBuilder();
-							for (int k = 0; k < namSig.Length; k++)
+							for (int k = 0; k < causeSignals.Length; k++)
 							{
-								foreach (var sig in namSig[k])
+								foreach (var sig in causeSignals[k])
 								{
 									// A signal counts as a start cause (useSig) only if it is
 									// already high at the start index. A line-voltage value is
@@ -2158,7 +2158,7 @@ namespace Oscilloscope.Gui
 											useSig[k] = true;
 										}
 										if (lineCharts[k] != null)
-											minValueAug[k] = OscMath.ComplexToValue(lineCharts[k].ChartOne.ComplexValues[sig.PointIndex].A1);
+											pickupVoltages[k] = OscMath.ComplexToValue(lineCharts[k].ChartOne.ComplexValues[sig.PointIndex].A1);
 									}
 								}
 							}
@@ -2230,11 +2230,11 @@ namespace Oscilloscope.Gui
 							else
 							{
 								if (useSig[0])
-									report.AddParagraph(string.Format("UАВ = {0}", Double.IsNaN(minValueAug[0]) ? "не найден" : minValueAug[0].ToString("F3")));
+									report.AddParagraph(string.Format("UАВ = {0}", Double.IsNaN(pickupVoltages[0]) ? "не найден" : pickupVoltages[0].ToString("F3")));
 								if (useSig[1])
-									report.AddParagraph(string.Format("UВС = {0}", Double.IsNaN(minValueAug[1]) ? "не найден" : minValueAug[1].ToString("F3")));
+									report.AddParagraph(string.Format("UВС = {0}", Double.IsNaN(pickupVoltages[1]) ? "не найден" : pickupVoltages[1].ToString("F3")));
 								if (useSig[2])
-									report.AddParagraph(string.Format("UСА = {0}", Double.IsNaN(minValueAug[2]) ? "не найден" : minValueAug[2].ToString("F3")));
+									report.AddParagraph(string.Format("UСА = {0}", Double.IsNaN(pickupVoltages[2]) ? "не найден" : pickupVoltages[2].ToString("F3")));
 							}
 							plotModel.ChartModels = allcvm;
 							report.AddPlot(plotModel.Model, "Векторная диаграмма напряжений прямой последовательности", REPORT_PLOT_WIDTH_DEFAULT, REPORT_PLOT_HEIGHT_DEFAULT);
