@@ -2085,10 +2085,10 @@ namespace Oscilloscope.Gui
 						foreach (var sn in startEntries)
 						{
 							var nsect = int.Parse(sn.Chart.SectionNumber);
-							var rng = sn.PointIndex;
-							var angleBavr = OscMath.CalcVectorAngle(usq0.ChartOne.ComplexValues[rng].A1, usq1.ChartOne.ComplexValues[rng].A1, true) * 180 / Math.PI;
-							var vPdr1Bavr = pdr0 != null ? OscMath.ComplexToValue(pdr0.ChartOne.ComplexValues[rng].A1) : Double.NaN;
-							var vPdr2Bavr = pdr1 != null ? OscMath.ComplexToValue(pdr1.ChartOne.ComplexValues[rng].A1) : Double.NaN;
+							var startIndex = sn.PointIndex;
+							var angleBavr = OscMath.CalcVectorAngle(usq0.ChartOne.ComplexValues[startIndex].A1, usq1.ChartOne.ComplexValues[startIndex].A1, true) * 180 / Math.PI;
+							var vPdr1Bavr = pdr0 != null ? OscMath.ComplexToValue(pdr0.ChartOne.ComplexValues[startIndex].A1) : Double.NaN;
+							var vPdr2Bavr = pdr1 != null ? OscMath.ComplexToValue(pdr1.ChartOne.ComplexValues[startIndex].A1) : Double.NaN;
 
 							double srabTime = 0;
 							int srabIndex = -1;
@@ -2111,10 +2111,10 @@ namespace Oscilloscope.Gui
 							// The undervoltage signals are searched forward from the start index
 							// within the started section. The angle start signal is sampled
 							// exactly at the start index.
-							causeSignals[0] = FindSignalValue(false, new[] { "РН Мин", "Сраб", "АB" }, nsect, rng, searchFromPointIndex: true);
-							causeSignals[1] = FindSignalValue(false, new[] { "РН Мин", "Сраб", "ВC" }, nsect, rng, searchFromPointIndex: true);
-							causeSignals[2] = FindSignalValue(false, new[] { "РН Мин", "Сраб", "СA" }, nsect, rng, searchFromPointIndex: true);
-							causeSignals[3] = FindSignalValue(false, new[] { "Пуск_по_dFi", " dFi<" }, nsect, rng, searchFromPointIndex: false);
+							causeSignals[0] = FindSignalValue(false, new[] { "РН Мин", "Сраб", "АB" }, nsect, startIndex, searchFromPointIndex: true);
+							causeSignals[1] = FindSignalValue(false, new[] { "РН Мин", "Сраб", "ВC" }, nsect, startIndex, searchFromPointIndex: true);
+							causeSignals[2] = FindSignalValue(false, new[] { "РН Мин", "Сраб", "СA" }, nsect, startIndex, searchFromPointIndex: true);
+							causeSignals[3] = FindSignalValue(false, new[] { "Пуск_по_dFi", " dFi<" }, nsect, startIndex, searchFromPointIndex: false);
 
 							// The trip time runs from the start moment to the first sample, at or
 							// after the start index, that equals the extreme of larger magnitude
@@ -2128,7 +2128,7 @@ namespace Oscilloscope.Gui
 								var chart = afterList[0].Chart.ChartOne;
 								var pts = chart.Points;
 								var peak = Math.Abs(chart.YMax) > Math.Abs(chart.YMin) ? chart.YMax : chart.YMin;
-								for (int k = rng; k < pts.Length; k++)
+								for (int k = startIndex; k < pts.Length; k++)
 								{
 									if (pts[k].Y == peak)
 									{
@@ -2151,7 +2151,7 @@ namespace Oscilloscope.Gui
 									// so the angle signal yields no voltage value.
 									if (sig.Y > 0)
 									{
-										if (sig.PointIndex == rng)
+										if (sig.PointIndex == startIndex)
 										{
 											puskNames.Append(sig.Chart.Channel);
 											puskNames.Append(',');
@@ -2169,7 +2169,7 @@ namespace Oscilloscope.Gui
 							allcvm.Clear();
 							// Phase angles in the table are relative to phase A of the first
 							// section, so row 1 shows 0°.
-							allcvm.Add(new ToolChartViewModel.ChartListSection(usqlst, rng, temp[0].Ua));
+							allcvm.Add(new ToolChartViewModel.ChartListSection(usqlst, startIndex, temp[0].Ua));
 							// X is in milliseconds from the oscillogram start.
 							report.AddParagraph(string.Format("Срабатывание БАВР произошло в {0:dd/MM/yyyy HH:mm:ss.FFFFFF}. При этом в доаварийном режиме были следующие параметры:", Data.StartTime.AddMilliseconds(sn.X)));
 
@@ -2177,34 +2177,34 @@ namespace Oscilloscope.Gui
 							// items[k] holds row k+1. The blanking statements after row 25 use
 							// these positions, so inserting or reordering rows shifts which values
 							// get cleared.
-							items.Add(CreateBavrRow(1, "Напряжение фазы «А» первой секции шин, {0}/град*", temp[0].Ua, rng, temp[0].Ua, "В"));
-							items.Add(CreateBavrRow(2, "Напряжение фазы «В» первой секции шин, {0}/град*", temp[0].Ub, rng, temp[0].Ua, "В"));
-							items.Add(CreateBavrRow(3, "Напряжение фазы «С» первой секции шин, {0}/град*", temp[0].Uc, rng, temp[0].Ua, "В"));
-							items.Add(CreateBavrRow(4, "Напряжение «АВ» первой секции шин, {0}/град*", uab0, rng, temp[0].Ua, "В", nsect == 1 && useSig[0] ? "HighlightText" : null));
-							items.Add(CreateBavrRow(5, "Напряжение «ВС» первой секции шин, {0}/град*", ubc0, rng, temp[0].Ua, "В", nsect == 1 && useSig[1] ? "HighlightText" : null));
-							items.Add(CreateBavrRow(6, "Напряжение «СА» первой секции шин, {0}/град*", uca0, rng, temp[0].Ua, "В", nsect == 1 && useSig[2] ? "HighlightText" : null));
-							items.Add(CreateBavrRow(7, "Напряжение прямой последовательности первой секции шин, {0}/град*", usq0, rng, temp[0].Ua, "В"));
-							items.Add(CreateBavrRow(8, "Значение PНМ первой секции шин как аналогового сигнала, {0}", pdr0, rng, null, "А"));
+							items.Add(CreateBavrRow(1, "Напряжение фазы «А» первой секции шин, {0}/град*", temp[0].Ua, startIndex, temp[0].Ua, "В"));
+							items.Add(CreateBavrRow(2, "Напряжение фазы «В» первой секции шин, {0}/град*", temp[0].Ub, startIndex, temp[0].Ua, "В"));
+							items.Add(CreateBavrRow(3, "Напряжение фазы «С» первой секции шин, {0}/град*", temp[0].Uc, startIndex, temp[0].Ua, "В"));
+							items.Add(CreateBavrRow(4, "Напряжение «АВ» первой секции шин, {0}/град*", uab0, startIndex, temp[0].Ua, "В", nsect == 1 && useSig[0] ? "HighlightText" : null));
+							items.Add(CreateBavrRow(5, "Напряжение «ВС» первой секции шин, {0}/град*", ubc0, startIndex, temp[0].Ua, "В", nsect == 1 && useSig[1] ? "HighlightText" : null));
+							items.Add(CreateBavrRow(6, "Напряжение «СА» первой секции шин, {0}/град*", uca0, startIndex, temp[0].Ua, "В", nsect == 1 && useSig[2] ? "HighlightText" : null));
+							items.Add(CreateBavrRow(7, "Напряжение прямой последовательности первой секции шин, {0}/град*", usq0, startIndex, temp[0].Ua, "В"));
+							items.Add(CreateBavrRow(8, "Значение PНМ первой секции шин как аналогового сигнала, {0}", pdr0, startIndex, null, "А"));
 							items.Add(new ItemsTableRow(new BavrReportTableItem(9, "Значение PНМ первой секции шин как дискретного сигнала, 0/1",
 								(Double.IsNaN(vPdr1Bavr) || vPdr1Bavr == 0) ? 0 : 1, Double.NaN, Double.NaN, Double.NaN)
 								{ Unit = "", PrimaryValueFormatString = "F2", TransformationRatioFormatString = "F0", AngleFormatString = "F1" }, null, null));
-							items.Add(CreateBavrRow(10, "Напряжение фазы «А» второй секции шин, {0}/град*", temp[1].Ua, rng, temp[0].Ua, "В"));
-							items.Add(CreateBavrRow(11, "Напряжение фазы «В» второй секции шин, {0}/град*", temp[1].Ub, rng, temp[0].Ua, "В"));
-							items.Add(CreateBavrRow(12, "Напряжение фазы «С» второй секции шин, {0}/град*", temp[1].Uc, rng, temp[0].Ua, "В"));
-							items.Add(CreateBavrRow(13, "Напряжение «АВ» второй секции шин, {0}/град*", uab1, rng, temp[0].Ua, "В", nsect == 2 && useSig[0] ? "HighlightText" : null));
-							items.Add(CreateBavrRow(14, "Напряжение «ВС» второй секции шин, {0}/град*", ubc1, rng, temp[0].Ua, "В", nsect == 2 && useSig[1] ? "HighlightText" : null));
-							items.Add(CreateBavrRow(15, "Напряжение «СА» второй секции шин, {0}/град*", uca1, rng, temp[0].Ua, "В", nsect == 2 && useSig[2] ? "HighlightText" : null));
-							items.Add(CreateBavrRow(16, "Напряжение прямой последовательности второй секции шин, {0}/град*", usq1, rng, null, "В"));
-							items.Add(CreateBavrRow(17, "Значение PНМ второй секции шин как аналогового сигнала, {0}", pdr1, rng, null, "А"));
+							items.Add(CreateBavrRow(10, "Напряжение фазы «А» второй секции шин, {0}/град*", temp[1].Ua, startIndex, temp[0].Ua, "В"));
+							items.Add(CreateBavrRow(11, "Напряжение фазы «В» второй секции шин, {0}/град*", temp[1].Ub, startIndex, temp[0].Ua, "В"));
+							items.Add(CreateBavrRow(12, "Напряжение фазы «С» второй секции шин, {0}/град*", temp[1].Uc, startIndex, temp[0].Ua, "В"));
+							items.Add(CreateBavrRow(13, "Напряжение «АВ» второй секции шин, {0}/град*", uab1, startIndex, temp[0].Ua, "В", nsect == 2 && useSig[0] ? "HighlightText" : null));
+							items.Add(CreateBavrRow(14, "Напряжение «ВС» второй секции шин, {0}/град*", ubc1, startIndex, temp[0].Ua, "В", nsect == 2 && useSig[1] ? "HighlightText" : null));
+							items.Add(CreateBavrRow(15, "Напряжение «СА» второй секции шин, {0}/град*", uca1, startIndex, temp[0].Ua, "В", nsect == 2 && useSig[2] ? "HighlightText" : null));
+							items.Add(CreateBavrRow(16, "Напряжение прямой последовательности второй секции шин, {0}/град*", usq1, startIndex, null, "В"));
+							items.Add(CreateBavrRow(17, "Значение PНМ второй секции шин как аналогового сигнала, {0}", pdr1, startIndex, null, "А"));
 							items.Add(new ItemsTableRow(new BavrReportTableItem(18, "Значение PНМ второй секции шин как дискретного сигнала, 0/1",
 								(Double.IsNaN(vPdr2Bavr) || vPdr2Bavr == 0) ? 0 : 1, Double.NaN, Double.NaN, Double.NaN)
 								{ Unit = "", PrimaryValueFormatString = "F2", TransformationRatioFormatString = "F0", AngleFormatString = "F1" }, null, null));
-							items.Add(CreateBavrRow(19, "Значение тока фазы «А» первой секции шин, {0}", temp[0].Ia, rng, null, "А"));
-							items.Add(CreateBavrRow(20, "Значение тока фазы «В» первой секции шин, {0}", temp[0].Ib, rng, null, "А"));
-							items.Add(CreateBavrRow(21, "Значение тока фазы «С» первой секции шин, {0}", temp[0].Ic, rng, null, "А"));
-							items.Add(CreateBavrRow(22, "Значение тока фазы «А» второй секции шин, {0}", temp[1].Ia, rng, null, "А"));
-							items.Add(CreateBavrRow(23, "Значение тока фазы «В» второй секции шин, {0}", temp[1].Ib, rng, null, "А"));
-							items.Add(CreateBavrRow(24, "Значение тока фазы «С» второй секции шин, {0}", temp[1].Ic, rng, null, "А"));
+							items.Add(CreateBavrRow(19, "Значение тока фазы «А» первой секции шин, {0}", temp[0].Ia, startIndex, null, "А"));
+							items.Add(CreateBavrRow(20, "Значение тока фазы «В» первой секции шин, {0}", temp[0].Ib, startIndex, null, "А"));
+							items.Add(CreateBavrRow(21, "Значение тока фазы «С» первой секции шин, {0}", temp[0].Ic, startIndex, null, "А"));
+							items.Add(CreateBavrRow(22, "Значение тока фазы «А» второй секции шин, {0}", temp[1].Ia, startIndex, null, "А"));
+							items.Add(CreateBavrRow(23, "Значение тока фазы «В» второй секции шин, {0}", temp[1].Ib, startIndex, null, "А"));
+							items.Add(CreateBavrRow(24, "Значение тока фазы «С» второй секции шин, {0}", temp[1].Ic, startIndex, null, "А"));
 							// After this row, the angles of rows 4–8 and 13–17 and the ratio of
 							// rows 8, 9, 17 and 18 are set to NaN, so those cells print empty.
 							items.Add(new ItemsTableRow(new BavrReportTableItem(25,
