@@ -1969,67 +1969,67 @@ namespace Oscilloscope.Gui
 					lstPusk[0].Ua != null && lstPusk[0].Ub != null && lstPusk[0].Uc != null &&
 					lstPusk[1].Ua != null && lstPusk[1].Ub != null && lstPusk[1].Uc != null)
 				{
-					var temp = new List<SectionNumberAndPointIndex>(2);
+					var sections = new List<SectionNumberAndPointIndex>(2);
 					// Sorting by SectionNumber compares the numbers as strings, so "10" sorts
-					// before "2". temp[0] becomes the section that sorts first, and every "first
+					// before "2". sections[0] becomes the section that sorts first, and every "first
 					// section" row uses it.
-					temp.AddRange(lstPusk); temp.Sort(CompareSectionNumberAndPointIndex);
+					sections.AddRange(lstPusk); sections.Sort(CompareSectionNumberAndPointIndex);
 					var lineVoltageFormula = new LineVoltageFormula(Data.PointCount, Data.CountPointPeriod, Data.CoefficientDFT);
 					lineVoltageFormula.UsePointValues = true;
 					var ssqf = new PositiveSequenceVoltageFormula();
 					var psf = new PDR_PositiveSequenceFormula();
 
 					var inputs = new Dictionary<string, CalculatedSignalData.FormulaInputValue>(3);
-					inputs.Add("Ua", new CalculatedSignalData.FormulaInputValue(cd: temp[0].Ua.ChartOne, v: null));
-					inputs.Add("Ub", new CalculatedSignalData.FormulaInputValue(cd: temp[0].Ub.ChartOne, v: null));
-					inputs.Add("Uc", new CalculatedSignalData.FormulaInputValue(cd: temp[0].Uc.ChartOne, v: null));
+					inputs.Add("Ua", new CalculatedSignalData.FormulaInputValue(cd: sections[0].Ua.ChartOne, v: null));
+					inputs.Add("Ub", new CalculatedSignalData.FormulaInputValue(cd: sections[0].Ub.ChartOne, v: null));
+					inputs.Add("Uc", new CalculatedSignalData.FormulaInputValue(cd: sections[0].Uc.ChartOne, v: null));
 					var usq0 = new ChartViewModel(this,
-						new CalculatedSignalData("Напряжение прямой последовательности первой секции шин", temp[0].Ua.ChartOne.arms, temp[0].Ua.ChartOne.Frequency, ssqf, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
+						new CalculatedSignalData("Напряжение прямой последовательности первой секции шин", sections[0].Ua.ChartOne.arms, sections[0].Ua.ChartOne.Frequency, ssqf, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
 						false, -1, 0, 0, ChartInsertPosition.None);
-					inputs["Ua"] = new CalculatedSignalData.FormulaInputValue(cd: temp[1].Ua.ChartOne, v: null);
-					inputs["Ub"] = new CalculatedSignalData.FormulaInputValue(cd: temp[1].Ub.ChartOne, v: null);
-					inputs["Uc"] = new CalculatedSignalData.FormulaInputValue(cd: temp[1].Uc.ChartOne, v: null);
+					inputs["Ua"] = new CalculatedSignalData.FormulaInputValue(cd: sections[1].Ua.ChartOne, v: null);
+					inputs["Ub"] = new CalculatedSignalData.FormulaInputValue(cd: sections[1].Ub.ChartOne, v: null);
+					inputs["Uc"] = new CalculatedSignalData.FormulaInputValue(cd: sections[1].Uc.ChartOne, v: null);
 					var usq1 = new ChartViewModel(this,
-						new CalculatedSignalData("Напряжение прямой последовательности второй секции шин", temp[1].Ua.ChartOne.arms, temp[1].Ua.ChartOne.Frequency, ssqf, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
+						new CalculatedSignalData("Напряжение прямой последовательности второй секции шин", sections[1].Ua.ChartOne.arms, sections[1].Ua.ChartOne.Frequency, ssqf, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
 						false, -1, 1, 1, ChartInsertPosition.None);
 
 					inputs.Clear();
-					inputs.Add("Ua", new CalculatedSignalData.FormulaInputValue(cd: temp[0].Ua.ChartOne, v: null));
-					inputs.Add("Ub", new CalculatedSignalData.FormulaInputValue(cd: temp[0].Ub.ChartOne, v: null));
+					inputs.Add("Ua", new CalculatedSignalData.FormulaInputValue(cd: sections[0].Ua.ChartOne, v: null));
+					inputs.Add("Ub", new CalculatedSignalData.FormulaInputValue(cd: sections[0].Ub.ChartOne, v: null));
 					var uab0 = new ChartViewModel(this,
-						new CalculatedSignalData("U1ab", temp[0].Ua.ChartOne.arms, temp[0].Ua.ChartOne.Frequency, lineVoltageFormula, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
+						new CalculatedSignalData("U1ab", sections[0].Ua.ChartOne.arms, sections[0].Ua.ChartOne.Frequency, lineVoltageFormula, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
 						chartColorIndex: PLOT_COLOR_INDEX_DEFAULT, insertPosition: ChartInsertPosition.None);
-					inputs["Ua"] = new CalculatedSignalData.FormulaInputValue(cd: temp[0].Ub.ChartOne, v: null);
-					inputs["Ub"] = new CalculatedSignalData.FormulaInputValue(cd: temp[0].Uc.ChartOne, v: null);
+					inputs["Ua"] = new CalculatedSignalData.FormulaInputValue(cd: sections[0].Ub.ChartOne, v: null);
+					inputs["Ub"] = new CalculatedSignalData.FormulaInputValue(cd: sections[0].Uc.ChartOne, v: null);
 					var ubc0 = new ChartViewModel(this,
-						new CalculatedSignalData("U1bc", temp[0].Ub.ChartOne.arms, temp[0].Ub.ChartOne.Frequency, lineVoltageFormula, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
+						new CalculatedSignalData("U1bc", sections[0].Ub.ChartOne.arms, sections[0].Ub.ChartOne.Frequency, lineVoltageFormula, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
 						chartColorIndex: PLOT_COLOR_INDEX_DEFAULT, insertPosition: ChartInsertPosition.None);
-					inputs["Ua"] = new CalculatedSignalData.FormulaInputValue(cd: temp[0].Uc.ChartOne, v: null);
-					inputs["Ub"] = new CalculatedSignalData.FormulaInputValue(cd: temp[0].Ua.ChartOne, v: null);
+					inputs["Ua"] = new CalculatedSignalData.FormulaInputValue(cd: sections[0].Uc.ChartOne, v: null);
+					inputs["Ub"] = new CalculatedSignalData.FormulaInputValue(cd: sections[0].Ua.ChartOne, v: null);
 					var uca0 = new ChartViewModel(this,
-						new CalculatedSignalData("U1ca", temp[0].Ua.ChartOne.arms, temp[0].Ua.ChartOne.Frequency, lineVoltageFormula, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
+						new CalculatedSignalData("U1ca", sections[0].Ua.ChartOne.arms, sections[0].Ua.ChartOne.Frequency, lineVoltageFormula, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
 						chartColorIndex: PLOT_COLOR_INDEX_DEFAULT, insertPosition: ChartInsertPosition.None);
 
-					inputs["Ua"] = new CalculatedSignalData.FormulaInputValue(cd: temp[1].Ua.ChartOne, v: null);
-					inputs["Ub"] = new CalculatedSignalData.FormulaInputValue(cd: temp[1].Ub.ChartOne, v: null);
+					inputs["Ua"] = new CalculatedSignalData.FormulaInputValue(cd: sections[1].Ua.ChartOne, v: null);
+					inputs["Ub"] = new CalculatedSignalData.FormulaInputValue(cd: sections[1].Ub.ChartOne, v: null);
 					var uab1 = new ChartViewModel(this,
-						new CalculatedSignalData("U2ab", temp[1].Ua.ChartOne.arms, temp[1].Ua.ChartOne.Frequency, lineVoltageFormula, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
+						new CalculatedSignalData("U2ab", sections[1].Ua.ChartOne.arms, sections[1].Ua.ChartOne.Frequency, lineVoltageFormula, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
 						chartColorIndex: PLOT_COLOR_INDEX_DEFAULT, insertPosition: ChartInsertPosition.None);
-					inputs["Ua"] = new CalculatedSignalData.FormulaInputValue(cd: temp[1].Ub.ChartOne, v: null);
-					inputs["Ub"] = new CalculatedSignalData.FormulaInputValue(cd: temp[1].Uc.ChartOne, v: null);
+					inputs["Ua"] = new CalculatedSignalData.FormulaInputValue(cd: sections[1].Ub.ChartOne, v: null);
+					inputs["Ub"] = new CalculatedSignalData.FormulaInputValue(cd: sections[1].Uc.ChartOne, v: null);
 					var ubc1 = new ChartViewModel(this,
-						new CalculatedSignalData("U2bc", temp[1].Ub.ChartOne.arms, temp[1].Ub.ChartOne.Frequency, lineVoltageFormula, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
+						new CalculatedSignalData("U2bc", sections[1].Ub.ChartOne.arms, sections[1].Ub.ChartOne.Frequency, lineVoltageFormula, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
 						chartColorIndex: PLOT_COLOR_INDEX_DEFAULT, insertPosition: ChartInsertPosition.None);
-					inputs["Ua"] = new CalculatedSignalData.FormulaInputValue(cd: temp[1].Uc.ChartOne, v: null);
-					inputs["Ub"] = new CalculatedSignalData.FormulaInputValue(cd: temp[1].Ua.ChartOne, v: null);
+					inputs["Ua"] = new CalculatedSignalData.FormulaInputValue(cd: sections[1].Uc.ChartOne, v: null);
+					inputs["Ub"] = new CalculatedSignalData.FormulaInputValue(cd: sections[1].Ua.ChartOne, v: null);
 					var uca1 = new ChartViewModel(this,
-						new CalculatedSignalData("U2ca", temp[1].Ua.ChartOne.arms, temp[1].Ua.ChartOne.Frequency, lineVoltageFormula, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
+						new CalculatedSignalData("U2ca", sections[1].Ua.ChartOne.arms, sections[1].Ua.ChartOne.Frequency, lineVoltageFormula, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
 						chartColorIndex: PLOT_COLOR_INDEX_DEFAULT, insertPosition: ChartInsertPosition.None);
 
 					ChartViewModel pdr0 = null, pdr1 = null;
 					// The PDR signals are built only when all six phase currents exist. Otherwise
 					// pdr0 and pdr1 stay null, their rows show 0, and the discrete rows show 0.
-					if (temp[0].Ia != null && temp[0].Ib != null && temp[0].Ic != null && temp[1].Ia != null && temp[1].Ib != null && temp[1].Ic != null)
+					if (sections[0].Ia != null && sections[0].Ib != null && sections[0].Ic != null && sections[1].Ia != null && sections[1].Ib != null && sections[1].Ic != null)
 					{
 						inputs.Clear();
 						// Both PDR signals use the voltages of both sections and differ in the
@@ -2037,22 +2037,22 @@ namespace Oscilloscope.Gui
 						inputs.Add(CalculatedSignalFormula.SectionNumberKey, new CalculatedSignalData.FormulaInputValue(cd: null, v: 1));
 						inputs.Add(CalculatedSignalFormula.kpKey, new CalculatedSignalData.FormulaInputValue(cd: null, v: 0.1));
 						inputs.Add(CalculatedSignalFormula.dFiKey, new CalculatedSignalData.FormulaInputValue(cd: null, v: 0));
-						inputs.Add("1.Ua", new CalculatedSignalData.FormulaInputValue(cd: temp[0].Ua.ChartOne, v: null));
-						inputs.Add("1.Ub", new CalculatedSignalData.FormulaInputValue(cd: temp[0].Ub.ChartOne, v: null));
-						inputs.Add("1.Uc", new CalculatedSignalData.FormulaInputValue(cd: temp[0].Uc.ChartOne, v: null));
-						inputs.Add("2.Ua", new CalculatedSignalData.FormulaInputValue(cd: temp[1].Ua.ChartOne, v: null));
-						inputs.Add("2.Ub", new CalculatedSignalData.FormulaInputValue(cd: temp[1].Ub.ChartOne, v: null));
-						inputs.Add("2.Uc", new CalculatedSignalData.FormulaInputValue(cd: temp[1].Uc.ChartOne, v: null));
-						inputs.Add("Ia", new CalculatedSignalData.FormulaInputValue(cd: temp[0].Ia.ChartOne, v: null));
-						inputs.Add("Ib", new CalculatedSignalData.FormulaInputValue(cd: temp[0].Ib.ChartOne, v: null));
-						inputs.Add("Ic", new CalculatedSignalData.FormulaInputValue(cd: temp[0].Ic.ChartOne, v: null));
-						pdr0 = new ChartViewModel(this, new CalculatedSignalData("PDR1", temp[0].Ua.ChartOne.arms, temp[0].Ua.ChartOne.Frequency, psf, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
+						inputs.Add("1.Ua", new CalculatedSignalData.FormulaInputValue(cd: sections[0].Ua.ChartOne, v: null));
+						inputs.Add("1.Ub", new CalculatedSignalData.FormulaInputValue(cd: sections[0].Ub.ChartOne, v: null));
+						inputs.Add("1.Uc", new CalculatedSignalData.FormulaInputValue(cd: sections[0].Uc.ChartOne, v: null));
+						inputs.Add("2.Ua", new CalculatedSignalData.FormulaInputValue(cd: sections[1].Ua.ChartOne, v: null));
+						inputs.Add("2.Ub", new CalculatedSignalData.FormulaInputValue(cd: sections[1].Ub.ChartOne, v: null));
+						inputs.Add("2.Uc", new CalculatedSignalData.FormulaInputValue(cd: sections[1].Uc.ChartOne, v: null));
+						inputs.Add("Ia", new CalculatedSignalData.FormulaInputValue(cd: sections[0].Ia.ChartOne, v: null));
+						inputs.Add("Ib", new CalculatedSignalData.FormulaInputValue(cd: sections[0].Ib.ChartOne, v: null));
+						inputs.Add("Ic", new CalculatedSignalData.FormulaInputValue(cd: sections[0].Ic.ChartOne, v: null));
+						pdr0 = new ChartViewModel(this, new CalculatedSignalData("PDR1", sections[0].Ua.ChartOne.arms, sections[0].Ua.ChartOne.Frequency, psf, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
 							chartColorIndex: PLOT_COLOR_INDEX_DEFAULT, insertPosition: ChartInsertPosition.None);
-						inputs["Ia"] = new CalculatedSignalData.FormulaInputValue(cd: temp[1].Ia.ChartOne, v: null);
-						inputs["Ib"] = new CalculatedSignalData.FormulaInputValue(cd: temp[1].Ib.ChartOne, v: null);
-						inputs["Ic"] = new CalculatedSignalData.FormulaInputValue(cd: temp[1].Ic.ChartOne, v: null);
+						inputs["Ia"] = new CalculatedSignalData.FormulaInputValue(cd: sections[1].Ia.ChartOne, v: null);
+						inputs["Ib"] = new CalculatedSignalData.FormulaInputValue(cd: sections[1].Ib.ChartOne, v: null);
+						inputs["Ic"] = new CalculatedSignalData.FormulaInputValue(cd: sections[1].Ic.ChartOne, v: null);
 						inputs[CalculatedSignalFormula.SectionNumberKey] = new CalculatedSignalData.FormulaInputValue(cd: null, v: 2);
-						pdr1 = new ChartViewModel(this, new CalculatedSignalData("PDR2", temp[0].Ua.ChartOne.arms, temp[0].Ua.ChartOne.Frequency, psf, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
+						pdr1 = new ChartViewModel(this, new CalculatedSignalData("PDR2", sections[0].Ua.ChartOne.arms, sections[0].Ua.ChartOne.Frequency, psf, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false),
 							chartColorIndex: PLOT_COLOR_INDEX_DEFAULT, insertPosition: ChartInsertPosition.None);
 					}
 
@@ -2169,7 +2169,7 @@ namespace Oscilloscope.Gui
 							allcvm.Clear();
 							// Phase angles in the table are relative to phase A of the first
 							// section, so row 1 shows 0°.
-							allcvm.Add(new ToolChartViewModel.ChartListSection(usqlst, startIndex, temp[0].Ua));
+							allcvm.Add(new ToolChartViewModel.ChartListSection(usqlst, startIndex, sections[0].Ua));
 							// X is in milliseconds from the oscillogram start.
 							report.AddParagraph(string.Format("Срабатывание БАВР произошло в {0:dd/MM/yyyy HH:mm:ss.FFFFFF}. При этом в доаварийном режиме были следующие параметры:", Data.StartTime.AddMilliseconds(sn.X)));
 
@@ -2177,34 +2177,34 @@ namespace Oscilloscope.Gui
 							// items[k] holds row k+1. The blanking statements after row 25 use
 							// these positions, so inserting or reordering rows shifts which values
 							// get cleared.
-							items.Add(CreateBavrRow(1, "Напряжение фазы «А» первой секции шин, {0}/град*", temp[0].Ua, startIndex, temp[0].Ua, "В"));
-							items.Add(CreateBavrRow(2, "Напряжение фазы «В» первой секции шин, {0}/град*", temp[0].Ub, startIndex, temp[0].Ua, "В"));
-							items.Add(CreateBavrRow(3, "Напряжение фазы «С» первой секции шин, {0}/град*", temp[0].Uc, startIndex, temp[0].Ua, "В"));
-							items.Add(CreateBavrRow(4, "Напряжение «АВ» первой секции шин, {0}/град*", uab0, startIndex, temp[0].Ua, "В", nsect == 1 && useSig[0] ? "HighlightText" : null));
-							items.Add(CreateBavrRow(5, "Напряжение «ВС» первой секции шин, {0}/град*", ubc0, startIndex, temp[0].Ua, "В", nsect == 1 && useSig[1] ? "HighlightText" : null));
-							items.Add(CreateBavrRow(6, "Напряжение «СА» первой секции шин, {0}/град*", uca0, startIndex, temp[0].Ua, "В", nsect == 1 && useSig[2] ? "HighlightText" : null));
-							items.Add(CreateBavrRow(7, "Напряжение прямой последовательности первой секции шин, {0}/град*", usq0, startIndex, temp[0].Ua, "В"));
+							items.Add(CreateBavrRow(1, "Напряжение фазы «А» первой секции шин, {0}/град*", sections[0].Ua, startIndex, sections[0].Ua, "В"));
+							items.Add(CreateBavrRow(2, "Напряжение фазы «В» первой секции шин, {0}/град*", sections[0].Ub, startIndex, sections[0].Ua, "В"));
+							items.Add(CreateBavrRow(3, "Напряжение фазы «С» первой секции шин, {0}/град*", sections[0].Uc, startIndex, sections[0].Ua, "В"));
+							items.Add(CreateBavrRow(4, "Напряжение «АВ» первой секции шин, {0}/град*", uab0, startIndex, sections[0].Ua, "В", nsect == 1 && useSig[0] ? "HighlightText" : null));
+							items.Add(CreateBavrRow(5, "Напряжение «ВС» первой секции шин, {0}/град*", ubc0, startIndex, sections[0].Ua, "В", nsect == 1 && useSig[1] ? "HighlightText" : null));
+							items.Add(CreateBavrRow(6, "Напряжение «СА» первой секции шин, {0}/град*", uca0, startIndex, sections[0].Ua, "В", nsect == 1 && useSig[2] ? "HighlightText" : null));
+							items.Add(CreateBavrRow(7, "Напряжение прямой последовательности первой секции шин, {0}/град*", usq0, startIndex, sections[0].Ua, "В"));
 							items.Add(CreateBavrRow(8, "Значение PНМ первой секции шин как аналогового сигнала, {0}", pdr0, startIndex, null, "А"));
 							items.Add(new ItemsTableRow(new BavrReportTableItem(9, "Значение PНМ первой секции шин как дискретного сигнала, 0/1",
 								(Double.IsNaN(vPdr1Bavr) || vPdr1Bavr == 0) ? 0 : 1, Double.NaN, Double.NaN, Double.NaN)
 								{ Unit = "", PrimaryValueFormatString = "F2", TransformationRatioFormatString = "F0", AngleFormatString = "F1" }, null, null));
-							items.Add(CreateBavrRow(10, "Напряжение фазы «А» второй секции шин, {0}/град*", temp[1].Ua, startIndex, temp[0].Ua, "В"));
-							items.Add(CreateBavrRow(11, "Напряжение фазы «В» второй секции шин, {0}/град*", temp[1].Ub, startIndex, temp[0].Ua, "В"));
-							items.Add(CreateBavrRow(12, "Напряжение фазы «С» второй секции шин, {0}/град*", temp[1].Uc, startIndex, temp[0].Ua, "В"));
-							items.Add(CreateBavrRow(13, "Напряжение «АВ» второй секции шин, {0}/град*", uab1, startIndex, temp[0].Ua, "В", nsect == 2 && useSig[0] ? "HighlightText" : null));
-							items.Add(CreateBavrRow(14, "Напряжение «ВС» второй секции шин, {0}/град*", ubc1, startIndex, temp[0].Ua, "В", nsect == 2 && useSig[1] ? "HighlightText" : null));
-							items.Add(CreateBavrRow(15, "Напряжение «СА» второй секции шин, {0}/град*", uca1, startIndex, temp[0].Ua, "В", nsect == 2 && useSig[2] ? "HighlightText" : null));
+							items.Add(CreateBavrRow(10, "Напряжение фазы «А» второй секции шин, {0}/град*", sections[1].Ua, startIndex, sections[0].Ua, "В"));
+							items.Add(CreateBavrRow(11, "Напряжение фазы «В» второй секции шин, {0}/град*", sections[1].Ub, startIndex, sections[0].Ua, "В"));
+							items.Add(CreateBavrRow(12, "Напряжение фазы «С» второй секции шин, {0}/град*", sections[1].Uc, startIndex, sections[0].Ua, "В"));
+							items.Add(CreateBavrRow(13, "Напряжение «АВ» второй секции шин, {0}/град*", uab1, startIndex, sections[0].Ua, "В", nsect == 2 && useSig[0] ? "HighlightText" : null));
+							items.Add(CreateBavrRow(14, "Напряжение «ВС» второй секции шин, {0}/град*", ubc1, startIndex, sections[0].Ua, "В", nsect == 2 && useSig[1] ? "HighlightText" : null));
+							items.Add(CreateBavrRow(15, "Напряжение «СА» второй секции шин, {0}/град*", uca1, startIndex, sections[0].Ua, "В", nsect == 2 && useSig[2] ? "HighlightText" : null));
 							items.Add(CreateBavrRow(16, "Напряжение прямой последовательности второй секции шин, {0}/град*", usq1, startIndex, null, "В"));
 							items.Add(CreateBavrRow(17, "Значение PНМ второй секции шин как аналогового сигнала, {0}", pdr1, startIndex, null, "А"));
 							items.Add(new ItemsTableRow(new BavrReportTableItem(18, "Значение PНМ второй секции шин как дискретного сигнала, 0/1",
 								(Double.IsNaN(vPdr2Bavr) || vPdr2Bavr == 0) ? 0 : 1, Double.NaN, Double.NaN, Double.NaN)
 								{ Unit = "", PrimaryValueFormatString = "F2", TransformationRatioFormatString = "F0", AngleFormatString = "F1" }, null, null));
-							items.Add(CreateBavrRow(19, "Значение тока фазы «А» первой секции шин, {0}", temp[0].Ia, startIndex, null, "А"));
-							items.Add(CreateBavrRow(20, "Значение тока фазы «В» первой секции шин, {0}", temp[0].Ib, startIndex, null, "А"));
-							items.Add(CreateBavrRow(21, "Значение тока фазы «С» первой секции шин, {0}", temp[0].Ic, startIndex, null, "А"));
-							items.Add(CreateBavrRow(22, "Значение тока фазы «А» второй секции шин, {0}", temp[1].Ia, startIndex, null, "А"));
-							items.Add(CreateBavrRow(23, "Значение тока фазы «В» второй секции шин, {0}", temp[1].Ib, startIndex, null, "А"));
-							items.Add(CreateBavrRow(24, "Значение тока фазы «С» второй секции шин, {0}", temp[1].Ic, startIndex, null, "А"));
+							items.Add(CreateBavrRow(19, "Значение тока фазы «А» первой секции шин, {0}", sections[0].Ia, startIndex, null, "А"));
+							items.Add(CreateBavrRow(20, "Значение тока фазы «В» первой секции шин, {0}", sections[0].Ib, startIndex, null, "А"));
+							items.Add(CreateBavrRow(21, "Значение тока фазы «С» первой секции шин, {0}", sections[0].Ic, startIndex, null, "А"));
+							items.Add(CreateBavrRow(22, "Значение тока фазы «А» второй секции шин, {0}", sections[1].Ia, startIndex, null, "А"));
+							items.Add(CreateBavrRow(23, "Значение тока фазы «В» второй секции шин, {0}", sections[1].Ib, startIndex, null, "А"));
+							items.Add(CreateBavrRow(24, "Значение тока фазы «С» второй секции шин, {0}", sections[1].Ic, startIndex, null, "А"));
 							// After this row, the angles of rows 4–8 and 13–17 and the ratio of
 							// rows 8, 9, 17 and 18 are set to NaN, so those cells print empty.
 							items.Add(new ItemsTableRow(new BavrReportTableItem(25,
