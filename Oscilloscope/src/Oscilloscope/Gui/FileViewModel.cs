@@ -2321,15 +2321,15 @@ namespace Oscilloscope.Gui
 					var usq = new CalculatedSignalData("Напряжение прямой последовательности", lst[0].Ua.ChartOne.arms, lst[0].Ua.ChartOne.Frequency, ssqf, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false);
 					var psqd = new CalculatedSignalData("Мощность прямой последовательности", lst[0].Ua.ChartOne.arms, lst[0].Ua.ChartOne.Frequency, psf, inputs, Data.CoefficientDFT, Data.CountPointPeriod, null, false);
 
-					var pdrc = new ChartViewModel(this, usq, false, -1, 0, 0, ChartInsertPosition.None);
+					var usqChart = new ChartViewModel(this, usq, false, -1, 0, 0, ChartInsertPosition.None);
 
 
 					using (var plotModel = new VectorChartViewModel(caption: "Векторная диаграмма", iconSource: "document-vector"))
 					{
 						plotModel.IsLegendListViewVisible = false;
-						var lasll = new List<ToolChartViewModel.ChartListSection>(1);
-						var pArr = new List<ChartViewModel>(1);
-						pArr.Add(pdrc);
+						var chartSections = new List<ToolChartViewModel.ChartListSection>(1);
+						var usqCharts = new List<ChartViewModel>(1);
+						usqCharts.Add(usqChart);
 						int indM = spoint;
 						int indRng = spoint;
 						double aMax = 0, aMaxAnlg79Msec = 0;
@@ -2358,11 +2358,11 @@ namespace Oscilloscope.Gui
 						var angleMm = psqd.ComplexValues[indRng].A1.Phase * 180 / Math.PI;
 						inputs.Add("Fm", new CalculatedSignalData.FormulaInputValue(cd: null, v: angleMm));
 
-						lasll.Add(new ToolChartViewModel.ChartListSection(pArr, indM, null));
+						chartSections.Add(new ToolChartViewModel.ChartListSection(usqCharts, indM, null));
 						report.AddParagraph(string.Format("Угол вектора напряжения прямой последовательности: {0:F3}° в {1:dd/MM/yyyy HH:mm:ss.FFFFFF}.",
 							angleMu1,
 							Data.StartTime.AddMilliseconds(usq.ComplexValues[indM].Point.X)));
-						plotModel.ChartModels = lasll;
+						plotModel.ChartModels = chartSections;
 						report.AddPlot(plotModel.Model, "Векторная диаграмма напряжения прямой последовательности", REPORT_PLOT_WIDTH_DEFAULT, REPORT_PLOT_HEIGHT_DEFAULT);
 						WordDocumentReporter.CreateReport(report, style, true, Path.ChangeExtension(Data.FilePath, null), "Анализ φмч");
 					}
