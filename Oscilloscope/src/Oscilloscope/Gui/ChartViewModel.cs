@@ -1519,8 +1519,7 @@ namespace Oscilloscope.Gui
       }
       var dlg = new SaveFileDialog {Filter = "CSV file (*.csv)|*.csv"};
       dlg.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-      var result = dlg.ShowDialog();
-      if (result == true)
+      if (dlg.ShowDialog() == true)
       {
         CsvFileReporter.WriteCsvFile(dlg.FileName, ChartOne.Points, ChartOne.Title, ChartOne.Unit);
       }
@@ -1550,8 +1549,7 @@ namespace Oscilloscope.Gui
         DataContext = inputValueVm,
         Owner = ParentFileViewModel.ParentWindow
       };
-      var result = inputValueWnd.ShowDialog();
-      if (result == true && !string.IsNullOrWhiteSpace(inputValueVm.Value))
+      if (inputValueWnd.ShowDialog() == true && !string.IsNullOrWhiteSpace(inputValueVm.Value))
       {
         double val;
         // Text is parsed with the current culture first, then with the invariant culture. Text
