@@ -149,7 +149,7 @@ namespace Oscilloscope.Gui.Reports
                         // Section 1 voltage is the phase reference for every angle in the tables
                         // and for the sample count and rate of all calculated signals.
                         mChartReference = reportSignals.Ua[0] ?? reportSignals.Uab[0];
-                        mChartDataReference = mChartReference.ChartOne ?? mChartReference.ChartOne;
+                        mChartDataReference = mChartReference.ChartOne;
                         mCountPointPeriod = mChartDataReference.CountPointPeriod;
                         // Every loop over points is bounded by this count, so other charts are
                         // assumed to have at least as many samples.
@@ -1248,8 +1248,8 @@ namespace Oscilloscope.Gui.Reports
                 // relative to the largest A1Max of the three line voltages, per millisecond of
                 // sample step. The step is taken from Uab for all three voltages.
                 v = (chartDataVAB.ComplexValues[i].A1.Magnitude - chartDataVAB.ComplexValues[i - 1].A1.Magnitude) / lineVoltageA1Max / (chartDataVAB.ComplexValues[1].Point.X);
-                u = (chartDataVBC.ComplexValues[i].A1.Magnitude - chartDataVBC.ComplexValues[i - 1].A1.Magnitude) / lineVoltageA1Max / (chartDataVAB.ComplexValues[1].Point.X); ;
-                w = (chartDataVCA.ComplexValues[i].A1.Magnitude - chartDataVCA.ComplexValues[i - 1].A1.Magnitude) / lineVoltageA1Max / (chartDataVAB.ComplexValues[1].Point.X); ;
+                u = (chartDataVBC.ComplexValues[i].A1.Magnitude - chartDataVBC.ComplexValues[i - 1].A1.Magnitude) / lineVoltageA1Max / (chartDataVAB.ComplexValues[1].Point.X);
+                w = (chartDataVCA.ComplexValues[i].A1.Magnitude - chartDataVCA.ComplexValues[i - 1].A1.Magnitude) / lineVoltageA1Max / (chartDataVAB.ComplexValues[1].Point.X);
 
                 // The fault starts where any line voltage changes by more than 0.3 % of that
                 // maximum per millisecond. For example, a 0.2 kV step over 0.5 ms against 100 kV
