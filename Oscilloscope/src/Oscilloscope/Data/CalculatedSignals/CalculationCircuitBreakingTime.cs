@@ -4,7 +4,6 @@ using Oscilloscope.Gui;
 using OxyPlot;
 using System;
 using System.Collections.ObjectModel;
-using System.Linq;
 using System.Numerics;
 
 namespace Oscilloscope.Data.CalculatedSignals
@@ -192,7 +191,7 @@ namespace Oscilloscope.Data.CalculatedSignals
 
         private void FindCircuitBreakingSignals(ref ObservableCollection<ChartViewModel> chartViewModels)
         {
-            foreach (ChartViewModel chartViewModel in chartViewModels.Where(cv => true))
+            foreach (ChartViewModel chartViewModel in chartViewModels)
             {
                 switch (chartViewModel.SignalFunctionType)
                 {
